@@ -1,0 +1,9 @@
+using Foundation;
+
+namespace Sync.Desktop.Mac
+{
+    [Register("BandWidthTabView")]
+    partial class BandWidthTabView
+    {
+    }
+}

@@ -1,0 +1,9 @@
+namespace Sync.Desktop.Mac
+{
+    using AppKit;
+
+    public interface IViewControllerLocator
+    {
+        T GetViewController<T>() where T : NSViewController;
+    }
+}

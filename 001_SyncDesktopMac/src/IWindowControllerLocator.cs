@@ -1,0 +1,9 @@
+namespace Sync.Desktop.Mac
+{
+    using AppKit;
+
+    public interface IWindowControllerLocator
+    {
+        T GetWindowController<T>() where T : NSWindowController;
+    }
+}

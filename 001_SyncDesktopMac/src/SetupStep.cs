@@ -1,0 +1,10 @@
+namespace Sync.Desktop.Mac
+{
+    public enum SetupStep
+    {
+        None,
+        SelectFileSyncLocation,
+        FoldersToSync,
+        ClientCategory
+    }
+}

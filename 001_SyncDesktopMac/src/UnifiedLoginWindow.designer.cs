@@ -1,0 +1,9 @@
+using Foundation;
+
+namespace Sync.Desktop.Mac
+{
+    [Register("UnifiedLoginWindow")]
+    partial class UnifiedLoginWindow
+    {
+    }
+}

@@ -1,0 +1,8 @@
+namespace Sync.Common.Entities
+{
+	public enum ClientCategory
+	{
+		Corporate,
+		Personal
+	}
+}

@@ -1,0 +1,14 @@
+namespace Sync.Common.Entities.Events.ClientCommands
+{
+  public enum CommandType
+  {
+    Unknown,
+    Reset,
+    Reindex,
+    Wipe,
+    CreateDiagnosticReport,
+    DeleteEvents,
+    ReuploadFile,
+    ReapplyAdminPolicy,
+  }
+}

@@ -1,0 +1,12 @@
+using System.Runtime.Serialization;
+
+namespace Sync.Common.Entities.Events.FileSpace
+{
+  public enum EventRetrievalError
+  {   
+    [EnumMember(Value = "EventsNotAvailable")]
+    EventsNotAvailable,
+    [EnumMember(Value = "Forbidden")]
+    Forbidden
+  }
+}

@@ -1,0 +1,14 @@
+namespace Sync.Common.Entities.Events.FileSpace
+{
+	public enum EventType
+	{
+		File,
+		Folder,
+    Permission,
+		Link,
+    Lock,
+    Comment,
+    UnlockRequest,
+    Command
+	}
+}

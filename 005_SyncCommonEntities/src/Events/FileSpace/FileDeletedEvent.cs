@@ -1,0 +1,16 @@
+using System;
+using Sync.Common.Entities.FileSystem;
+using Sync.Common.Entities.Identities;
+
+namespace Sync.Common.Entities.Events.FileSpace
+{
+    public class FileDeletedEvent : ServerFileSpaceEvent
+    {
+        public FileDeletedEvent(ServerPath path, long revision, DateTime? date = null, GuidIdentity userIdentity = null, string userDisplayName = null)
+            : base(path, revision, date, userIdentity, userDisplayName)
+        {
+        }
+
+        public override FileSystemEntryType Type { get { return FileSystemEntryType.File; } }
+    }
+}

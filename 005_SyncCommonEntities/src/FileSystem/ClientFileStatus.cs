@@ -1,0 +1,11 @@
+namespace Sync.Common.Entities.FileSystem
+{
+  public enum ClientFileStatus
+  {
+    Reading,
+    Editing,
+    Uploading,
+    PendingUpload,
+    Closed
+  }
+}

@@ -1,0 +1,8 @@
+namespace Sync.Common.Entities.FileSystem
+{
+	public enum FileSystemEntryType
+	{
+		File,
+		Folder
+	}
+}

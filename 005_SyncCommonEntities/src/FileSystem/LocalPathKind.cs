@@ -1,0 +1,17 @@
+namespace Sync.Common.Entities.FileSystem
+{
+  public enum OsxFileSystemType
+  {
+    Undetermined,
+    HfsPlus,
+    Apfs
+  }
+
+  public enum LocalPathKind
+  {
+    WindowsGeneric = default(int),
+    UnixGeneric,
+    OsxHfsPlus,
+    OsxApfs
+  }
+}

@@ -1,0 +1,12 @@
+namespace Sync.Common.Entities.FileSystem
+{
+  public enum ServerEventAction
+  {
+    Created,
+    Deleted,
+    Updated,
+    Restored,
+    Moved,
+    Expired
+  }
+}

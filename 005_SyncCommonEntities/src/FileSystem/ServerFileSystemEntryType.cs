@@ -1,0 +1,10 @@
+namespace Sync.Common.Entities.FileSystem
+{
+  public enum ServerFileSystemEntryType
+  {
+    File,
+    Folder,
+    Link,
+    Share
+  }
+}

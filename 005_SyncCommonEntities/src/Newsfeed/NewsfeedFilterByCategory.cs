@@ -1,0 +1,13 @@
+namespace Sync.Common.Entities.Newsfeed
+{
+  public enum NewsfeedFilterByCategory
+  {
+    Add,
+    Update,
+    Share,
+    Delete,
+    Restore,
+    Lock,
+    Comment
+  }
+}

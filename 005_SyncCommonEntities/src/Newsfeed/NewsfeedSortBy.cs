@@ -1,0 +1,9 @@
+namespace Sync.Common.Entities.Newsfeed
+{
+	public enum NewsfeedSortBy
+	{
+    Date,
+    Category,
+    Path
+	}
+}

@@ -1,0 +1,10 @@
+namespace Sync.Common.Entities.Permissions
+{
+	public enum PermissionLevel : byte
+	{
+		View,
+		Modify,
+		FullControl,
+		Owner
+	}
+}

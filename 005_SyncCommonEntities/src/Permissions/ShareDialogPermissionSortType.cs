@@ -1,0 +1,8 @@
+namespace Sync.Common.Entities.Permissions
+{
+  public enum ShareDialogPermissionSortType
+  {
+    GranteeDisplayName,
+    Level
+  }
+}

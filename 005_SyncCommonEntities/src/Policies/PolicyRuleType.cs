@@ -1,0 +1,10 @@
+namespace Sync.Common.Entities.Policies
+{
+	public enum PolicyRuleType
+	{
+		Folder,
+		Schedule,
+		Enforce,
+		WebLink
+	}
+}

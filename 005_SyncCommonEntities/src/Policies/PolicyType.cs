@@ -1,0 +1,11 @@
+namespace Sync.Common.Entities.Policies
+{
+	public enum PolicyType
+	{
+		Effective,
+		Admin,
+    Reviewed,
+    Approved,
+    RestoreByDate,
+	}
+}

@@ -1,0 +1,10 @@
+namespace Sync.Common.Entities.Policies.Rules
+{
+    public abstract class PolicyRule
+    {
+        protected PolicyRule()
+        {
+            
+        }
+    }
+}

@@ -1,0 +1,10 @@
+namespace Sync.Common.Entities.Policies.Rules
+{
+  public enum WeblinkLevel
+  {
+    Read,
+    Write,
+    Preview,
+    WriteOnly
+  }
+}

@@ -1,0 +1,9 @@
+namespace Sync.Common.Entities.Policies.Rules
+{
+  public enum WeblinkUserRestriction
+  {
+    None,
+    Registered,
+    SameOrganization
+  }
+}

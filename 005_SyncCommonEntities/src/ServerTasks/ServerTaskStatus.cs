@@ -1,0 +1,12 @@
+namespace Sync.Common.Entities.ServerTasks
+{
+  public enum ServerTaskStatus
+  {
+    Pending,
+    Running,
+    Canceling,
+    Canceled,
+    Completed,
+    Failed
+  }
+}

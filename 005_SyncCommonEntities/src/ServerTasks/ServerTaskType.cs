@@ -1,0 +1,8 @@
+namespace Sync.Common.Entities.ServerTasks
+{
+  public enum ServerTaskType
+  {
+    RestoreFile,
+    TrashFile
+  }
+}

@@ -1,0 +1,10 @@
+namespace Sync.Common.Entities.Users
+{
+  public enum UserStatus
+  {
+    Pending,
+    Enabled,
+    Disabled,
+    Deleted
+  }
+}

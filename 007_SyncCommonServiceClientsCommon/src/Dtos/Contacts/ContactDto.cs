@@ -1,0 +1,26 @@
+namespace Sync.Common.ServiceClients.Common.Dtos.Contacts
+{
+    using Newtonsoft.Json;
+    using Sync.Common.Entities.Identities;
+
+    public class ContactDto
+    {
+        [JsonProperty(PropertyName = "identity", NullValueHandling = NullValueHandling.Ignore)]
+        public GuidIdentity Identity { get; set; }
+
+        [JsonProperty(PropertyName = "email", NullValueHandling = NullValueHandling.Ignore)]
+        public string Email { get; set; }
+
+        [JsonProperty(PropertyName = "display_name", NullValueHandling = NullValueHandling.Ignore)]
+        public string DisplayName { get; set; }
+
+        [JsonProperty("organization_id", NullValueHandling = NullValueHandling.Ignore)]
+        public int? OrganizationID { get; set; }
+
+        [JsonProperty(PropertyName = "department", NullValueHandling = NullValueHandling.Ignore)]
+        public string Department { get; set; }
+
+        [JsonProperty(PropertyName = "job_title", NullValueHandling = NullValueHandling.Ignore)]
+        public string JobTitle { get; set; }
+    }
+}

@@ -1,0 +1,6 @@
+namespace Sync.Common.ServiceClients.Common.Dtos.Contacts
+{
+    public class MailContactDto : ContactDto
+    {
+    }
+}

@@ -1,0 +1,11 @@
+using Sync.Common.Entities.Files;
+
+namespace Sync.Common.ServiceClients.Common.Dtos.Files
+{
+    public enum FileSystemObjectTypeDto
+    {
+        Unknown,
+        File,
+        Folder
+    }
+}

@@ -1,0 +1,7 @@
+namespace Sync.Common.ServiceClients.Common
+{
+    public interface IServiceClientFactory<out TServiceClient>
+    {
+        TServiceClient Create();
+    }
+}

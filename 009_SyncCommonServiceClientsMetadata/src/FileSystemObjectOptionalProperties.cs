@@ -1,0 +1,7 @@
+namespace Sync.Common.ServiceClients.Metadata
+{
+    public class FileSystemObjectOptionalProperties
+    {
+        public bool TrashInfo { get; set; }
+    }
+}

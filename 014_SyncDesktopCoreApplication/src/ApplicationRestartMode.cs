@@ -1,0 +1,10 @@
+namespace Sync.Desktop.Core.Application
+{
+    public enum ApplicationRestartMode
+    {
+        Normal,
+        ResetClient,
+        WipeData,
+        EnableDiagnostic,
+    }
+}

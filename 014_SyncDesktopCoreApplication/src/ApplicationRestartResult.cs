@@ -1,0 +1,8 @@
+namespace Sync.Desktop.Core.Application
+{
+    public enum ApplicationRestartResult
+    {
+        Success,
+        Cancelled,
+    }
+}

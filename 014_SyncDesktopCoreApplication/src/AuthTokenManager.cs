@@ -1,0 +1,14 @@
+using System;
+
+using Sync.Server.WebServices.StorageService.Client.Common.Authentication;
+
+namespace Sync.Desktop.Core.Application
+{
+	public class AuthTokenManager : DefaultAuthTokenManager
+	{
+		public AuthTokenManager() : base(DefaultTokenExpirationPeriod, isDebug:false)
+		{
+		}
+		private static readonly TimeSpan DefaultTokenExpirationPeriod = TimeSpan.FromDays(1000);
+	}
+}

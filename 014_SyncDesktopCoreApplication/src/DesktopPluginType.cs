@@ -1,0 +1,8 @@
+namespace Sync.Desktop.Core.Application
+{
+    public enum DesktopPluginType
+    {
+        MicrosoftOfficePlugin,
+        MicrosoftOutlookPlugin
+    }
+}

@@ -1,0 +1,9 @@
+using Sync.Common.Entities;
+
+namespace Sync.Desktop.Core.Application
+{
+    public interface IApplicationSettingsManager
+    {
+        ApplicationSettings GetSettings();
+    }
+}

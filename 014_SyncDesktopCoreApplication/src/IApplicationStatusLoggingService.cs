@@ -1,0 +1,7 @@
+namespace Sync.Desktop.Core.Application
+{
+    public interface IApplicationStatusLoggingService
+    {
+        void Initialize(ISyncEngineApplicationService applicationService);
+    }
+}

@@ -1,0 +1,9 @@
+using Sync.Common.Entities;
+
+namespace Sync.Desktop.Core.Application
+{
+    public interface IClientInfoProvider
+    {
+        Client GetClientInfo();
+    }
+}

@@ -1,0 +1,9 @@
+using System;
+
+namespace Sync.Desktop.Core.Application
+{
+    public interface IMessageBusConnectorService
+    {
+        event EventHandler InvalidCredentials;
+    }
+}

@@ -1,0 +1,7 @@
+namespace Sync.Desktop.Core.Application
+{
+    public interface IRpcServer<in TConfiguration> where TConfiguration : class
+    {
+        void StartExtendedApi();
+    }
+}

@@ -1,0 +1,7 @@
+namespace Sync.Desktop.Core.Application
+{
+    public interface IUnlinkerWithLocalDataRemoval : IUnlinker
+    {
+        void UnlinkAndRemoveLocalData();
+    }
+}

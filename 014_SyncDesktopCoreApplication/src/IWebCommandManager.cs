@@ -1,0 +1,14 @@
+using System;
+using Sync.Common.Entities.FileSystem;
+
+namespace Sync.Desktop.Core.Application
+{
+    public interface IWebCommandManager
+    {
+        Uri GetItemCommandUrl(ItemCommand command, ServerPath path, ServerPath fileSpace = null);
+
+        Uri GetShowFeedbackFormCommandUrl(string feedbackSource);
+
+        Uri GetWebCommandUrl(WebCommand command);
+    }
+}

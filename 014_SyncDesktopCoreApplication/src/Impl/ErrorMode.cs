@@ -1,0 +1,6 @@
+namespace Sync.Desktop.Core.Application.Impl {
+	public enum ErrorMode { 
+		Throw,
+		Log
+	}
+}

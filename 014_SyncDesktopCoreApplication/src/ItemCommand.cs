@@ -1,0 +1,11 @@
+namespace Sync.Desktop.Core.Application
+{
+    public enum ItemCommand
+    {
+        BrowseFolder,
+        SendLink,
+        ShareInternally,
+        ShowVersions,
+        ShowComments
+    }
+}

@@ -1,0 +1,7 @@
+namespace Sync.Desktop.Core.Application {
+	public enum ItemsRemapState {
+		RemapIsNotStarted,
+		RemapIsInProgress,
+		RemapIsFinished
+	}
+}

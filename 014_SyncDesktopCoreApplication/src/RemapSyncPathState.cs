@@ -1,0 +1,6 @@
+namespace Sync.Desktop.Core.Application {
+	public enum RemapSyncPathState { 
+		SyncPathRemapIsCommited,
+		SyncPathRemapIsInProgress
+	}
+}

@@ -1,0 +1,10 @@
+namespace Sync.Desktop.Core.Application.Entities
+{
+    public enum ApplicationState
+    {
+        Created,
+        Starting,
+        Running,
+        Stopping
+    }
+}

@@ -1,0 +1,8 @@
+namespace Sync.Desktop.Core.Application.Entities
+{
+    public enum CoeditorState
+    {
+        Reading,
+        Editing
+    }
+}

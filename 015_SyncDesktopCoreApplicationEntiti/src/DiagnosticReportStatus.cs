@@ -1,0 +1,12 @@
+namespace Sync.Desktop.Core.Application.Entities
+{
+    public enum DiagnosticReportStatus
+    {
+        NotStarted,
+        Creating,
+        Uploading,
+        Done,
+        Failed,
+        NotFound
+    }
+}

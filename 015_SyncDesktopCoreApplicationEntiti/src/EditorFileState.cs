@@ -1,0 +1,9 @@
+namespace Sync.Desktop.Core.Application.Entities
+{
+    public enum EditorFileState
+    {
+        Reading,
+        Editing,
+        Closed
+    }
+}

@@ -1,0 +1,11 @@
+namespace Sync.Desktop.Core.Application.Entities
+{
+    public enum FileTransferStatus
+    {
+        NotStarted,
+        InProgress,
+        Done,
+        Failed,
+        Canceled
+    }
+}

@@ -1,0 +1,11 @@
+namespace Sync.Desktop.Core.Application.Entities.Shell
+{
+    public enum ItemPageAction
+    {
+        BrowseFolder,
+        ShareInternally,
+        ShareExternally,
+        ShowVersions,
+        ShowComments
+    }
+}

@@ -1,0 +1,9 @@
+namespace Sync.Desktop.Core.Application.Entities.Shell
+{
+    public enum SharingState
+    {
+        NotShared,
+        SharedToCurrentUser,
+        HasAnyPermissions
+    }
+}

@@ -1,0 +1,10 @@
+namespace Sync.Desktop.Core.Application.Entities.Shell
+{
+    public enum ShellItemSyncIconType
+    {
+        None,
+        Synced,
+        Syncing,
+        Ignored
+    }
+}

@@ -1,0 +1,8 @@
+namespace Sync.Desktop.Core.Common.Diagnostics
+{
+    public enum DiagnosticReportCreationMode
+    {
+        Interactive,
+        Silent
+    }
+}

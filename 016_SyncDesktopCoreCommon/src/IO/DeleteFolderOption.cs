@@ -1,0 +1,9 @@
+namespace Sync.Desktop.Core.Common.IO
+{
+    public enum DeleteFolderOption
+    {
+        ThrowIfNonEmpty,
+        SendToRecycleBin,
+        DeletePermanently
+    }
+}

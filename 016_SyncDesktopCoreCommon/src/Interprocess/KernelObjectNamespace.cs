@@ -1,0 +1,9 @@
+namespace Sync.Desktop.Core.Common.Interprocess
+{
+    public enum KernelObjectNamespace
+    {
+        None,
+        Local,
+        Global
+    }
+}

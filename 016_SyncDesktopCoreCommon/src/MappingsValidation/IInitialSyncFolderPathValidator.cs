@@ -1,0 +1,7 @@
+namespace Sync.Desktop.Core.Common.MappingsValidation
+{
+    public interface IInitialSyncFolderPathValidator
+    {
+        MappedFolderLocalValidationResult ValidateInitialSyncFolderPath(string mappingLocalPath);
+    }
+}

@@ -1,0 +1,7 @@
+namespace Sync.Desktop.Core.Common.MappingsValidation
+{
+    public interface IRemapFolderPathValidator
+    {
+        MappedFolderLocalValidationResult ValidateRemapPath(string mappingLocalPath);
+    }
+}

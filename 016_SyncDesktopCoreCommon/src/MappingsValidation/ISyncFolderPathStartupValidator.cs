@@ -1,0 +1,7 @@
+namespace Sync.Desktop.Core.Common.MappingsValidation
+{
+    public interface ISyncFolderPathStartupValidator
+    {
+        bool IsValid(string localPath);
+    }
+}

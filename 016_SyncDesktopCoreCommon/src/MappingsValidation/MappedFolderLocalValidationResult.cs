@@ -1,0 +1,18 @@
+namespace Sync.Desktop.Core.Common.MappingsValidation
+{
+    public enum MappedFolderLocalValidationResult
+    {
+        ValidationSucceeded,
+        DriveIsNotFixed,
+        FolderIsNotEmpty,
+        NotEnoughSpace,
+        SourceUnavailable,
+        ConflictWithExistingMappings,
+        MaximumFilePathReached,
+        SubfolderOrAncestorOfProhibitedFolder,
+        LocalFolderAlreadyMapped,
+        ServerFolderAlreadyMapped,
+        LocalPathUnsupported,
+        LocalPathIsReparsePoint
+    }
+}

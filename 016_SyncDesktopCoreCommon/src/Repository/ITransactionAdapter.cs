@@ -1,0 +1,11 @@
+using System;
+
+namespace Sync.Desktop.Core.Common.Repository
+{
+    public interface ITransactionAdapter : IDisposable
+    {
+        void Commit();
+
+        void Rollback();
+    }
+}

@@ -1,0 +1,7 @@
+namespace Sync.Desktop.Core.Common.Repository.Impl
+{
+    public interface IDbTransactionFactory
+    {
+        ITransactionAdapter CreateTransaction();
+    }
+}

@@ -1,0 +1,8 @@
+namespace Sync.Desktop.Core.Common.Settings
+{
+    public enum RegistrySettingScope
+    {
+        CurrentUser,
+        AllUsers
+    }
+}

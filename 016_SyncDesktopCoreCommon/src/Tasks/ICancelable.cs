@@ -1,0 +1,7 @@
+namespace Sync.Desktop.Core.Common.Tasks
+{
+    public interface ICancelable
+    {
+        void Cancel();
+    }
+}

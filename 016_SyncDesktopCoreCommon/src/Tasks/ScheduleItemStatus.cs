@@ -1,0 +1,10 @@
+namespace Sync.Desktop.Core.Common.Tasks
+{
+    public enum ScheduleItemStatus
+    {
+        Scheduled,
+        Queued,
+        InProcess,
+        Completed
+    }
+}

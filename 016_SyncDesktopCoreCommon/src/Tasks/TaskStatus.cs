@@ -1,0 +1,11 @@
+namespace Sync.Desktop.Core.Common.Tasks
+{
+    public enum TaskStatus
+    {
+        Created,
+        Running,
+        Finished,
+        Failed,
+        Canceled
+    }
+}

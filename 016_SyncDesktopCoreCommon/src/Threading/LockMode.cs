@@ -1,0 +1,9 @@
+namespace Sync.Desktop.Core.Common.Threading
+{
+    public enum LockMode
+    {
+        Read,
+        UpgradeableRead,
+        Write
+    }
+}

@@ -1,0 +1,9 @@
+using System;
+
+namespace Sync.Desktop.Core.Common.Time
+{
+    public interface ITimeService
+    {
+        TimeSpan GetCurrentTime();
+    }
+}

@@ -1,0 +1,7 @@
+namespace Sync.Desktop.Core.Configuration.Impl
+{
+    public interface IDefaultConfigurationProvider
+    {
+        DefaultConfiguration GetConfiguration();
+    }
+}

@@ -1,0 +1,7 @@
+namespace Sync.Desktop.Core.Diagnostics
+{
+	public interface IDiagnosticProvider
+	{
+		void CreateDiagnosticFiles(string reportFolder);
+	}
+}

@@ -1,0 +1,9 @@
+using System.IO;
+
+namespace Sync.Desktop.Core.Diagnostics
+{
+	public interface IDiagnosticStateProvider
+	{
+		void CreateStateReport(TextWriter textWriter);
+	}
+}

@@ -1,0 +1,7 @@
+namespace Sync.Desktop.Core.Engine.Impl
+{
+    public static class MappingApplicationDataFolders
+    {
+        public static readonly string SpoolFiles = "Spool Files";
+    }
+}

@@ -1,0 +1,37 @@
+namespace Sync.Desktop.Core.Items.Activities
+{
+    /// <summary>
+    /// Defines types of activities that can be done with items being synced.
+    /// </summary>
+    public enum ItemActivityType
+    {
+        /// <summary>
+        /// Used for creating a new folder on server.
+        /// </summary>
+        CreateOnServer,
+        /// <summary>
+        /// Used for creating a new file or folder locally.
+        /// </summary>
+        CreateLocally,
+        /// <summary>
+        /// Used for uploading a new file content or new folder.
+        /// </summary>
+        Upload,
+        Download,
+        DeleteFromServer,
+        DeleteLocally,
+        ResolveVersionConflict,
+        ResolveNameConflict,
+        ResolveLocalUnicodeEquivalentNameConflict,
+        ResolveServerUnicodeEquivalentNameConflict,
+        ResolveServerAlternateNameConflict,
+        FixLocalPath,
+        ComputeLocalFileHash,
+        ForceUnmap,
+        PrepareMappedFolder,
+        RemoveMapping,
+        MoveOnServer,
+        MoveLocally,
+        UnsyncFilesWithProtectedLocalVersion
+    }
+}

@@ -1,0 +1,6 @@
+namespace Sync.Desktop.Core.Items.Events
+{
+    public class ItemsForSyncingAddedEventArgs : ItemManagerEventArgs
+    {
+    }
+}

@@ -1,0 +1,29 @@
+#region Usings
+
+using Sync.Common.Contracts;
+using Sync.Desktop.Core.Items.Dto;
+
+#endregion
+
+namespace Sync.Desktop.Core.Items.Events
+{
+    public class MappingChangedEventArgs : ItemManagerEventArgs
+    {
+        #region Constructors
+
+        public MappingChangedEventArgs(MappingDto mapping)
+        {
+            Guard.NotNull(mapping, "mapping");
+            
+            this.Mapping = mapping;
+        }
+
+        #endregion
+
+        #region Properties
+
+        public MappingDto Mapping { get; private set; }
+
+        #endregion
+    }
+}

@@ -1,0 +1,7 @@
+namespace Sync.Desktop.Core.Items
+{
+	public interface IFileVersion : IItemVersion<FileMetadata>
+    {
+		bool IsUndetermined { get; }
+    }
+}

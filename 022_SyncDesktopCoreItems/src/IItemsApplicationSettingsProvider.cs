@@ -1,0 +1,9 @@
+using System;
+
+namespace Sync.Desktop.Core.Items
+{
+    public interface IItemsApplicationSettingsProvider
+    {
+        TimeSpan MaxSafeItemsCountCheckInterval { get; }
+    }
+}

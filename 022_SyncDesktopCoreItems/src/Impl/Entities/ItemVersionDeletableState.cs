@@ -1,0 +1,9 @@
+namespace Sync.Desktop.Core.Items.Impl.Entities
+{
+    public enum ItemVersionDeletableState : byte
+    {
+        CannotDelete,
+        CanDelete,
+        Undetermined,
+    }
+}

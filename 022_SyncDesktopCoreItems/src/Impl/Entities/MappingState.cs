@@ -1,0 +1,9 @@
+namespace Sync.Desktop.Core.Items.Impl.Entities
+{
+    public enum MappingState
+    {
+        Initial,        /* Mapping was created from personalization database */
+        Prepared,       /* Mapping prepared for creation after it was resolved by items */
+        ToBeRemoved,    /* Mapping should be removed by OS */
+    }
+}

@@ -1,0 +1,10 @@
+namespace Sync.Desktop.Core.Items.Impl.Services.Batch
+{
+    internal enum BatchUpdaterState
+    {
+        Created,
+        InProcess,
+        Completed,
+        Failed,
+    }
+}

@@ -1,0 +1,9 @@
+namespace Sync.Desktop.Core.Items.Indexing
+{
+    public enum IndexingDepth
+    {
+        Self,
+        Children,
+        Descendants,
+    }
+}

@@ -1,0 +1,24 @@
+namespace Sync.Desktop.Core.Items
+{
+    /// <summary>
+    /// Describes the types of an item version.
+    /// </summary>
+    public enum ItemVersionType
+    {
+        /// <summary>
+        /// Specifies a server version.
+        /// </summary>
+        Server,
+
+        /// <summary>
+        /// Specifies a local version.
+        /// </summary>
+        Local
+    }
+
+    public enum RevisionUpdateOption
+    {
+        UpdateRevision,
+        PreserveRevision
+    }
+}

@@ -1,0 +1,9 @@
+using Sync.Desktop.Core.Configuration;
+
+namespace Sync.Desktop.Core.Items.Personalization
+{
+    public interface IPersonalizationDbConfigurationProvider
+    {
+        PersonalizationDbConfiguration Configuration { get; }
+    }
+}

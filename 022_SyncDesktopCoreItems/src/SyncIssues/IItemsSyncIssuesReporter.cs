@@ -1,0 +1,7 @@
+namespace Sync.Desktop.Core.Items.SyncIssues
+{
+    public interface IItemsSyncIssuesReporter
+    {
+        void SetMaxSafeItemsCount(int value);
+    }
+}

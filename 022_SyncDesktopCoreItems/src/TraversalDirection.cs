@@ -1,0 +1,8 @@
+namespace Sync.Desktop.Core.Items
+{
+    public enum TraversalDirection
+    {
+        Up,
+        Down
+    }
+}

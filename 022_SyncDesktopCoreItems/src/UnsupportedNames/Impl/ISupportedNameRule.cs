@@ -1,0 +1,8 @@
+namespace Sync.Desktop.Core.Items.UnsupportedNames.Impl
+{
+    public interface ISupportedNameRule
+    {
+        bool IsPathSegmentSupported(string segment);
+        string GetFixedPathSegment(string segment);
+    }
+}

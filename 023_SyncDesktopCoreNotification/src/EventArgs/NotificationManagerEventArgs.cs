@@ -1,0 +1,6 @@
+namespace Sync.Desktop.Core.Notification.EventArgs
+{
+    public class NotificationManagerEventArgs : System.EventArgs
+    {
+    }
+}

@@ -1,0 +1,9 @@
+namespace Sync.Desktop.Core.Notification
+{
+    public enum FileNotificationType
+    {
+        Created,
+
+        Modified,
+    }
+}

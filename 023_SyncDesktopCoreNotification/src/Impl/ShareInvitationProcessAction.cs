@@ -1,0 +1,8 @@
+namespace Sync.Desktop.Core.Notification.Impl
+{
+    public enum ShareInvitationProcessAction
+    {
+        Accept,
+        Ignore
+    }
+}

@@ -1,0 +1,17 @@
+namespace Sync.Desktop.Core.Notification
+{
+    public enum NotificationEventType
+    {
+        FileModified,
+
+        FolderCreated,
+
+        InvitationToSharedFolder,
+
+        SharedFolderLinked,
+
+        FileCreated,
+
+        VersionConflictResolved,
+    }
+}

@@ -1,0 +1,11 @@
+namespace Sync.Desktop.Core.Notification
+{
+    public enum NotificationListChangeType
+    {
+        Regular,
+
+        IsSynced,
+
+        ShareInvitation,
+    }
+}

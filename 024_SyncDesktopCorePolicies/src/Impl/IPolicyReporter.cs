@@ -1,0 +1,9 @@
+using System.Threading.Tasks;
+
+namespace Sync.Desktop.Core.Policies.Impl
+{
+    public interface IPolicyReporter
+    {
+        Task SendEffectivePolicyReport();
+    }
+}

@@ -1,0 +1,11 @@
+namespace Sync.Desktop.Core.Storage.Impl
+{
+    internal enum EditorClientFileStatus
+    {
+        Reading,
+
+        Editing,
+
+        Closed
+    }
+}

@@ -1,0 +1,6 @@
+namespace Sync.Desktop.Core.Thrift.Server {
+    public interface IThriftServiceHandlerProcessorsProvider {
+        T GetProcessor<T>()
+            where T : class;
+    }
+}

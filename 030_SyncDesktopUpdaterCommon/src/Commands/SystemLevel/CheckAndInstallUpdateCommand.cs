@@ -1,0 +1,4 @@
+namespace Sync.Desktop.Updater.Common.Commands.SystemLevel {
+    public class CheckAndInstallUpdateCommand : UpdaterCommand {
+    }
+}

@@ -1,0 +1,7 @@
+using System;
+
+namespace Sync.Desktop.Updater.Common {
+    public interface ISetupInfoProvider {
+        TimeSpan MaxSetupRunningTime { get; }
+    }
+}

@@ -1,0 +1,31 @@
+using System;
+using Sync.Common.Entities.Events.ClientCommands;
+
+namespace Sync.Server.WebServices.Common.Dto.Converters
+{
+    public static class CommandTypeExtensions
+    {
+        public static CommandType ToEntity(this CommandTypeDto commandType)
+        {
+            switch (commandType)
+            {
+                case CommandTypeDto.Unknown:
+                    return CommandType.Unknown;
+                case CommandTypeDto.Reset:
+                    return CommandType.Reset;
+                case CommandTypeDto.Reindex:
+                    return CommandType.Reindex;
+                case CommandTypeDto.Wipe:
+                    return CommandType.Wipe;
+                case CommandTypeDto.CreateDiagnosticReport:
+                    return CommandType.CreateDiagnosticReport;
+                case CommandTypeDto.ReuploadFile:
+                    return CommandType.ReuploadFile;
+                case CommandTypeDto.ReapplyAdminPolicy:
+                    return CommandType.ReapplyAdminPolicy;
+                default:
+                    throw new ArgumentOutOfRangeException("commandType");
+            }
+        }
+    }
+}
