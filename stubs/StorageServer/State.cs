@@ -1,0 +1,322 @@
+// Stands in for the cloud service: the state it keeps (user, tokens, folders, files' encrypted bytes, versions,
+// revisions, events, locks, links, permissions, tasks, keys), in memory and in a data folder.
+using System.Security.Cryptography;
+using System.Text;
+using System.Text.Json;
+using System.Text.Json.Nodes;
+
+namespace StorageServer;
+
+public class FileVersion
+{
+	public int Number { get; set; }
+	public string Sha256 { get; set; }
+	public long Size { get; set; }
+	public string KeyId { get; set; }
+	public string Blob { get; set; }
+	public DateTime Modified { get; set; }
+	public DateTime Uploaded { get; set; }
+}
+
+public class Item
+{
+	public string Path { get; set; }
+	public string Type { get; set; }
+	public string Id { get; set; }
+	public bool Deleted { get; set; }
+	public DateTime? DeletedDate { get; set; }
+	public long Revision { get; set; }
+	public DateTime Modified { get; set; }
+	public List<FileVersion> Versions { get; set; } = new();
+	public DateTime? LockDate { get; set; }
+	public string TargetPath { get; set; }
+	public bool? IsSyncedByDefault { get; set; }
+
+	public FileVersion Current => Versions.LastOrDefault();
+}
+
+public class Spool
+{
+	public string Sha256 { get; set; }
+	public string ClientId { get; set; }
+	public string KeyId { get; set; }
+	public long Size { get; set; }
+	public long Total { get; set; }
+	public DateTime Modified { get; set; }
+	public string Blob { get; set; }
+}
+
+public class State
+{
+	public string Email { get; set; }
+	public string Password { get; set; }
+	public string Organization { get; set; }
+	public int OrganizationId { get; set; } = 1;
+	public string Identity { get; set; }
+	public string KeyId { get; set; }
+	public string KeyMaterial { get; set; }
+	public long Revision { get; set; }
+	public long PolicyRevision { get; set; } = 1;
+	public Dictionary<string, int> Codes { get; set; } = new();
+	public Dictionary<string, int> Tokens { get; set; } = new();
+	public Dictionary<string, Item> Items { get; set; } = new(StringComparer.OrdinalIgnoreCase);
+	public List<JsonObject> Events { get; set; } = new();
+	public Dictionary<string, Spool> Spools { get; set; } = new(StringComparer.OrdinalIgnoreCase);
+	public Dictionary<string, JsonObject> Clients { get; set; } = new(StringComparer.OrdinalIgnoreCase);
+	public Dictionary<string, JsonNode> EffectivePolicies { get; set; } = new(StringComparer.OrdinalIgnoreCase);
+	public List<JsonObject> Tasks { get; set; } = new();
+	public List<JsonObject> Weblinks { get; set; } = new();
+	public List<JsonObject> Permissions { get; set; } = new();
+}
+
+/// <summary>The stand-in's store: one user and the file space "/{identity}" with its revision and events.</summary>
+public class Store
+{
+	public readonly object Lock = new();
+	public State S;
+	public readonly string DataFolder;
+	public MessageBus Bus;
+
+	public Store(string dataFolder, string email, string password, string organization)
+	{
+		DataFolder = dataFolder;
+		Directory.CreateDirectory(Path.Combine(dataFolder, "blobs"));
+		var file = Path.Combine(dataFolder, "state.json");
+		if (File.Exists(file))
+		{
+			S = JsonSerializer.Deserialize<State>(File.ReadAllText(file));
+			S.Items = new Dictionary<string, Item>(S.Items, StringComparer.OrdinalIgnoreCase);
+			S.Spools = new Dictionary<string, Spool>(S.Spools, StringComparer.OrdinalIgnoreCase);
+			S.Clients = new Dictionary<string, JsonObject>(S.Clients, StringComparer.OrdinalIgnoreCase);
+			S.EffectivePolicies = new Dictionary<string, JsonNode>(S.EffectivePolicies, StringComparer.OrdinalIgnoreCase);
+			return;
+		}
+		S = new State
+		{
+			Email = email, Password = password, Organization = organization,
+			Identity = new Guid(MD5.HashData(Encoding.UTF8.GetBytes(email.ToLowerInvariant()))).ToString("D"),
+			KeyId = Guid.NewGuid().ToString("N"),
+			KeyMaterial = Convert.ToHexString(RandomNumberGenerator.GetBytes(32)).ToLowerInvariant()
+		};
+		lock (Lock)
+		{
+			CreateFolder(FileSpace);
+			CreateFolder(FileSpace + "/filesync");
+		}
+	}
+
+	public string FileSpace => "/" + S.Identity;
+	public string DisplayName => S.Email.Split('@')[0];
+
+	public string BlobPath(string blob) => Path.Combine(DataFolder, "blobs", blob);
+
+	public void Save()
+	{
+		var file = Path.Combine(DataFolder, "state.json");
+		File.WriteAllText(file + ".tmp", JsonSerializer.Serialize(S));
+		File.Move(file + ".tmp", file, true);
+	}
+
+	public Item Find(string path) => S.Items.TryGetValue(Trim(path), out var item) && !item.Deleted ? item : null;
+
+	public static string Trim(string path) => path.Length > 1 ? path.TrimEnd('/') : path;
+
+	public static string Parent(string path) => path.LastIndexOf('/') <= 0 ? null : path[..path.LastIndexOf('/')];
+
+	/// <summary>Adds an event to the file space: the revision goes up, the event is kept and pushed to the message bus.</summary>
+	public long AddEvent(Item item, string type, string action, JsonObject extra = null)
+	{
+		S.Revision++;
+		var e = new JsonObject
+		{
+			["date"] = DateTime.UtcNow, ["revision"] = S.Revision, ["type"] = type, ["action"] = action, ["path"] = item.Path,
+			["user_identity"] = S.Identity, ["user_display_name"] = DisplayName
+		};
+		if (type == "file" && item.Current != null)
+		{
+			e["size"] = item.Current.Size;
+			e["modification_date"] = item.Current.Modified;
+			e["sha256"] = item.Current.Sha256;
+			e["version_number"] = item.Current.Number;
+		}
+		if (item.TargetPath != null)
+		{
+			e["target_path"] = item.TargetPath;
+			e["is_synced_by_default"] = item.IsSyncedByDefault ?? true;
+		}
+		foreach (var kv in extra ?? new JsonObject())
+		{
+			e[kv.Key] = kv.Value?.DeepClone();
+		}
+		item.Revision = S.Revision;
+		S.Events.Add(e);
+		Save();
+		Bus?.Publish(FileSpace, e);
+		return S.Revision;
+	}
+
+	/// <summary>Creates the folder and any missing parent folders; an existing folder is left as it is.</summary>
+	public long CreateFolder(string path)
+	{
+		path = Trim(path);
+		var existing = Find(path);
+		if (existing != null)
+		{
+			if (existing.Type != "folder")
+			{
+				throw new ApiError(409, "AlreadyExists", "An item exists at " + path);
+			}
+			return S.Revision;
+		}
+		var parent = Parent(path);
+		if (parent != null)
+		{
+			CreateFolder(parent);
+		}
+		var item = new Item { Path = path, Type = "folder", Id = Guid.NewGuid().ToString("D"), Modified = DateTime.UtcNow };
+		S.Items[path] = item;
+		return AddEvent(item, "folder", "created");
+	}
+
+	/// <summary>Marks the item, and everything under it, deleted.</summary>
+	public long Delete(Item item)
+	{
+		foreach (var child in Descendants(item.Path))
+		{
+			child.Deleted = true;
+			child.DeletedDate = DateTime.UtcNow;
+		}
+		item.Deleted = true;
+		item.DeletedDate = DateTime.UtcNow;
+		return AddEvent(item, item.Type, "deleted");
+	}
+
+	public IEnumerable<Item> Descendants(string path) =>
+		S.Items.Values.Where(i => i.Path.StartsWith(path + "/", StringComparison.OrdinalIgnoreCase) && !i.Deleted).ToList();
+
+	/// <summary>Adds a version to the file at the path (creating the file), from a stored blob.</summary>
+	public (long revision, int version) AddVersion(string path, string sha256, long size, string keyId, string blob, DateTime modified)
+	{
+		path = Trim(path);
+		var parent = Parent(path);
+		if (parent == null || Find(parent)?.Type != "folder")
+		{
+			throw new ApiError(409, "MissingParentFolder", "The parent folder does not exist.");
+		}
+		var item = Find(path);
+		if (item != null && item.Type != "file")
+		{
+			throw new ApiError(409, "AlreadyExists", "A folder exists at " + path);
+		}
+		var action = "updated";
+		if (item == null)
+		{
+			var old = S.Items.GetValueOrDefault(path);
+			item = new Item { Path = path, Type = "file", Id = old?.Id ?? Guid.NewGuid().ToString("D"), Versions = old?.Versions ?? new() };
+			S.Items[path] = item;
+			action = "created";
+		}
+		item.Modified = modified;
+		item.Versions.Add(new FileVersion
+		{
+			Number = (item.Current?.Number ?? 0) + 1, Sha256 = sha256, Size = size, KeyId = keyId, Blob = blob, Modified = modified, Uploaded = DateTime.UtcNow
+		});
+		return (AddEvent(item, "file", action), item.Current.Number);
+	}
+
+	/// <summary>Moves the item and everything under it to the new path.</summary>
+	public long Move(Item item, string newPath)
+	{
+		newPath = Trim(newPath);
+		var target = Find(newPath);
+		if (target != null && target != item)
+		{
+			throw new ApiError(409, "ItemAlreadyExists", "An item exists at " + newPath);
+		}
+		var taken = S.Items.Values.FirstOrDefault(i => !i.Deleted && i != item && string.Equals(
+			i.Path.Normalize(), newPath.Normalize(), StringComparison.OrdinalIgnoreCase));
+		if (taken != null)
+		{
+			throw new ApiError(409, "NameIsNotAvailable", "The name is taken by " + taken.Path);
+		}
+		if (Parent(newPath) == null || Find(Parent(newPath))?.Type != "folder")
+		{
+			throw new ApiError(409, "MissingParentFolder", "The parent folder does not exist.");
+		}
+		var oldPath = item.Path;
+		foreach (var child in Descendants(oldPath))
+		{
+			S.Items.Remove(child.Path);
+			child.Path = newPath + child.Path[oldPath.Length..];
+			S.Items[child.Path] = child;
+		}
+		S.Items.Remove(oldPath);
+		item.Path = newPath;
+		S.Items[newPath] = item;
+		return AddEvent(item, item.Type, "moved", new JsonObject { ["old_path"] = oldPath });
+	}
+
+	/// <summary>The entry of a folder listing, as the storage service writes it.</summary>
+	public JsonObject Entry(Item item)
+	{
+		var e = new JsonObject
+		{
+			["path"] = item.Path, ["type"] = item.Type, ["deleted"] = item.Deleted, ["modification_date"] = item.Modified,
+			["upload_date"] = item.Current?.Uploaded ?? item.Modified, ["is_synced_by_default"] = item.IsSyncedByDefault ?? true,
+			["permissions"] = new JsonArray()
+		};
+		if (item.Type == "file")
+		{
+			e["sha256"] = item.Current.Sha256;
+			e["size"] = item.Current.Size;
+			e["version_number"] = item.Current.Number;
+			if (item.LockDate != null)
+			{
+				e["locker_identity"] = S.Identity;
+				e["locker_display_name"] = DisplayName;
+				e["lock_date"] = item.LockDate;
+			}
+		}
+		if (item.Type == "link")
+		{
+			e["target_path"] = item.TargetPath;
+		}
+		return e;
+	}
+
+	/// <summary>Whether the path lies in one of the top-level folders that the filter leaves out.</summary>
+	public static bool Filtered(string path, IEnumerable<string> folderFilter)
+	{
+		var segments = path.Split('/');
+		return folderFilter != null && segments.Length > 2 && folderFilter.Contains(segments[2], StringComparer.OrdinalIgnoreCase);
+	}
+
+	/// <summary>Trashes the item that a trash_file task names; returns the finished task.</summary>
+	public JsonObject RunTrashTask(JsonObject task)
+	{
+		var parameters = task["parameters"] as JsonObject ?? new JsonObject();
+		var ownerPath = (string)parameters["file_owner_path"];
+		var fileId = (string)parameters["file_id"];
+		var item = ownerPath != null ? Find(ownerPath) : S.Items.Values.FirstOrDefault(i => i.Id == fileId && !i.Deleted);
+		task["id"] = (long)S.Tasks.Count + 1;
+		if (item == null)
+		{
+			task["status"] = "failed";
+			task["error"] = new JsonObject { ["code"] = "NotFound", ["message"] = "The item does not exist." };
+		}
+		else
+		{
+			Delete(item);
+			task["status"] = "completed";
+		}
+		S.Tasks.Add(task);
+		Save();
+		return task;
+	}
+}
+
+public class ApiError(int status, string code, string message) : Exception(message)
+{
+	public int Status { get; } = status;
+	public string Code { get; } = code;
+}
