@@ -37,7 +37,12 @@ namespace Sync.Desktop.Updater.Entities
 		/// <summary>
 		/// Desktop Service
 		/// </summary>
-		DesktopService
+		DesktopService,
+
+		/// <summary>
+		/// The main application, which is the desktop application (the same value, so it is written as "Desktop")
+		/// </summary>
+		MAIN_APP = Desktop
 	}
 
 	/// <summary>

@@ -4,7 +4,8 @@ namespace Sync.Common.Entities.FileSystem
   {
     Undetermined,
     HfsPlus,
-    Apfs
+    Apfs,
+    HFSPlus = HfsPlus
   }
 
   public enum LocalPathKind

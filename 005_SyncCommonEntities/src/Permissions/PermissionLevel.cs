@@ -5,6 +5,10 @@ namespace Sync.Common.Entities.Permissions
 		View,
 		Modify,
 		FullControl,
-		Owner
+		Owner,
+		None,
+		Read = View,
+		ReadOnly = View,
+		Write = Modify
 	}
 }

@@ -5,6 +5,9 @@ namespace Sync.Common.Entities.Policies
 		Folder,
 		Schedule,
 		Enforce,
-		WebLink
+		WebLink,
+		Weblink = WebLink,
+		FolderPolicyRule = Folder,
+		FoldersPolicyRule = Folder
 	}
 }

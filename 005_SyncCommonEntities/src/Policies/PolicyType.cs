@@ -7,5 +7,16 @@ namespace Sync.Common.Entities.Policies
     Reviewed,
     Approved,
     RestoreByDate,
+    EffectiveSharing,
+
+    // Other names callers give the same policies.
+    ReviewedAdmin = Reviewed,
+    ApproveInProgress = Approved,
+    None = Effective,
+    ClientPolicy = Effective,
+    SyncBox = Effective,
+    Sharing = Effective,
+    Schedule = Effective,
+    Weblinks = Effective,
 	}
 }

@@ -12,6 +12,9 @@ using Sync.Common.Entities.ServerTasks;
 using Sync.Common.ServiceClients.Common;
 using Sync.Common.ServiceClients.Common.Dtos;
 using Sync.Common.ServiceClients.Common.Dtos.Commands;
+using Sync.Common.ServiceClients.Common.Dtos.ExplicitPermissions;
+using Sync.Common.ServiceClients.Common.Dtos.Files;
+using Sync.Common.ServiceClients.Common.Dtos.Organizations;
 using Sync.Common.ServiceClients.Common.Dtos.ServerTasks;
 using Sync.Common.ServiceClients.Common.Exceptions;
 using Sync.Common.ServiceClients.Common.Logging;
@@ -178,7 +181,7 @@ namespace Sync.Common.ServiceClients.Metadata.Impl
             return PostAsync(GetClientCommandContainerUri(clientID),
                 new CommandDto
                 {
-                    Type = CommandTypeDto.ApplyPolicy
+                    Type = CommandTypeDto.ReapplyAdminPolicy
                 });
         }
 

@@ -471,7 +471,7 @@ namespace Sync.Server.WebServices.Common.Dto.Converters
                         return new ReindexClientCommand(source.UserIdentity);
                     }
 
-                    return new ReindexClientCommand(new ServerPath(source.Path).Identity);
+                    return new ReindexClientCommand((GuidIdentity)new ServerPath(source.Path).Identity);
                 case CommandType.CreateDiagnosticReport:
                     return new CreateDiagnosticReportCommand(source.Verbosity, source.Revision);
                 case CommandType.ReuploadFile:

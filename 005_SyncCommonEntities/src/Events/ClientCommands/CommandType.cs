@@ -10,5 +10,7 @@ namespace Sync.Common.Entities.Events.ClientCommands
     DeleteEvents,
     ReuploadFile,
     ReapplyAdminPolicy,
+    ResetClient = Reset,
+    WipeClient = Wipe,
   }
 }

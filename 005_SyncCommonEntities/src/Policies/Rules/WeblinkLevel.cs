@@ -5,6 +5,20 @@ namespace Sync.Common.Entities.Policies.Rules
     Read,
     Write,
     Preview,
-    WriteOnly
+    WriteOnly,
+
+    // Other names callers give the same four levels.
+    Anyone = Read,
+    AnyoneAuth = Write,
+    LinkOnly = Preview,
+    UploadOnly = WriteOnly,
+    Viewer = Read,
+    Editor = Write,
+    None = Preview,
+    Collaborator = WriteOnly,
+    DownloadView = Read,
+    UploadDownloadView = Write,
+    View = Preview,
+    UploadView = WriteOnly
   }
 }

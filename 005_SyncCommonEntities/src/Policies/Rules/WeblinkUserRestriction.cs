@@ -4,6 +4,7 @@ namespace Sync.Common.Entities.Policies.Rules
   {
     None,
     Registered,
-    SameOrganization
+    SameOrganization,
+    CompanyOnly = SameOrganization
   }
 }

@@ -65,7 +65,7 @@ namespace Sync.Common.ServiceClients.Common.Dtos.Contacts
                 case ContactType.ExternalUser:
                     return ContactTypeDto.ExternalUser;
 
-                case ContactType.ExternalService:
+                case ContactType.ExternalShare:
                     return ContactTypeDto.ExternalShare;
 
                 case ContactType.AdminUser:
@@ -98,7 +98,7 @@ namespace Sync.Common.ServiceClients.Common.Dtos.Contacts
                     return ContactType.AnonymousUser;
 
                 case ContactTypeDto.ExternalShare:
-                    return ContactType.ExternalService;
+                    return ContactType.ExternalShare;
 
                 case ContactTypeDto.ExternalUser:
                     return ContactType.ExternalUser;

@@ -133,10 +133,10 @@ namespace Sync.Common.ServiceClients.Common.Dtos.Events
 
             var sourcePath = new ServerPath(source.Path);
             var fileInfo = new ServerFileInfo(
-                fullPath: sourcePath,
-                isHidden: false,
+                serverPath: sourcePath,
+                isDeleted: false,
                 lastModifiedDate: source.LastModifiedDate.Value,
-                fileSize: source.FileSize.Value,
+                size: source.FileSize.Value,
                 hash: FileHash.CreateFromString(source.Hash),
                 versionNumber: source.VersionNumber.GetValueOrDefault(0)
             );
@@ -166,7 +166,7 @@ namespace Sync.Common.ServiceClients.Common.Dtos.Events
         private static MoveEvent CreateFileMovedEvent(EventDto source)
         {
             return new MoveEvent(
-                fileSystemEntryType: FileSystemEntryType.File,
+                entryType: FileSystemEntryType.File,
                 path: new ServerPath(source.Path),
                 oldPath: new ServerPath(source.OldPath),
                 revision: source.Revision,
@@ -206,7 +206,7 @@ namespace Sync.Common.ServiceClients.Common.Dtos.Events
         private static MoveEvent CreateFolderMovedEvent(EventDto source)
         {
             return new MoveEvent(
-                fileSystemEntryType: FileSystemEntryType.Folder,
+                entryType: FileSystemEntryType.Folder,
                 path: new ServerPath(source.Path),
                 oldPath: new ServerPath(source.OldPath),
                 revision: source.Revision,
@@ -251,12 +251,12 @@ namespace Sync.Common.ServiceClients.Common.Dtos.Events
                     granteeIdentity: source.GranteeIdentity,
                     permissionLevel: source.PermissionLevel.Value.ToEntity(),
                     isLinked: source.IsLinked.GetValueOrDefault(),
-                    isInherited: true,
+                    isDirect: false,
                     ownerDisplayName: source.OwnerDisplayName,
                     granteeType: contactType.ToEntity()
                 ),
-                granteeDisplayName: source.GranteeDisplayName,
-                ownerDisplayName: source.OwnerDisplayName,
+                granteeName: source.GranteeDisplayName,
+                ownerName: source.OwnerDisplayName,
                 date: source.Date,
                 userIdentity: source.UserIdentity,
                 userDisplayName: source.UserDisplayName,
@@ -274,10 +274,10 @@ namespace Sync.Common.ServiceClients.Common.Dtos.Events
                 path: new ServerPath(source.Path),
                 revision: source.Revision,
                 targetType: source.TargetType.Value.ToEntity(),
-                granteeIdentity: source.GranteeIdentity,
+                identity: source.GranteeIdentity,
                 isLinked: source.IsLinked.GetValueOrDefault(),
-                granteeDisplayName: source.GranteeDisplayName,
-                ownerDisplayName: source.OwnerDisplayName,
+                granteeName: source.GranteeDisplayName,
+                ownerName: source.OwnerDisplayName,
                 date: source.Date,
                 userIdentity: source.UserIdentity,
                 userDisplayName: source.UserDisplayName,
@@ -295,10 +295,10 @@ namespace Sync.Common.ServiceClients.Common.Dtos.Events
                 path: new ServerPath(source.Path),
                 revision: source.Revision,
                 targetType: source.TargetType.Value.ToEntity(),
-                granteeIdentity: source.GranteeIdentity,
+                identity: source.GranteeIdentity,
                 isLinked: source.IsLinked.GetValueOrDefault(),
-                granteeDisplayName: source.GranteeDisplayName,
-                ownerDisplayName: source.OwnerDisplayName,
+                granteeName: source.GranteeDisplayName,
+                ownerName: source.OwnerDisplayName,
                 date: source.Date,
                 userIdentity: source.UserIdentity,
                 userDisplayName: source.UserDisplayName,
@@ -315,8 +315,8 @@ namespace Sync.Common.ServiceClients.Common.Dtos.Events
                 targetPath: new ServerPath(source.TargetPath),
                 isSyncedByDefault: source.IsSyncedByDefault.GetValueOrDefault(true),
                 permissionLevel: source.PermissionLevel.HasValue ? source.PermissionLevel.Value.ToEntity() : new PermissionLevel?(),
-                granteeDisplayName: source.GranteeDisplayName,
-                ownerDisplayName: source.OwnerDisplayName,
+                granteeName: source.GranteeDisplayName,
+                ownerName: source.OwnerDisplayName,
                 date: source.Date,
                 userIdentity: source.UserIdentity,
                 userDisplayName: source.UserDisplayName
@@ -344,11 +344,11 @@ namespace Sync.Common.ServiceClients.Common.Dtos.Events
             return new LockEvent(
                 path: sourcePath,
                 revision: source.Revision,
-                action: new ServerFileLock(
+                fileLock: new ServerFileLock(
                     path: sourcePath,
                     lockerIdentity: source.LockerIdentity,
                     lockerDisplayName: source.LockerDisplayName,
-                    creationDate: source.Date
+                    lockDate: source.Date
                 ),
                 date: source.Date,
                 userIdentity: source.UserIdentity,
@@ -388,9 +388,9 @@ namespace Sync.Common.ServiceClients.Common.Dtos.Events
             return new UnlockRequestEvent(
                 path: sourcePath,
                 revision: source.Revision,
-                action: new UnlockRequest(
+                unlockRequest: new UnlockRequest(
                     path: sourcePath,
-                    requester: source.RequesterIdentity,
+                    requesterIdentity: source.RequesterIdentity,
                     requesterDisplayName: source.RequesterDisplayName
                 ),
                 date: source.Date,
@@ -406,9 +406,9 @@ namespace Sync.Common.ServiceClients.Common.Dtos.Events
             return new UnlockRequestDeletedEvent(
                 path: sourcePath,
                 revision: source.Revision,
-                action: new UnlockRequest(
+                unlockRequest: new UnlockRequest(
                     path: sourcePath,
-                    requester: source.RequesterIdentity,
+                    requesterIdentity: source.RequesterIdentity,
                     requesterDisplayName: source.RequesterDisplayName
                 ),
                 date: source.Date,
@@ -455,7 +455,7 @@ namespace Sync.Common.ServiceClients.Common.Dtos.Events
             return new CommentDeletedEvent(
                 path: new ServerPath(source.Path),
                 revision: source.Revision,
-                commentId: source.CommentID
+                commentID: source.CommentID
             );
         }
     }

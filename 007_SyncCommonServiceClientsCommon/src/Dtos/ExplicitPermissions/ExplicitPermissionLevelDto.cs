@@ -1,17 +1,26 @@
 using System;
+using System.Runtime.Serialization;
 using Newtonsoft.Json;
+using Newtonsoft.Json.Converters;
 using Sync.Common.Entities.ExplicitPermissions;
 
 namespace Sync.Common.ServiceClients.Common.Dtos.ExplicitPermissions
 {
+    [JsonConverter(typeof(StringEnumConverter))]
     public enum ExplicitPermissionsLevelDto
     {
         Unknown = 0,
+        [EnumMember(Value = "preview")]
         Preview,
+        [EnumMember(Value = "read")]
         Read,
+        [EnumMember(Value = "write")]
         Write,
+        [EnumMember(Value = "write_only")]
         WriteOnly,
+        [EnumMember(Value = "full_control")]
         FullControl,
+        [EnumMember(Value = "owner")]
         Owner
     }
 

@@ -1,11 +1,15 @@
 using System;
+using System.Runtime.Serialization;
 using Newtonsoft.Json;
+using Newtonsoft.Json.Converters;
 using Sync.Common.Entities.ExplicitPermissions;
 
 namespace Sync.Common.ServiceClients.Common.Dtos.ExplicitPermissions
 {
+    [JsonConverter(typeof(StringEnumConverter))]
     public enum ExplicitPermissionTypeDto
     {
+        [EnumMember(Value = "weblink")]
         Weblink = 0
     }
 
@@ -16,7 +20,7 @@ namespace Sync.Common.ServiceClients.Common.Dtos.ExplicitPermissions
             switch (dto)
             {
                 case ExplicitPermissionTypeDto.Weblink:
-                    return ExplicitPermissionType.WebLink;
+                    return ExplicitPermissionType.Weblink;
                 default:
                     throw new ArgumentException("Not supported explicit permission type");
             }
@@ -26,7 +30,7 @@ namespace Sync.Common.ServiceClients.Common.Dtos.ExplicitPermissions
         {
             switch (entity)
             {
-                case ExplicitPermissionType.WebLink:
+                case ExplicitPermissionType.Weblink:
                     return ExplicitPermissionTypeDto.Weblink;
                 default:
                     throw new ArgumentException("Not supported explicit permission type");

@@ -1,0 +1,8 @@
+using Sync.Common.ServiceClients.Common;
+
+namespace Sync.Common.ServiceClients.Locator
+{
+	public interface ILocatorServiceClientConfigurator : IServiceClientConfigurator<ServiceClientConfiguration>
+	{
+	}
+}

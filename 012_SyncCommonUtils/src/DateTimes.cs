@@ -1,0 +1,12 @@
+using System;
+
+namespace Sync.Common.Utils
+{
+    public static class DateTimes
+    {
+        public static DateTime MinValueUtc
+        {
+            get { return DateTime.SpecifyKind(DateTime.MinValue, DateTimeKind.Utc); }
+        }
+    }
+}

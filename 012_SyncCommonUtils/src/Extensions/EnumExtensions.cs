@@ -1,0 +1,34 @@
+using System;
+using System.Linq;
+using System.Runtime.Serialization;
+using Sync.Common.Utils.Attributes;
+
+namespace Sync.Common.Utils.Extensions
+{
+    public static class EnumExtensions
+    {
+        /// <summary>
+        /// The value of the member's StringValue attribute, or the member's name when it has none.
+        /// </summary>
+        public static string GetStringValue(this Enum value)
+        {
+            var attribute = GetAttribute<StringValueAttribute>(value);
+            return attribute != null ? attribute.StringValue : value.ToString();
+        }
+
+        /// <summary>
+        /// The value of the member's EnumMember attribute, or the member's name when it has none.
+        /// </summary>
+        public static string GetEnumMemberValue(this Enum value)
+        {
+            var attribute = GetAttribute<EnumMemberAttribute>(value);
+            return attribute != null && attribute.Value != null ? attribute.Value : value.ToString();
+        }
+
+        private static TAttribute GetAttribute<TAttribute>(Enum value) where TAttribute : Attribute
+        {
+            var field = value.GetType().GetField(value.ToString());
+            return field == null ? null : field.GetCustomAttributes(typeof(TAttribute), false).OfType<TAttribute>().FirstOrDefault();
+        }
+    }
+}

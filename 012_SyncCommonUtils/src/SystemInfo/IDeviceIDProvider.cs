@@ -1,0 +1,7 @@
+namespace Sync.Common.Utils.SystemInfo
+{
+    public interface IDeviceIDProvider
+    {
+        string GetDeviceID();
+    }
+}

@@ -1,0 +1,6 @@
+namespace Sync.Server.WebServices.Common.Dto.Contacts
+{
+    public class MailContactDto : ContactDto
+    {
+    }
+}

@@ -1,0 +1,31 @@
+using System;
+using Sync.Common.Contracts;
+using Xunit;
+
+namespace Sync.Tests.Foundation
+{
+	public class GuardTests
+	{
+		[Fact]
+		public void FailedChecksThrowTheirExceptionNamingTheParameter()
+		{
+			Assert.Equal("value", Assert.Throws<ArgumentNullException>(() => Guard.NotNull((object)null, "value")).ParamName);
+			Assert.Equal("value", Assert.Throws<ArgumentNullException>(() => Guard.NotNull((int?)null, "value")).ParamName);
+			Assert.Equal("text", Assert.Throws<ArgumentOutOfRangeException>(() => Guard.NotNullOrEmpty("", "text")).ParamName);
+			Assert.Equal("items", Assert.Throws<ArgumentOutOfRangeException>(() => Guard.NotNullOrEmpty(new int[0], "items")).ParamName);
+			Assert.Equal("text", Assert.Throws<ArgumentOutOfRangeException>(() => Guard.NotNullOrWhitespace(" \t", "text")).ParamName);
+			Assert.Equal("count", Assert.Throws<ArgumentException>(() => Guard.Requires(false, "count", "count > 0")).ParamName);
+			Assert.Contains("state", Assert.Throws<InvalidOperationException>(() => Guard.Assert(false, "state")).Message);
+		}
+
+		[Fact]
+		public void PassedChecksDoNotThrow()
+		{
+			Guard.NotNull("x", "value");
+			Guard.NotNullOrEmpty(new[] { 1 }, "items");
+			Guard.NotNullOrWhitespace("x", "text");
+			Guard.Requires(true, "count");
+			Guard.Assert(true, "state");
+		}
+	}
+}
