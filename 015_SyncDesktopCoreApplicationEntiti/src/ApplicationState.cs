@@ -5,6 +5,14 @@ namespace Sync.Desktop.Core.Application.Entities
         Created,
         Starting,
         Running,
-        Stopping
+        Stopping,
+        Initializing,
+        WaitingForLogin,
+        Registering,
+        Syncing,
+        Ready,
+        Setup,
+        Active,
+        WaitingForCredentials
     }
 }

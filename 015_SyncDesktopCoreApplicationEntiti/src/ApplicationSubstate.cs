@@ -94,6 +94,31 @@ namespace Sync.Desktop.Core.Application.Entities
         /// </summary>
         RegisteringClient,
 
-        FailedToRegisterClient
+        FailedToRegisterClient,
+        Created,
+        RestoringAttempt,
+        ClientRegistrationFailed,
+        StartingExtendedApi,
+        Stopped,
+        Disabled,
+        SyncingMetadata,
+        WaitingToResume,
+        Undefined,
+        SetupInProgress,
+        NotInitialized,
+        CheckingForWipe,
+        RegisteringClientFailed,
+        Logged,
+        LoggingInFailed,
+        Registered,
+        ConfiguringSyncFolder,
+        Running,
+        WaitingAuthentication,
+        MainLoop,
+        CheckingForUpdates,
+        Paused,
+        Syncing,
+        PreparingUserIndex,
+        RestoringSavedConfiguration
     }
 }

@@ -3,6 +3,7 @@ namespace Sync.Desktop.Core.Application.Entities
     public enum CoeditorState
     {
         Reading,
-        Editing
+        Editing,
+        Viewing
     }
 }

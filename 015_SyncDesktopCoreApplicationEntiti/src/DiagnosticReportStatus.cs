@@ -7,6 +7,11 @@ namespace Sync.Desktop.Core.Application.Entities
         Uploading,
         Done,
         Failed,
-        NotFound
+        NotFound,
+        CreationStarted,
+        UploadStarted,
+        Uploaded,
+        NotUploadedBecausOfError,
+        InvalidStatus
     }
 }

@@ -9,5 +9,8 @@ namespace Sync.Desktop.Core.Application.Entities
         VersionConflict,
         NameConflict,
         IsIgnored,
+        NotSynced,
+        Ignored,
+        Unknown
     }
 }

@@ -6,6 +6,9 @@ namespace Sync.Desktop.Core.Application.Entities
         InProgress,
         Done,
         Failed,
-        Canceled
+        Canceled,
+        WaitingForAvailableTransfer,
+        Preparing,
+        Completed
     }
 }

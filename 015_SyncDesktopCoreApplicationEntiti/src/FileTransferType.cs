@@ -3,6 +3,7 @@ namespace Sync.Desktop.Core.Application.Entities
     public enum FileTransferType
     {
         Upload,
-        Download
+        Download,
+        Unknown
     }
 }

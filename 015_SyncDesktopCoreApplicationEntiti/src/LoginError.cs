@@ -5,6 +5,12 @@ namespace Sync.Desktop.Core.Application.Entities
         Unknown,
         InvalidCredentials,
         ServerUnavailable,
-        FileServerSyncDisabled
+        FileServerSyncDisabled,
+        AuthenticationFailed,
+        NetworkFailed,
+        Other,
+        CredentialsRejected,
+        ServerUnavailableOrNotFound,
+        SslCertificateValidationFailedError
     }
 }

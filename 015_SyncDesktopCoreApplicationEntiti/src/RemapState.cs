@@ -12,6 +12,22 @@ namespace Sync.Desktop.Core.Application.Entities
         CommitDeletionStarted,
         ItemsRemapStarted,
         ConfigurationCommitStarted,
-        Cancellation
+        Cancellation,
+        Idle,
+        Initializing,
+        Moving,
+        Copying,
+        CommitDeletion,
+        ItemsRemap,
+        ConfigurationCommit,
+        Cancelled,
+        Completed,
+        ChangeLocation,
+        DuplicateFiles,
+        FileCopy,
+        InternalError,
+        LogoffRequested,
+        MovingFilesToCurrentSyncLocation,
+        MovingFilesToNewSyncLocation
     }
 }

@@ -9,6 +9,10 @@ namespace Sync.Desktop.Core.Application.Entities
         ShowEula,
         ShowOpenSourceNotice,
         ShowPrivacyPolicy,
-        ShowFileServerSyncHelp
+        ShowFileServerSyncHelp,
+        Help,
+        EndUserLicenseAgreement,
+        OpenSourceNotice,
+        PrivacyPolicy
     }
 }

@@ -6,6 +6,9 @@ namespace Sync.Desktop.Core.Items
 		AllFields = 0,
 		
 		/// <summary>Compare only those values that can affect the data transferred when downloading file.</summary>
-		ContentModificationRelatedOnly
+		ContentModificationRelatedOnly,
+
+		/// <summary>Compare only the size and the hash: the version of the data itself.</summary>
+		DataVersion
 	}
 }

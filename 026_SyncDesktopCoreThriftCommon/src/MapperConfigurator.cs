@@ -36,10 +36,10 @@ namespace Sync.Desktop.Core.Thrift.Common
                 //get the string property of that entity not the actual entity. Also when we attempt to call a method that uses the ServerPath entity we will only
                 //pass the string and we want it to automatically convert that string to a valid ServerPath entity.
                 Mapper.CreateMap<string, ServerPath>().ConvertUsing(x => x == null ? null : new ServerPath(x));
-                Mapper.CreateMap<ServerPath, string>().ConvertUsing(x => x != null ? x.ToString() : null);
+                Mapper.CreateMap<ServerPath, string>().ConvertUsing((ServerPath x) => x != null ? x.ToString() : null);
 
                 Mapper.CreateMap<string, LocalPath>().ConvertUsing(x => x == null ? null : LocalPath.Create(x));
-                Mapper.CreateMap<LocalPath, string>().ConvertUsing(x => x != null ? x.ToString() : null);
+                Mapper.CreateMap<LocalPath, string>().ConvertUsing((LocalPath x) => x != null ? x.ToString() : null);
 
                 Mapper.CreateMap<string, FileHash>().ConvertUsing(x => x == null ? null : FileHash.CreateFromString(x));
 

@@ -6,6 +6,7 @@ namespace Sync.Desktop.Core.Application.Entities.Shell
         ShareInternally,
         ShareExternally,
         ShowVersions,
-        ShowComments
+        ShowComments,
+        Open
     }
 }

@@ -4,6 +4,8 @@ namespace Sync.Desktop.Core.Application.Entities.Shell
     {
         NotShared,
         SharedToCurrentUser,
-        HasAnyPermissions
+        HasAnyPermissions,
+        Shared,
+        SharedWithMe
     }
 }

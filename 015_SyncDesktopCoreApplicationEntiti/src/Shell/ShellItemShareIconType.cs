@@ -4,6 +4,8 @@ namespace Sync.Desktop.Core.Application.Entities.Shell
     {
         None,
         InternalShare,
-        InternalShareView
+        InternalShareView,
+        OwnSharedFolder,
+        SharedFolderSharedWithMe
     }
 }

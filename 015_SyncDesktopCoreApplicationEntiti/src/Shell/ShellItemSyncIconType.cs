@@ -5,6 +5,8 @@ namespace Sync.Desktop.Core.Application.Entities.Shell
         None,
         Synced,
         Syncing,
-        Ignored
+        Ignored,
+        Normal,
+        Ignore
     }
 }

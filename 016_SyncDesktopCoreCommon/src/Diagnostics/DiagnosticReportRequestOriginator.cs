@@ -4,6 +4,12 @@ namespace Sync.Desktop.Core.Common.Diagnostics
     {
         Server = 0,
         User = 1,
-        Application = 2
+        Application = 2,
+        Client = 3,
+        TrayIcon = 4,
+        ClientAppCrash = 5,
+        ClientUserRequest = 6,
+        ApplicationStart = 7,
+        IconKeyPressed = 8
     }
 }

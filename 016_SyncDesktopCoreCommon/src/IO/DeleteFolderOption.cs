@@ -4,6 +4,11 @@ namespace Sync.Desktop.Core.Common.IO
     {
         ThrowIfNonEmpty,
         SendToRecycleBin,
-        DeletePermanently
+        DeletePermanently,
+        None,
+        Recursive,
+        RemoveIfEmpty,
+        Partial,
+        RecurseSubfoldersSucceedIfNonEmpty
     }
 }

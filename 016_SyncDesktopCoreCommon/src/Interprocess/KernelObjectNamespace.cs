@@ -4,6 +4,8 @@ namespace Sync.Desktop.Core.Common.Interprocess
     {
         None,
         Local,
-        Global
+        Global,
+        Session,
+        User
     }
 }

@@ -10,6 +10,15 @@ namespace Sync.Desktop.Core.Common.Services
         Resuming,
         Stopping,
         Stopped,
-        Failed
+        Failed,
+        Undefined = Created,
+        StartRequested = Starting,
+        Started = Running,
+        Ready = Running,
+        Busy = Running,
+        Paused = Suspended,
+        Disabled = Suspended,
+        ResumeRequested = Resuming,
+        StopRequested = Stopping
     }
 }

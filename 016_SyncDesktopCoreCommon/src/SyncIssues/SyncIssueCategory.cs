@@ -4,6 +4,7 @@ namespace Sync.Desktop.Core.Common.SyncIssues
     {
         None = 0,
         Repeated = 1,
-        OneTime = 2
+        OneTime = 2,
+        RepeatedIssues = Repeated
     }
 }

@@ -6,6 +6,12 @@ namespace Sync.Desktop.Core.Common.Tasks
         Running,
         Finished,
         Failed,
-        Canceled
+        Canceled,
+        Succeeded = Finished,
+        Success = Finished,
+        Cancelled = Canceled,
+        Pending,
+        Ready,
+        WaitingToRun
     }
 }

@@ -4,6 +4,10 @@ namespace Sync.Desktop.Core.Common.Threading
     {
         Read,
         UpgradeableRead,
-        Write
+        Write,
+        ReadWrite,
+        Exclusive,
+        NoInterrupt,
+        Memory
     }
 }

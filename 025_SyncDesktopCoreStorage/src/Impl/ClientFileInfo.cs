@@ -2,7 +2,6 @@ using Sync.Common.Contracts;
 using Sync.Common.Entities.FileSystem;
 using Sync.Desktop.Core.Items.Dto;
 using Sync.Desktop.Core.Items.StateMachine;
-using Sync.Desktop.Core.Items.VersioningBase.StateMachine;
 using Sync.Desktop.Core.Application.Entities;
 using System;
 using Sync.Common.Entities.ExplicitPermissions;

@@ -6,8 +6,6 @@ using Sync.Common.Entities.FileSystem;
 using Sync.Common.Entities.Identities;
 using Sync.Desktop.Core.Application.Entities;
 using Sync.Desktop.Core.Items.StateMachine;
-using Sync.Desktop.Core.Items.VersioningBase;
-using Sync.Desktop.Core.Policies.Promotions.Date;
 
 namespace Sync.Desktop.Core.Storage.Impl
 {

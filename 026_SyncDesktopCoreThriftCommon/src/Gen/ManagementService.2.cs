@@ -6,7 +6,6 @@ namespace Sync.Desktop.Core.Thrift.Common.Gen
 {
 public partial class ManagementService {
   public partial class Processor : global::Thrift.TProcessor {
-    protected delegate void ProcessFunction(int seqid, global::Thrift.Protocol.TProtocol iprot, global::Thrift.Protocol.TProtocol oprot);
 
     public void getCurrentClientInfo_Process(int seqid, global::Thrift.Protocol.TProtocol iprot, global::Thrift.Protocol.TProtocol oprot)
     {

@@ -196,7 +196,7 @@ namespace Sync.Desktop.Core.Thrift.Common.Gen {
             /// Backing store for the list of editor file states sent in the request. It is null
             /// until assigned.
             /// </summary>
-            private System.Collections.Generic.List<Sync.Common.Entities.EditorFileStateInfo> _Infos;
+            private System.Collections.Generic.List<EditorFileStateInfo> _Infos;
             /// <summary>
             /// Public so generated code and callers can read or clear flags directly. Clearing a
             /// flag hides the field from Write and ToString without touching the value.
@@ -211,7 +211,7 @@ namespace Sync.Desktop.Core.Thrift.Common.Gen {
             /// The setter is the only place inside this class that raises the infos flag. Read goes
             /// through it, so a parsed list is always flagged.
             /// </summary>
-            public System.Collections.Generic.List<Sync.Common.Entities.EditorFileStateInfo> Infos {
+            public System.Collections.Generic.List<EditorFileStateInfo> Infos {
                 get {
                     return _Infos;
                 }
@@ -258,7 +258,7 @@ namespace Sync.Desktop.Core.Thrift.Common.Gen {
                                     {
                                         // Each occurrence of the field starts a new list, so if ID
                                         // 1 appeared twice only the last list would remain.
-                                        Infos = new System.Collections.Generic.List<Sync.Common.Entities.EditorFileStateInfo>();
+                                        Infos = new System.Collections.Generic.List<EditorFileStateInfo>();
                                         // The header gives the element count. For example, a
                                         // header with count 3 makes the loop below run exactly
                                         // three times.
@@ -267,7 +267,7 @@ namespace Sync.Desktop.Core.Thrift.Common.Gen {
                                         // non-null, flagged list.
                                         for( int _i1 = 0; _i1 < _list0.Count; ++_i1)
                                         {
-                                            Sync.Common.Entities.EditorFileStateInfo _elem2 = new Sync.Common.Entities.EditorFileStateInfo();
+                                            EditorFileStateInfo _elem2 = new EditorFileStateInfo();
                                             // Each element is a new object that reads its own
                                             // nested struct from the current stream position.
                                             _elem2.Read(iprot);
@@ -320,7 +320,7 @@ namespace Sync.Desktop.Core.Thrift.Common.Gen {
                             oprot.WriteListBegin(new global::Thrift.Protocol.TList(global::Thrift.Protocol.TType.Struct, Infos.Count));
                             // Each element is written by calling its own Write, so every entry
                             // must be non-null.
-                            foreach (Sync.Common.Entities.EditorFileStateInfo _iter3 in Infos)
+                            foreach (EditorFileStateInfo _iter3 in Infos)
                             {
                                 _iter3.Write(oprot);
                             }

@@ -22,6 +22,13 @@ namespace Sync.Desktop.Core.Thrift.Server.Impl
     using Sync.Desktop.Core.Thrift.Common;
     using Sync.Desktop.Core.Thrift.Common.Gen;
 
+    using ClientInfo = Sync.Desktop.Core.Thrift.Common.Gen.ClientInfo;
+    using CurrentUserInfo = Sync.Desktop.Core.Thrift.Common.Gen.CurrentUserInfo;
+    using UserLoginData = Sync.Desktop.Core.Thrift.Common.Gen.UserLoginData;
+    using CurrentUserInfoNotLoadedException = Sync.Desktop.Core.Application.Entities.CurrentUserInfoNotLoadedException;
+    using PolicyType = Sync.Common.Entities.Policies.PolicyType;
+    using WeblinkLevel = Sync.Common.Entities.Policies.Rules.WeblinkLevel;
+
     public class ManagementServiceHandler : SyncEngineServiceHandlerBase, IManagementServiceHandler, ManagementService.Iface, ManagementService.ISync
     {
         public ManagementServiceHandler(IManagementServiceHandlerProcessorsProvider processorsProvider)

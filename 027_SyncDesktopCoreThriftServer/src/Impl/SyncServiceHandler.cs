@@ -38,8 +38,12 @@ namespace Sync.Desktop.Core.Thrift.Server.Impl
     using FolderPolicyRuleSet = Sync.Desktop.Core.Thrift.Common.Gen.FolderPolicyRuleSet;
     using ItemDto = Sync.Desktop.Core.Items.Dto.ItemDto;
     using ItemPageAction = Sync.Desktop.Core.Thrift.Common.Gen.ItemPageAction;
+    using ItemVersionState = Sync.Desktop.Core.Items.ItemVersionState;
     using MappedFolderLocalValidationResult = Sync.Desktop.Core.Thrift.Common.Gen.MappedFolderLocalValidationResult;
     using MappingInfo = Sync.Desktop.Core.Thrift.Common.Gen.MappingInfo;
+    using NotFoundException = Sync.Desktop.Core.Application.Entities.NotFoundException;
+    using OfficePluginConfiguration = Sync.Desktop.Core.Thrift.Common.Gen.OfficePluginConfiguration;
+    using OutlookPluginConfiguration = Sync.Desktop.Core.Thrift.Common.Gen.OutlookPluginConfiguration;
     using PolicyType = Sync.Desktop.Core.Thrift.Common.Gen.PolicyType;
     using SchedulePolicyRuleSet = Sync.Desktop.Core.Thrift.Common.Gen.SchedulePolicyRuleSet;
     using SharingState = Sync.Desktop.Core.Thrift.Common.Gen.SharingState;
@@ -47,6 +51,7 @@ namespace Sync.Desktop.Core.Thrift.Server.Impl
     using SyncProgress = Sync.Desktop.Core.Thrift.Common.Gen.SyncProgress;
     using TopLevelFoldersName = Sync.Desktop.Core.Thrift.Common.Gen.TopLevelFoldersName;
     using WebCommand = Sync.Desktop.Core.Thrift.Common.Gen.WebCommand;
+    using WeblinkLevel = Sync.Common.Entities.Policies.Rules.WeblinkLevel;
 
     /// <summary>
     /// Represents a Sync Service Handler. 
@@ -567,7 +572,7 @@ namespace Sync.Desktop.Core.Thrift.Server.Impl
             this.Invoke(
                 () =>
                     {
-                        var mappedServerUserFileSpace = this.GetProcessor<IItemManager>().GetTopLevelFolder(Sync.Common.Entities.FileSystem.TopLevelFoldersName.SyncBox);
+                        var mappedServerUserFileSpace = this.GetProcessor<IItemManager>().GetTopLevelFolder(Sync.Common.Entities.FileSystem.TopLevelFoldersName.FileSync);
                         this.GetProcessor<ISharingManager>().LinkSharedFolder(Mapper.Map<string, ServerPath>(serverPath), mappedServerUserFileSpace.ServerFileSpacePath);
                     });
         }
@@ -792,7 +797,7 @@ namespace Sync.Desktop.Core.Thrift.Server.Impl
 
             topLevelFolderNames.ForEach(model =>
                 {
-                    model.CanOverridePolicy = model.TopLevelFolderName != TopLevelFoldersName.SyncBox && !isFolderPolicyEnforced;
+                    model.CanOverridePolicy = model.TopLevelFolderName != TopLevelFoldersName.FileSync && !isFolderPolicyEnforced;
                     model.LocalPath = topLevelFolderResolver.GetUnvalidatedTopLevelFolderLocalPath(Mapper.Map<TopLevelFoldersName, Sync.Common.Entities.FileSystem.TopLevelFoldersName>(model.TopLevelFolderName));
                 });
 
@@ -808,7 +813,7 @@ namespace Sync.Desktop.Core.Thrift.Server.Impl
             var itemManager = this.GetProcessor<IItemManager>();
 
             var folders = itemManager.GetMappings();
-            var syncFolder = itemManager.GetTopLevelFolder(Sync.Common.Entities.FileSystem.TopLevelFoldersName.SyncBox);
+            var syncFolder = itemManager.GetTopLevelFolder(Sync.Common.Entities.FileSystem.TopLevelFoldersName.FileSync);
 
             var foldersResults = folders
                 .Select(m => (FolderDto)itemManager.FindMappedItem<ServerPath>(new ServerItemKey(m.ServerPath, m.FileSpacePath, FileSystemEntryType.Folder)))

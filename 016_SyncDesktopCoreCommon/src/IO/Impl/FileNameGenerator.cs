@@ -12,6 +12,8 @@ namespace Sync.Desktop.Core.Common.IO.Impl
     using Sync.Common.Contracts;
     using Sync.Common.Entities.FileSystem;
 
+    using Path = System.IO.Path;
+
     public class FileNameGenerator : IFileNameGenerator
     {
         public string GetNextName(string name, FileSystemEntryType type)

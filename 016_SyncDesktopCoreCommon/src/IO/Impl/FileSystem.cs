@@ -22,6 +22,7 @@ namespace Sync.Desktop.Core.Common.IO.Impl
 
     using DriveInfo = Sync.Desktop.Core.Common.IO.DriveInfo;
     using FileInfo = Sync.Desktop.Core.Common.IO.FileInfo;
+    using Path = System.IO.Path;
     using SearchOption = System.IO.SearchOption;
 
     /// <summary>
@@ -307,17 +308,15 @@ namespace Sync.Desktop.Core.Common.IO.Impl
             Guard.NotNullOrEmpty(parentPath, "parentPath");
             Guard.NotNullOrEmpty(childPath, "childPath");
 
-            // Walks up from the child through each parent and compares each as a URI with the
-            // parent path. For "C:\data" and "C:\data\a\b" it tests C:\data\a\b, then C:\data\a,
-            // then C:\data, and returns true. Neither path has to exist, but the parent must be
-            // absolute after GetRealPath, because Uri(string) rejects relative paths.
-            var parentSystemUri = new Uri(this.GetRealPath(parentPath));
+            // Walks up from the child through each parent and compares each with the parent path
+            // by AreTheSamePaths. For "C:\data" and "C:\data\a\b" it tests C:\data\a\b, then
+            // C:\data\a, then C:\data, and returns true. Neither path has to exist.
+            var parentFullPath = new DirectoryInfo(this.GetRealPath(parentPath)).FullName;
             var directoryInfo = new DirectoryInfo(this.GetRealPath(childPath));
 
             while (directoryInfo != null)
             {
-                var currentUri = new Uri(directoryInfo.FullName);
-                if (currentUri == parentSystemUri)
+                if (this.AreTheSamePaths(directoryInfo.FullName, parentFullPath))
                 {
                     return true;
                 }

@@ -96,7 +96,7 @@ namespace Sync.Desktop.Core.Common.Repository.Impl
 
             DbConnectionFactory connectionFactory = new DbConnectionFactory();
             connectionFactory.Initialize(dataFolderPath);
-            IDbConnection connection = connectionFactory.GetConnection(dbName, strictMode: false);
+            IDbConnection connection = connectionFactory.GetConnection(dbName, openConnection: false);
 
             try
             {

@@ -95,7 +95,7 @@ namespace Sync.Desktop.Core.Common.Tasks.Impl {
                 LogTaskFinished ();
 
                 status = TaskStatus.Finished;
-            } catch (TaskCanceledException exception) {
+            } catch (System.Threading.Tasks.TaskCanceledException exception) {
                 LogTaskCanceled (exception);
 
                 status = TaskStatus.Canceled;

@@ -8,7 +8,6 @@ using Sync.Desktop.Core.Items.Activities;
 using Sync.Desktop.Core.Items.Dto;
 using Sync.Desktop.Core.Items.Extensions;
 using Sync.Desktop.Core.Items.Impl.Services;
-using Sync.Desktop.Core.Items.NotifyStates;
 
 namespace Sync.Desktop.Core.Items.Impl.Entities
 {

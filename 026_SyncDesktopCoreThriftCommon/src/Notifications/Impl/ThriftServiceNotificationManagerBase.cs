@@ -86,7 +86,7 @@ namespace Sync.Desktop.Core.Thrift.Common.Notifications.Impl
         {
             this.GetServiceFlag(serviceType).Set();
 
-            if (serviceType == ThriftServiceType.SyncService)
+            if (serviceType == ThriftServiceType.Sync)
             {
                 this.OfficePluginProtocolVersionFlag.Set();
                 this.ShellExtensionProtocolVersionFlag.Set();
@@ -98,7 +98,7 @@ namespace Sync.Desktop.Core.Thrift.Common.Notifications.Impl
         {
             this.GetServiceFlag(serviceType).Remove();
 
-            if (serviceType == ThriftServiceType.SyncService)
+            if (serviceType == ThriftServiceType.Sync)
             {
                 this.OfficePluginProtocolVersionFlag.Remove();
                 this.ShellExtensionProtocolVersionFlag.Remove();
@@ -118,9 +118,9 @@ namespace Sync.Desktop.Core.Thrift.Common.Notifications.Impl
         {
             switch (serviceType)
             {
-                case ThriftServiceType.ManagementService:
+                case ThriftServiceType.Management:
                     return this.ManagementServiceFlag;
-                case ThriftServiceType.SyncService:
+                case ThriftServiceType.Sync:
                     return this.SyncServiceFlag;
                 default:
                     throw new ArgumentOutOfRangeException("serviceType");

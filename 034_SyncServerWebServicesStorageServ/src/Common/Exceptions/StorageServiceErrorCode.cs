@@ -48,6 +48,11 @@ namespace Sync.Server.WebServices.StorageService.Client.Common.Exceptions
 
         UserAlreadyExists,
 
-        FileServerSyncDisabled
+        FileServerSyncDisabled,
+
+        NameIsNotAvailable,
+        LockingError,
+        ItemAlreadyExists,
+        PathAlreadyExists
     }
 }

@@ -10,7 +10,6 @@ using Sync.Server.WebServices.StorageService.Client.Common;
 using Sync.Server.WebServices.StorageService.Client.Common.Authentication;
 using Sync.Server.WebServices.StorageService.Client.Common.Configuration;
 using Sync.Server.WebServices.StorageService.Client.Common.Impl;
-using Sync.Server.WebServices.StorageService.Client.Common.Rest;
 
 namespace Sync.Server.WebServices.StorageService.Client.KmsService.Impl
 {

@@ -44,7 +44,7 @@ namespace Sync.Server.WebServices.StorageService.Client.MessageBus.Impl
             innerWebSocket.Error +=
                 (sender, args) => Error.RaiseEvent(this, new WebSocketErrorEventArgs(args.Exception));
             innerWebSocket.Closed +=
-                (sender, args) => Closed.RaiseEvent(this, new WebSocketClosedEventArgs(args.StatusCode, args.Reason));
+                (sender, args) => Closed.RaiseEvent(this, new WebSocketClosedEventArgs((args as ClosedEventArgs)?.Code, (args as ClosedEventArgs)?.Reason));
             innerWebSocket.MessageReceived +=
                 (sender, args) => MessageReceived.RaiseEvent(this, new WebSocketMessageReceivedEventArgs(args.Message));
         }

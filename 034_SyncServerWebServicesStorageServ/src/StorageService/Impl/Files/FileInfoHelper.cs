@@ -26,7 +26,7 @@ namespace Sync.Server.WebServices.StorageService.Client.StorageService.Impl.File
             
             long length = ( headers[HttpResponseHeader.ContentLength] != null ) ?
                                    long.Parse( headers[HttpResponseHeader.ContentLength] ) : 0;
-            return new ServerFileInfo( serverPath, false, lastWriteTimeUtc, length, FileHash.CreateFromString(sha256Hash), 0, cryptoKeyID );
+            return new ServerFileInfo( serverPath, false, lastWriteTimeUtc, length, FileHash.CreateFromString(sha256Hash), 0, cryptoKeyID, null );
         }
     }
 }
