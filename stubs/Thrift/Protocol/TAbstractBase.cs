@@ -1,0 +1,8 @@
+// Stands in for the Apache Thrift runtime (synchronous C# API) that the generated code in 026_ calls.
+namespace Thrift.Protocol
+{
+	public interface TAbstractBase
+	{
+		void Write(TProtocol oprot);
+	}
+}
