@@ -9,6 +9,11 @@ namespace Sync.Common.Entities.Contacts
     AdminUser = 0x04,
     Group = 0x05,
     GroupMember = 0x06,
-    MailContact = 0x07
+    MailContact = 0x07,
+    System = 0x08,
+    Team = 0x09,
+    AnnouncedToExistingOrganization = 0x0A,
+    Employee = RegularUser,
+    External = ExternalUser
   }
 }

@@ -27,7 +27,7 @@ namespace Sync.Common.Entities.FileSystem
 
         static ServerPath()
         {
-            foreach (TopLevelFoldersName topLevelFoldersName in Enum.GetValues(typeof(TopLevelFoldersName)))
+            foreach (TopLevelFoldersName topLevelFoldersName in Enum.GetValues(typeof(TopLevelFoldersName)).Cast<TopLevelFoldersName>().Distinct())
             {
                 var name = topLevelFoldersName.GetStringValue();
                 TopLevelFoldersByEnumValue.Add(topLevelFoldersName, name);

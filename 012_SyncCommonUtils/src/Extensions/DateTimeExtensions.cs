@@ -15,11 +15,12 @@ namespace Sync.Common.Utils.Extensions
         }
 
         /// <summary>
-        /// Seconds since 1970-01-01 UTC; a local time is converted to UTC first.
+        /// Seconds since 1970-01-01 UTC; a local time is converted to UTC first, an unspecified one is taken as UTC.
         /// </summary>
         public static long DateTimeToUnixTimeStamp(this DateTime dateTime)
         {
-            return (long)(dateTime.ToUniversalTime() - UnixEpoch).TotalSeconds;
+            var utc = dateTime.Kind == DateTimeKind.Local ? dateTime.ToUniversalTime() : dateTime;
+            return (long)(utc - UnixEpoch).TotalSeconds;
         }
 
         /// <summary>
@@ -28,6 +29,21 @@ namespace Sync.Common.Utils.Extensions
         public static DateTime UnixTimeStampToDateTime(this long unixTimeStamp)
         {
             return UnixEpoch.AddSeconds(unixTimeStamp);
+        }
+        /// <summary>
+        /// Like <see cref="DateTimeToUnixTimeStamp"/>; no time gives 0 (the value of an unset number).
+        /// </summary>
+        public static long DateTimeToUnixTimeStampNullable(this DateTime? dateTime)
+        {
+            return dateTime.HasValue ? dateTime.Value.DateTimeToUnixTimeStamp() : 0;
+        }
+
+        /// <summary>
+        /// Like <see cref="UnixTimeStampToDateTime"/>; 0 (the value of an unset number) gives no time.
+        /// </summary>
+        public static DateTime? UnixTimeStampToDateTimeNullable(this long unixTimeStamp)
+        {
+            return unixTimeStamp == 0 ? (DateTime?)null : unixTimeStamp.UnixTimeStampToDateTime();
         }
     }
 }

@@ -1,0 +1,7 @@
+namespace Sync.Desktop.Core.Diagnostics.SelfDiagnostic
+{
+	public interface ISelfDiagnosticContextFactory
+	{
+		ISelfDiagnosticContext CreateContext();
+	}
+}

@@ -1,0 +1,6 @@
+namespace Sync.Desktop.Core.Diagnostics.SelfDiagnostic
+{
+	public class SelfDiagnosticContext : ISelfDiagnosticContext
+	{
+	}
+}

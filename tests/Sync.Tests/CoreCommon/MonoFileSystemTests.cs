@@ -1,0 +1,54 @@
+using System;
+using System.IO;
+using Sync.Desktop.Core.Common.IO.Impl;
+using Xunit;
+
+namespace Sync.Tests.CoreCommon
+{
+    public class MonoFileSystemTests : IDisposable
+    {
+        private readonly string root = Path.Combine(Path.GetTempPath(), "corecommon-fs-" + Guid.NewGuid().ToString("N"));
+        private readonly MonoFileSystem fileSystem = new MonoFileSystem();
+
+        public MonoFileSystemTests()
+        {
+            Directory.CreateDirectory(root);
+        }
+
+        [Fact]
+        public void SubfolderTestWalksUpWholeSegments()
+        {
+            var data = Path.Combine(root, "data");
+
+            Assert.True(fileSystem.IsSubfolderOrEqual(data, Path.Combine(data, "a", "b")));
+            Assert.True(fileSystem.IsSubfolderOrEqual(data, data));
+            Assert.False(fileSystem.IsSubfolderOrEqual(data, Path.Combine(root, "database")));
+        }
+
+        [Fact]
+        public void MoveOntoTheSamePathIgnoringCaseLeavesTheFile()
+        {
+            var file = Path.Combine(root, "a.txt");
+            File.WriteAllText(file, "x");
+
+            fileSystem.MoveFile(file, Path.Combine(root, "A.TXT"), false);
+
+            Assert.True(File.Exists(file));
+        }
+
+        [Fact]
+        public void NormalizedNamesAndParentsComeFromThePathAsGiven()
+        {
+            var file = Path.Combine(root, "sub", "b.txt");
+
+            Assert.Equal(file, fileSystem.NormalizePath(file));
+            Assert.Equal("b.txt", fileSystem.GetFileSystemEntryName(file));
+            Assert.Equal(Path.Combine(root, "sub"), fileSystem.GetParentFolderPath(file));
+        }
+
+        public void Dispose()
+        {
+            Directory.Delete(root, true);
+        }
+    }
+}
