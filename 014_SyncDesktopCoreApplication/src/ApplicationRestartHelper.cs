@@ -90,7 +90,7 @@ namespace Sync.Desktop.Core.Application
 						// process has already exited
 					}
 
-					if (oldProcess == null || oldProcess.HasExited || oldProcess.WaitForExit(WaitOldProcessForExitTimeout))
+					if (oldProcess == null || oldProcess.HasExited || oldProcess.WaitForExit((int)WaitOldProcessForExitTimeout.TotalMilliseconds))
 					{
 						Logger.Info("Old process has exited.");
 					}

@@ -6,7 +6,7 @@ namespace Sync.Desktop.Core.Application
 {
 	public class AuthTokenManager : DefaultAuthTokenManager
 	{
-		public AuthTokenManager() : base(DefaultTokenExpirationPeriod, isDebug:false)
+		public AuthTokenManager() : base(DefaultTokenExpirationPeriod)
 		{
 		}
 		private static readonly TimeSpan DefaultTokenExpirationPeriod = TimeSpan.FromDays(1000);

@@ -1,4 +1,5 @@
 using System;
+using Sync.Desktop.Core.Application.Entities;
 using Sync.Common.Entities.FileSystem;
 
 namespace Sync.Desktop.Core.Application

@@ -2,6 +2,7 @@ namespace Sync.Desktop.Core.Application
 {
     public enum ItemCommand
     {
+        View,
         BrowseFolder,
         SendLink,
         ShareInternally,

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using Sync.Desktop.Core.Engine.Impl.Rules;
-using Sync.Desktop.Core.Engine.Impl.Rules.Impl;
 using Sync.Desktop.Core.Items.StateMachine;
 
 namespace Sync.Desktop.Core.Engine

@@ -1,12 +1,10 @@
 using System;
 using Sync.Desktop.Core.Common.Repository.Impl;
-using Sync.Desktop.Core.Engine.Impl.Putting;
 using Sync.Desktop.Core.Engine.Impl.Tasks;
 using Sync.Desktop.Core.Items;
 using Sync.Desktop.Core.Items.Dto;
 using Sync.Desktop.Core.Items.StateMachine;
 using NLog;
-using Sync.Desktop.Core.Engine.Impl.Fetching;
 using System.Threading;
 using System.ServiceModel;
 using Sync.Server.WebServices.StorageService.Client;

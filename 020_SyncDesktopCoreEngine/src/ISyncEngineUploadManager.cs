@@ -1,6 +1,5 @@
 using System;
 using System.Threading;
-using Sync.Desktop.Core.Common.Parsing;
 using Sync.Desktop.Core.Engine.Impl.Spooling;
 using Sync.Desktop.Core.Engine.Impl.Tasks;
 using Sync.Desktop.Core.Items.Dto;

@@ -19,7 +19,7 @@ namespace Sync.Desktop.Core.Engine
         public static FileMetadata BuildFileMetadata(
             Common.IO.FileInfo fileInfo,
             FileHash fileHash,
-            int versionNumber,
+            int versionNumber = 0,
             string[] tags = null)
         {
             Guard.NotNull(fileInfo, "fileInfo");

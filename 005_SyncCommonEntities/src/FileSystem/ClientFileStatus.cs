@@ -6,6 +6,13 @@ namespace Sync.Common.Entities.FileSystem
     Editing,
     Uploading,
     PendingUpload,
-    Closed
+    Closed,
+
+    // The names the storage layer gives the same statuses.
+    FileStateOpenedButHaventSaved = Reading,
+    FileContentVersionSynced = Editing,
+    FileChangesUploadingState = Uploading,
+    FileChangesPendingUploadState = PendingUpload,
+    FileIsClosed = Closed
   }
 }

@@ -7,6 +7,7 @@ namespace Sync.Common.Entities.FileSystem
     Updated,
     Restored,
     Moved,
-    Expired
+    Expired,
+    UpdateTrees
   }
 }

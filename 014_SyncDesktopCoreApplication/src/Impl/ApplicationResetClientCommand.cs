@@ -54,7 +54,7 @@ namespace Sync.Desktop.Core.Application.Impl
                     return;
                   }
 
-                  fileSystem.DeleteFile(fileSystemEntryInfo.Path, scrub: false);
+                  fileSystem.DeleteFile(fileSystemEntryInfo.Path, sendToRecycleBin: false);
                   Logger.Debug("File '{0}' has been deleted.", fileSystemEntryInfo.Path);
                 });
           }

@@ -62,7 +62,7 @@ namespace Sync.Desktop.Core.Application.Impl
 
         protected virtual void DoRestart(IDictionary<string, string> additionalRestartParameters = null)
         {
-            ApplicationRestartHelper.StartNewAppInstance(restartOnCrash: true, additionalRestartParameters: additionalRestartParameters);
+            ApplicationRestartHelper.StartNewAppInstance(waitCurrentProcessShutdownAfterStart: true, additionalCommandLineArgs: additionalRestartParameters);
             this.DoShutdown();
         }
 

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using System.Threading.Tasks;
 using NLog;
 using Sync.Common.Contracts;
@@ -8,7 +9,6 @@ using Sync.Common.Entities.FileSystem;
 using Sync.Common.Utils.Extensions;
 using Sync.Desktop.Core.Common.Diagnostics;
 using Sync.Desktop.Core.Common.IO;
-using Sync.Desktop.Core.Diagnostics.Client;
 using Sync.Desktop.Core.Indexer.Server;
 using Sync.Desktop.Core.Items;
 using Sync.Desktop.Core.Items.Queries;
@@ -37,7 +37,7 @@ namespace Sync.Desktop.Core.Application.Impl
         {
             try
             {
-                this.healthReportingService.SendDiagnosticReportAsync().ContinueWith(x => Logger.Error(x.Exception, "Send diagnostic report failed"),
+                this.healthReportingService.SendDiagnosticReportAsync(DiagnosticReportRequestOriginator.Server, CancellationToken.None).ContinueWith(x => Logger.Error(x.Exception, "Send diagnostic report failed"),
                     TaskContinuationOptions.OnlyOnFaulted);
             }
             catch (Exception exception)

@@ -24,7 +24,6 @@ namespace Sync.Desktop.Core.Application.Impl
     using Engine.Impl.Spooling;
 
     using Entities;
-    using Entities.Policies;
 
     using Diagnostics;
     using Diagnostics.SelfDiagnostic;
@@ -34,23 +33,20 @@ namespace Sync.Desktop.Core.Application.Impl
     using Indexer.Server;
 
     using Items;
-    using Items.Entities;
     using Items.Personalization;
-    using Items.Services.CachedItemLabels;
     using Items.Impl.Services.Repository;
     using Items.SyncIssues;
 
-    using Locator;
+    using Sync.Common.ServiceClients.Locator;
 
-    using Logging;
+    using Sync.Common.ServiceClients.Common.Logging;
 
-    using Metadata;
 
     using NLog;
 
     using Notification;
 
-    using PodAuth;
+    using Sync.Common.ServiceClients.PodAuth;
 
     using Policies;
     using Policies.Impl;
@@ -76,11 +72,10 @@ namespace Sync.Desktop.Core.Application.Impl
     using Thrift.Common;
     using Thrift.Common.Notifications;
 
-    using Update;
+    using Sync.Common.ServiceClients.Update;
 
-    using Utils;
+    using Sync.Common.Utils;
 
-    using WebServices.StorageService.Client.MetadataService;
 
     public class DesktopApplicationService : SyncEngineApplicationService, IDesktopApplicationService
     {

@@ -1,13 +1,15 @@
 using System;
+using System.Threading;
 using Sync.Common.Contracts;
 using Sync.Common.Entities.FileSystem;
-using Sync.Common.Entities.Metadata;
 using Sync.Common.Utils.Extensions;
 using Sync.Desktop.Core.Application.Entities;
 using Sync.Desktop.Core.Configuration;
 using Sync.Desktop.Core.Items.UnsupportedNames;
 using Sync.Desktop.Core.Storage;
 using NLog;
+using FileTransferInfo = Sync.Desktop.Core.Application.Entities.FileTransferInfo;
+using FileTransferStatus = Sync.Desktop.Core.Application.Entities.FileTransferStatus;
 
 namespace Sync.Desktop.Core.Application.Impl
 {
@@ -85,8 +87,8 @@ namespace Sync.Desktop.Core.Application.Impl
 
             Logger.Info("Uploading attachment: '{0}'.", serverParentFolderPath);
 
-            var uploadParameters = new FileUploadParameters(serverFilePath, localFilePath, size, hash, false, serverAttachmentsFolderPath, lastModifiedDate);
-            return ConvertFileTransferInfo(this.fileTransferManager.BeginUploadFile(uploadParameters));
+            var uploadParameters = new FileUploadParameters(serverFilePath, localFilePath, size, hash, false, serverAttachmentsFolderPath, lastModifiedDate, null);
+            return ConvertFileTransferInfo(this.fileTransferManager.BeginUploadFile(uploadParameters, CancellationToken.None, null));
         }
 
         private static FileTransferInfo ConvertFileTransferInfo(Storage.FileTransferInfo fileTransferInfo)

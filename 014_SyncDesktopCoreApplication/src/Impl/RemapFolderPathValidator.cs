@@ -17,7 +17,6 @@ using Sync.Desktop.Core.Application.Impl.SyncLocationValidationRules;
 using Sync.Desktop.Core.Items;
 using Sync.Desktop.Core.Items.Impl.Services.Repository;
 using Sync.Desktop.Core.Items.UnsupportedNames;
-using Sync.Desktop.Core.Items.Utils;
 
 namespace Sync.Desktop.Core.Application.Impl
 {

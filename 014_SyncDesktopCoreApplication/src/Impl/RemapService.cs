@@ -240,7 +240,7 @@ namespace Sync.Desktop.Core.Application.Impl {
 				this.localConfigurationRepository.ApplyDestFolder();
 			}
 
-			this.syncFolderManager.PrepareSyncFolder(this.destinationFolder, isInitialSync: false);
+			this.syncFolderManager.PrepareSyncFolder(this.destinationFolder, shouldCopyUserGuide: false);
             this.syncFolderManager.UnregisterLinkInFileManager(this.syncFolder);
             this.syncFolderManager.RegisterLinkInFileManager(this.destinationFolder);
 	        this.remapStateMachine.ExecuteTransitionIfAllowed(RemapState.Idle);

@@ -10,7 +10,6 @@ using Sync.Common.Entities.FileSystem;
 using Sync.Common.Entities.Policies;
 using Sync.Common.Entities.Policies.Rules;
 using Sync.Common.ServiceClients.Common.Exceptions;
-using Sync.Common.ServiceClients.Diagnostic;
 using Sync.Common.ServiceClients.Locator;
 using Sync.Common.ServiceClients.Metadata;
 using Sync.Common.ServiceClients.PodAuth;
@@ -39,13 +38,11 @@ using Sync.Desktop.Core.Engine;
 using Sync.Desktop.Core.Engine.Impl.Spooling;
 using Sync.Desktop.Core.Indexer.Local;
 using Sync.Desktop.Core.Indexer.Local.Impl.Watchers;
-using Sync.Desktop.Core.Indexer.Local.Impl.Watchers.Service;
 using Sync.Desktop.Core.Indexer.Server;
 using Sync.Desktop.Core.Items;
 using Sync.Desktop.Core.Items.Impl.Services.Repository;
 using Sync.Desktop.Core.Items.Personalization;
 using Sync.Desktop.Core.Items.SyncIssues;
-using Sync.Desktop.Core.MappedFolders;
 using Sync.Desktop.Core.Notification;
 using Sync.Desktop.Core.Policies;
 using Sync.Desktop.Core.Policies.Impl;
@@ -57,7 +54,6 @@ using Sync.Desktop.Updater.Common.Entities;
 using Sync.Server.WebServices.StorageService.Client.Common.Authentication;
 using Sync.Server.WebServices.StorageService.Client.Common.Configuration;
 using Sync.Server.WebServices.StorageService.Client.Common.Exceptions;
-using Sync.Server.WebServices.StorageService.Client.Update;
 
 namespace Sync.Desktop.Core.Application.Impl
 {

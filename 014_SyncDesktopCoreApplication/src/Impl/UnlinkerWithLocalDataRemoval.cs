@@ -17,7 +17,6 @@ using Sync.Desktop.Core.Application.Shell;
 using Sync.Desktop.Core.Common;
 using Sync.Desktop.Core.Common.Diagnostics;
 using Sync.Desktop.Core.Common.IO;
-using Sync.Desktop.Core.Common.Metadata;
 using Sync.Desktop.Core.Configuration;
 using Sync.Desktop.Core.Items;
 using Sync.Desktop.Core.Items.Dto;

@@ -2,7 +2,6 @@ using Sync.Common.Contracts;
 using Sync.Common.Entities.FileSystem;
 using Sync.Common.Utils.Extensions;
 using Sync.Desktop.Core.Application.Entities;
-using Sync.Desktop.Core.Common.Services.Extensions;
 using Sync.Desktop.Core.Common.Time;
 using Sync.Desktop.Core.Engine.Impl.Spooling;
 using System;

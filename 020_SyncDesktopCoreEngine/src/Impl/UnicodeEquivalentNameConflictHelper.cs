@@ -4,6 +4,7 @@ using System.Text;
 using NLog;
 using Sync.Common.Entities.FileSystem;
 using Sync.Common.Utils.Extensions;
+using Path = System.IO.Path;
 
 namespace Sync.Desktop.Core.Engine.Impl
 {

@@ -622,6 +622,27 @@ namespace Sync.Desktop.Core.Notification.Impl
             }
         }
 
+        private void ProcessLinkedFolder(FolderDto folder, ItemServerEventProperties itemServerEventProperties)
+        {
+            var notificationKey = new NotificationKey(folder.PathMapping.ServerPath, NotificationEventType.SharedFolderLinked);
+            if (itemServerEventProperties == null || this.notificationMap.FindByKey(notificationKey) != null
+                || !ItemCreatedOnServer(folder, itemServerEventProperties.OriginalItemDto))
+            {
+                return;
+            }
+
+            var newNotification = new ShareAcceptedNotification(
+                Guid.NewGuid(),
+                itemServerEventProperties.EventDateTime ?? DateTime.UtcNow,
+                (GuidIdentity)folder.PathMapping.ServerPath.Identity,
+                folder.PermissionLevel,
+                folder.PathMapping.ServerPath,
+                folder.PathMapping.LocalPath,
+                itemServerEventProperties.Revision);
+            this.notificationMap.AddNotification(newNotification);
+            this.ChangeNotificationState(newNotification, NotificationEventState.Ready);
+        }
+
         private void ProcessFolderWithNoEvent(ItemDto item, ItemServerEventProperties itemServerEventProperties)
         {
             if (!this.NotificationCanBeUpdated(itemServerEventProperties, true))

@@ -10,6 +10,14 @@ namespace Sync.Desktop.Core.Notification.NotificationEvents
 {
     public class FileNotification : FileSystemItemNotification
     {
+        public FileNotification(Guid id, DateTime dateTime, GuidIdentity userIdentity, LocalPath localPath, ServerPath serverPath,
+            FileNotificationType notificationType, bool isSyncEnabled, long revision, NotificationEventState notificationEventState = NotificationEventState.Pending)
+            : base(notificationType == FileNotificationType.Created ? NotificationEventType.FileCreated : NotificationEventType.FileModified,
+                id, notificationEventState, dateTime, localPath, serverPath, userIdentity, isSyncEnabled, revision)
+        {
+            NotificationType = notificationType;
+        }
+
         public FileNotificationType NotificationType { get; private set; }
 
         public override NotificationDto ConvertToDto(IOrganizationManager organizationManager)

@@ -118,7 +118,7 @@ namespace Sync.Desktop.Core.Storage.Impl
             StorageServiceClient.RevokePermission(path, ConfigurationManager.CurrentConfiguration.User.UserID);
             RaiseInternalStorageEvent(new LinkEvent(linkPath,
                                                     response.Revision.Value,
-                                                    ServerEventAction.Delete,
+                                                    ServerEventAction.Deleted,
                                                     path,
                                                     true,
                                                     null,
@@ -146,7 +146,7 @@ namespace Sync.Desktop.Core.Storage.Impl
             ServerResponse response = StorageServiceClient.DeleteLink(linkPath, localFolderDeleted);
             RaiseInternalStorageEvent(new LinkEvent(linkPath,
                                                     response.Revision.Value,
-                                                    ServerEventAction.Delete,
+                                                    ServerEventAction.Deleted,
                                                     targetPath,
                                                     true,
                                                     null,

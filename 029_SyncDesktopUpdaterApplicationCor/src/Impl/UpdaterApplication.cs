@@ -9,6 +9,7 @@ using Sync.Desktop.Updater.Common.Commands.UserLevel;
 using Sync.Desktop.Updater.Helpers.Setup;
 using Sync.Common.Utils;    
 using Sync.Common.Contracts;
+using Switch = Sync.Common.Utils.Switch;
 
 namespace Sync.Desktop.Updater.Application.Core.Impl
 {

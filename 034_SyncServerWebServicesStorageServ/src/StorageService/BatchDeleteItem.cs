@@ -8,7 +8,6 @@
 using System;
 using Sync.Common.Contracts;
 using Sync.Common.Entities.FileSystem;
-using Sync.Server.WebServices.Common.Dto.MetadataService;
 using Sync.Server.WebServices.StorageService.Client.Common;
 
 namespace Sync.Server.WebServices.StorageService.Client.StorageService

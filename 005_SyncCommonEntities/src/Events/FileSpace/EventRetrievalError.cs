@@ -7,6 +7,10 @@ namespace Sync.Common.Entities.Events.FileSpace
     [EnumMember(Value = "EventsNotAvailable")]
     EventsNotAvailable,
     [EnumMember(Value = "Forbidden")]
-    Forbidden
+    Forbidden,
+    [EnumMember(Value = "TooManyEvents")]
+    TooManyEvents,
+    [EnumMember(Value = "DoesNotExist")]
+    DoesNotExist
   }
 }

@@ -293,7 +293,7 @@ namespace Sync.Desktop.Core.Configuration.Impl.Local {
 
         UserConfiguration LoadUserConfiguration(ConfigurationRow row) {
             return new UserConfiguration(
-                userID: new GuidIdentity(row.UserId),
+                userID: new GuidIdentity(System.Guid.Parse(row.UserId)),
                 userName: row.UserName,
                 credentials: LoadCredenitals(row),
                 displayName: row.DisplayName,

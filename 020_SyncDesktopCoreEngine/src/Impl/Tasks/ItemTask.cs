@@ -30,6 +30,7 @@ namespace Sync.Desktop.Core.Engine.Impl.Tasks
             Guard.NotNull(itemManager, nameof(itemManager));
 
             ItemID = ((ItemDto)item).ID;
+            ItemToProcess = item;
             ItemState = itemState;
             ItemManager = itemManager;
             AddLogMessageProperty("ServerPath", ((ItemDto)item).PathMapping.ServerPath);
@@ -53,6 +54,17 @@ namespace Sync.Desktop.Core.Engine.Impl.Tasks
         public IItemManager ItemManager { get; private set; }
 
         protected abstract void ProcessItem();
+
+        protected override void DoWork()
+        {
+            CheckConditions();
+            if (this is Local.ILocalItemTask)
+            {
+                CheckLocalCondition();
+            }
+
+            ProcessItem();
+        }
 
         protected virtual void CheckLocalCondition()
         {

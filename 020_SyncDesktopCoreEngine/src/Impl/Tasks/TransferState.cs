@@ -10,13 +10,13 @@ namespace Sync.Desktop.Core.Engine.Impl.Tasks
         /// </summary>
         /// <param name="transferredBytes">Number of transferred bytes.</param>
         /// <param name="totalBytes">Total bytes for transfer.</param>
-        /// <param name="cryptoTransformState">State of crypto transform.</param>
-        public TransferState(long transferredBytes, long? totalBytes, string cryptoTransformState)
+        /// <param name="newState">State of crypto transform.</param>
+        public TransferState(long transferredBytes, long? totalBytes, string newState = null)
             : this()
         {
             TransferredBytes = transferredBytes;
             TotalBytes = totalBytes;
-            CryptoTransformState = cryptoTransformState;
+            CryptoTransformState = newState;
         }
 
         /// <summary>

@@ -4,6 +4,7 @@ namespace Sync.Desktop.Core.Indexer.Local.Impl
     using System.Collections.Generic;
     using System.IO;
     using System.Linq;
+    using Path = System.IO.Path;
     using Sync.Common.Contracts;
     using Sync.Common.Entities.FileSystem;
     using Sync.Common.Utils;
@@ -22,9 +23,9 @@ namespace Sync.Desktop.Core.Indexer.Local.Impl
     using Sync.Desktop.Core.Items.Events;
     using Sync.Desktop.Core.Items.Impl.Entities;
     using Sync.Desktop.Core.Items.Indexing;
+    using Sync.Desktop.Core.Items.StateMachine;
     using Sync.Desktop.Core.Indexer.Local.EventArguments;
     using Sync.Desktop.Core.Indexer.Local.Impl.Queue;
-    using Sync.Desktop.Core.Indexer.Local.Impl.Queue.LocalQueue;
     using Sync.Desktop.Core.Indexer.Local.Impl.RequestProcessors;
     using Sync.Desktop.Core.Indexer.Local.Impl.Tasks;
     using Sync.Desktop.Core.Indexer.Local.Impl.Watchers;
@@ -214,6 +215,29 @@ namespace Sync.Desktop.Core.Indexer.Local.Impl
             {
                 this.RemoveMapping(mappingRemovedEventArgs.Mapping);
             }
+        }
+
+        private void ItemManagerOnItemChanged(object sender, ItemChangedEventArgs itemChangedEventArgs)
+        {
+            var itemPath = itemChangedEventArgs.Item.PathMapping.LocalPath;
+            lock (this.lockObject)
+            {
+                // A newly mapped folder is indexed once it is prepared and exists locally.
+                if (itemPath == null || !this.addedNotProcessedMappedFolders.Contains(itemPath) ||
+                    itemChangedEventArgs.Item.State == ItemState.ShouldPrepareMappedFolder || !this.fileSystem.FolderExists(itemPath))
+                {
+                    return;
+                }
+
+                this.addedNotProcessedMappedFolders.Remove(itemPath);
+                if (!this.addedNotProcessedMappedFolders.Any())
+                {
+                    this.itemManager.ItemChanged -= this.ItemManagerOnItemChanged;
+                    this.itemManager.ItemRemoved -= this.ItemManagerOnItemRemoved;
+                }
+            }
+
+            this.AddMappedFolderIndexer(itemPath);
         }
 
         private void ItemManagerOnItemRemoved(object sender, ItemRemovedEventArgs itemRemovedEventArgs)

@@ -49,7 +49,7 @@ namespace Sync.Desktop.Core.Indexer.Local.Impl
             var watcherEventsMissedObservable = Observable.FromEventPattern(
                     ev => { watcherManager.WatcherEventsMissed += ev; },
                     ev => { watcherManager.WatcherEventsMissed -= ev; })
-                .Select(e => e.EventArgs);
+                .Select(e => (EventArgs)e.EventArgs);
 
             this.missedEventSubscription =
                 watcherEventsMissedObservable

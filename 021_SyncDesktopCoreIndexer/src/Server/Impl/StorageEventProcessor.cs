@@ -129,7 +129,7 @@ namespace Sync.Desktop.Core.Indexer.Server.Impl
 		{
 			switch (folderEvent.Action)
 			{
-				case ServerEventAction.Create:
+				case ServerEventAction.Created:
 				case ServerEventAction.UpdateTrees:
 					FileSystemEntryMetadata metadata = folderEvent.Date.HasValue
 						? new FolderMetadata(folderEvent.Date.Value, null, null)
@@ -138,11 +138,11 @@ namespace Sync.Desktop.Core.Indexer.Server.Impl
 						metadata, folderEvent.Date, folderEvent.UserIdentity, folderEvent.Revision, this.revisionUpdateOption);
 					break;
 
-				case ServerEventAction.Update:
+				case ServerEventAction.Updated:
 					this.Context.ItemManager.SetServerFileSpaceRevision(folderEvent.Path, folderEvent.Revision);
 					break;
 
-				case ServerEventAction.Delete:
+				case ServerEventAction.Deleted:
 					ServerItemKey serverItemKey = new ServerItemKey(folderEvent.Path, fileSpacePath,
 						FileSystemEntryType.Folder);
 					this.Context.ItemManager.MarkServerVersionAsNonexistent(serverItemKey, folderEvent.Revision,
@@ -179,18 +179,18 @@ namespace Sync.Desktop.Core.Indexer.Server.Impl
 		{
 			switch (linkEvent.Action)
 			{
-				case ServerEventAction.Create:
+				case ServerEventAction.Created:
 					bool isSyncedByDefault = linkEvent.IsSyncedByDefault;
 					this.Context.ItemManager.LinkFolder(linkEvent.TargetPath, linkEvent.Path, linkEvent.Date,
 						linkEvent.Revision, isSyncedByDefault, this.revisionUpdateOption);
 					break;
 
-				case ServerEventAction.Update:
+				case ServerEventAction.Updated:
 					this.Context.ItemManager.UpdateLinkedFolder(linkEvent.Path, linkEvent.TargetPath,
 						linkEvent.Revision, this.revisionUpdateOption);
 					break;
 
-				case ServerEventAction.Delete:
+				case ServerEventAction.Deleted:
 					this.Context.ItemManager.UnlinkFolder(linkEvent.TargetPath, linkEvent.Revision,
 						this.revisionUpdateOption);
 					break;

@@ -1,4 +1,5 @@
 using Sync.Common.Contracts;
+using Sync.Desktop.Core.Items.Impl.Services;
 
 namespace Sync.Desktop.Core.Items.Impl.Entities
 {

@@ -6,7 +6,6 @@ using Sync.Common.Utils;
 using Sync.Common.Utils.Extensions;
 using Sync.Desktop.Core.Items.Activities;
 using Sync.Desktop.Core.Items.Dto;
-using Sync.Desktop.Core.Items.Impl.Extensions;
 using Sync.Desktop.Core.Items.Impl.Services;
 using Sync.Desktop.Core.Items.StateMachine;
 

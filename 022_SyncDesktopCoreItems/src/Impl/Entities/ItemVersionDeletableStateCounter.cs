@@ -1,5 +1,6 @@
 using System;
 using Sync.Common.Contracts;
+using Sync.Desktop.Core.Items.Impl.Services;
 using Sync.Common.Utils;
 
 namespace Sync.Desktop.Core.Items.Impl.Entities

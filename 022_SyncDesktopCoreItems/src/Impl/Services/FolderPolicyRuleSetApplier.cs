@@ -40,7 +40,7 @@ namespace Sync.Desktop.Core.Items.Impl.Services
         static FolderPolicyRuleSetApplier()
         {
             TopLevelFolderNameByStringValue = new Dictionary<string, TopLevelFoldersName>(StringComparer.InvariantCultureIgnoreCase);
-            foreach (TopLevelFoldersName topLevelFolderName in Enum.GetValues(typeof(TopLevelFoldersName)))
+            foreach (TopLevelFoldersName topLevelFolderName in Enum.GetValues(typeof(TopLevelFoldersName)).Cast<TopLevelFoldersName>().Distinct())
             {
                 var value = topLevelFolderName.GetStringValue();
 

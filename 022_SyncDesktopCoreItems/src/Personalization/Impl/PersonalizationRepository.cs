@@ -12,7 +12,7 @@ using Sync.Common.Contracts;
 
 namespace Sync.Desktop.Core.Items.Personalization.Impl
 {
-    public sealed class PersonalizationRepository : DbRepository, IPersonalizationRepository
+    public sealed class PersonalizationRepository : DbRepository, IPersonalizationRepository, IPersonalizationRepositoryService
     {
         private static readonly ILogger Logger = LogManager.GetCurrentClassLogger();
         private readonly IPersonalizationDbConfigurationProvider configurationProvider;

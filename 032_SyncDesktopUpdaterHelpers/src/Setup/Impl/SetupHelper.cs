@@ -122,7 +122,7 @@ namespace Sync.Desktop.Updater.Helpers.Setup.Impl
 				}
 				catch (Exception ex)
 				{
-					Logger.ErrorException(ex, "Failed to kill process {0}.", process.Id);
+					Logger.Error(ex, "Failed to kill process {0}.", process.Id);
 				}
 			}
 		}

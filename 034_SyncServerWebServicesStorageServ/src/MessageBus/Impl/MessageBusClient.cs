@@ -230,7 +230,7 @@ namespace Sync.Server.WebServices.StorageService.Client.MessageBus.Impl
             var request = new ClientMessage<SubscribeToOrganizationsEventsRequestDto>
             {
                 ID = Guid.NewGuid().ToString(),
-                Type = ClientMessageType.SubscribeToOrganizationsEventsRequest,
+                Type = ClientMessageType.SubscribeToOrganizationEvents,
                 Body = new SubscribeToOrganizationsEventsRequestDto { Revision = revision }
             };
 
@@ -246,7 +246,7 @@ namespace Sync.Server.WebServices.StorageService.Client.MessageBus.Impl
             var request = new ClientMessage<SubscribeToPolicyEventsRequestDto>
             {
                 ID = Guid.NewGuid().ToString(),
-                Type = ClientMessageType.SubscribeToPoliciesEventsRequest,
+                Type = ClientMessageType.SubscribeToPolicyEvents,
                 Body = new SubscribeToPolicyEventsRequestDto { Revision = revision }
             };
 
@@ -263,7 +263,7 @@ namespace Sync.Server.WebServices.StorageService.Client.MessageBus.Impl
             var request = new ClientMessage<FileSpaceEventRequestDto[]>
             {
                 ID = Guid.NewGuid().ToString(),
-                Type = ClientMessageType.SubscribeToFileSpacesEventsRequest,
+                Type = ClientMessageType.FilespaceEventRequest,
                 Body = fileSpaceRevisions.Select(fsr => new FileSpaceEventRequestDto
                 {
                     Path = fsr.Path.ToString(),
@@ -295,7 +295,7 @@ namespace Sync.Server.WebServices.StorageService.Client.MessageBus.Impl
             var request = new ClientMessage<ClientFileStatusMessageDto>
             {
                 ID = Guid.NewGuid().ToString(),
-                Type = ClientMessageType.ClientFileStatusSentRport,
+                Type = ClientMessageType.ClientFileStatus,
                 Body = new ClientFileStatusMessageDto
                     {
                         Path = clientFileStatusInfo.Path.ToString(),

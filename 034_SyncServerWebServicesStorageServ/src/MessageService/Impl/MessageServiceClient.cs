@@ -6,7 +6,6 @@
  */
 using Sync.Common.Contracts;
 using Sync.Common.Entities.FileSystem;
-using Sync.Server.WebServices.Common.Dto.MetadataService;
 using Sync.Server.WebServices.StorageService.Client.Common;
 using Sync.Server.WebServices.StorageService.Client.Common.Authentication;
 using Sync.Server.WebServices.StorageService.Client.Common.Configuration;

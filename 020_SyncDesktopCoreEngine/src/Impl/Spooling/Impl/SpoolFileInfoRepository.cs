@@ -1,7 +1,6 @@
 using System;
 using Sync.Common.Contracts;
 using Sync.Common.Entities.FileSystem;
-using Sync.Common.Utils.Impl;
 using Sync.Desktop.Core.Application.Entities;
 using Sync.Desktop.Core.Common.Repository;
 

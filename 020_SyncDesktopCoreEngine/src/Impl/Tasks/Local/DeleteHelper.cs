@@ -97,7 +97,7 @@ namespace Sync.Desktop.Core.Engine.Impl.Tasks.Local
             }
 
             DeleteIgnoredEntries(folderPath);
-            fileSystem.DeleteFolder(folderPath);
+            fileSystem.DeleteFolder(folderPath, DeleteFolderOption.ThrowIfNonEmpty);
         }
 
         private void DeleteFile(FileDto file)

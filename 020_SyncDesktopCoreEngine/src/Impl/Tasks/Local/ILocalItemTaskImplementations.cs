@@ -1,7 +1,6 @@
 using NLog;
 using NLog.Fluent;
 using Sync.Desktop.Core.Common.Repository.Impl;
-using Sync.Desktop.Core.Engine.Impl.Tasks.Local.Impl.Base;
 
 namespace Sync.Desktop.Core.Engine.Impl.Tasks.Local
 {
@@ -9,6 +8,7 @@ namespace Sync.Desktop.Core.Engine.Impl.Tasks.Local
   {
     AfterIndexing = 0,
     Immediate = 1,
+    OnIndexingResult = AfterIndexing,
   }
 
   public interface ILocalItemTask : IItemTask

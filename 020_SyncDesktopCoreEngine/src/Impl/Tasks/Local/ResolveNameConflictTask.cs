@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using NLog;
 using Sync.Common.Contracts;
+using Sync.Common.Entities.FileSystem;
 using Sync.Common.Utils;
 using Sync.Common.Utils.Extensions;
 using Sync.Desktop.Core.Common;

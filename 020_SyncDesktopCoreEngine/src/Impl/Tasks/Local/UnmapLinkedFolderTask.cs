@@ -11,7 +11,6 @@ using Sync.Desktop.Core.Items.Dto;
 using Sync.Desktop.Core.Items.Indexing;
 using Sync.Desktop.Core.Items.Queries;
 using Sync.Desktop.Core.Items.StateMachine;
-using Sync.Desktop.Core.Items.Storage;
 
 #endregion
 

@@ -67,7 +67,7 @@ namespace Sync.Desktop.Core.Engine.Impl.Tasks.Local
                     LocalPath filePath = fileWithProtectedLocalVersion.PathMapping.LocalPath;
                     LocalPath targetPath = folderPath.Append(filePath.Name);
                     this.Logger.Info("Move {0} from '{1}' to '{2}'.", FileSystemEntryType.File, filePath, targetPath);
-                    this.FileSystem.MoveFile(filePath, targetPath, overwriteIfExists: false);
+                    this.FileSystem.MoveFile(filePath, targetPath, overwrite: false);
                 }
 
                 this.IndexingRequest = new LocalIndexingRequest(new LocalItemKey(folderPath, FileSystemEntryType.Folder));

@@ -190,7 +190,7 @@ namespace Sync.Desktop.Core.Engine.Impl.Tasks.Server
                 TimeSpan nextPollingPeriod = TimeSpan.FromSeconds(1);
 
                 // execute a polling loop accompanied by an exponentially increasing delay between polls
-                while (status.IsOneOf(ServerTaskStatus.Pending, ServerTaskStatus.InProgress))
+                while (status.IsOneOf(ServerTaskStatus.Pending, ServerTaskStatus.Running))
                 {
                     CancellationToken.ThrowIfCancellationRequested();
 
@@ -202,7 +202,7 @@ namespace Sync.Desktop.Core.Engine.Impl.Tasks.Server
                         return new DeletionServerResult(true, itemToDelete, pollResponse.Revision);
                     }
 
-                    if (status.IsOneOf(ServerTaskStatus.Pending, ServerTaskStatus.InProgress))
+                    if (status.IsOneOf(ServerTaskStatus.Pending, ServerTaskStatus.Running))
                     {
                         this.awaiter.Await(nextPollingPeriod, this.timeService, this.CancellationToken);
                     }

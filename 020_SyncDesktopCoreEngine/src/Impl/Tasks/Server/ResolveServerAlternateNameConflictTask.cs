@@ -7,7 +7,6 @@ using Sync.Common.Contracts;
 using Sync.Common.Entities.FileSystem;
 using Sync.Common.Utils;
 using Sync.Common.Utils.Extensions;
-using Sync.Desktop.Core.Common.Metadata;
 using Sync.Desktop.Core.Common.SyncIssues;
 using Sync.Desktop.Core.Items;
 using Sync.Desktop.Core.Items.Dto;
@@ -123,7 +122,7 @@ namespace Sync.Desktop.Core.Engine.Impl.Tasks.Server
                 WaitFilespaceRevisionEventAsync(serverFileSpacePath, response.Revision.Value).Wait();
             }
 
-            syncIssuesTrackingService.ReportSyncIssue(type == FileSystemEntryType.Directory ? SyncIssueTypes.AncestorRenamed : SyncIssueTypes.ItemRenamed,
+            syncIssuesTrackingService.ReportSyncIssue(type == FileSystemEntryType.Folder ? SyncIssueTypes.AncestorRenamed : SyncIssueTypes.ItemRenamed,
                 new AffectedItemInfo(
                     item.PathMapping.LocalPath,
                     item.PathMapping.ServerPath

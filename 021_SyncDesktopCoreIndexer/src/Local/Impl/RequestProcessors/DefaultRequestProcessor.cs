@@ -12,9 +12,9 @@ namespace Sync.Desktop.Core.Indexer.Local.Impl.RequestProcessors
     using Sync.Common.Contracts;
     using Sync.Common.Entities.FileSystem;
     using Sync.Common.Utils;
+    using Sync.Common.Utils.Extensions;
     using Sync.Desktop.Core.Common;
     using Sync.Desktop.Core.Common.IO;
-    using Sync.Desktop.Core.Common.Reporting;
     using Sync.Desktop.Core.Common.SyncIssues;
     using Sync.Desktop.Core.Configuration;
     using Sync.Desktop.Core.Configuration.Impl;
@@ -228,7 +228,7 @@ namespace Sync.Desktop.Core.Indexer.Local.Impl.RequestProcessors
         /// </returns>
         private static FileSystemEntryMetadata ConvertMetadata(FileSystemEntryInfo entry)
         {
-            return Switch.OnType(entry)
+            return Switch<FileSystemEntryMetadata>.OnType(entry)
                 .Case<Common.IO.FileInfo>(fileInfo => new FileMetadata(fileInfo.CreationDate, fileInfo.LastModifiedDate, fileInfo.Size, null, 0, fileInfo.AlternateName))
                 .Case<FolderInfo>(folderInfo => new FolderMetadata(folderInfo.CreationDate, folderInfo.AlternateName))
                 .Result;
@@ -506,7 +506,7 @@ namespace Sync.Desktop.Core.Indexer.Local.Impl.RequestProcessors
         /// </returns>
         private bool ShouldNotIgnore(FileSystemEntryInfo info)
         {
-            return Switch.OnType(info)
+            return Switch<bool>.OnType(info)
                 .Case<Common.IO.FileInfo>(this.ShouldNotIgnore)
                 .Case<FolderInfo>(this.ShouldNotIgnore)
                 .Result;

@@ -87,9 +87,9 @@ namespace Sync.Desktop.Core.Indexer.Local.Impl.Watchers
         protected override void DoStart()
         {
             this.taskScheduler.AddTask(new EventFiringTask(this), this.DefaultTaskGroupID,
-                interval: TimeSpan.FromSeconds(1));
+                TimeSpan.Zero, TimeSpan.FromSeconds(1));
             this.taskScheduler.AddTask(new WatcherEventAggregationTask(this), this.DefaultTaskGroupID,
-                interval: TimeSpan.FromSeconds(1));
+                TimeSpan.Zero, TimeSpan.FromSeconds(1));
         }
 
         /// <summary>

@@ -200,7 +200,7 @@ namespace Sync.Desktop.Core.Indexer.Server.Impl.EventSources
                 }
 
                 var linkEvent = serverEvent as LinkEvent;
-                if (linkEvent != null && trackedFileSpaces.ContainsKey(linkEvent.TargetPath) && linkEvent.Action == ServerEventAction.Delete)
+                if (linkEvent != null && trackedFileSpaces.ContainsKey(linkEvent.TargetPath) && linkEvent.Action == ServerEventAction.Deleted)
                 {
                     UnsubscribeFromFileSpace(linkEvent.TargetPath);
                 }

@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using System.Threading;
 using NLog;
-using Sync.Common.Entities.Extensions;
 using Sync.Common.Entities.FileSystem;
 using Sync.Common.Entities.Identities;
 using Sync.Common.Entities.Permissions;

@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using NLog;
-using Sync.Common.Entities.Extensions;
 using Sync.Common.Entities.FileSystem;
 using Sync.Common.Entities.Identities;
 using Sync.Common.Utils.Extensions;
@@ -10,6 +9,7 @@ using Sync.Desktop.Core.Items;
 using Sync.Desktop.Core.Items.Queries;
 using Sync.Server.WebServices.StorageService.Client;
 using Sync.Server.WebServices.StorageService.Client.Common;
+using StorageService = Sync.Server.WebServices.StorageService.Client.StorageService;
 
 namespace Sync.Desktop.Core.Indexer.Server.Impl.SubTasks
 {

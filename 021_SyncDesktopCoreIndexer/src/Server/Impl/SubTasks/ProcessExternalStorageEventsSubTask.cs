@@ -330,7 +330,7 @@ namespace Sync.Desktop.Core.Indexer.Server.Impl.SubTasks
                 serverFileSpaceEvent.OnType()
                     .Case<LinkEvent>(ev =>
                         {
-                            if (ev.Action == ServerEventAction.Delete)
+                            if (ev.Action == ServerEventAction.Deleted)
                             {
                                 indexedFileSpaces.Remove(ev.TargetPath);
                             }

@@ -1,0 +1,6 @@
+namespace Sync.Desktop.Core.Items
+{
+	public interface IFolderVersion : IItemVersion<FolderMetadata>
+    {
+    }
+}
