@@ -137,6 +137,19 @@ app.MapGet("/user", () =>
 	return Results.Json(user);
 });
 
+// Contact: the organization's contacts (the one user), a page at a time, with the organization revision in X-Revision.
+app.MapGet("/contact", (HttpContext ctx) =>
+{
+	var pageNumber = int.TryParse(ctx.Request.Query["page_number"], out var n) && n > 0 ? n : 1;
+	var pageSize = int.TryParse(ctx.Request.Query["page_size"], out var z) && z > 0 ? z : 100;
+	JsonNode[] contacts = [User()];
+	ctx.Response.Headers["X-Revision"] = store.S.OrganizationRevision.ToString();
+	return Results.Json(new JsonObject
+	{
+		["items"] = new JsonArray(contacts.Skip((pageNumber - 1) * pageSize).Take(pageSize).ToArray()), ["total_item_count"] = contacts.Length
+	});
+});
+
 // KMS.
 app.MapGet("/key/{id}", (string id) =>
 	id == store.S.KeyId ? Results.Json(new { id, version = "1", material = store.S.KeyMaterial }) : throw NotFound());

@@ -1,4 +1,4 @@
-// Stands in for the cloud service: the state it keeps (user, tokens, folders, files' encrypted bytes, versions,
+// Stands in for the cloud service: the state it keeps (user, organization revision, tokens, folders, files' encrypted bytes, versions,
 // revisions, events, locks, links, permissions, tasks, keys), in memory and in a data folder.
 using System.Security.Cryptography;
 using System.Text;
@@ -57,6 +57,7 @@ public class State
 	public string KeyMaterial { get; set; }
 	public long Revision { get; set; }
 	public long PolicyRevision { get; set; } = 1;
+	public long OrganizationRevision { get; set; } = 1;
 	public Dictionary<string, int> Codes { get; set; } = new();
 	public Dictionary<string, int> Tokens { get; set; } = new();
 	public Dictionary<string, Item> Items { get; set; } = new(StringComparer.OrdinalIgnoreCase);

@@ -5,7 +5,6 @@ using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
 using System.Security.Cryptography;
-using System.Security.Cryptography.X509Certificates;
 using System.Security.Cryptography.Xml;
 using System.Text;
 using System.Threading;
@@ -54,9 +53,7 @@ namespace Sync.Tests.Updater
 		[Fact]
 		public void CheckAndInstallUpdate_NewerSignedManifest_DownloadsInstallerAndStartsUpdaterCopyWithInstallUpdate()
 		{
-			var installerFile = Path.Combine(root, "Sync-2.0.pkg");
-			File.WriteAllBytes(installerFile, Installer);
-			using (var server = new StorageServerFixture("--update-version 2.0.0.0 --installer \"" + installerFile + "\""))
+			using (var server = StartStandInOfferingUpdate())
 			{
 				WriteClientUpdateInfo(server.BaseUri + "v1.0");
 				Run("/Command:CheckAndInstallUpdate");
@@ -75,9 +72,10 @@ namespace Sync.Tests.Updater
 		[Fact]
 		public void CheckAndInstallUpdate_ManifestSignedWithAnotherKey_IsRefused()
 		{
-			using (var server = new UpdateServer(new RSACryptoServiceProvider(2048), Installer))
+			using (var server = StartStandInOfferingUpdate())
+			using (var proxy = new TamperingProxy(server.BaseUri, new RSACryptoServiceProvider(2048), Installer))
 			{
-				WriteClientUpdateInfo(server.BaseUri);
+				WriteClientUpdateInfo(proxy.BaseUri + "v1.0");
 				Assert.Throws<CryptographicException>(() => Run("/Command:CheckAndInstallUpdate"));
 			}
 
@@ -88,10 +86,10 @@ namespace Sync.Tests.Updater
 		[Fact]
 		public void CheckAndInstallUpdate_InstallerHashMismatch_IsRefused()
 		{
-			var acceptedKey = new X509Certificate2(Path.Combine(StorageServerFixture.RepositoryRoot(), "stubs", "StorageServer", "keys", "update-signing.pfx"), "", X509KeyStorageFlags.Exportable).PrivateKey;
-			using (var server = new UpdateServer(acceptedKey, Encoding.ASCII.GetBytes("tampered package")))
+			using (var server = StartStandInOfferingUpdate())
+			using (var proxy = new TamperingProxy(server.BaseUri, null, Encoding.ASCII.GetBytes("tampered package")))
 			{
-				WriteClientUpdateInfo(server.BaseUri);
+				WriteClientUpdateInfo(proxy.BaseUri + "v1.0");
 				var error = Assert.Throws<ApplicationException>(() => Run("/Command:CheckAndInstallUpdate"));
 				Assert.Equal("Downloaded update does not match the manifest.", error.Message);
 			}
@@ -136,6 +134,14 @@ namespace Sync.Tests.Updater
 				container.RegisterInstance<IApplicationInfoProvider>(applicationInfo);
 				container.Resolve<IUpdaterApplication>().ExecuteCommand(UpdaterCommand.ParseCommandLine(commandLine));
 			}
+		}
+
+		/// <summary>The stand-in, offering version 2.0.0.0 with the installer Sync-2.0.pkg.</summary>
+		private StorageServerFixture StartStandInOfferingUpdate()
+		{
+			var installerFile = Path.Combine(root, "Sync-2.0.pkg");
+			File.WriteAllBytes(installerFile, Installer);
+			return new StorageServerFixture("--update-version 2.0.0.0 --installer \"" + installerFile + "\"");
 		}
 
 		private void WriteClientUpdateInfo(string updateServiceUrl)
@@ -190,39 +196,22 @@ namespace Sync.Tests.Updater
 		}
 
 		/// <summary>
-		/// An update service that signs its manifest (version 2.0.0.0, for the installer "installer package") with the
-		/// given key and serves the given bytes as that installer.
+		/// Passes the stand-in's manifest on, asking for it under the proxy's own address so that it names the proxy as
+		/// the installer's source, signed anew with <c>resigningKey</c> where one is given; serves <c>installer</c> as the
+		/// installer.
 		/// </summary>
-		private sealed class UpdateServer : IDisposable
+		private sealed class TamperingProxy : IDisposable
 		{
 			private readonly HttpListener listener = new HttpListener();
 
-			public UpdateServer(AsymmetricAlgorithm signingKey, byte[] servedInstaller)
+			public TamperingProxy(Uri standIn, AsymmetricAlgorithm resigningKey, byte[] installer)
 			{
 				var probe = new TcpListener(IPAddress.Loopback, 0);
 				probe.Start();
-				var prefix = "http://127.0.0.1:" + ((IPEndPoint)probe.LocalEndpoint).Port + "/";
+				var host = "127.0.0.1:" + ((IPEndPoint)probe.LocalEndpoint).Port;
 				probe.Stop();
-				BaseUri = prefix + "v1.0";
-
-				string sha256;
-				using (var hasher = SHA256.Create())
-				{
-					sha256 = BitConverter.ToString(hasher.ComputeHash(Installer)).Replace("-", string.Empty);
-				}
-				var manifest = new XmlDocument();
-				manifest.LoadXml(string.Format("<UpdateManifest><ApplicationType>Desktop</ApplicationType><CustomizationID>default</CustomizationID><OSType>macosx</OSType>" +
-					"<LatestProductUpdate><Version>2.0.0.0</Version><Url>{0}installers/Sync-2.0.pkg</Url><Size>{1}</Size><Sha256>{2}</Sha256><FileName>Sync-2.0.pkg</FileName></LatestProductUpdate></UpdateManifest>",
-					prefix, Installer.Length, sha256));
-				var signedXml = new SignedXml(manifest) { SigningKey = signingKey };
-				var reference = new Reference { Uri = string.Empty };
-				reference.AddTransform(new XmlDsigEnvelopedSignatureTransform());
-				signedXml.AddReference(reference);
-				signedXml.ComputeSignature();
-				manifest.DocumentElement.AppendChild(manifest.ImportNode(signedXml.GetXml(), true));
-				var manifestBytes = Encoding.UTF8.GetBytes(manifest.OuterXml);
-
-				listener.Prefixes.Add(prefix);
+				BaseUri = "http://" + host + "/";
+				listener.Prefixes.Add(BaseUri);
 				listener.Start();
 				ThreadPool.QueueUserWorkItem(state =>
 				{
@@ -231,7 +220,28 @@ namespace Sync.Tests.Updater
 						while (true)
 						{
 							var context = listener.GetContext();
-							var body = context.Request.Url.AbsolutePath == "/v1.0/manifests" ? manifestBytes : servedInstaller;
+							var body = installer;
+							if (context.Request.Url.AbsolutePath == "/v1.0/manifests")
+							{
+								var request = (HttpWebRequest)WebRequest.Create(new Uri(standIn, context.Request.Url.PathAndQuery));
+								request.Host = host;
+								var manifest = new XmlDocument();
+								using (var response = request.GetResponse())
+								{
+									manifest.Load(response.GetResponseStream());
+								}
+								if (resigningKey != null)
+								{
+									manifest.DocumentElement.RemoveChild(manifest.GetElementsByTagName("Signature")[0]);
+									var signedXml = new SignedXml(manifest) { SigningKey = resigningKey };
+									var reference = new Reference { Uri = string.Empty };
+									reference.AddTransform(new XmlDsigEnvelopedSignatureTransform());
+									signedXml.AddReference(reference);
+									signedXml.ComputeSignature();
+									manifest.DocumentElement.AppendChild(manifest.ImportNode(signedXml.GetXml(), true));
+								}
+								body = Encoding.UTF8.GetBytes(manifest.OuterXml);
+							}
 							context.Response.OutputStream.Write(body, 0, body.Length);
 							context.Response.Close();
 						}

@@ -48,7 +48,7 @@ namespace Sync.Desktop.Core.Common.IO.Impl
             // Only the top folder's attributes are reset; the entries inside it keep theirs.
             this.SetFolderAttributes(path, FileAttributes.Normal);
 
-            var recursive = option != DeleteFolderOption.DeletePermanently;
+            var recursive = option != DeleteFolderOption.ThrowIfNonEmpty;
 
             Directory.Delete(path, recursive);
         }

@@ -50,7 +50,7 @@ namespace Sync.Desktop.Core.Common.Repository.Impl
 			return result;
 		}
 
-		public DbInsertOrReplaceCommand GetInsertOrReplaceCommand( string tableName, bool replace )
+		public DbInsertOrReplaceCommand GetInsertOrReplaceCommand( string tableName, bool replace = true )
 		{
 			Guard.NotNullOrEmpty( tableName, "tableName" );
 

@@ -11,8 +11,8 @@ using Sync.Server.WebServices.StorageService.Client.Common.Impl;
 namespace Sync.Server.WebServices.StorageService.Client.ContactService.Impl
 {
     /// <summary>
-    /// Client of the storage service's user and contact calls. Only GetUserInfo is used by the application;
-    /// the other calls are not supported by this client.
+    /// Client of the storage service's user and contact calls. Only GetUserInfo and GetContacts are used by the
+    /// application; the other calls are not supported by this client.
     /// </summary>
     public class ContactServiceClient : ServiceClientBase, IContactServiceClient
     {
@@ -48,7 +48,7 @@ namespace Sync.Server.WebServices.StorageService.Client.ContactService.Impl
 
         public ServerResponse<QueryResults<ContactWithPermissionLevel>> GetContacts(ContactQuery query)
         {
-            throw new NotSupportedException();
+            return ExecuteRequest(new GetContactsRequest(Configuration.BaseUri, query));
         }
 
         public ServerResponse<Contact> GetContact(Identity contactIdentity)

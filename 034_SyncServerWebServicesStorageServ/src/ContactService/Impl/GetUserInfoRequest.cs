@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using Sync.Server.WebServices.Common.Dto.Converters;
 using Sync.Server.WebServices.StorageService.Client.Common.Impl;
 using Sync.Server.WebServices.StorageService.Client.ContactService.Impl.Dto;
 
@@ -28,7 +29,7 @@ namespace Sync.Server.WebServices.StorageService.Client.ContactService.Impl
         protected override UserInfo ProcessResponse(HttpWebResponseWrapper httpResponse, Stream responseStream)
         {
             var dto = JsonSerializationHelper.DeserializeFromStream<GetUserInfoResponseDto>(responseStream);
-            return new UserInfo(dto.DefaultKeyID);
+            return new UserInfo(dto.Identity, dto.Email, dto.DisplayName, dto.OrganizationID.GetValueOrDefault(), dto.Type.ToEntity(), dto.DefaultKeyID);
         }
     }
 }
