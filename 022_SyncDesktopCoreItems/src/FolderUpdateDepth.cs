@@ -7,6 +7,9 @@ namespace Sync.Desktop.Core.Items
 		ImmediateChildren = 0,
 		
 		/// <summary>Check all descendants deeply.</summary>
-		AllDescendants
+		AllDescendants,
+
+		// Other name the callers use
+		OneLevel = ImmediateChildren
 	}
 }

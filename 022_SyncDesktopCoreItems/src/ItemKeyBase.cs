@@ -18,7 +18,17 @@ namespace Sync.Desktop.Core.Items
 
         public FileSystemEntryType Type { get; private set; }
 
-        public abstract ItemKeyBase<TPath> GetParentKey();
+        /// <summary>Returns the key of the parent folder, or <c>null</c> at the top.</summary>
+        public virtual ItemKeyBase<TPath> GetParentKey()
+        {
+            return GetParentItemKey();
+        }
+
+        /// <summary>Lets a key type whose own <c>GetParentKey</c> returns its own type serve the base one.</summary>
+        protected virtual ItemKeyBase<TPath> GetParentItemKey()
+        {
+            return null;
+        }
 
         public bool Equals(ItemKeyBase<TPath> other)
         {

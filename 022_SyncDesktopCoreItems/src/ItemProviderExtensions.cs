@@ -29,7 +29,7 @@ namespace Sync.Desktop.Core.Items
             Guard.NotNull(effectiveServerPath, nameof(effectiveServerPath));
 
             return itemProvider.FindMappedItem(
-                key: new EffectiveServerPathItemKey(effectiveServerPath, FileSystemEntryType.Folder)
+                itemKey: new EffectiveServerPathItemKey(effectiveServerPath, FileSystemEntryType.Folder)
             ) as FolderDto;
         }
 
@@ -56,7 +56,7 @@ namespace Sync.Desktop.Core.Items
             Guard.NotNull(effectiveServerPath, nameof(effectiveServerPath));
 
             return itemProvider.FindMappedItem(
-                key: new EffectiveServerPathItemKey(effectiveServerPath, FileSystemEntryType.File)
+                itemKey: new EffectiveServerPathItemKey(effectiveServerPath, FileSystemEntryType.File)
             ) as FileDto;
         }
     }

@@ -13,7 +13,11 @@ namespace Sync.Desktop.Core.Items
         /// <summary>
         /// Specifies a local version.
         /// </summary>
-        Local
+        Local,
+
+        // Other names the callers use for the versions above
+        ServerVersion = Server,
+        Base = Server
     }
 
     public enum RevisionUpdateOption

@@ -9,7 +9,12 @@ namespace Sync.Desktop.Core.Items
         {
         }
 
-        public override ItemKeyBase<LocalPath> GetParentKey()
+        protected override ItemKeyBase<LocalPath> GetParentItemKey()
+        {
+            return GetParentKey();
+        }
+
+        public new LocalItemKey GetParentKey()
         {
             if (Path.Parent == null)
             {

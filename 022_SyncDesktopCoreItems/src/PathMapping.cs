@@ -16,6 +16,11 @@ namespace Sync.Desktop.Core.Items
 
         public LocalPath LocalPath { get; private set; }
 
+        public PathMapping Append(string name)
+        {
+            return new PathMapping(ServerPath.Append(name), LocalPath?.Append(name));
+        }
+
         public static bool operator ==(PathMapping left, PathMapping right)
         {
             return Equals(left, right);

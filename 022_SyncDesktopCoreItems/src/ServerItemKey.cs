@@ -15,7 +15,12 @@ namespace Sync.Desktop.Core.Items
 
         public ServerPath FileSpacePath { get; private set; }
 
-        public override ItemKeyBase<ServerPath> GetParentKey()
+        protected override ItemKeyBase<ServerPath> GetParentItemKey()
+        {
+            return GetParentKey();
+        }
+
+        public new ServerItemKey GetParentKey()
         {
             if (Path.Parent == null || Path == FileSpacePath)
             {

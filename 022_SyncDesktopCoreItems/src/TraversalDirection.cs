@@ -3,6 +3,9 @@ namespace Sync.Desktop.Core.Items
     public enum TraversalDirection
     {
         Up,
-        Down
+        Down,
+
+        // Other name the callers use
+        Descending = Down
     }
 }

@@ -2,7 +2,7 @@ namespace Sync.Desktop.Common.UI.UnifiedLogin
 {
 	public static class LoginViewErrorMessages
 	{
-		public static string GetMessage(LoginViewError loginViewError)
+		public static string GetMessage(this LoginViewError loginViewError)
 		{
 			switch (loginViewError)
 			{
@@ -23,7 +23,7 @@ namespace Sync.Desktop.Common.UI.UnifiedLogin
 			}
 		}
 
-		public static string GetHelpMessage(LoginViewError loginViewError)
+		public static string GetHelpMessage(this LoginViewError loginViewError)
 		{
 			switch (loginViewError)
 			{

@@ -6,6 +6,9 @@ namespace Sync.Desktop.Core.Storage.Impl
 
         Editing,
 
-        Closed
+        Closed,
+
+        // Other name the callers use
+        OpenedWithChanges = Editing
     }
 }

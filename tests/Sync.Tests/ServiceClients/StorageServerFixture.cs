@@ -22,12 +22,17 @@ namespace Sync.Tests.ServiceClients
 
 		private readonly Process process;
 
-		public StorageServerFixture()
+		public StorageServerFixture() : this(string.Empty)
+		{
+		}
+
+		/// <param name="moreOptions">more options of the stand-in, e.g. "--update-version 2.0.0.0 --installer FILE"</param>
+		internal StorageServerFixture(string moreOptions)
 		{
 			int port = GetFreePort();
 			BaseUri = new Uri("http://127.0.0.1:" + port + "/");
 
-			process = StartDotnet(string.Format("\"{0}\" --urls http://127.0.0.1:{1} --user {2} --password {3}", ServerDll.Value, port, UserEmail, UserPassword));
+			process = StartDotnet(string.Format("\"{0}\" --urls http://127.0.0.1:{1} --user {2} --password {3} {4}", ServerDll.Value, port, UserEmail, UserPassword, moreOptions));
 			WaitUntilListening(port);
 		}
 

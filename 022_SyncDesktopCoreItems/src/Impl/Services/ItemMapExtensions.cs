@@ -72,6 +72,24 @@ namespace Sync.Desktop.Core.Items.Impl.Services
             }
         }
 
+        public static IInternalItem FindMappedItem<TPath>(this ItemMap map, ItemKeyBase<TPath> itemKey)
+            where TPath : Path
+        {
+            Guard.NotNull(itemKey, "itemKey");
+
+            switch (itemKey)
+            {
+                case ServerItemKey serverItemKey:
+                    return map.FindMappedItem(serverItemKey);
+                case LocalItemKey localItemKey:
+                    return map.FindMappedItem(localItemKey);
+                case EffectiveServerPathItemKey effectiveServerPathItemKey:
+                    return map.FindMappedItem(effectiveServerPathItemKey);
+                default:
+                    throw new ArgumentException("Invalid item key type.");
+            }
+        }
+
         public static T FindMappedItem<T>(this ItemMap map,
                                       ServerPath path, ServerPath fileSpacePath)
             where T : class, IInternalItem

@@ -148,7 +148,7 @@ namespace Sync.Desktop.Core.Items.Impl.Services
         /// </summary>
         private void BreakPendingLocalMove(IInternalItem fromItem, IInternalItem toItem)
         {
-            if (!this.IsPendingLocalMove(fromItem, toItem))
+            if (!IsPendingLocalMove(fromItem, toItem))
             {
                 throw new System.InvalidOperationException(string.Format("Items are not in pending local move state. Source: {0}; Target: {1}", fromItem, toItem));
             }
@@ -178,7 +178,7 @@ namespace Sync.Desktop.Core.Items.Impl.Services
 
         private void BreakPendingServerMove(IInternalItem fromItem, IInternalItem toItem)
         {
-            if (!this.IsPendingServerMove(fromItem, toItem))
+            if (!IsPendingServerMove(fromItem, toItem))
             {
                 throw new System.InvalidOperationException(string.Format("Items are not in pending server move state. Source: {0}; Target: {1}", fromItem, toItem));
             }

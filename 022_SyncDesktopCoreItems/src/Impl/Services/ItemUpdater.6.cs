@@ -105,8 +105,7 @@ namespace Sync.Desktop.Core.Items.Impl.Services
                                                      ? configurationProvider.Configuration.ClientID
                                                      : (Guid?)null,
                                                  revision,
-                                                 eventDateTime,
-                                                 requesterIdentity: null);
+                                                 eventDateTime);
         }
 
         private ItemChangedEventArgs GetItemChangedEventArgs(ItemDto itemDto)
@@ -207,7 +206,7 @@ namespace Sync.Desktop.Core.Items.Impl.Services
         private GuidIdentity GetGrantorIdentity(ServerPath path)
         {
             var invitation = shareInvitationManager.GetInvitation(path);
-            return invitation == null ? path.Identity : invitation.GrantorIdentity;
+            return invitation == null ? (GuidIdentity)path.Identity : invitation.GrantorIdentity;
         }
 
         private IInternalItem FindItemByServerItemKey(ServerItemKey itemKey)

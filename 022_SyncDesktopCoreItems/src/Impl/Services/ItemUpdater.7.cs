@@ -141,7 +141,7 @@ namespace Sync.Desktop.Core.Items.Impl.Services
 
 			var syncFolder = map.SyncFolder;
 			var linkMapping = new PathMapping(serverPath, syncFolder.LocalPath != null ? syncFolder.LocalPath.Append(linkPath.Name) : null);
-			var linkedFolder = itemFactory.CreateLinkedFolder(id: Guid.NewGuid(), mapping: linkMapping, linkPath: linkPath);
+			var linkedFolder = itemFactory.CreateLinkedFolder(id: Guid.NewGuid(), pathMapping: linkMapping, linkPath: linkPath);
 			var serverMetadata = linkCreationDate.HasValue ? new FolderMetadata(linkCreationDate.Value) : FolderMetadata.Default;
 			linkedFolder.SetVersionMetadata(ItemVersionType.Server, serverMetadata);
 			linkedFolder.MarkItemAndAncestorsForRecalculation();

@@ -8,6 +8,7 @@ using NLog;
 using Sync.Common.Contracts;
 using Sync.Common.Entities.FileSystem;
 using Sync.Desktop.Core.Common.Repository.Impl;
+using Path = System.IO.Path;
 
 namespace Sync.Desktop.Core.Items.Impl.Services.Repository.Schema
 {
