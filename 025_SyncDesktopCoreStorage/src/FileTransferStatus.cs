@@ -22,5 +22,17 @@ namespace Sync.Desktop.Core.Storage
         /// Transfer is canceled.
         /// </summary>
         Canceled,
+        /// <summary>
+        /// Transfer waits for a free transfer slot.
+        /// </summary>
+        WaitingForAvailableTransfer,
+        /// <summary>
+        /// Transfer is being prepared.
+        /// </summary>
+        Preparing,
+        /// <summary>
+        /// Transfer is done successfully.
+        /// </summary>
+        Completed = Done,
     }
 }

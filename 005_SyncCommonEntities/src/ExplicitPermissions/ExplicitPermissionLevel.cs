@@ -13,6 +13,12 @@ namespace Sync.Common.Entities.ExplicitPermissions
     Write,
     WriteOnly,
     FullControl,
-    Owner
+    Owner,
+
+    // The weblink levels' names for the same permissions.
+    Download = Read,
+    View = Preview,
+    UploadDownload = Write,
+    Upload = WriteOnly
   }
 }

@@ -9,7 +9,7 @@ namespace Sync.Common.Entities.FileSystem
         /// <summary>
         /// Creates the path of the file space of the specified user, or of a folder in it.
         /// </summary>
-        private ServerPath(Identity identity, params string[] names)
+        public ServerPath(Identity identity, params string[] names)
             : this(SeparatorString + string.Join(SeparatorString, new[] { identity.Value }.Concat(names)))
         {
         }

@@ -9,6 +9,10 @@ namespace Sync.Common.Entities.Permissions
 		None,
 		Read = View,
 		ReadOnly = View,
-		Write = Modify
+		Write = Modify,
+		ViewOnly = View,
+		Contribute = Modify,
+		CoOwner = FullControl,
+		Full = FullControl
 	}
 }

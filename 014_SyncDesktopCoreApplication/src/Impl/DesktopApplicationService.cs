@@ -495,7 +495,7 @@ namespace Sync.Desktop.Core.Application.Impl
 
         protected override void OnLocalMappedFolderIndexed(object sender, EventArgs eventArgs)
         {
-            if (this.StateInfo.Substate != ApplicationSubstate.LoggingInFailed)
+            if (this.StateInfo.Substate != ApplicationSubstate.WaitingForSelectiveSyncSettings)
             {
                 base.OnLocalMappedFolderIndexed(sender, eventArgs);
             }
@@ -520,11 +520,11 @@ namespace Sync.Desktop.Core.Application.Impl
 
                 if (!this.SetupActionsCompleted)
                 {
-                    if (this.StateInfo.Substate != ApplicationSubstate.LoggingInFailed)
+                    if (this.StateInfo.Substate != ApplicationSubstate.WaitingForSelectiveSyncSettings)
                     {
                         if (this.syncFolderSelected)
                         {
-                            this.ExecuteTransitionIfAllowed(ApplicationState.Running, ApplicationSubstate.LoggingInFailed);
+                            this.ExecuteTransitionIfAllowed(ApplicationState.Running, ApplicationSubstate.WaitingForSelectiveSyncSettings);
                         }
                         else
                         {
@@ -589,14 +589,24 @@ namespace Sync.Desktop.Core.Application.Impl
                     ApplicationState.Registering, ApplicationSubstate.Registered).HasTransitionTo(
                         ApplicationState.Running, ApplicationSubstate.CheckingForReset).HasTransitionTo(
                             ApplicationState.Registering, ApplicationSubstate.RegisteringClientFailed).HasTransitionTo(
-                                ApplicationState.Stopping)
+                                ApplicationState.Setup, ApplicationSubstate.PreparingUserIndex).HasTransitionTo(
+                                    ApplicationState.Active, ApplicationSubstate.RestoringSavedConfiguration).HasTransitionTo(
+                                        ApplicationState.Stopping)
+
+                // Add transitions for the states after client registration: setup by the user or the saved configuration...
+                .State(ApplicationState.Setup, ApplicationSubstate.PreparingUserIndex).HasTransitionTo(
+                    ApplicationState.Running, ApplicationSubstate.CheckingForReset).HasTransitionTo(
+                        ApplicationState.Stopping)
+                .State(ApplicationState.Active, ApplicationSubstate.RestoringSavedConfiguration).HasTransitionTo(
+                    ApplicationState.Running, ApplicationSubstate.CheckingForReset).HasTransitionTo(
+                        ApplicationState.Stopping)
                 .State(ApplicationState.Registering, ApplicationSubstate.RegisteringClientFailed).HasTransitionTo(
                     ApplicationState.Registering, ApplicationSubstate.RegisteringClient).HasTransitionTo(
                         ApplicationState.Registering, ApplicationSubstate.ConfiguringSyncFolder).HasTransitionTo(
                             ApplicationState.Stopping)
 
                 // Add transitions for states in running state...
-                .State(ApplicationState.Running, ApplicationSubstate.LoggingInFailed).HasTransitionTo(
+                .State(ApplicationState.Running, ApplicationSubstate.WaitingForSelectiveSyncSettings).HasTransitionTo(
                     ApplicationState.Running, ApplicationSubstate.SyncEnabled).HasTransitionTo(
                         ApplicationState.Stopping)
                 .State(ApplicationState.Running, ApplicationSubstate.Resuming).HasTransitionTo(
@@ -610,7 +620,7 @@ namespace Sync.Desktop.Core.Application.Impl
                     ApplicationState.Running, ApplicationSubstate.StartingExtendedApi).HasTransitionTo(
                         ApplicationState.Stopping)
                 .State(ApplicationState.Running, ApplicationSubstate.StartingExtendedApi).HasTransitionTo(
-                    ApplicationState.Running, ApplicationSubstate.LoggingInFailed).HasTransitionTo(
+                    ApplicationState.Running, ApplicationSubstate.WaitingForSelectiveSyncSettings).HasTransitionTo(
                         ApplicationState.Running, ApplicationSubstate.SyncEnabled).HasTransitionTo(
                             ApplicationState.Running, ApplicationSubstate.SyncDisabled).HasTransitionTo(
                                 ApplicationState.Running, ApplicationSubstate.Offline).HasTransitionTo(
@@ -655,6 +665,7 @@ namespace Sync.Desktop.Core.Application.Impl
                 .SetActionOnStateEntry(
                 ApplicationState.Registering, ApplicationSubstate.RegisteringClientFailed, this.OnClientRegistrationFailed)
                 .SetActionOnStateEntry(ApplicationState.Registering, ApplicationSubstate.Logged, this.OnLoggedInStateEntered)
+                .SetActionOnStateEntry(ApplicationState.Active, ApplicationSubstate.RestoringSavedConfiguration, this.OnRestoringSavedConfigurationStateEntered)
                 .SetActionOnStateEntry(ApplicationState.Running, ApplicationSubstate.Resuming, this.OnResumingStateEntering)
                 .SetActionOnStateEntry(ApplicationState.Running, ApplicationSubstate.CheckingForReset, this.OnCheckingForResetEntered)
                 .SetActionOnStateEntry(ApplicationState.Running, ApplicationSubstate.Updating, this.OnUpdatingStateEntered)
@@ -785,6 +796,11 @@ namespace Sync.Desktop.Core.Application.Impl
         private void OnStartingExtendedApiStateEntered()
         {
             this.EnsureExtendedApiStarted();
+        }
+
+        private void OnRestoringSavedConfigurationStateEntered()
+        {
+            this.ExecuteTransition(ApplicationState.Running, ApplicationSubstate.CheckingForReset);
         }
 
         private void RemapManagerApplicationStopRequested(object sender, EventArgs e)

@@ -436,7 +436,7 @@ namespace Sync.Desktop.Core.Application.Impl
         {
             lock (locker)
             {
-                if (StateInfo.State == ApplicationState.WaitingForLogin && StateInfo.Substate == ApplicationSubstate.CannotVerifyStoredCredentials)
+                if (StateInfo.State == ApplicationState.Registering && StateInfo.Substate == ApplicationSubstate.CannotVerifyStoredCredentials)
                 {
                     InternalLogin(false);
                 }
@@ -447,7 +447,7 @@ namespace Sync.Desktop.Core.Application.Impl
         {
             lock (locker)
             {
-                ExecuteTransitionIfAllowed(ApplicationState.Syncing, ApplicationSubstate.WaitingToResume);
+                ExecuteTransitionIfAllowed(ApplicationState.Running, ApplicationSubstate.Resuming);
             }
         }
 
@@ -455,7 +455,7 @@ namespace Sync.Desktop.Core.Application.Impl
         {
             lock (locker)
             {
-                ExecuteTransitionIfAllowed(ApplicationState.Syncing, ApplicationSubstate.Disabled);
+                ExecuteTransitionIfAllowed(ApplicationState.Running, ApplicationSubstate.SyncDisabled);
             }
         }
 
@@ -463,7 +463,7 @@ namespace Sync.Desktop.Core.Application.Impl
         {
             lock (locker)
             {
-                ExecuteTransition(ApplicationState.WaitingForLogin, ApplicationSubstate.LoadingLocalConfiguration);
+                ExecuteTransition(ApplicationState.Registering, ApplicationSubstate.LoadingLocalConfiguration);
 
                 if (credentials != null)
                 {
@@ -471,7 +471,7 @@ namespace Sync.Desktop.Core.Application.Impl
                 }
                 else
                 {
-                    ExecuteTransition(ApplicationState.WaitingForLogin, ApplicationSubstate.WaitingForCredentials);
+                    ExecuteTransition(ApplicationState.Registering, ApplicationSubstate.WaitingForCredentials);
                 }
             }
         }
@@ -534,7 +534,7 @@ namespace Sync.Desktop.Core.Application.Impl
             lock (locker)
             {
                 ExecuteTransition(ApplicationState.Initializing, ApplicationSubstate.Initializing);
-                ExecuteTransition(ApplicationState.Initializing, ApplicationSubstate.RestoringAttempt);
+                ExecuteTransition(ApplicationState.Initializing, ApplicationSubstate.Initialized);
             }
         }
 
@@ -791,10 +791,10 @@ namespace Sync.Desktop.Core.Application.Impl
         protected void TryToEnableSync()
         {
             if ((ServerIndexingComplete && localIndexer.AllMappedFoldersAreIndexed) 
-                || StateInfo.Substate == ApplicationSubstate.WaitingToResume 
+                || StateInfo.Substate == ApplicationSubstate.Resuming 
                 || StateInfo.Substate == ApplicationSubstate.Offline )
             {
-                ExecuteTransitionIfAllowed(ApplicationState.Syncing, ApplicationSubstate.Stopped);
+                ExecuteTransitionIfAllowed(ApplicationState.Running, ApplicationSubstate.SyncEnabled);
             }
         }
 
@@ -829,7 +829,7 @@ namespace Sync.Desktop.Core.Application.Impl
 
             lock (locker)
             {
-                ExecuteTransitionIfAllowed(ApplicationState.Syncing, ApplicationSubstate.Offline);
+                ExecuteTransitionIfAllowed(ApplicationState.Running, ApplicationSubstate.Offline);
             }
         }
 
@@ -1057,7 +1057,7 @@ namespace Sync.Desktop.Core.Application.Impl
 
             if (IsCredentialUpdateNeeded(exitLoginError) || !ConfigurationManager.CurrentConfiguration.IsComplete)
             {
-                ExecuteTransition(ApplicationState.WaitingForLogin, ApplicationSubstate.WaitingForCredentials);
+                ExecuteTransition(ApplicationState.Registering, ApplicationSubstate.WaitingForCredentials);
             }
             else
             {
@@ -1096,7 +1096,7 @@ namespace Sync.Desktop.Core.Application.Impl
 
             RunUserScopeDiagnosticScan();
 
-            ExecuteTransition(ApplicationState.Syncing, ApplicationSubstate.Updating);
+            ExecuteTransition(ApplicationState.Running, ApplicationSubstate.Updating);
         }
 
         protected void ResetClient()
@@ -1106,7 +1106,7 @@ namespace Sync.Desktop.Core.Application.Impl
 
         protected virtual void FinishLoginSuccessfully(bool isSetupInProgress)
         {
-            ExecuteTransition(ApplicationState.WaitingForLogin, ApplicationSubstate.RegisteringClient);
+            ExecuteTransition(ApplicationState.Registering, ApplicationSubstate.RegisteringClient);
         }
 
         protected void OnUpdatingStateEntered()
@@ -1128,14 +1128,14 @@ namespace Sync.Desktop.Core.Application.Impl
             policyManager.CheckIfApprovedPolicyNeedsToBeApplied();
             policyManager.EnsureEffectivePolicyApplied();
 
-            ExecuteTransition(ApplicationState.Syncing, ApplicationSubstate.StartingExtendedApi);
+            ExecuteTransition(ApplicationState.Running, ApplicationSubstate.StartingExtendedApi);
         }
 
         protected virtual void AfterClientRegistered()
         {
             lock (locker)
             {
-                ExecuteTransition(ApplicationState.Syncing, ApplicationSubstate.CheckingForReset);
+                ExecuteTransition(ApplicationState.Running, ApplicationSubstate.CheckingForReset);
             }
         }
 
@@ -1178,7 +1178,7 @@ namespace Sync.Desktop.Core.Application.Impl
 
             this.RaiseEvent(ClientRegistrationFailed, new ClientRegistrationFailedEventArgs());
 
-            ExecuteTransition(ApplicationState.WaitingForLogin, ApplicationSubstate.ClientRegistrationFailed);
+            ExecuteTransition(ApplicationState.Registering, ApplicationSubstate.RegisteringClientFailed);
         }
 
         protected void OnResumingStateEntering()
@@ -1532,15 +1532,15 @@ namespace Sync.Desktop.Core.Application.Impl
 
         private void InternalLogin(bool isSetupInProgress)
         {
-            ExecuteTransition(ApplicationState.WaitingForLogin, ApplicationSubstate.LoggingIn);
+            ExecuteTransition(ApplicationState.Registering, ApplicationSubstate.LoggingIn);
 
             if (isLoggedIn)
             {
-                ExecuteTransition(ApplicationState.WaitingForLogin, ApplicationSubstate.LoggedIn);
+                ExecuteTransition(ApplicationState.Registering, ApplicationSubstate.Logged);
 
                 if (isSetupInProgress)
                 {
-                    ExecuteTransition(ApplicationState.WaitingForLogin, ApplicationSubstate.SetupInProgress);
+                    ExecuteTransition(ApplicationState.Registering, ApplicationSubstate.ConfiguringSyncFolder);
                 }
                 else
                 {
@@ -1551,11 +1551,11 @@ namespace Sync.Desktop.Core.Application.Impl
             {
                 if (haveUnverifiedCredentials)
                 {
-                    ExecuteTransition(ApplicationState.WaitingForLogin, ApplicationSubstate.CannotVerifyStoredCredentials);
+                    ExecuteTransition(ApplicationState.Registering, ApplicationSubstate.CannotVerifyStoredCredentials);
                 }
                 else
                 {
-                    ExecuteTransition(ApplicationState.WaitingForLogin, ApplicationSubstate.WaitingForCredentials);
+                    ExecuteTransition(ApplicationState.Registering, ApplicationSubstate.WaitingForCredentials);
                 }
             }
         }
@@ -1663,10 +1663,10 @@ namespace Sync.Desktop.Core.Application.Impl
 
             protected override void DoWork()
             {
-                if (applicationService.StateInfo.State == ApplicationState.WaitingForLogin &&
-                   applicationService.StateInfo.Substate == ApplicationSubstate.ClientRegistrationFailed)
+                if (applicationService.StateInfo.State == ApplicationState.Registering &&
+                   applicationService.StateInfo.Substate == ApplicationSubstate.RegisteringClientFailed)
                 {
-                    applicationService.ExecuteTransition(ApplicationState.WaitingForLogin, ApplicationSubstate.RegisteringClient);
+                    applicationService.ExecuteTransition(ApplicationState.Registering, ApplicationSubstate.RegisteringClient);
                 }
             }
         }

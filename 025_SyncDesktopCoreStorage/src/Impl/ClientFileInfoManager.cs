@@ -370,6 +370,41 @@ namespace Sync.Desktop.Core.Storage.Impl
             }
         }
 
+        private void ItemManagerOnItemChanged(object sender, ItemChangedEventArgs itemChangedEventArgs)
+        {
+            var fileDto = itemChangedEventArgs.Item as FileDto;
+            if (fileDto == null || fileDto.PathMapping.LocalPath == null)
+            {
+                return;
+            }
+
+            var clientFileInfoKey = GetClientFileInfoKey(fileDto);
+            ClientFileStatus? state;
+
+            lock (lockObject)
+            {
+                if (!clientFileStates.ContainsKey(clientFileInfoKey))
+                {
+                    return;
+                }
+
+                if (fileDto.State == ItemState.Synced)
+                {
+                    bool wasRemoved;
+                    state = ProcessFileItemWasSyncedEvent(clientFileInfoKey, out wasRemoved);
+                }
+                else
+                {
+                    state = ProcessUploadItemStatesEvent(fileDto.State, clientFileStates[clientFileInfoKey].FileStateInfo);
+                }
+            }
+
+            if (state.HasValue)
+            {
+                SendFileState(clientFileInfoKey, state.Value);
+            }
+        }
+
         private void ItemManagerOnItemRemoved(object sender, ItemRemovedEventArgs itemRemovedEventArgs)
         {
             var itemDto = itemRemovedEventArgs.ItemDto;

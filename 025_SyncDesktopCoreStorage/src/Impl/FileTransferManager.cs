@@ -10,6 +10,7 @@ using Sync.Common.Entities.Events.FileSpace;
 using Sync.Common.Entities.FileSystem;
 using Sync.Common.Utils;
 using Sync.Common.Utils.Counters;
+using Sync.Common.Contracts;
 using Sync.Common.Utils.Extensions;
 using Sync.Common.Utils.IO;
 using Sync.Desktop.Core.Application.Entities.Base;
@@ -196,7 +197,7 @@ namespace Sync.Desktop.Core.Storage.Impl
         new FileEvent(
           parameters.ServerPath, 
           response.Revision.Value, 
-          ServerEventAction.FileModified, 
+          ServerEventAction.Updated, 
           new ServerFileInfo(parameters.ServerPath, 
           false, 
           parameters.LastModifiedDate, 

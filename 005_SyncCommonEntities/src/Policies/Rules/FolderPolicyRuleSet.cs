@@ -55,6 +55,13 @@ namespace Sync.Common.Entities.Policies.Rules
             return isSyncedByPath.TryGetValue(relativePath, out isSynced) && isSynced;
         }
 
+        public void SetFolderIsSynced(string relativePath, bool isSynced)
+        {
+            Guard.NotNullOrEmpty(relativePath, nameof(relativePath));
+
+            isSyncedByPath[relativePath] = isSynced;
+        }
+
         /// <summary>
         /// Returns the rule set without the rules that turn syncing off, which say the same as no rule.
         /// </summary>
