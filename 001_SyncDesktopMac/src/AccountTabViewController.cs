@@ -4,6 +4,7 @@ namespace Sync.Desktop.Mac
 
     using Sync.Common.Contracts;
     using Sync.Common.Utils.Extensions;
+    using Sync.Desktop.Mac.Base;
     using Desktop.Common.UI;
     using Desktop.Common.UI.CurrentUserInfoProvider;
     using Desktop.Common.UI.Dialogs;

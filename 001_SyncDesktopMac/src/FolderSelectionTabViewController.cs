@@ -4,7 +4,6 @@ using AppKit;
 using Foundation;
 using NLog;
 using Sync.Common.Contracts;
-using Sync.Common.Entities.Account;
 using Sync.Common.Entities.Policies;
 using Sync.Common.Entities.Policies.Rules;
 using Sync.Common.ServiceClients.Metadata;
@@ -14,11 +13,11 @@ using Sync.Desktop.Core.Application.Entities;
 using Sync.Desktop.Core.Configuration;
 using Sync.Desktop.Core.Items;
 using Sync.Desktop.Core.Indexer;
-using Sync.Desktop.Core.Items.Wrappers.Rules;
 using Sync.Desktop.Core.Policies;
 using Sync.Desktop.Resources;
 using PolicyType = Sync.Common.Entities.Policies.PolicyType;
 using Sync.Desktop.Common.UI.Dialogs;
+using Sync.Desktop.Mac.Base;
 
 namespace Sync.Desktop.Mac
 {

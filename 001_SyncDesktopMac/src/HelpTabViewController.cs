@@ -14,6 +14,7 @@ using Sync.Desktop.Core.Common.Diagnostics;
 using Sync.Desktop.Core.Configuration;
 using Sync.Desktop.Resources;
 using Sync.Desktop.Common.UI.Dialogs;
+using Sync.Desktop.Mac.Base;
 
 namespace Sync.Desktop.Mac
 {

@@ -25,6 +25,7 @@ using Sync.Desktop.Core.Thrift.Server;
 using Sync.Desktop.Core.Thrift.Server.Impl;
 using Sync.Desktop.Core.Thrift.Server.Impl.Configuration;
 using Sync.Desktop.Mac.Impl;
+using Sync.Desktop.Mac.Utils;
 using Sync.Desktop.Updater.Application.Core;
 using Sync.Desktop.Updater.Application.Core.Impl;
 using Sync.Desktop.Updater.Common;

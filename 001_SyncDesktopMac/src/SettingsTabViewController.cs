@@ -9,6 +9,7 @@ namespace Sync.Desktop.Mac
     using Sync.Common.Contracts;
     using Sync.Common.Entities.FileSystem;
     using Sync.Common.Utils.Extensions;
+    using Sync.Desktop.Mac.Base;
 
     using Core.Application;
     using Core.Application.Entities;

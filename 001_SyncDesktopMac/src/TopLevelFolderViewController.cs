@@ -10,6 +10,7 @@ namespace Sync.Desktop.Mac
     using NLog;
 
     using Sync.Common.Contracts;
+    using Sync.Common.Entities.FileSystem;
     using Sync.Common.Entities.Policies;
     using Sync.Common.Entities.Policies.Rules;
     using Sync.Common.Utils.Extensions;

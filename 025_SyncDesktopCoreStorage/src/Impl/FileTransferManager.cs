@@ -13,7 +13,6 @@ using Sync.Common.Utils.Counters;
 using Sync.Common.Contracts;
 using Sync.Common.Utils.Extensions;
 using Sync.Common.Utils.IO;
-using Sync.Desktop.Core.Application.Entities.Base;
 using Sync.Desktop.Core.Common.IO;
 using Sync.Desktop.Core.Common.Tasks;
 using Sync.Desktop.Core.Common.Threading;

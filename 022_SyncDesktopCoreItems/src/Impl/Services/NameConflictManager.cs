@@ -8,7 +8,6 @@ namespace Sync.Desktop.Core.Items.Impl.Services
 
     using Sync.Common.Contracts;
     using Sync.Common.Entities.FileSystem;
-    using Sync.Common.Entities.Otp;
     using Sync.Common.Utils.Extensions;
     using Sync.Desktop.Core.Configuration;
     using Sync.Desktop.Core.Items.Impl.Entities;

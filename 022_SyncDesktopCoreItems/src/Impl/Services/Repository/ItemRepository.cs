@@ -7,18 +7,11 @@ using NLog;
 
 using Sync.Common.Contracts;
 using Sync.Common.Entities.Contacts;
-using Sync.Common.Entities.Contacts.Impl;
-using Sync.Common.Entities.FileHandling;
-using Sync.Common.Entities.FileHandling.Impl;
 using Sync.Common.Entities.FileSystem;
-using Sync.Common.Entities.FileSystem.Impl;
 using Sync.Common.Entities.Identities;
 using Sync.Common.Entities.Permissions;
-using Sync.Common.Entities.Permissions.Impl;
 using Sync.Common.Entities.Users;
-using Sync.Common.Entities.Users.Impl;
 using Sync.Desktop.Core.Application.Entities;
-using Sync.Desktop.Core.Application.Entities.Impl;
 using Sync.Desktop.Core.Common.Repository;
 using Sync.Desktop.Core.Common.Repository.Impl;
 using Sync.Desktop.Core.Configuration;
