@@ -9,7 +9,6 @@ using Sync.Desktop.Common.UI;
 using Sync.Common.Contracts;
 using Sync.Desktop.Core.Application;
 using Sync.Desktop.Core.Application.Entities;
-using Sync.Desktop.Core.Application.Processes;
 using Sync.Desktop.Core.Common.Diagnostics;
 using Sync.Desktop.Core.Configuration;
 using Sync.Desktop.Resources;

@@ -5,7 +5,6 @@ namespace Sync.Desktop.Mac
     using Core.Application;
     using Core.Application.Impl;
     using Core.Diagnostics;
-    using Core.Diagnostics.NLog;
     using Core.Common.IO;
     using Core.Configuration;
     using Core.Items;

@@ -16,7 +16,6 @@ namespace Sync.Desktop.Mac
     using Core.Common.IO;
     using Core.Common.MappingsValidation;
     using Core.Configuration;
-    using Core.Diagnostics.NLog;
 
     using Desktop.Common.UI;
     using Desktop.Common.UI.Dialogs;

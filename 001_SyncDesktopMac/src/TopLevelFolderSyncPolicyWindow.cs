@@ -54,7 +54,7 @@ namespace Sync.Desktop.Mac
 			Guard.NotNull(topLevelFoldersWrappersProvider, "topLevelFoldersWrappersProvider");
 
 			items = topLevelFoldersWrappersProvider
-				 .GetSyncableTopLevelFolderWrappers()
+				 .GetSyncableTopLevelFolderWrappers(PolicyType.Effective)
 				 .Select(item => new NSTopLevelFolderWrapper(item))
 				 .ToArray();
 		}

@@ -3,6 +3,10 @@ namespace Sync.Common.Entities
 	public enum SyncByDefaultShareProcessingBehaviour
 	{
 		Use,
-		Ignore
+		Ignore,
+
+		// Other names the callers use
+		UseSyncByDefaultSettingOfShare = Use,
+		UseApplicationSettings = Ignore
 	}
 }

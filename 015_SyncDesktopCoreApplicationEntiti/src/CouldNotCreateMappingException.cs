@@ -12,6 +12,11 @@ namespace Sync.Desktop.Core.Application.Entities
             ServerPath = serverPath;
         }
 
+        public CouldNotCreateMappingException(CouldNotCreateMappingReason reason, string localPath)
+            : this(reason, localPath, null)
+        {
+        }
+
         public CouldNotCreateMappingReason Reason { get; private set; }
 
         public string LocalPath { get; private set; }

@@ -10,6 +10,8 @@ namespace Sync.Desktop.Core.Items
 		AllDescendants,
 
 		// Other name the callers use
-		OneLevel = ImmediateChildren
+		OneLevel = ImmediateChildren,
+		Children = ImmediateChildren,
+		Deep = AllDescendants
 	}
 }

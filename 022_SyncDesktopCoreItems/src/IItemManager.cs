@@ -106,6 +106,10 @@ namespace Sync.Desktop.Core.Items
     public enum SelectiveSyncState
     {
         Enabled,
-        Disabled
+        Disabled,
+
+        // Other names the callers use
+        Selected = Enabled,
+        Unselected = Disabled
     }
 }

@@ -23,6 +23,16 @@ namespace Sync.Desktop.Core.Items
     public enum RevisionUpdateOption
     {
         UpdateRevision,
-        PreserveRevision
+        PreserveRevision,
+
+        // Other names the callers use
+        Default = UpdateRevision,
+        Required = UpdateRevision,
+        IncreaseLocalRevisions = UpdateRevision,
+        SkipHistoryEntryCreation = UpdateRevision,
+        Optional = PreserveRevision,
+        None = PreserveRevision,
+        DoNotSetRevision = PreserveRevision,
+        PersistLocalRevision = PreserveRevision
     }
 }

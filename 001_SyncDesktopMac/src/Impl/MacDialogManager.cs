@@ -5,7 +5,6 @@ using Foundation;
 using Sync.Common.Utils.Extensions;
 using Sync.Desktop.Common.UI;
 using Sync.Desktop.Common.UI.Dialogs;
-using Sync.Desktop.Common.UI.Presentation;
 
 namespace Sync.Desktop.Mac.Impl
 {

@@ -10,6 +10,7 @@ namespace Sync.Desktop.Mac.Impl
     using Sync.Common.Utils.Extensions;
     using Sync.Desktop.Core.Common.IO.Impl;
     using Sync.Desktop.Core.Common.IO;
+    using Path = System.IO.Path;
 
     public sealed class MacFileSystem : MonoFileSystem
     {

@@ -3,7 +3,6 @@ using NLog;
 using Sync.Common.Contracts;
 using Sync.Common.Utils.Extensions;
 using Sync.Desktop.Core.Application;
-using Sync.Desktop.Core.Application.Errors;
 using Sync.Server.WebServices.StorageService.Client.DiagnosticService;
 using Sync.Desktop.Core.Application.Impl;
 using System.IO;

@@ -5,7 +5,6 @@ namespace Sync.Desktop.Mac.Impl
     using global::Sync.Common.Contracts;
     using global::Sync.Desktop.Core.Application;
     using global::Sync.Desktop.Core.Common.Diagnostics;
-    using global::Sync.Desktop.Core.Common.Logging;
     using global::Sync.Desktop.Core.Common.SyncIssues;
     using global::Sync.Desktop.Core.Configuration;
     using global::Sync.Desktop.Core.Engine;
@@ -28,6 +27,8 @@ namespace Sync.Desktop.Mac.Impl
                                                                IClientUpdateInfoReporter clientUpdateInfoReporter,
                                                                IUnifiedLoginSettingsProvider unifiedLoginSettingsProvider,
                                                                IPolicyManager policyManager,
+                                                               IApplicationLoginService applicationLoginService,
+                                                               IDesktopPluginManager desktopPluginManager,
                                                                Func<ISyncEngineApplicationService> syncEnginApplicationServiceFactory)
 
             : base(syncEnginApplicationServiceFactory)
@@ -43,6 +44,8 @@ namespace Sync.Desktop.Mac.Impl
             Guard.NotNull(clientUpdateInfoReporter, "clientUpdateInfoReporter");
             Guard.NotNull(unifiedLoginSettingsProvider, "unifiedLoginSettingsProvider");
             Guard.NotNull(policyManager, "policyManager");
+            Guard.NotNull(applicationLoginService, "applicationLoginService");
+            Guard.NotNull(desktopPluginManager, "desktopPluginManager");
 
             this.RegisterProcessor<IApplicationShutdownManager>(applicationShutdownManager);
             this.RegisterProcessor<IUnlinkerWithLocalDataRemoval>(unlinker);
@@ -55,6 +58,8 @@ namespace Sync.Desktop.Mac.Impl
             this.RegisterProcessor<IClientUpdateInfoReporter>(clientUpdateInfoReporter);
             this.RegisterProcessor<IUnifiedLoginSettingsProvider>(unifiedLoginSettingsProvider);
             this.RegisterProcessor<IPolicyManager>(policyManager);
+            this.RegisterProcessor<IApplicationLoginService>(applicationLoginService);
+            this.RegisterProcessor<IDesktopPluginManager>(desktopPluginManager);
         }
     }
 }

@@ -8,6 +8,7 @@ using Sync.Common.Entities.FileSystem;
 using Sync.Desktop.Core.Application.Shell;
 using Sync.Desktop.Core.Common.IO;
 using Sync.Desktop.Resources;
+using Path = System.IO.Path;
 
 namespace Sync.Desktop.Mac.Impl
 {

@@ -13,8 +13,6 @@ namespace Sync.Desktop.Mac.Impl
     using global::Sync.Desktop.Core.Items.Impl.Services;
     using global::Sync.Desktop.Core.Policies;
     using global::Sync.Desktop.Core.Storage;
-    using global::Sync.Desktop.Core.Storage.UploadServices;
-    using global::Sync.Desktop.Core.Thrift.Common.Adapters;
     using global::Sync.Desktop.Core.Thrift.Server;
     using global::Sync.Desktop.Core.Thrift.Server.Impl;
 
@@ -34,6 +32,10 @@ namespace Sync.Desktop.Mac.Impl
                                                        IFileSystem fileSystem,
                                                        ITopLevelFolderResolver topLevelFodlerResolver,
                                                        IMappingValidator mappingValidator,
+                                                       IClientFileInfoManager clientFileInfoManager,
+                                                       IFileVersionsProvider fileVersionsProvider,
+                                                       IMailAttachmentManager mailAttachmentManager,
+                                                       ITopLevelFoldersWrappersProvider topLevelFoldersWrappersProvider,
                                                        Func<ISyncEngineApplicationService> syncEnginApplicationServiceFactory)
 
             : base(syncEnginApplicationServiceFactory)
@@ -51,6 +53,10 @@ namespace Sync.Desktop.Mac.Impl
             Guard.NotNull(fileSystem, "fileSystem");                       
             Guard.NotNull(topLevelFodlerResolver, "topLevelFodlerResolver");
             Guard.NotNull(mappingValidator, "mappingValidator");
+            Guard.NotNull(clientFileInfoManager, "clientFileInfoManager");
+            Guard.NotNull(fileVersionsProvider, "fileVersionsProvider");
+            Guard.NotNull(mailAttachmentManager, "mailAttachmentManager");
+            Guard.NotNull(topLevelFoldersWrappersProvider, "topLevelFoldersWrappersProvider");
                         
             this.RegisterProcessor<IConfigurationManager>(configurationManager);
             this.RegisterProcessor<IShellManager>(shellManager);
@@ -65,6 +71,10 @@ namespace Sync.Desktop.Mac.Impl
             this.RegisterProcessor<IFileSystem>(fileSystem);
             this.RegisterProcessor<ITopLevelFolderResolver>(topLevelFodlerResolver);
             this.RegisterProcessor<IMappingValidator>(mappingValidator);
+            this.RegisterProcessor<IClientFileInfoManager>(clientFileInfoManager);
+            this.RegisterProcessor<IFileVersionsProvider>(fileVersionsProvider);
+            this.RegisterProcessor<IMailAttachmentManager>(mailAttachmentManager);
+            this.RegisterProcessor<ITopLevelFoldersWrappersProvider>(topLevelFoldersWrappersProvider);
         }
     }
 }

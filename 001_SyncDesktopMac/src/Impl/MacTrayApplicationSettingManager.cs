@@ -4,12 +4,7 @@ namespace Sync.Desktop.Mac.Impl
     using System.IO;
     using global::Sync.Desktop.Core.Application;
     using global::Sync.Desktop.Core.Application.Impl;
-    using global::Sync.Desktop.Core.Common.Impl;
     using global::Sync.Desktop.Core.Common.Interprocess;
-    using global::Sync.Desktop.Core.Common.Logging;
-    using global::Sync.Desktop.Core.Common.Network.Ssl;
-    using global::Sync.Desktop.Core.Encapsulation;
-    using global::Sync.Desktop.Core.Storage.Compression;
     using global::Sync.Common.Utils.Extensions;
     using global::Sync.Desktop.Core.Common;
     using global::Sync.Desktop.Resources;

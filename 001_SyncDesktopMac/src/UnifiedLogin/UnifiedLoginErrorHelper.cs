@@ -5,7 +5,7 @@ namespace Sync.Desktop.Mac.UnifiedLogin
 {
     internal static class UnifiedLoginErrorHelper
     {
-        public static NSImage ErrorDisplayImage(LoginViewError loginError)
+        public static NSImage ErrorDisplayImage(this LoginViewError loginError)
         {
             switch (loginError)
             {

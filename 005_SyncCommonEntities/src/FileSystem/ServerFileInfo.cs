@@ -46,7 +46,7 @@ namespace Sync.Common.Entities.FileSystem
       DateTime lastModifiedDate,
       long size,
       FileHash hash,
-      int versionNumber,
+      int versionNumber = 0,
       GuidIdentity lastModifierIdentity = null,
       string[] tags = null,
       System.Collections.Generic.IEnumerable<Permission> permissions = null,

@@ -9,8 +9,8 @@ namespace Sync.Desktop.Common.UI.Dialogs
 			string message,
 			DialogType dialogType,
 			string title = null,
-			ButtonTypes buttons = ButtonTypes.Ok,
+			ButtonTypes buttonTypes = ButtonTypes.Ok,
 			ButtonTypes enabledButtons = ButtonTypes.Ok,
-			ButtonTypes defaultButtons = ButtonTypes.Ok);
+			ButtonTypes defaultButton = ButtonTypes.Ok);
 	}
 }

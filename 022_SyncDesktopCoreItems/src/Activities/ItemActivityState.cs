@@ -23,6 +23,9 @@ namespace Sync.Desktop.Core.Items.Activities
         /// <summary>
         /// The activity has been cancelled (by the user or the system).
         /// </summary>
-        Cancelled
+        Cancelled,
+
+        // Other name the callers use
+        Error = Failed
     }
 }

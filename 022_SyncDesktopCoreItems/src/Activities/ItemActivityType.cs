@@ -32,6 +32,22 @@ namespace Sync.Desktop.Core.Items.Activities
         RemoveMapping,
         MoveOnServer,
         MoveLocally,
-        UnsyncFilesWithProtectedLocalVersion
+        UnsyncFilesWithProtectedLocalVersion,
+
+        // The names the engine's rules give the activities above
+        HashingFile = ComputeLocalFileHash,
+        FolderCreateOnClient = CreateLocally,
+        Delete = DeleteLocally,
+        FileDownload = Download,
+        FixPath = FixLocalPath,
+        ForcedUnmapFolder = ForceUnmap,
+        LinkFolder = PrepareMappedFolder,
+        Rename = MoveLocally,
+        StopSyncingFilesInProtectedFolder = UnsyncFilesWithProtectedLocalVersion,
+        CreateFolder = CreateOnServer,
+        UnlinkFolder = DeleteFromServer,
+        Move = MoveOnServer,
+        ResolvingServerAlternateNameConflict = ResolveServerAlternateNameConflict,
+        ResolvingServerUnicodeEquivalentNameConflict = ResolveServerUnicodeEquivalentNameConflict
     }
 }

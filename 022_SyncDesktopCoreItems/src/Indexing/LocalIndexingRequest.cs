@@ -18,8 +18,8 @@ namespace Sync.Desktop.Core.Items.Indexing
             indexingCompletedDelegate = indexingCompleted;
         }
 
-        public LocalIndexingRequest(LocalItemKey itemKey, Action<LocalItemKey, bool> indexingCompleted)
-            : this(itemKey, null, indexingCompleted)
+        public LocalIndexingRequest(LocalItemKey key, Action<LocalItemKey, bool> indexItemAction)
+            : this(key, null, indexItemAction)
         {
         }
 

@@ -140,7 +140,7 @@ namespace Sync.Desktop.Core.Engine.Impl.TaskAggregation {
             var ignoredItems = new List<ItemDto>();
             fileSpaceRevisions = new Dictionary<ServerPath, long>();
             
-            using (itemManager.AcquireLock()) {
+            using (itemManager.AcquireLock(Sync.Desktop.Core.Common.Threading.LockMode.Exclusive)) {
                 foreach (var item in itemsToExecuteDeletionSorted) {
                     /* <synopsis>
                      *  Item was deleted locally in the meantime

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Sync.Common.Contracts;
 using Sync.Common.Entities.FileSystem;
+using Sync.Desktop.Core.Items.Impl.Entities;
 using Sync.Desktop.Core.Items.Impl.Services.Repository;
 using Sync.Desktop.Core.Items.Impl.Services.Repository.Commands;
 

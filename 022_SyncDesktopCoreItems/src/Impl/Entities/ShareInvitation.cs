@@ -3,7 +3,7 @@ using Sync.Common.Entities.FileSystem;
 using Sync.Common.Entities.Identities;
 using Sync.Common.Entities.Permissions;
 
-namespace Sync.Desktop.Core.Items
+namespace Sync.Desktop.Core.Items.Impl.Entities
 {
     /// <summary>An invitation of the current user to a folder shared by another user.</summary>
     public class ShareInvitation

@@ -1,0 +1,55 @@
+using Sync.Desktop.Common.UI;
+using Sync.Desktop.Core.Application.Entities;
+
+namespace Sync.Desktop.Mac
+{
+    public partial class MacTrayApplicationController
+    {
+        /// <summary>
+        /// Brings the tray (menu, icon, windows) in line with a new state of the application service.
+        /// </summary>
+        private void HandleApplicationStateChange(ApplicationStateInfo oldState, ApplicationStateInfo newState)
+        {
+            UIThreadHelper.EnsureRunningOnUIThread();
+
+            applicationStateInfo = newState;
+
+            if (newState.State == ApplicationState.Stopping)
+            {
+                OnApplicationStopping();
+                return;
+            }
+
+            switch (newState.Substate)
+            {
+                case ApplicationSubstate.WaitingForCredentials:
+                    OnWaitingForCredentials();
+                    break;
+                case ApplicationSubstate.CannotVerifyStoredCredentials:
+                    OnCannotVerifyStoredCredentials();
+                    break;
+                case ApplicationSubstate.LoggedIn:
+                    OnLoggedIn();
+                    break;
+                case ApplicationSubstate.WaitingForClientCategory:
+                    OnWaitingForClientCategory();
+                    break;
+                case ApplicationSubstate.WaitingForSyncFolderSettings:
+                    OnWaitingForSyncFolderSettings();
+                    break;
+                case ApplicationSubstate.WaitingForSelectiveSyncSettings:
+                    OnWaitingForSelectiveSyncSettings();
+                    break;
+                case ApplicationSubstate.Updating:
+                    OnUpdating();
+                    break;
+            }
+
+            if (newState.State == ApplicationState.Running && oldState.State != ApplicationState.Running)
+            {
+                OnApplicationStarted();
+                EnsureFolderSyncPolicyNotificationsFollowed();
+            }
+        }
+    }
+}
