@@ -28,7 +28,9 @@ using Sync.Desktop.Core.Application.Shell;
 using Sync.Desktop.Core.Application.Impl;
 using Sync.Desktop.Core.Configuration.Impl.Local;
 using Sync.Desktop.Core.Common.SyncIssues;
+using Sync.Common.ServiceClients.Locator;
 using Sync.Common.ServiceClients.Metadata;
+using Sync.Common.ServiceClients.PodAuth;
 
 namespace Sync.Desktop.Mac.Impl
 {

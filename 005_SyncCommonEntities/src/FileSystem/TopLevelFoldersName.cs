@@ -32,6 +32,7 @@ namespace Sync.Common.Entities.FileSystem
 		[StringValue("rootdrive")] RootDrive,
 		[StringValue("my documents")] MyDocuments,
 		[StringValue("my desktop")] MyDesktop,
+		[StringValue("my downloads")] MyDownloads,
 		[StringValue("attics")] Attics,
 		[StringValue("my gallery")] MyGallery,
 		[StringValue("my music")] MyMusic,
