@@ -256,7 +256,7 @@ namespace Sync.Desktop.Mac
                         DialogType.Critical,
                         null,
                         ButtonTypes.Ok,
-                        including: ButtonTypes.Ok);
+                        enabledButtons: ButtonTypes.Ok);
 
                     this.applicationShutdownManager.Shutdown();
                 }
@@ -267,7 +267,7 @@ namespace Sync.Desktop.Mac
                         DialogType.Critical,
                         null,
                         ButtonTypes.Ok,
-                        including: ButtonTypes.Ok);
+                        enabledButtons: ButtonTypes.Ok);
 
                     this.applicationShutdownManager.Shutdown();
                 }
@@ -931,7 +931,7 @@ namespace Sync.Desktop.Mac
                     DialogType.Confirmation,
                     CommonResources.ApplicationDisplayName,
                     ButtonTypes.Yes | ButtonTypes.No,
-                    including:
+                    enabledButtons:
                     ButtonTypes.Yes | ButtonTypes.No);
 
                 Logger.Info("User replied to application close confirmation: {0}", result);

@@ -19,6 +19,8 @@ using Sync.Desktop.Core.Common.MappingsValidation;
 using Sync.Desktop.Core.Indexer.Local.Impl.Watchers;
 using Sync.Desktop.Core.Notification;
 using Sync.Desktop.Core.Notification.Impl;
+using Sync.Desktop.Core.Storage;
+using Sync.Desktop.Core.Storage.Impl;
 using Sync.Desktop.Core.Thrift.Common;
 using Sync.Desktop.Core.Thrift.Common.Notifications;
 using Sync.Desktop.Core.Thrift.Server;
@@ -36,6 +38,7 @@ using Sync.Desktop.Updater.Helpers.TrayApplication;
 using Sync.Desktop.Updater.Helpers.TrayApplication.Impl;
 
 using Sync.Desktop.Mac.Common;
+using Sync.Desktop.Mac.Updater.Impl;
 using Sync.Server.WebServices.StorageService.Client.MessageBus;
 using Sync.Server.WebServices.Websocket;
 
@@ -74,6 +77,12 @@ namespace Sync.Desktop.Mac
                 .RegisterTypeAsSingleton<IUpdateManager, UpdateManager>()
                 .RegisterTypeAsSingleton<IUpdaterApplication, UpdaterApplication>()
                 .RegisterTypeAsSingleton<IRunningUpdateManager, RunningUpdateManager>()
+                .RegisterTypeAsSingleton<ISetupInfoProvider, SetupInfoProvider>()
+                .RegisterTypeAsSingleton<IFileSystemHelper, MacFileSystemHelper>()
+                .RegisterTypeAsSingleton<IUpdaterStateManager, UpdaterStateManager>()
+                .RegisterTypeAsSingleton<IUpdaterStateRepository, UpdaterStateRepository>()
+                .RegisterTypeAsSingleton<IClientUpdateInfoProvider, ClientUpdateInfoProvider>()
+                .RegisterTypeAsSingleton<IUpdateManifestsRequestParamsProvider, UpdateManifestsRequestParamsProvider>()
                 .RegisterTypeAsSingleton<ISetupRunner, MacSetupRunner>()
                 .RegisterTypeAsSingleton<IUpdaterDeployer, MacUpdaterDeployer>()
                 .RegisterTypeAsSingleton<IApplicationUpdateNotifier, ApplicationUpdateNotifier>()
@@ -87,6 +96,10 @@ namespace Sync.Desktop.Mac
                 .RegisterType<IManagementServiceHandler, ManagementServiceHandler>()
                 .RegisterType<ITestingServiceHandler, TestingServiceHandler>()
                 .RegisterTypeAsSingleton<IApplicationLoginService, ApplicationLoginService>()
+                .RegisterTypeAsSingleton<IDesktopPluginManager, MacDesktopPluginManager>()
+                .RegisterTypeAsSingleton<ClientFileInfoManager>()
+                .RegisterType<IClientFileInfoManager, ClientFileInfoManager>()
+                .RegisterType<IFileVersionsProvider, ClientFileInfoManager>()
                 .RegisterTypeAsSingleton<IHttpThriftServiceNotificationManager, MacThriftServiceNotificationManager>()
                 .RegisterTypeAsSingleton<INamedPipeThriftServiceNotificationManager, MacThriftServiceNotificationManager>()
                 .RegisterTypeAsSingleton<ITcpThriftServiceNotificationManager, MacThriftServiceNotificationManager>()

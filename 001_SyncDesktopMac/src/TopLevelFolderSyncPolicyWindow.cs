@@ -335,22 +335,22 @@ namespace Sync.Desktop.Mac
 
 				if (ccm.Reason == CouldNotCreateMappingReason.CouldNotResolveAbsolutePath)
 				{
-					dialogManager.ShowDialog(string.Format("Your IT Administrator requires you to backup {0}, but {0} folder redirected to a network drive, and as such, cannot be synced. ", GetTopLevelFolderNameToDisplay(ccm)), DialogType.WarningDialog, assignButton2: ButtonTypes.OK, defaultButton: ButtonTypes.OK);
+					dialogManager.ShowDialog(string.Format("Your IT Administrator requires you to backup {0}, but {0} folder redirected to a network drive, and as such, cannot be synced. ", GetTopLevelFolderNameToDisplay(ccm)), DialogType.WarningDialog, buttonTypes: ButtonTypes.OK, defaultButton: ButtonTypes.OK);
 				}
 				else
 				{
-					dialogManager.ShowDialog("Failed to create mapping: " + ccm.GetDisplayMessage(), DialogType.ErrorDialog, assignButton2: ButtonTypes.OK, defaultButton: ButtonTypes.OK);
+					dialogManager.ShowDialog("Failed to create mapping: " + ccm.GetDisplayMessage(), DialogType.ErrorDialog, buttonTypes: ButtonTypes.OK, defaultButton: ButtonTypes.OK);
 				}
 			}
 			catch (CouldNotRemoveMappingException cr)
 			{
 				Logger.Error(cr, "Error while removing mapping");
-				dialogManager.ShowDialog("Failed to remove mapping: "+ cr.Reason, DialogType.ErrorDialog, assignButton2: ButtonTypes.OK, defaultButton: ButtonTypes.OK);
+				dialogManager.ShowDialog("Failed to remove mapping: "+ cr.Reason, DialogType.ErrorDialog, buttonTypes: ButtonTypes.OK, defaultButton: ButtonTypes.OK);
 			}
 			catch (Exception ex)
 			{
 				Logger.Error(ex, "Failed to apply new folder policy");
-				dialogManager.ShowDialog("Error occured while saving changes", DialogType.ErrorDialog, assignButton2: ButtonTypes.OK, defaultButton: ButtonTypes.OK);
+				dialogManager.ShowDialog("Error occured while saving changes", DialogType.ErrorDialog, buttonTypes: ButtonTypes.OK, defaultButton: ButtonTypes.OK);
 			}
 		}
 

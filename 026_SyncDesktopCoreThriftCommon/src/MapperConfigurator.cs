@@ -290,8 +290,29 @@ namespace Sync.Desktop.Core.Thrift.Common
                 Mapper.CreateMap<Gen.UserLoginData, UserLoginData>()
                     .ConstructUsing(x => new UserLoginData(x.UnifiedLoginExternalUrls.Select(u => new Uri(u)).ToList()));
 
+                // These enums give one value several names; map by the name the generated enum has, not by whichever one Enum.GetName picks.
+                MapEnumByName<TopLevelFoldersName, Gen.TopLevelFoldersName>();
+                MapEnumByName<WeblinkLevel, Gen.WeblinkLevel>();
+                MapEnumByName<WeblinkUserRestriction, Gen.WeblinkUserRestriction>();
+                MapEnumByName<ContactType, Gen.ContactType>();
+                MapEnumByName<Storage.FileTransferStatus, Gen.FileTransferStatus>();
+                MapEnumByName<ItemActivityState, Gen.ItemActivityState>();
+                MapEnumByName<ItemActivityType, Gen.ItemActivityType>();
+                MapEnumByName<ItemState, Gen.ItemState>();
+                MapEnumByName<ItemVersionState, Gen.ItemVersionState>();
+                MapEnumByName<Core.Common.MappingsValidation.MappedFolderLocalValidationResult, Gen.MappedFolderLocalValidationResult>();
+                MapEnumByName<Sync.Common.Entities.Policies.PolicyType, Gen.PolicyType>();
+                MapEnumByName<Sync.Common.Entities.Permissions.PermissionLevel, Gen.PermissionLevel>();
+                MapEnumByName<SyncIssueCategory, Gen.SyncIssueCategory>();
+
                 isConfigured = true;
             }
+        }
+
+        private static void MapEnumByName<TSource, TDestination>()
+        {
+            Mapper.CreateMap<TSource, TDestination>().ConvertUsing((TSource source) => (TDestination)Enum.Parse(typeof(TDestination),
+                Enum.GetNames(typeof(TSource)).First(name => Enum.IsDefined(typeof(TDestination), name) && Equals(Enum.Parse(typeof(TSource), name), source))));
         }
     }
 }

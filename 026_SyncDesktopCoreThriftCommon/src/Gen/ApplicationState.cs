@@ -23,5 +23,13 @@ namespace Sync.Desktop.Core.Thrift.Common.Gen
     Starting = 1,
     Running = 2,
     Stopping = 3,
+    Initializing = 4,
+    WaitingForLogin = 5,
+    Registering = 6,
+    Syncing = 7,
+    Ready = 8,
+    Setup = 9,
+    Active = 10,
+    WaitingForCredentials = 11,
   }
 }

@@ -21,5 +21,6 @@ namespace Sync.Desktop.Core.Thrift.Common.Gen
   {
     Reading = 0,
     Editing = 1,
+    Viewing = 2,
   }
 }

@@ -27,5 +27,8 @@ namespace Sync.Desktop.Core.Thrift.Common.Gen
     Group = 5,
     GroupMember = 6,
     MailContact = 7,
+    System = 8,
+    Team = 9,
+    AnnouncedToExistingOrganization = 10,
   }
 }

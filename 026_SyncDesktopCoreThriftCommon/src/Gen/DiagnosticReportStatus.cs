@@ -25,5 +25,10 @@ namespace Sync.Desktop.Core.Thrift.Common.Gen
     Done = 3,
     Failed = 4,
     NotFound = 5,
+    CreationStarted = 6,
+    UploadStarted = 7,
+    Uploaded = 8,
+    NotUploadedBecausOfError = 9,
+    InvalidStatus = 10,
   }
 }

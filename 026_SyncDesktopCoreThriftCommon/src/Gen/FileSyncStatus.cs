@@ -26,5 +26,8 @@ namespace Sync.Desktop.Core.Thrift.Common.Gen
     VersionConflict = 5,
     NameConflict = 6,
     IsIgnored = 7,
+    NotSynced = 8,
+    Ignored = 9,
+    Unknown = 10,
   }
 }

@@ -24,5 +24,8 @@ namespace Sync.Desktop.Core.Thrift.Common.Gen
     Done = 2,
     Failed = 3,
     Canceled = 4,
+    WaitingForAvailableTransfer = 5,
+    Preparing = 6,
+    Completed = 7,
   }
 }

@@ -21,5 +21,6 @@ namespace Sync.Desktop.Core.Thrift.Common.Gen
   {
     Upload = 0,
     Download = 1,
+    Unknown = 2,
   }
 }

@@ -24,5 +24,6 @@ namespace Sync.Desktop.Core.Thrift.Common.Gen
     ShareExternally = 2,
     ShowVersions = 3,
     ShowComments = 4,
+    Open = 5,
   }
 }

@@ -67,7 +67,26 @@ namespace Sync.Desktop.Core.Thrift.Common.Gen
     MoveNeeded = 53,
     ShouldMoveLocally = 54,
     ShouldMoveOnServer = 55,
-    CannotDeleteLocallyAsLocalContentProtected = 56
+    CannotDeleteLocallyAsLocalContentProtected = 56,
+    UnicodeEquivalentNameConflictResolveNeeded = 57,
+    ShouldResolveServerUnicodeEquivalentNameConflict = 58,
+    ShouldResolveLocalUnicodeEquivalentNameConflict = 59,
+    CannotResolveUnicodeEquivalentNameConflict = 60,
+    AlternateNameConflictResolveNeeded = 61,
+    ShouldResolveServerAlternateNameConflict = 62,
+    CannotResolveAlternateNameConflict = 63,
+    FixLocalPathNeeded = 64,
+    ShouldFixLocalPath = 65,
+    UnsyncedFolderShouldBeDeleted = 66,
+    WaitingForMoveConfirmation = 67,
+    PartiallySyncedFolderShouldBeMapped = 68,
+    UnsyncedItemNeedToBeUnmappedLocally = 69,
+    UnsyncedItemShouldBeUnmappedLocally = 70,
+    ShouldEnableFolderSync = 71,
+    ShouldDisableFolderOnlySync = 72,
+    PartiallySyncedFolderShouldBeCreated = 73,
+    UnsyncedFilesWithProtectedLocalVersionNeedToBeMovedOut = 74,
+    UnsyncedFilesWithProtectedLocalVersionShouldBeMovedOut = 75,
   }
 
   public enum ItemVersionState {
@@ -80,7 +99,13 @@ namespace Sync.Desktop.Core.Thrift.Common.Gen
     Unknown = 1,
     InvalidCredentials = 2,
     ServerUnavailable = 3,
-    FileServerSyncDisabled = 4
+    FileServerSyncDisabled = 4,
+    AuthenticationFailed = 5,
+    NetworkFailed = 6,
+    Other = 7,
+    CredentialsRejected = 8,
+    ServerUnavailableOrNotFound = 9,
+    SslCertificateValidationFailedError = 10,
   }
 
   public enum MappedFolderLocalValidationResult {
@@ -95,14 +120,43 @@ namespace Sync.Desktop.Core.Thrift.Common.Gen
     LocalFolderAlreadyMapped = 8,
     ServerFolderAlreadyMapped = 9,
     LocalPathUnsupported = 10,
-    LocalPathIsReparsePoint = 11
+    LocalPathIsReparsePoint = 11,
+    AccessDenied = 12,
+    AlreadyMapped = 13,
+    ChangeLocationUnspecificIOError = 14,
+    ContainsAnAlreadyMappedFolder = 15,
+    DestinationOnNonFixedDrive = 16,
+    DestinationPathTooLong = 17,
+    HasListPermissionProblem = 18,
+    HasReadPermissionProblem = 19,
+    InsufficientSpace = 20,
+    IsInsideAnAlreadyMappedFolder = 21,
+    LocalFolderIsAlreadyBeingSynchronized = 22,
+    LocalPathDoesNotExist = 23,
+    LocalPathIsAlreadyMapped = 24,
+    LocalPathIsNotSupported = 25,
+    LocalPathIsSubfolder = 26,
+    MappedFolderIsAlreadyBeingSynchronized = 27,
+    MappedFolderIsProhibited = 28,
+    MaximumFilePathLimitWouldBeExceeded = 29,
+    NetworkDriveIsNotSupported = 30,
+    NetworkSharesOrSubstDrivesIsNotSupported = 31,
+    NotEnoughSpaceOnDestination = 32,
+    NotEnoughSpaceOnTargetDrive = 33,
+    OtherIssue = 34,
+    ReparsePointIsNotSupported = 35,
+    ServerPathIsAlreadyMapped = 36,
+    TargetDirectoryExists = 37,
+    TargetFolderIsNotEmpty = 38,
   }
 
   public enum PolicyType {
     Effective = 1,
     Admin = 2,
     Reviewed = 3,
-    Approved = 4
+    Approved = 4,
+    RestoreByDate = 5,
+    EffectiveSharing = 6,
   }
 
   public static class ServiceConstants
@@ -117,27 +171,34 @@ namespace Sync.Desktop.Core.Thrift.Common.Gen
   public enum SharingState {
     NotShared = 1,
     SharedToCurrentUser = 2,
-    HasAnyPermissions = 3
+    HasAnyPermissions = 3,
+    Shared = 4,
+    SharedWithMe = 5,
   }
 
   public enum PermissionLevel {
     View = 1,
     Modify = 2,
     FullControl = 3,
-    Owner = 4
+    Owner = 4,
+    None = 5,
   }
 
   public enum ShellItemSyncIconType {
     None = 1,
     Synced = 2,
     Syncing = 3,
-    Ignored = 4
+    Ignored = 4,
+    Normal = 5,
+    Ignore = 6,
   }
 
   public enum ShellItemShareIconType {
     None = 1,
     InternalShare = 2,
-    InternalShareView = 3
+    InternalShareView = 3,
+    OwnSharedFolder = 4,
+    SharedFolderSharedWithMe = 5,
   }
 
   public enum SyncIssueCategory {

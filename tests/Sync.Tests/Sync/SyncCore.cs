@@ -1,0 +1,281 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Text;
+using System.Threading;
+using Microsoft.Practices.Unity;
+using Newtonsoft.Json.Linq;
+using Sync.Common.Entities;
+using Sync.Common.Entities.Identities;
+using Sync.Desktop.Core.Application;
+using Sync.Desktop.Core.Application.Impl;
+using Sync.Desktop.Core.Common.Services;
+using Sync.Desktop.Core.Common.Diagnostics;
+using Sync.Desktop.Core.Common.Unity;
+using Sync.Desktop.Core.Configuration;
+using Sync.Desktop.Core.Configuration.Impl;
+using Sync.Desktop.Core.Configuration.Impl.Local;
+using Sync.Desktop.Core.Engine;
+using Sync.Desktop.Core.Engine.Impl.Spooling;
+using Sync.Desktop.Core.Indexer.Local;
+using Sync.Desktop.Core.Indexer.Local.Impl.Watchers;
+using Sync.Desktop.Core.Indexer.Server;
+using Sync.Desktop.Core.Items;
+using Sync.Desktop.Core.Items.Impl.Services.Repository;
+using Sync.Desktop.Core.Items.Personalization;
+using Sync.Desktop.Core.Items.SyncIssues;
+using Sync.Desktop.Core.Notification;
+using Sync.Desktop.Core.Notification.Impl;
+using Sync.Desktop.Core.Policies;
+using Sync.Desktop.Core.Policies.Impl;
+using Sync.Server.WebServices.StorageService.Client.MessageBus;
+using Sync.Desktop.Core.Common.SyncIssues;
+using Sync.Desktop.Core.Common.Tasks;
+using Sync.Desktop.Core.Common.Time;
+using Sync.Desktop.Core.Common.IO;
+using Sync.Desktop.Core.Contacts;
+using Sync.Desktop.Core.Contacts.Repository;
+using Sync.Desktop.Core.Storage;
+using Sync.Server.WebServices.StorageService.Client.Common.Authentication;
+using Sync.Server.WebServices.StorageService.Client.Common.Configuration;
+using Sync.Server.WebServices.Websocket;
+using Sync.Tests.ServiceClients;
+
+namespace Sync.Tests.Sync
+{
+	/// <summary>
+	/// The sync core as the application joins it: the container of UnityContainerFactory with the platform registrations
+	/// that the tray application adds, signed in to the storage-server stand-in, its services started in the order
+	/// SyncEngineApplicationService starts them, with a sync folder and a data folder in the temp folder.
+	/// </summary>
+	public sealed class SyncCore : IDisposable
+	{
+		private readonly List<IService> started = new List<IService>();
+
+		public SyncCore(StorageServerFixture server)
+		{
+			string root = Path.Combine(Path.GetTempPath(), "sync-core-" + Guid.NewGuid().ToString("N"));
+			DataFolder = Path.Combine(root, "data");
+			SyncFolder = Path.Combine(root, "Sync");
+			Directory.CreateDirectory(DataFolder);
+			Directory.CreateDirectory(SyncFolder);
+
+			var logging = new NLog.Config.LoggingConfiguration();
+			logging.AddRule(NLog.LogLevel.Debug, NLog.LogLevel.Fatal, new NLog.Targets.FileTarget("file") { FileName = Path.Combine(root, "sync.log"), Layout = "${longdate}|${level}|${logger}|${message} ${exception:format=tostring}" });
+			NLog.LogManager.Configuration = logging;
+
+			Container = new PlatformContainerFactory().GetContainer();
+			Container.RegisterInstance<IDefaultConfigurationProvider>(new DefaultProvider(DataFolder, SyncFolder));
+			Container.RegisterInstance<IApplicationSettingsManager>(new SettingsManager(new ApplicationSettings
+			{
+				ApplicationFolderPath = DataFolder,
+				SyncFolderPath = SyncFolder,
+				ClientType = "desktop",
+				EnablePollingEventSource = true,
+				EnableMessageBusEventSource = false,
+				MaxSafeItemsCountCheckInterval = 120000,
+			}));
+
+			JObject token = SignIn(server.BaseUri);
+			var user = (JObject)token["user"];
+			UserID = new GuidIdentity(Guid.Parse((string)user["identity"]));
+			var accessToken = new AccessToken((string)token["access_token"]);
+
+			var clientConfiguration = Container.Resolve<IServiceClientConfigurator>();
+			clientConfiguration
+				.SetStorageServiceUri(server.BaseUri)
+				.SetKmsUri(server.BaseUri)
+				.SetMessageBusUri(new Uri("ws://" + server.BaseUri.Authority + "/message_bus"))
+				.SetClientInfo(new Client(Guid.NewGuid(), "desktop", "1.0.0.0", "host", "model", "mac", "10"))
+				.SetRequestTimeout(TimeSpan.FromMinutes(1))
+				.SetToken(accessToken.Token)
+				.SetUserIdentity(UserID);
+			Container.Resolve<IAuthTokenManager>().OnTokenObtained(accessToken.Token);
+
+			Container.Resolve<ILocalConfigurationRepository>().Initialize(DataFolder);
+			Configuration = Container.Resolve<IConfigurationManager>();
+
+			Start<ITimeService>();
+			Start<IFileSystem>();
+			Start<IItemsSyncIssuesReporter>();
+			Start<ISyncIssuesTrackingService>();
+			Start<ITaskScheduler>();
+			Start<ILocalConfigurationRepository>();
+			Start<IConfigurationManager>();
+			Configuration.LoadLocalConfiguration();
+			Configuration.SetServiceConfiguration(new ServiceConfiguration("local", server.BaseUri, server.BaseUri, server.BaseUri, server.BaseUri, server.BaseUri, server.BaseUri, server.BaseUri, new Uri("ws://" + server.BaseUri.Authority + "/message_bus"), server.BaseUri));
+			Configuration.SetUserConfiguration(new UserConfiguration(UserID, StorageServerFixture.UserEmail, new TokenCredentials(accessToken), "User", null, 1));
+			Configuration.SetSyncFolderPath(SyncFolder);
+			Configuration.SaveLocalConfiguration();
+			Directory.CreateDirectory(Configuration.AppDataUserDataFolderPath);
+
+			Start<IItemRepository>();
+			Start<IPersonalizationRepositoryService>();
+			Start<IPolicyRepository>();
+			Start<IOrganizationRepository>();
+			Start<IFileManager>();
+			Start<IFileTransferManager>();
+			Start<ISharingManager>();
+			Start<IPolicyManager>();
+			Start<IItemManager>();
+			Start<IMappingApplicationDataManager>();
+			Start<IWatcherEventAggregator>();
+			Start<IWatcherManager>();
+			Start<ILocalIndexer>();
+			Container.Resolve<IServerIndexer>().Initialize(true, false, TimeSpan.FromSeconds(1));
+			Start<IServerIndexer>();
+			Start<ISpoolFileInfoRepository>();
+			Start<ISpoolManager>();
+			Start<ISyncEngine>();
+		}
+
+		public IUnityContainer Container { get; private set; }
+
+		public IConfigurationManager Configuration { get; private set; }
+
+		public GuidIdentity UserID { get; private set; }
+
+		public string DataFolder { get; private set; }
+
+		public string SyncFolder { get; private set; }
+
+		public T Resolve<T>()
+		{
+			return Container.Resolve<T>();
+		}
+
+		/// <summary>Polls until the condition holds; false when the time runs out.</summary>
+		public static bool Eventually(Func<bool> condition, int seconds = 60)
+		{
+			var watch = Stopwatch.StartNew();
+			while (watch.Elapsed < TimeSpan.FromSeconds(seconds))
+			{
+				try
+				{
+					if (condition())
+					{
+						return true;
+					}
+				}
+				catch (Exception)
+				{
+				}
+				Thread.Sleep(250);
+			}
+			return false;
+		}
+
+		public void Dispose()
+		{
+			foreach (IService service in Enumerable.Reverse(started))
+			{
+				try
+				{
+					if (service.CanStop)
+					{
+						service.Stop();
+					}
+				}
+				catch (Exception)
+				{
+				}
+			}
+			Container.Dispose();
+		}
+
+		private void Start<T>()
+		{
+			var service = (IService)Container.Resolve<T>();
+			if (service.CanStart)
+			{
+				service.Start();
+			}
+			started.Add(service);
+		}
+
+		private static JObject SignIn(Uri baseUri)
+		{
+			string basic = Convert.ToBase64String(Encoding.UTF8.GetBytes(StorageServerFixture.UserEmail + ":" + StorageServerFixture.UserPassword));
+			string code = (string)Post(baseUri, "v3.0/code", "Basic " + basic, "{}")["code"];
+			return Post(baseUri, "v3.0/token", "Bearer " + code, "{\"client_id\":\"" + Guid.NewGuid() + "\",\"client_type\":\"desktop\",\"client_version\":\"1.0\"}");
+		}
+
+		private static JObject Post(Uri baseUri, string relative, string authorization, string body)
+		{
+			using (var web = new WebClient())
+			{
+				web.Headers[HttpRequestHeader.Authorization] = authorization;
+				web.Headers[HttpRequestHeader.ContentType] = "application/json";
+				return JObject.Parse(web.UploadString(new Uri(baseUri, relative), body));
+			}
+		}
+
+		/// <summary>UnityContainerFactory with the registrations of MacTrayApplicationUnityContainerFactory that the sync needs.</summary>
+		private sealed class PlatformContainerFactory : UnityContainerFactory
+		{
+			public override IUnityContainer GetContainer()
+			{
+				return base.GetContainer()
+					.RegisterTypeAsSingleton<IWatcherManager, MacWatcherManager>()
+					.RegisterTypeAsSingleton<IFileSystemEntryFilter, MacFileSystemEntryFilter>()
+					.RegisterTypeAsSingleton<IClientDetailsProvider, DefaultClientDetailsProvider>()
+					.RegisterTypeAsSingleton<INotificationManager, NotificationManager>()
+					.RegisterTypeAsSingleton<IWebSocketFactory, WebSocketFactory>()
+					.RegisterTypeAsSingleton<IHealthReportingService, NoHealthReporting>();
+			}
+		}
+
+		/// <summary>The tray's health reporting shows dialogs; the sync jobs never call it.</summary>
+		private sealed class NoHealthReporting : IHealthReportingService
+		{
+			public void TryProcessUnhandledException(Exception e)
+			{
+			}
+
+			public System.Threading.Tasks.Task SendDiagnosticReportAsync(DiagnosticReportRequestOriginator originator, CancellationToken cancellationToken)
+			{
+				throw new NotSupportedException();
+			}
+
+			public System.Threading.Tasks.Task CreateDiagnosticReportAsync(DiagnosticReportRequestOriginator originator, CancellationToken cancellationToken)
+			{
+				throw new NotSupportedException();
+			}
+		}
+
+		private sealed class SettingsManager : IApplicationSettingsManager
+		{
+			private readonly ApplicationSettings settings;
+
+			public SettingsManager(ApplicationSettings settings)
+			{
+				this.settings = settings;
+			}
+
+			public ApplicationSettings GetSettings()
+			{
+				return settings;
+			}
+		}
+
+		private sealed class DefaultProvider : IDefaultConfigurationProvider
+		{
+			private readonly string dataFolder;
+			private readonly string syncFolder;
+
+			public DefaultProvider(string dataFolder, string syncFolder)
+			{
+				this.dataFolder = dataFolder;
+				this.syncFolder = syncFolder;
+			}
+
+			public DefaultConfiguration GetConfiguration()
+			{
+				return new DefaultConfiguration(dataFolder, syncFolder, false, false);
+			}
+		}
+	}
+}
