@@ -27,7 +27,7 @@ namespace Sync.Desktop.Mac.Impl
                                                                IClientUpdateInfoReporter clientUpdateInfoReporter,
                                                                IUnifiedLoginSettingsProvider unifiedLoginSettingsProvider,
                                                                IPolicyManager policyManager,
-                                                               IApplicationLoginService applicationLoginService,
+                                                               Func<IApplicationLoginService> applicationLoginServiceFactory,
                                                                IDesktopPluginManager desktopPluginManager,
                                                                Func<ISyncEngineApplicationService> syncEnginApplicationServiceFactory)
 
@@ -44,7 +44,7 @@ namespace Sync.Desktop.Mac.Impl
             Guard.NotNull(clientUpdateInfoReporter, "clientUpdateInfoReporter");
             Guard.NotNull(unifiedLoginSettingsProvider, "unifiedLoginSettingsProvider");
             Guard.NotNull(policyManager, "policyManager");
-            Guard.NotNull(applicationLoginService, "applicationLoginService");
+            Guard.NotNull(applicationLoginServiceFactory, "applicationLoginServiceFactory");
             Guard.NotNull(desktopPluginManager, "desktopPluginManager");
 
             this.RegisterProcessor<IApplicationShutdownManager>(applicationShutdownManager);
@@ -58,7 +58,7 @@ namespace Sync.Desktop.Mac.Impl
             this.RegisterProcessor<IClientUpdateInfoReporter>(clientUpdateInfoReporter);
             this.RegisterProcessor<IUnifiedLoginSettingsProvider>(unifiedLoginSettingsProvider);
             this.RegisterProcessor<IPolicyManager>(policyManager);
-            this.RegisterProcessor<IApplicationLoginService>(applicationLoginService);
+            this.RegisterProcessorFactory(typeof(IApplicationLoginService), applicationLoginServiceFactory);
             this.RegisterProcessor<IDesktopPluginManager>(desktopPluginManager);
         }
     }

@@ -150,6 +150,9 @@ namespace Sync.Desktop.Core.Items.Impl
                 {
                     Logger.Info("No items stored yet: creating the current user's file space folder.");
                     var fileSpaceFolder = itemFactory.CreateCurrentUserFileSpaceFolder(Guid.NewGuid());
+                    fileSpaceFolder.MarkVersionAsNonexistent(ItemVersionType.Server);
+                    var syncFolder = itemFactory.CreateTopLevelFolder(Guid.NewGuid(), TopLevelFoldersName.SyncFolderName);
+                    syncFolder.MarkVersionAsNonexistent(ItemVersionType.Server);
                     itemStateMachineManager.RecalculateItemState(fileSpaceFolder);
                 }
 

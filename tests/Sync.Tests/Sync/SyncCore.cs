@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using Path = System.IO.Path;
 using System.Linq;
 using System.Net;
 using System.Text;
@@ -10,6 +11,8 @@ using Microsoft.Practices.Unity;
 using Newtonsoft.Json.Linq;
 using Sync.Common.Entities;
 using Sync.Common.Entities.Identities;
+using Sync.Common.Entities.FileSystem;
+using Sync.Common.ServiceClients.Metadata;
 using Sync.Desktop.Core.Application;
 using Sync.Desktop.Core.Application.Impl;
 using Sync.Desktop.Core.Common.Services;
@@ -91,8 +94,11 @@ namespace Sync.Tests.Sync
 				.SetMessageBusUri(new Uri("ws://" + server.BaseUri.Authority + "/message_bus"))
 				.SetClientInfo(new Client(Guid.NewGuid(), "desktop", "1.0.0.0", "host", "model", "mac", "10"))
 				.SetRequestTimeout(TimeSpan.FromMinutes(1))
+				.SetMetadataServiceUri(new Uri(server.BaseUri, "v4.0/"))
 				.SetToken(accessToken.Token)
+				.SetOrganizationID(1)
 				.SetUserIdentity(UserID);
+			Container.Resolve<IMetadataServiceClient>().Initialize(Container.Resolve<IServiceClientConfigurationManager>().MetadataServiceConfiguration);
 			Container.Resolve<IAuthTokenManager>().OnTokenObtained(accessToken.Token);
 
 			Container.Resolve<ILocalConfigurationRepository>().Initialize(DataFolder);
@@ -121,6 +127,8 @@ namespace Sync.Tests.Sync
 			Start<ISharingManager>();
 			Start<IPolicyManager>();
 			Start<IItemManager>();
+			// what the setup's folder choice (or the applied folder policy) does: map the sync folder
+			Container.Resolve<IMappingManager>().AddMapping(LocalPath.Create(SyncFolder), ServerPath.CreateSyncFolderPath(UserID));
 			Start<IMappingApplicationDataManager>();
 			Start<IWatcherEventAggregator>();
 			Start<IWatcherManager>();
