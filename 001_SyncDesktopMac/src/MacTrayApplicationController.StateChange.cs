@@ -29,9 +29,11 @@ namespace Sync.Desktop.Mac
                     OnCannotVerifyStoredCredentials();
                     break;
                 case ApplicationSubstate.LoggedIn:
+                case ApplicationSubstate.Logged:
                     OnLoggedIn();
                     break;
                 case ApplicationSubstate.WaitingForClientCategory:
+                case ApplicationSubstate.ConfiguringSyncFolder:
                     OnWaitingForClientCategory();
                     break;
                 case ApplicationSubstate.WaitingForSyncFolderSettings:

@@ -45,7 +45,7 @@ namespace Sync.Desktop.Core.Items
                 case FileMetadataCompareMode.ContentModificationRelatedOnly:
                     return LastModifiedDate == other.LastModifiedDate && Size == other.Size && Equals(Hash, other.Hash);
                 case FileMetadataCompareMode.DataVersion:
-                    return Size == other.Size && Equals(Hash, other.Hash);
+                    return LastModifiedDate == other.LastModifiedDate && Size == other.Size;
                 default:
                     return base.Equals(other)
                         && LastModifiedDate == other.LastModifiedDate

@@ -8,7 +8,7 @@ namespace Sync.Desktop.Core.Items
 		/// <summary>Compare only those values that can affect the data transferred when downloading file.</summary>
 		ContentModificationRelatedOnly,
 
-		/// <summary>Compare only the size and the hash: the version of the data itself.</summary>
+		/// <summary>Compare only what the file system tells of the data without reading it: the last write time and the size.</summary>
 		DataVersion
 	}
 }

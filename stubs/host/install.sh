@@ -6,6 +6,7 @@ set -e
 here=$(dirname "$0")
 install -m 755 "$here/installer" /usr/sbin/installer
 install -m 755 "$here/open" /usr/bin/open
+install -m 755 "$here/pluginkit" /usr/bin/pluginkit
 bundle=/Applications/Sync.app/Contents/Resources/Sync-Updater.app/Contents
 mkdir -p "$bundle/MacOS" "$bundle/MonoBundle"
 cp -r 002_SyncDesktopMacUpdater/bin/Debug/net48/. "$bundle/MonoBundle/"

@@ -758,7 +758,7 @@ namespace Sync.Desktop.Core.Application.Impl
             }
         }
 
-        protected void ExecuteTransition(ApplicationState state, ApplicationSubstate substate = ApplicationSubstate.Undefined)
+        protected void ExecuteTransition(ApplicationState state, ApplicationSubstate substate = ApplicationSubstate.None)
         {
             if (state != ApplicationState.Stopping)
             {
@@ -780,7 +780,7 @@ namespace Sync.Desktop.Core.Application.Impl
             }
         }
 
-        protected void ExecuteTransitionIfAllowed(ApplicationState state, ApplicationSubstate substate = ApplicationSubstate.Undefined)
+        protected void ExecuteTransitionIfAllowed(ApplicationState state, ApplicationSubstate substate = ApplicationSubstate.None)
         {
             if (CanExecuteTransition(state))
             {

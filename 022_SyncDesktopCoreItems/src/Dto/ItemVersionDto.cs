@@ -24,6 +24,16 @@ namespace Sync.Desktop.Core.Items.Dto
                 && EqualityComparer<TMetadata>.Default.Equals(Metadata, other.Metadata) && Revision == other.Revision;
         }
 
+        public static bool operator ==(ItemVersionDto<TMetadata> left, ItemVersionDto<TMetadata> right)
+        {
+            return Equals(left, right);
+        }
+
+        public static bool operator !=(ItemVersionDto<TMetadata> left, ItemVersionDto<TMetadata> right)
+        {
+            return !Equals(left, right);
+        }
+
         public override int GetHashCode()
         {
             unchecked

@@ -91,6 +91,7 @@ namespace Sync.Desktop.Core.Items.Impl
             updater.MappingChanged += (s, e) => this.RaiseEvent(MappingChanged, e);
             updater.MappingRemoved += (s, e) => this.RaiseEvent(MappingRemoved, e);
             itemStateMachineManager.SyncIssuesReported += (s, e) => this.RaiseEvent(SyncIssueReported, e);
+            mappingValidator.Initialize(this);
         }
 
         #region Events
@@ -150,9 +151,9 @@ namespace Sync.Desktop.Core.Items.Impl
                 {
                     Logger.Info("No items stored yet: creating the current user's file space folder.");
                     var fileSpaceFolder = itemFactory.CreateCurrentUserFileSpaceFolder(Guid.NewGuid());
-                    fileSpaceFolder.MarkVersionAsNonexistent(ItemVersionType.Server);
+                    fileSpaceFolder.SetVersionMetadata(ItemVersionType.Server, FolderMetadata.Default);
                     var syncFolder = itemFactory.CreateTopLevelFolder(Guid.NewGuid(), TopLevelFoldersName.SyncFolderName);
-                    syncFolder.MarkVersionAsNonexistent(ItemVersionType.Server);
+                    syncFolder.SetVersionMetadata(ItemVersionType.Server, FolderMetadata.Default);
                     itemStateMachineManager.RecalculateItemState(fileSpaceFolder);
                 }
 
@@ -168,6 +169,11 @@ namespace Sync.Desktop.Core.Items.Impl
         {
             updater.RecalculateStates();
             updater.SaveChanges();
+
+            if (itemProcessingManager.GetStatesToProcess().Length > 0)
+            {
+                this.RaiseEvent(ItemsForSyncingAdded, new ItemsForSyncingAddedEventArgs());
+            }
         }
 
         private void Update(Action update)

@@ -27,6 +27,7 @@ using Sync.Desktop.Core.Indexer.Local;
 using Sync.Desktop.Core.Indexer.Local.Impl.Watchers;
 using Sync.Desktop.Core.Indexer.Server;
 using Sync.Desktop.Core.Items;
+using Sync.Desktop.Core.Items.Dto;
 using Sync.Desktop.Core.Items.Impl.Services.Repository;
 using Sync.Desktop.Core.Items.Personalization;
 using Sync.Desktop.Core.Items.SyncIssues;
@@ -127,8 +128,6 @@ namespace Sync.Tests.Sync
 			Start<ISharingManager>();
 			Start<IPolicyManager>();
 			Start<IItemManager>();
-			// what the setup's folder choice (or the applied folder policy) does: map the sync folder
-			Container.Resolve<IMappingManager>().AddMapping(LocalPath.Create(SyncFolder), ServerPath.CreateSyncFolderPath(UserID));
 			Start<IMappingApplicationDataManager>();
 			Start<IWatcherEventAggregator>();
 			Start<IWatcherManager>();
@@ -138,6 +137,16 @@ namespace Sync.Tests.Sync
 			Start<ISpoolFileInfoRepository>();
 			Start<ISpoolManager>();
 			Start<ISyncEngine>();
+
+			// what the setup's folder choice (or the applied folder policy) does once the server is indexed: map the sync folder
+			if (!Eventually(() => { Container.Resolve<IMappingManager>().AddMapping(LocalPath.Create(SyncFolder), ServerPath.CreateSyncFolderPath(UserID)); return true; }, 30))
+			{
+				throw new InvalidOperationException("The sync folder could not be mapped.");
+			}
+			if (!Eventually(() => Container.Resolve<IMappingManager>().GetPreparedMappings().Length > 0, 30))
+			{
+				throw new InvalidOperationException("The sync folder mapping was not prepared.");
+			}
 		}
 
 		public IUnityContainer Container { get; private set; }
@@ -149,6 +158,18 @@ namespace Sync.Tests.Sync
 		public string DataFolder { get; private set; }
 
 		public string SyncFolder { get; private set; }
+
+		/// <summary>The item of a local path, for a failing assertion's message.</summary>
+		public string Describe(string localPath)
+		{
+			ItemDto item = Item(localPath);
+			return item == null ? "no item for " + localPath : item.PathMapping + " " + item.State;
+		}
+
+		public ItemDto Item(string localPath)
+		{
+			return Resolve<IItemManager>().FindItemMappedLocally(LocalPath.Create(localPath));
+		}
 
 		public T Resolve<T>()
 		{

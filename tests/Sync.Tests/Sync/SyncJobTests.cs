@@ -1,11 +1,22 @@
 using System;
 using System.IO;
-using Path = System.IO.Path;
 using System.Linq;
+using System.Security.Cryptography;
+using System.Text;
+using System.Threading;
+using System.Diagnostics;
+using Sync.Common.Entities;
+using Sync.Desktop.Core.Storage;
+using Sync.Desktop.Core.Engine;
+using Sync.Desktop.Core.Common.Services;
+using Sync.Desktop.Core.Items.StateMachine;
+using Sync.Desktop.Core.Items;
+using Sync.Desktop.Core.Items.Dto;
 using Sync.Common.Entities.FileSystem;
 using Sync.Server.WebServices.StorageService.Client.StorageService;
 using Sync.Tests.ServiceClients;
 using Xunit;
+using Path = System.IO.Path;
 
 namespace Sync.Tests.Sync
 {
@@ -26,10 +37,110 @@ namespace Sync.Tests.Sync
 		[Fact]
 		public void ANewLocalFileEndsUploaded()
 		{
-			string name = "local-" + Guid.NewGuid().ToString("N") + ".txt";
-			File.WriteAllText(Path.Combine(core.SyncFolder, name), "hello");
+			string name = NewName(".txt");
+			string file = LocalFile(name, "hello");
 
-			Assert.True(SyncCore.Eventually(() => ServerNames().Contains(name)));
+			Assert.True(SyncCore.Eventually(() => ServerNames().Contains(name)), core.Describe(file));
+		}
+
+		[Fact]
+		public void ANewServerFileEndsDownloaded()
+		{
+			string name = NewName(".txt");
+			UploadToServer(name, "from the server");
+
+			string file = Path.Combine(core.SyncFolder, name);
+			Assert.True(SyncCore.Eventually(() => File.ReadAllText(file) == "from the server"), core.Describe(file));
+		}
+
+		[Fact]
+		public void ALocalDeleteEndsDeletedOnTheServer()
+		{
+			string name = NewName(".txt");
+			string file = LocalFile(name, "to delete");
+			Assert.True(SyncCore.Eventually(() => ServerNames().Contains(name)), core.Describe(file));
+
+			File.Delete(file);
+
+			Assert.True(SyncCore.Eventually(() => !ServerNames().Contains(name)), core.Describe(file));
+		}
+
+		[Fact]
+		public void AServerDeleteEndsDeletedLocally()
+		{
+			string name = NewName(".txt");
+			UploadToServer(name, "to delete");
+			string file = Path.Combine(core.SyncFolder, name);
+			Assert.True(SyncCore.Eventually(() => File.Exists(file)), core.Describe(file));
+
+			storage.DeleteFile(ServerFile(name), Sha256("to delete"));
+
+			Assert.True(SyncCore.Eventually(() => !File.Exists(file)), core.Describe(file));
+		}
+
+		[Fact]
+		public void ALocalRenameEndsRenamedOnTheServer()
+		{
+			string name = NewName(".txt");
+			string file = LocalFile(name, "to rename");
+			Assert.True(SyncCore.Eventually(() => ServerNames().Contains(name)), core.Describe(file));
+
+			string newName = NewName(".txt");
+			File.Move(file, Path.Combine(core.SyncFolder, newName));
+
+			Assert.True(SyncCore.Eventually(() => ServerNames().Contains(newName) && !ServerNames().Contains(name)), core.Describe(Path.Combine(core.SyncFolder, newName)));
+		}
+
+		[Fact]
+		public void ANewLocalFolderEndsCreatedOnTheServer()
+		{
+			string name = NewName(string.Empty);
+			string folder = Path.Combine(core.SyncFolder, name);
+			Directory.CreateDirectory(folder);
+
+			Assert.True(SyncCore.Eventually(() => ServerNames().Contains(name)), core.Describe(folder));
+		}
+
+		[Fact]
+		public void AFileChangedOnBothSidesPassesTheVersionConflictStatesAndKeepsBothVersions()
+		{
+			string name = NewName(".txt");
+			string file = LocalFile(name, "first");
+			Assert.True(SyncCore.Eventually(() => ServerNames().Contains(name) && core.Item(file).State == ItemState.Synced), core.Describe(file));
+			Guid itemID = core.Item(file).ID;
+			var states = new System.Collections.Concurrent.ConcurrentQueue<ItemState>();
+			core.Resolve<IItemManager>().ItemChanged += (sender, e) => { if (e.Item.ID == itemID) states.Enqueue(e.Item.State); };
+
+			// both changes reach the item while the engine is held, as when the client was offline
+			var engine = (IService)core.Resolve<ISyncEngine>();
+			engine.Suspend();
+			File.WriteAllText(file, "changed locally");
+			UploadToServer(name, "changed on the server");
+			Assert.True(SyncCore.Eventually(() => core.Item(file).State == ItemState.ShouldComputeLocalFileHash
+				&& ((FileDto)core.Item(file)).ServerVersion.Metadata.Hash.ToString() == Sha256("changed on the server")), core.Describe(file));
+			engine.Resume();
+
+			Assert.True(SyncCore.Eventually(() => File.ReadAllText(file) == "changed on the server"
+				&& Directory.GetFiles(core.SyncFolder).Any(f => f != file && File.ReadAllText(f) == "changed locally")), core.Describe(file));
+			Assert.Contains(ItemState.ShouldResolveVersionConflict, states);
+			Assert.Contains(ItemState.ShouldDownload, states);
+		}
+
+		[Fact]
+		public void TheDownloadSpeedLimitOfTheConfigurationThrottlesTheTransferManager()
+		{
+			string name = NewName(".bin");
+			string content = new string('x', 48000);
+			UploadToServer(name, content);
+			var parameters = new FileDownloadParameters(ServerFile(name), LocalPath.Create(Path.Combine(core.DataFolder, name)), content.Length,
+				FileHash.CreateFromString(Sha256(content)), true, 0, null);
+
+			core.Configuration.SetSpeedLimits(new SpeedLimits(0, 16000));
+			var watch = Stopwatch.StartNew();
+			core.Resolve<IFileTransferManager>().DownloadFile(parameters, CancellationToken.None, null);
+
+			Assert.True(watch.Elapsed >= TimeSpan.FromSeconds(2), "48 kB at 16 kB/s took " + watch.Elapsed);
+			Assert.Equal(content, File.ReadAllText(Path.Combine(core.DataFolder, name)));
 		}
 
 		public void Dispose()
@@ -37,11 +148,43 @@ namespace Sync.Tests.Sync
 			core.Dispose();
 		}
 
+		private static string NewName(string extension)
+		{
+			return "item-" + Guid.NewGuid().ToString("N").Substring(0, 12) + extension;
+		}
+
+		private string LocalFile(string name, string content)
+		{
+			string file = Path.Combine(core.SyncFolder, name);
+			File.WriteAllText(file, content);
+			return file;
+		}
+
+		private ServerPath ServerFile(string name)
+		{
+			return ServerPath.CreateSyncFolderPath(core.UserID).Append(name);
+		}
+
+		private void UploadToServer(string name, string content)
+		{
+			byte[] bytes = Encoding.UTF8.GetBytes(content);
+			var info = new ServerFileInfo(ServerFile(name), false, DateTime.UtcNow, bytes.Length, FileHash.CreateFromString(Sha256(content)), 0);
+			Assert.True(storage.UploadFile(info, new MemoryStream(bytes), null, null, CancellationToken.None).Data.IsCompleted);
+		}
+
 		private string[] ServerNames()
 		{
 			using (var listing = storage.BeginGetFolderEntries(ServerPath.CreateSyncFolderPath(core.UserID)))
 			{
 				return listing.Result.Data.SelectMany(b => b).Select(e => e.ServerPath.Name).ToArray();
+			}
+		}
+
+		private static string Sha256(string content)
+		{
+			using (var sha = SHA256.Create())
+			{
+				return string.Concat(sha.ComputeHash(Encoding.UTF8.GetBytes(content)).Select(b => b.ToString("x2")));
 			}
 		}
 	}

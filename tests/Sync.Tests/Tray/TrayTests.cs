@@ -1,0 +1,296 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Reflection;
+using System.Text;
+using System.Threading;
+using System.Threading.Tasks;
+using AppKit;
+using Sync.Common.Entities;
+using Sync.Desktop.Common.UI;
+using Sync.Desktop.Common.UI.ClientConfigurationAdapter;
+using Sync.Desktop.Common.UI.CurrentUserInfoProvider;
+using Sync.Desktop.Common.UI.Dialogs;
+using Sync.Desktop.Core.Application;
+using Sync.Desktop.Core.Application.Entities;
+using Sync.Desktop.Core.Configuration;
+using Sync.Desktop.Mac;
+using Sync.Tests.ServiceClients;
+using Xunit;
+
+namespace Sync.Tests.Tray
+{
+	/// <summary>
+	/// The tray application's jobs through its own controllers on the Xamarin.Mac stand-in; the start runs the program
+	/// itself against the storage-server stand-in.
+	/// </summary>
+	public class TrayTests : IClassFixture<StorageServerFixture>
+	{
+		// the program beside the tests, with the files its build puts beside it
+		private static readonly string TrayProgram = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Sync.Desktop.Mac.exe");
+
+		private readonly StorageServerFixture server;
+
+		public TrayTests(StorageServerFixture server)
+		{
+			this.server = server;
+		}
+
+		[Fact]
+		public void Start_NoStoredCredentials_ReachesWaitingForCredentialsAndShowsLoginWindow()
+		{
+			string folder = Path.Combine(Path.GetTempPath(), "Sync.Tests.Tray-" + Guid.NewGuid().ToString("N"));
+			string log = RunTrayUntil(folder, "Preparing to show login window", TimeSpan.FromSeconds(60));
+			if (Directory.Exists(folder))
+			{
+				Directory.Delete(folder, true);
+			}
+
+			Assert.Contains("State: Registering, Substate: LoadingLocalConfiguration", log);
+			Assert.Contains("State: Registering, Substate: WaitingForCredentials", log);
+			Assert.Contains("Preparing to show login window", log);
+		}
+
+		[Fact]
+		public void BandwidthTab_LimitUploadChosen_SavesLimitsInBytesPerSecond()
+		{
+			NSApplication.Init();
+			var adapter = new RecordingClientConfigurationAdapter();
+			var controller = new BandWidthTabViewController(adapter);
+			Assert.NotNull(controller.View); // loads the view: the limits are read
+
+			Outlet<NSButton>(controller, "limitUploadRadio").State = NSCellStateValue.On;
+			Outlet<NSTextField>(controller, "uploadRateValue").StringValue = "250";
+			controller.SaveChanges();
+
+			Assert.Equal(new SpeedLimits(250000, 0), adapter.Saved);
+		}
+
+		[Fact]
+		public void LoginWindow_RedirectWithAccessCode_LogsInWithCodeAndPod()
+		{
+			var loginService = new RecordingLoginService();
+			var redirect = new Uri("http://127.0.0.1:1/signin/done/");
+
+			bool handled = OnUiThread(() =>
+			{
+				var controller = new UnifiedLoginWindowController(new LoginSettings(redirect), new NoUser(), loginService, new NoShutdown());
+				Assert.NotNull(controller.Window);
+				Assert.False(controller.ProcessRedirectUri(new Uri("http://127.0.0.1:1/signin?client_id=sync")));
+				return controller.ProcessRedirectUri(new Uri(redirect, "?accesscode=CODE1&pod_id=local"));
+			});
+
+			Assert.True(handled);
+			Assert.Equal("local", ((PodConfigurationByIdKey)loginService.Pod).PodId);
+			Assert.Equal("CODE1", ((OneTimeAccessCodeCredentials)loginService.Credentials).AccessCode);
+			Assert.True(loginService.IsSetupInProgress);
+		}
+
+		[Fact]
+		public void UnlinkWindow_KeepLocalDataChosen_UnlinksKeepingLocalData()
+		{
+			var unlinker = new RecordingUnlinker();
+
+			OnUiThread(() => new UnlinkWindowController(unlinker, new NoDialogs(), new NoShutdown(), true).Window);
+
+			Assert.True(unlinker.Called.Wait(TimeSpan.FromSeconds(30)));
+			Assert.Equal("keep local data", unlinker.Choice);
+		}
+
+		// The tray's UI thread: the stand-in's main thread, which UIThreadHelper takes once for the whole process.
+		private static T OnUiThread<T>(Func<T> action)
+		{
+			UiThread.Value.Wait();
+			var result = default(T);
+			Exception error = null;
+			UiActions.Add(() =>
+			{
+				try
+				{
+					result = action();
+				}
+				catch (Exception e)
+				{
+					error = e;
+				}
+			});
+			var done = new ManualResetEventSlim();
+			UiActions.Add(done.Set);
+			done.Wait(TimeSpan.FromSeconds(30));
+			if (error != null)
+			{
+				throw new AggregateException(error);
+			}
+			return result;
+		}
+
+		private static readonly System.Collections.Concurrent.BlockingCollection<Action> UiActions = new System.Collections.Concurrent.BlockingCollection<Action>();
+		private static readonly Lazy<ManualResetEventSlim> UiThread = new Lazy<ManualResetEventSlim>(() =>
+		{
+			var started = new ManualResetEventSlim();
+			var thread = new Thread(() =>
+			{
+				NSApplication.Init();
+				UIThreadHelper.InitializeWithCurrentThreadAndContext();
+				started.Set();
+				foreach (var action in UiActions.GetConsumingEnumerable())
+				{
+					action();
+				}
+			}) { IsBackground = true };
+			thread.Start();
+			return started;
+		});
+
+		private string RunTrayUntil(string folder, string expectedLine, TimeSpan timeout)
+		{
+			string p = server.BaseUri.ToString().TrimEnd('/');
+			var arguments = string.Format(
+				"\"{0}\" /LocatorServiceBaseUri:{1} /ApplicationFolderPath:\"{2}/app\" /SyncFolderPath:\"{2}/Sync\" /ClientUpdateInfosStoragePath:\"{2}/clients\" " +
+				"/UnifiedLoginPageUri:{1}/signin /UnifiedLoginRedirectUri:{1}/signin/done/ /UnifiedLoginClientId:sync-desktop /EnableSingleInstanceMode:false",
+				TrayProgram, p, folder);
+			var output = new StringBuilder();
+			var seen = new ManualResetEventSlim();
+			var startInfo = new ProcessStartInfo("mono", arguments) { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true };
+			startInfo.EnvironmentVariables["SYNC_HOST_LOG"] = Path.Combine(folder, "host.log");
+			using (var process = new Process { StartInfo = startInfo })
+			{
+				DataReceivedEventHandler onLine = (s, e) =>
+				{
+					lock (output)
+					{
+						output.AppendLine(e.Data);
+					}
+					if (e.Data != null && e.Data.Contains(expectedLine))
+					{
+						seen.Set();
+					}
+				};
+				process.OutputDataReceived += onLine;
+				process.ErrorDataReceived += onLine;
+				process.Start();
+				process.BeginOutputReadLine();
+				process.BeginErrorReadLine();
+				seen.Wait(timeout);
+				if (!process.HasExited)
+				{
+					process.Kill();
+				}
+				process.WaitForExit(10000);
+			}
+			lock (output)
+			{
+				return output.ToString();
+			}
+		}
+
+		private static T Outlet<T>(object controller, string name)
+		{
+			return (T)controller.GetType().GetProperty(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(controller);
+		}
+
+		private sealed class RecordingLoginService : IApplicationLoginService
+		{
+			public PodConfigurationKey Pod { get; private set; }
+			public Credentials Credentials { get; private set; }
+			public bool IsSetupInProgress { get; private set; }
+
+			public Task<ApplicationLoginResult> LoginAsync(PodConfigurationKey podConfigurationKey, Credentials credentials, bool isSetupInProgress, UnifiedLoginExternalUrls unifiedLoginExternalUrls, CancellationToken cancellationToken = default(CancellationToken))
+			{
+				Pod = podConfigurationKey;
+				Credentials = credentials;
+				IsSetupInProgress = isSetupInProgress;
+				return new TaskCompletionSource<ApplicationLoginResult>().Task;
+			}
+		}
+
+		private sealed class RecordingUnlinker : IUnlinkerWithLocalDataRemoval
+		{
+			public event EventHandler ApplicationStopRequested;
+
+			public ManualResetEventSlim Called { get; } = new ManualResetEventSlim();
+			public string Choice { get; private set; }
+
+			public void UnlinkAndKeepLocalData()
+			{
+				Choice = "keep local data";
+				Called.Set();
+			}
+
+			public void UnlinkAndRemoveLocalData()
+			{
+				Choice = "remove local data";
+				Called.Set();
+			}
+		}
+
+		private sealed class NoDialogs : IDialogManager
+		{
+			public ButtonTypes? ShowDialog(string message, DialogType dialogType, string title = null, ButtonTypes buttonTypes = ButtonTypes.Ok, ButtonTypes enabledButtons = ButtonTypes.Ok, ButtonTypes defaultButton = ButtonTypes.Ok)
+			{
+				return null;
+			}
+		}
+
+		private sealed class LoginSettings : IUnifiedLoginSettingsProvider
+		{
+			private readonly Uri redirect;
+
+			public LoginSettings(Uri redirect)
+			{
+				this.redirect = redirect;
+			}
+
+			public Uri GetLoginPageUri(string loginHint = null)
+			{
+				return new Uri("http://127.0.0.1:1/signin");
+			}
+
+			public Uri GetExpectedRedirectUri()
+			{
+				return redirect;
+			}
+		}
+
+		private sealed class NoUser : ICurrentUserInfoProvider
+		{
+			public CurrentUserInfo CurrentUserInfo
+			{
+				get { return null; }
+			}
+		}
+
+		private sealed class NoShutdown : IApplicationShutdownManager
+		{
+			public bool IsShutdownRequested
+			{
+				get { return false; }
+			}
+
+			public bool Shutdown()
+			{
+				return false;
+			}
+
+			public ApplicationRestartResult Restart(ApplicationRestartMode? applicationRestartMode = null)
+			{
+				throw new NotSupportedException();
+			}
+		}
+
+		private sealed class RecordingClientConfigurationAdapter : IClientConfigurationAdapter
+		{
+			public SpeedLimits Saved { get; private set; }
+
+			public SpeedLimits GetSpeedLimits()
+			{
+				return SpeedLimits.Default;
+			}
+
+			public void SetSpeedLimits(SpeedLimits speedLimits)
+			{
+				Saved = speedLimits;
+			}
+		}
+	}
+}
