@@ -10,9 +10,11 @@ namespace Sync.Desktop.Core.Application.Entities
         WaitingForLogin,
         Registering,
         Syncing,
-        Ready,
         Setup,
         Active,
-        WaitingForCredentials
+        WaitingForCredentials,
+
+        // The login service's name for the state that waits for credentials
+        Ready = Registering
     }
 }

@@ -112,13 +112,15 @@ namespace Sync.Desktop.Core.Application.Entities
         LoggingInFailed,
         Registered,
         ConfiguringSyncFolder,
-        Running,
-        WaitingAuthentication,
         MainLoop,
         CheckingForUpdates,
         Paused,
         Syncing,
         PreparingUserIndex,
-        RestoringSavedConfiguration
+        RestoringSavedConfiguration,
+
+        // The login service's names for the substates that wait for credentials and that follow a login
+        WaitingAuthentication = WaitingForCredentials,
+        Running = Logged
     }
 }
