@@ -10,11 +10,9 @@ namespace Sync.Desktop.Core.Application.Entities
         WaitingForLogin,
         Registering,
         Syncing,
+        Ready,
         Setup,
         Active,
-        WaitingForCredentials,
-
-        // The login service's name for the state that waits for credentials
-        Ready = Registering
+        WaitingForCredentials
     }
 }

@@ -112,15 +112,13 @@ namespace Sync.Desktop.Core.Application.Entities
         LoggingInFailed,
         Registered,
         ConfiguringSyncFolder,
+        Running,
+        WaitingAuthentication,
         MainLoop,
         CheckingForUpdates,
         Paused,
         Syncing,
         PreparingUserIndex,
-        RestoringSavedConfiguration,
-
-        // The login service's names for the substates that wait for credentials and that follow a login
-        WaitingAuthentication = WaitingForCredentials,
-        Running = Logged
+        RestoringSavedConfiguration
     }
 }

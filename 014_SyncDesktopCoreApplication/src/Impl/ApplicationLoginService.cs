@@ -24,9 +24,9 @@ namespace Sync.Desktop.Core.Application.Impl
             Guard.NotNull(credentials, "credentials");
             Guard.NotNull(unifiedLoginExternalUrls, "unifiedLoginExternalUrls");
 
-            if (this.applicationService.StateInfo.State != ApplicationState.Ready && this.applicationService.StateInfo.Substate != ApplicationSubstate.WaitingAuthentication)
+            if (this.applicationService.StateInfo.State != ApplicationState.Registering && this.applicationService.StateInfo.Substate != ApplicationSubstate.WaitingForCredentials)
             {
-                throw new InvalidOperationException($"Application should be in state {ApplicationState.Ready}/{ApplicationSubstate.WaitingAuthentication}");
+                throw new InvalidOperationException($"Application should be in state {ApplicationState.Registering}/{ApplicationSubstate.WaitingForCredentials}");
             }
 
             var taskCompletionSource = new TaskCompletionSource<ApplicationLoginResult>();
@@ -60,7 +60,7 @@ namespace Sync.Desktop.Core.Application.Impl
 
             applicationServiceOnStateChanged = (_, args) =>
             {
-                if (args.NewState.Substate == ApplicationSubstate.Running)
+                if (args.NewState.Substate == ApplicationSubstate.Logged)
                 {
                     unsubscribeAction();
                     taskCompletionSource.TrySetResult(ApplicationLoginResult.Success());
