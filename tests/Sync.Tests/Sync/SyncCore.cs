@@ -58,18 +58,15 @@ namespace Sync.Tests.Sync
 	public sealed class SyncCore : IDisposable
 	{
 		private readonly List<IService> started = new List<IService>();
+		private readonly string root;
 
 		public SyncCore(StorageServerFixture server)
 		{
-			string root = Path.Combine(Path.GetTempPath(), "sync-core-" + Guid.NewGuid().ToString("N"));
+			root = Path.Combine(Path.GetTempPath(), "sync-core-" + Guid.NewGuid().ToString("N"));
 			DataFolder = Path.Combine(root, "data");
 			SyncFolder = Path.Combine(root, "Sync");
 			Directory.CreateDirectory(DataFolder);
 			Directory.CreateDirectory(SyncFolder);
-
-			var logging = new NLog.Config.LoggingConfiguration();
-			logging.AddRule(NLog.LogLevel.Debug, NLog.LogLevel.Fatal, new NLog.Targets.FileTarget("file") { FileName = Path.Combine(root, "sync.log"), Layout = "${longdate}|${level}|${logger}|${message} ${exception:format=tostring}" });
-			NLog.LogManager.Configuration = logging;
 
 			Container = new PlatformContainerFactory().GetContainer();
 			Container.RegisterInstance<IDefaultConfigurationProvider>(new DefaultProvider(DataFolder, SyncFolder));
@@ -213,6 +210,13 @@ namespace Sync.Tests.Sync
 				}
 			}
 			Container.Dispose();
+			try
+			{
+				Directory.Delete(root, true);
+			}
+			catch (IOException)
+			{
+			}
 		}
 
 		private void Start<T>()
