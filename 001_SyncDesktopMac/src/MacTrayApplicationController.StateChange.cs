@@ -47,7 +47,8 @@ namespace Sync.Desktop.Mac
                     break;
             }
 
-            if (newState.State == ApplicationState.Running && oldState.State != ApplicationState.Running)
+            // The services (the policy manager among them) run once the update step has started them.
+            if (newState.Substate == ApplicationSubstate.StartingExtendedApi)
             {
                 OnApplicationStarted();
                 EnsureFolderSyncPolicyNotificationsFollowed();

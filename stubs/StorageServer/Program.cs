@@ -1,4 +1,4 @@
-// Stands in for the cloud service that the desktop client calls: locator, pod sign-in, metadata, storage, KMS,
+// Stands in for the cloud service that the desktop client calls: locator, web and pod sign-in, metadata, storage, KMS,
 // contact, diagnostic upload, update manifests and installer, and the message bus, all served by this one program
 // for the one user it was started with.
 //
@@ -10,6 +10,7 @@ using System.Security.Cryptography.Xml;
 using System.Text;
 using System.Text.Json.Nodes;
 using System.Xml;
+using Microsoft.AspNetCore.WebUtilities;
 using StorageServer;
 
 var builder = WebApplication.CreateBuilder(args);
@@ -30,7 +31,7 @@ app.UseWebSockets(new WebSocketOptions { KeepAliveInterval = TimeSpan.FromSecond
 
 // Every answer carries the file space's revision; calls other than sign-in, locator, report upload and update need
 // the bearer token that v3.0/token gave; a refused or failed call answers with X-Error-Code and X-Error-Message.
-string[] open = ["/locator/", "/v3.0/", "/report/", "/v1.0/", "/installers/"];
+string[] open = ["/locator/", "/v3.0/", "/signin", "/report/", "/v1.0/", "/installers/"];
 app.Use(async (ctx, next) =>
 {
 	ctx.Response.OnStarting(() =>
@@ -112,6 +113,23 @@ app.MapPost("/v3.0/code", async (HttpContext ctx) =>
 		store.Save();
 	}
 	return Results.Json(new { code, expires_in = 300 });
+});
+// Web sign-in page: signs in the user the stand-in serves at once, redirecting to the client's redirect_uri with a
+// one-time access code (as v3.0/code gives) and the pod id.
+app.MapGet("/signin", (HttpContext ctx) =>
+{
+	var redirectUri = ctx.Request.Query["redirect_uri"].ToString();
+	if (!Uri.TryCreate(redirectUri, UriKind.Absolute, out _))
+	{
+		throw new ApiError(400, "BadRequest", "A redirect_uri is expected.");
+	}
+	var code = Convert.ToHexString(RandomNumberGenerator.GetBytes(16));
+	lock (store.Lock)
+	{
+		store.S.Codes[code] = 365 * 24 * 3600;
+		store.Save();
+	}
+	return Results.Redirect(QueryHelpers.AddQueryString(redirectUri, new Dictionary<string, string> { ["accesscode"] = code, ["pod_id"] = "local" }));
 });
 app.MapPost("/v3.0/token", (HttpContext ctx) =>
 {

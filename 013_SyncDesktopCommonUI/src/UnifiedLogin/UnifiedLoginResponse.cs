@@ -11,9 +11,6 @@ namespace Sync.Desktop.Common.UI.UnifiedLogin
 
 		private UnifiedLoginResponse(string accessCode, string podId)
 		{
-			Guard.NotNull(accessCode, "accessCode");
-			Guard.NotNull(podId, "podId");
-
 			AccessCode = accessCode;
 			PodId = podId;
 		}

@@ -595,6 +595,10 @@ namespace Sync.Desktop.Core.Application.Impl
 
                 // Add transitions for the states after client registration: setup by the user or the saved configuration...
                 .State(ApplicationState.Setup, ApplicationSubstate.PreparingUserIndex).HasTransitionTo(
+                    ApplicationState.Setup, ApplicationSubstate.WaitingForSyncFolderSettings).HasTransitionTo(
+                        ApplicationState.Running, ApplicationSubstate.CheckingForReset).HasTransitionTo(
+                            ApplicationState.Stopping)
+                .State(ApplicationState.Setup, ApplicationSubstate.WaitingForSyncFolderSettings).HasTransitionTo(
                     ApplicationState.Running, ApplicationSubstate.CheckingForReset).HasTransitionTo(
                         ApplicationState.Stopping)
                 .State(ApplicationState.Active, ApplicationSubstate.RestoringSavedConfiguration).HasTransitionTo(
@@ -665,6 +669,7 @@ namespace Sync.Desktop.Core.Application.Impl
                 .SetActionOnStateEntry(
                 ApplicationState.Registering, ApplicationSubstate.RegisteringClientFailed, this.OnClientRegistrationFailed)
                 .SetActionOnStateEntry(ApplicationState.Registering, ApplicationSubstate.Logged, this.OnLoggedInStateEntered)
+                .SetActionOnStateEntry(ApplicationState.Setup, ApplicationSubstate.PreparingUserIndex, this.OnPreparingUserIndexStateEntered)
                 .SetActionOnStateEntry(ApplicationState.Active, ApplicationSubstate.RestoringSavedConfiguration, this.OnRestoringSavedConfigurationStateEntered)
                 .SetActionOnStateEntry(ApplicationState.Running, ApplicationSubstate.Resuming, this.OnResumingStateEntering)
                 .SetActionOnStateEntry(ApplicationState.Running, ApplicationSubstate.CheckingForReset, this.OnCheckingForResetEntered)
@@ -796,6 +801,11 @@ namespace Sync.Desktop.Core.Application.Impl
         private void OnStartingExtendedApiStateEntered()
         {
             this.EnsureExtendedApiStarted();
+        }
+
+        private void OnPreparingUserIndexStateEntered()
+        {
+            this.ExecuteTransition(ApplicationState.Setup, ApplicationSubstate.WaitingForSyncFolderSettings);
         }
 
         private void OnRestoringSavedConfigurationStateEntered()

@@ -37,10 +37,10 @@ namespace Sync.Tests.Tray
 		}
 
 		[Fact]
-		public void Start_NoStoredCredentials_ReachesWaitingForCredentialsAndShowsLoginWindow()
+		public void Start_NoStoredCredentials_SignsInOnWebPageRegistersAndWaitsForSetup()
 		{
 			string folder = Path.Combine(Path.GetTempPath(), "Sync.Tests.Tray-" + Guid.NewGuid().ToString("N"));
-			string log = RunTrayUntil(folder, "Preparing to show login window", TimeSpan.FromSeconds(60));
+			string log = RunTrayUntil(folder, "Substate: WaitingForSyncFolderSettings", TimeSpan.FromSeconds(60));
 			if (Directory.Exists(folder))
 			{
 				Directory.Delete(folder, true);
@@ -49,6 +49,9 @@ namespace Sync.Tests.Tray
 			Assert.Contains("State: Registering, Substate: LoadingLocalConfiguration", log);
 			Assert.Contains("State: Registering, Substate: WaitingForCredentials", log);
 			Assert.Contains("Preparing to show login window", log);
+			Assert.Contains("Logging in (credential type: OneTimeAccessCodeCredentials)", log);
+			Assert.Contains("State: Registering, Substate: RegisteringClient", log);
+			Assert.Contains("State: Setup, Substate: WaitingForSyncFolderSettings", log);
 		}
 
 		[Fact]
@@ -84,6 +87,23 @@ namespace Sync.Tests.Tray
 			Assert.Equal("local", ((PodConfigurationByIdKey)loginService.Pod).PodId);
 			Assert.Equal("CODE1", ((OneTimeAccessCodeCredentials)loginService.Credentials).AccessCode);
 			Assert.True(loginService.IsSetupInProgress);
+		}
+
+		[Fact]
+		public void LoginWindow_RedirectWithoutAccessCode_IsRefusedWithoutLogin()
+		{
+			var loginService = new RecordingLoginService();
+			var redirect = new Uri("http://127.0.0.1:1/signin/done/");
+
+			var error = Assert.Throws<AggregateException>(() => OnUiThread(() =>
+			{
+				var controller = new UnifiedLoginWindowController(new LoginSettings(redirect), new NoUser(), loginService, new NoShutdown());
+				Assert.NotNull(controller.Window);
+				return controller.ProcessRedirectUri(new Uri(redirect, "?pod_id=local"));
+			}));
+
+			Assert.Equal("Redirect URI is invalid", Assert.IsType<InvalidOperationException>(error.InnerException).Message);
+			Assert.Null(loginService.Credentials);
 		}
 
 		[Fact]
