@@ -140,9 +140,10 @@ namespace Sync.Tests.Sync
 			{
 				throw new InvalidOperationException("The sync folder could not be mapped.");
 			}
-			if (!Eventually(() => Container.Resolve<IMappingManager>().GetPreparedMappings().Length > 0, 30))
+			if (!Eventually(() => Container.Resolve<IMappingManager>().GetPreparedMappings().Length > 0
+				&& Resolve<IItemManager>().GetCurrentUserFileSpace().FileSpaceServerRevision.HasValue, 30))
 			{
-				throw new InvalidOperationException("The sync folder mapping was not prepared.");
+				throw new InvalidOperationException("The sync folder mapping was not prepared or the file space not indexed.");
 			}
 		}
 
