@@ -14,10 +14,6 @@ namespace Sync.Desktop.Core.Common.MappingsValidation
         ServerFolderAlreadyMapped,
         LocalPathUnsupported,
         LocalPathIsReparsePoint,
-        None = ValidationSucceeded,
-        Ok = ValidationSucceeded,
-        Valid = ValidationSucceeded,
-        Success = ValidationSucceeded,
         AccessDenied,
         AlreadyMapped,
         ChangeLocationUnspecificIOError,
@@ -44,6 +40,10 @@ namespace Sync.Desktop.Core.Common.MappingsValidation
         ReparsePointIsNotSupported,
         ServerPathIsAlreadyMapped,
         TargetDirectoryExists,
-        TargetFolderIsNotEmpty
+        TargetFolderIsNotEmpty,
+        None = ValidationSucceeded,
+        Ok = ValidationSucceeded,
+        Valid = ValidationSucceeded,
+        Success = ValidationSucceeded
     }
 }

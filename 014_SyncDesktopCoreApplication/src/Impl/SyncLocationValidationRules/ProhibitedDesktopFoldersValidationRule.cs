@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using Sync.Common.Contracts;
@@ -42,7 +43,16 @@ namespace Sync.Desktop.Core.Application.Impl.SyncLocationValidationRules
         {
             foreach (var topLevelFolder in topLevelFolders)
             {
-                var path = topLevelFolderResolver.GetTopLevelFolderLocalPath(topLevelFolder);
+                LocalPath path;
+                try
+                {
+                    path = topLevelFolderResolver.GetTopLevelFolderLocalPath(topLevelFolder);
+                }
+                catch (InvalidOperationException)
+                {
+                    // the resolver knows no such folder on this platform: nothing to keep the sync folder out of
+                    continue;
+                }
                 if (path != null)
                     prohibitedFolders.Add(path);
             }
