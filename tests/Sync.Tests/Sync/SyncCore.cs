@@ -48,7 +48,7 @@ using Sync.Server.WebServices.StorageService.Client.Common.Configuration;
 using Sync.Server.WebServices.Websocket;
 using Sync.Tests.ServiceClients;
 
-namespace Sync.Tests.Sync
+namespace Sync.Tests.SyncJobs
 {
 	/// <summary>
 	/// The sync core as the application joins it: the container of UnityContainerFactory with the platform registrations

@@ -18,7 +18,7 @@ using Sync.Tests.ServiceClients;
 using Xunit;
 using Path = System.IO.Path;
 
-namespace Sync.Tests.Sync
+namespace Sync.Tests.SyncJobs
 {
 	/// <summary>
 	/// The sync jobs end to end: the core as the application joins it, against the storage-server stand-in.
@@ -99,6 +99,21 @@ namespace Sync.Tests.Sync
 			Directory.CreateDirectory(folder);
 
 			Assert.True(SyncCore.Eventually(() => ServerNames().Contains(name)), core.Describe(folder));
+		}
+
+		[Fact]
+		public void AServerFolderEndsCreatedLocallyAndItsServerMoveEndsMovedLocally()
+		{
+			string name = NewName(string.Empty);
+			storage.CreateFolder(ServerFile(name));
+			string folder = Path.Combine(core.SyncFolder, name);
+			Assert.True(SyncCore.Eventually(() => Directory.Exists(folder)), core.Describe(folder));
+
+			string newName = NewName(string.Empty);
+			storage.MoveItem(ServerFile(name), ServerFile(newName), null);
+
+			string moved = Path.Combine(core.SyncFolder, newName);
+			Assert.True(SyncCore.Eventually(() => Directory.Exists(moved) && !Directory.Exists(folder)), core.Describe(moved));
 		}
 
 		[Fact]
