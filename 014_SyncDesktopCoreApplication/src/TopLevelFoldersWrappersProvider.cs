@@ -52,7 +52,7 @@ namespace Sync.Desktop.Core.Application
                     TopLevelFoldersName.PC,
                     toplevelFolder.PathMapping.LocalPath.Name,
                     this.itemManager.GetTopLevelFolder(TopLevelFoldersName.PC),
-                    ruleSet.IsFolderSynced(TopLevelFoldersName.PC.GetStringValue()));
+                    true); // the sync folder is always synced: no policy turns it off
             }
             return new TopLevelFolderWrapper(
                 folder,

@@ -62,10 +62,10 @@ namespace Sync.Desktop.Core.Application.Impl
 		/// <summary>unlink & remove local data</summary>
 		public void UnlinkAndRemoveLocalData()
 		{
-			// Only folders that policy marks as synced are cleared; the others are left untouched.
+			// Only folders that policy marks as synced and that are mapped locally are cleared; the others are left untouched.
 			var syncedFolders =
 				topLevelFoldersWrapperProvider.GetSyncableTopLevelFolderWrappers(PolicyType.None)
-					.Where(folder => folder.IsFolderSyncedByPolicy)
+					.Where(folder => folder.IsFolderSyncedByPolicy && folder.Folder?.PathMapping.LocalPath != null)
 					.ToList();
 
 			// Both lists are gathered before UnlinkAndKeepLocalData runs, so removal works from

@@ -49,6 +49,7 @@ namespace Sync.Desktop.Core.Items.Impl
         private readonly ShareInvitationManager shareInvitationManager;
         private readonly IFileSystemEntryFilter fileSystemEntryFilter;
         private readonly ISyncScheduleProvider syncScheduleProvider;
+        private readonly IItemManagerConfigurationProvider configurationProvider;
 
         public ItemManager(
             IItemRepository itemRepository,
@@ -69,6 +70,7 @@ namespace Sync.Desktop.Core.Items.Impl
             this.mappingSettingsManager = mappingSettingsManager;
             this.fileSystemEntryFilter = fileSystemEntryFilter;
             this.syncScheduleProvider = syncScheduleProvider;
+            this.configurationProvider = configurationProvider;
 
             map = new ItemMap();
             itemStateProvider = new ItemStateProvider();
@@ -154,6 +156,11 @@ namespace Sync.Desktop.Core.Items.Impl
                     fileSpaceFolder.SetVersionMetadata(ItemVersionType.Server, FolderMetadata.Default);
                     var syncFolder = itemFactory.CreateTopLevelFolder(Guid.NewGuid(), TopLevelFoldersName.SyncFolderName);
                     syncFolder.SetVersionMetadata(ItemVersionType.Server, FolderMetadata.Default);
+                    foreach (var mapping in configurationProvider.Configuration.DefaultMappings)
+                    {
+                        updater.AddMapping(mapping.LocalPath, mapping.ServerPath, mapping.FileSpacePath);
+                    }
+
                     itemStateMachineManager.RecalculateItemState(fileSpaceFolder);
                 }
 

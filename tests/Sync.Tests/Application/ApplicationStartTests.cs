@@ -25,6 +25,7 @@ using Sync.Desktop.Core.Common.Unity;
 using Sync.Desktop.Core.Configuration;
 using Sync.Desktop.Core.Configuration.Impl.Local;
 using Sync.Desktop.Core.Indexer.Local.Impl.Watchers;
+using Sync.Desktop.Core.Items;
 using Sync.Desktop.Core.Notification;
 using Sync.Desktop.Core.Notification.Impl;
 using Sync.Desktop.Core.Thrift.Common;
@@ -122,6 +123,21 @@ namespace Sync.Tests.Application
 			Assert.Equal(ApplicationState.Stopping, container.Resolve<IDesktopApplicationService>().StateInfo.State);
 			Assert.False(Directory.Exists(DataFolder));
 			Assert.Equal("mine", File.ReadAllText(Path.Combine(SyncFolder, "notes.txt")));
+		}
+
+		[Fact]
+		public void UnlinkRemovingLocalDataDeletesTheSyncFolderWithWhatItHoldsAndTheDataFolder()
+		{
+			string file = Path.Combine(SyncFolder, "docs", "notes.txt");
+			Directory.CreateDirectory(Path.GetDirectoryName(file));
+			File.WriteAllText(file, "mine");
+			var container = StartSyncing();
+			Assert.True(Eventually(() => container.Resolve<IItemManager>().FindItemMappedLocally(LocalPath.Create(file)) != null), "no item for " + file);
+
+			container.Resolve<IUnlinkerWithLocalDataRemoval>().UnlinkAndRemoveLocalData();
+
+			Assert.False(Directory.Exists(SyncFolder));
+			Assert.False(Directory.Exists(DataFolder));
 		}
 
 		public void Dispose()

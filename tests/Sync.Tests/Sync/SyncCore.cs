@@ -135,11 +135,6 @@ namespace Sync.Tests.SyncJobs
 			Start<ISpoolManager>();
 			Start<ISyncEngine>();
 
-			// what the setup's folder choice (or the applied folder policy) does once the server is indexed: map the sync folder
-			if (!Eventually(() => { Container.Resolve<IMappingManager>().AddMapping(LocalPath.Create(SyncFolder), ServerPath.CreateSyncFolderPath(UserID)); return true; }, 30))
-			{
-				throw new InvalidOperationException("The sync folder could not be mapped.");
-			}
 			if (!Eventually(() => Container.Resolve<IMappingManager>().GetPreparedMappings().Length > 0
 				&& Resolve<IItemManager>().GetCurrentUserFileSpace().FileSpaceServerRevision.HasValue, 30))
 			{

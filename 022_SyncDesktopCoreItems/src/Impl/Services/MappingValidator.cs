@@ -169,17 +169,25 @@ namespace Sync.Desktop.Core.Items.Impl.Services
                 case MappedFolderLocalValidationResult.AlreadyMapped:
                     return new CouldNotCreateMappingException(CouldNotCreateMappingReason.PathAlreadyMapped, localPath);
                 case MappedFolderLocalValidationResult.IsInsideAnAlreadyMappedFolder:
+                case MappedFolderLocalValidationResult.MappedFolderIsAlreadyBeingSynchronized:
                     return new CouldNotCreateMappingException(CouldNotCreateMappingReason.PathAlreadyMapped, localPath);
+                case MappedFolderLocalValidationResult.LocalFolderIsAlreadyBeingSynchronized:
+                    return new CouldNotCreateMappingException(CouldNotCreateMappingReason.ParentIsLinked, localPath);
                 case MappedFolderLocalValidationResult.ContainsAnAlreadyMappedFolder:
                     return new CouldNotCreateMappingException(CouldNotCreateMappingReason.PathContainsAEMappedFolder, localPath);
                 case MappedFolderLocalValidationResult.HasListPermissionProblem:
+                case MappedFolderLocalValidationResult.AccessDenied:
                     return new CouldNotCreateMappingException(CouldNotCreateMappingReason.PathHasReadWritePermissionProblems, localPath);
                 case MappedFolderLocalValidationResult.HasReadPermissionProblem:
                     return new CouldNotCreateMappingException(CouldNotCreateMappingReason.CouldNotCreateMappingDueToLocalReadGeneralIssue, localPath);
+                case MappedFolderLocalValidationResult.NetworkDriveIsNotSupported:
+                    return new CouldNotCreateMappingException(CouldNotCreateMappingReason.NetworkMappingLocalPath, localPath);
+                case MappedFolderLocalValidationResult.MaximumFilePathLimitWouldBeExceeded:
+                    return new CouldNotCreateMappingException(CouldNotCreateMappingReason.MappingExceedsMaxPathLength, localPath);
                 case MappedFolderLocalValidationResult.OtherIssue:
                     return new CouldNotCreateMappingException(CouldNotCreateMappingReason.CouldNotMapIgnoredFolder, localPath);
                 default:
-                    return null;
+                    return new CouldNotCreateMappingException(CouldNotCreateMappingReason.InvalidLocalPath, localPath);
             }
         }
 
