@@ -11,7 +11,7 @@ namespace Sync.Desktop.Core.Items
 
 		// Other name the callers use
 		OneLevel = ImmediateChildren,
-		Children = ImmediateChildren,
+		Children = AllDescendants,
 		Deep = AllDescendants
 	}
 }

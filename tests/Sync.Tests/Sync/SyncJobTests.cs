@@ -25,11 +25,13 @@ namespace Sync.Tests.SyncJobs
 	/// </summary>
 	public class SyncJobTests : IClassFixture<StorageServerFixture>, IDisposable
 	{
+		private readonly StorageServerFixture server;
 		private readonly SyncCore core;
 		private readonly IStorageServiceClient storage;
 
 		public SyncJobTests(StorageServerFixture server)
 		{
+			this.server = server;
 			core = new SyncCore(server);
 			storage = core.Resolve<IStorageServiceClient>();
 		}
@@ -51,6 +53,21 @@ namespace Sync.Tests.SyncJobs
 
 			string file = Path.Combine(core.SyncFolder, name);
 			Assert.True(SyncCore.Eventually(() => File.ReadAllText(file) == "from the server"), core.Describe(file));
+		}
+
+		[Fact]
+		public void AServerFileTwoFoldersDeepBeforeTheFirstIndexEndsDownloaded()
+		{
+			string path = NewName(string.Empty) + "/" + NewName(string.Empty) + "/" + NewName(".txt");
+			storage.CreateFolder(ServerFile(path).Parent);
+			UploadToServer(path, "two folders deep");
+
+			// another client of the account: its first index finds the file already on the server
+			using (var second = new SyncCore(server))
+			{
+				string file = Path.Combine(second.SyncFolder, path);
+				Assert.True(SyncCore.Eventually(() => File.ReadAllText(file) == "two folders deep"), second.Describe(file));
+			}
 		}
 
 		[Fact]
@@ -177,7 +194,7 @@ namespace Sync.Tests.SyncJobs
 
 		private ServerPath ServerFile(string name)
 		{
-			return ServerPath.CreateSyncFolderPath(core.UserID).Append(name);
+			return ServerPath.CreateSyncFolderPath(core.UserID).Append(name.Split('/'));
 		}
 
 		private void UploadToServer(string name, string content)

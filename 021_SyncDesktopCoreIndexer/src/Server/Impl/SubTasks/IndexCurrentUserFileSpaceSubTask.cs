@@ -107,6 +107,7 @@ namespace Sync.Desktop.Core.Indexer.Server.Impl.SubTasks
                     TopLevelFoldersName.Trash.GetStringValue()
                 },
                 GetFolderEntriesOptions.IncludeSelf
+                    | GetFolderEntriesOptions.Recursive
                     | GetFolderEntriesOptions.IncludePermissions
                     | GetFolderEntriesOptions.IncludeFileLocks
                     | GetFolderEntriesOptions.IncludeSharingInfo,
