@@ -74,7 +74,7 @@ namespace Sync.Common.ServiceClients.Metadata
         #endregion
 
         #region Organization
-        Task UpdateOrganizationAsync(Change<Organization> organizationChange);
+        Task UpdateOrganizationAsync(ValueChange<Organization> organizationChange);
         #endregion
     }
 }

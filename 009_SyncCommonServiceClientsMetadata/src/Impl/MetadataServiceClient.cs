@@ -302,13 +302,13 @@ namespace Sync.Common.ServiceClients.Metadata.Impl
             return DeleteAsync(GetExplicitPermissionsForFileUri(fileSystemObjectID, permissionID));
         }
 
-        public Task UpdateOrganizationAsync(Sync.Common.Utils.Change<Sync.Common.Entities.Organizations.Organization> organizationChange)
+        public Task UpdateOrganizationAsync(Sync.Common.Utils.ValueChange<Sync.Common.Entities.Organizations.Organization> organizationChange)
         {
             Guard.NotNull(organizationChange, "organizationChange");
             Guard.NotNull(organizationChange.OldValue.ID, "organizationChange", "organizationChange.OldValue.ID != null");
 
             return PatchAsync(GetOrganizationUri(), 
-                    new Change<ServiceClients.Common.Dtos.Organizations.OrganizationDto>(
+                    new ValueChange<ServiceClients.Common.Dtos.Organizations.OrganizationDto>(
                         organizationChange.OldValue.ToDto(),
                         organizationChange.NewValue.ToDto()));
         }
