@@ -1,9 +1,8 @@
 namespace Sync.Common.Entities.FileSystem
 {
     using System;
-    using System.Text;
 
-    using Sync.Common.Utils.Extensions;
+    using Sync.Common.Utils;
 
     /// <summary>
     /// Compares file names as HFS+ does: in decomposed form (NFD) and case-insensitively.
@@ -12,23 +11,17 @@ namespace Sync.Common.Entities.FileSystem
     {
         public override int Compare(string x, string y)
         {
-            return OrdinalIgnoreCase.Compare(Decompose(x), Decompose(y));
+            return UnicodeStringComparer.NormalizedIgnoreCase.Compare(x, y);
         }
 
         public override bool Equals(string x, string y)
         {
-            return OrdinalIgnoreCase.Equals(Decompose(x), Decompose(y));
+            return UnicodeStringComparer.NormalizedIgnoreCase.Equals(x, y);
         }
 
         public override int GetHashCode(string obj)
         {
-            return OrdinalIgnoreCase.GetHashCode(Decompose(obj));
-        }
-
-        private static string Decompose(string value)
-        {
-            string decomposed;
-            return value != null && value.TryNormalize(NormalizationForm.FormD, out decomposed) ? decomposed : value;
+            return UnicodeStringComparer.NormalizedIgnoreCase.GetHashCode(obj);
         }
     }
 }

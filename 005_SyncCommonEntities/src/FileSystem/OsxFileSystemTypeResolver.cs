@@ -1,10 +1,10 @@
 namespace Sync.Common.Entities.FileSystem
 {
     using System;
-    using System.IO;
     using System.Linq;
 
     using Sync.Common.Contracts;
+    using Sync.Common.Entities.FileSystem.Internal;
 
     /// <summary>
     /// Tells the format of the volume that holds a path, from the mounted volumes' list.
@@ -13,16 +13,14 @@ namespace Sync.Common.Entities.FileSystem
     {
         private static readonly TimeSpan DrivesLifetime = TimeSpan.FromMinutes(1);
 
-        private readonly object syncRoot = new object();
-        private DriveInfo[] drives;
-        private DateTime drivesReadAt;
+        private readonly IVolumeListProvider volumeListProvider = new CacheableVolumeListProvider(DrivesLifetime);
 
         public OsxFileSystemType ResolveByPath(string path)
         {
             Guard.NotNullOrEmpty(path, "path");
 
             // The volume is the one mounted at the longest root that the path starts with.
-            var drive = GetDrives()
+            var drive = this.volumeListProvider.GetVolumes()
                 .Where(d => path.StartsWith(d.RootDirectory.FullName, StringComparison.Ordinal))
                 .OrderByDescending(d => d.RootDirectory.FullName.Length)
                 .FirstOrDefault();
@@ -35,20 +33,6 @@ namespace Sync.Common.Entities.FileSystem
                     return OsxFileSystemType.Apfs;
                 default:
                     return OsxFileSystemType.Undetermined;
-            }
-        }
-
-        private DriveInfo[] GetDrives()
-        {
-            lock (this.syncRoot)
-            {
-                if (this.drives == null || DateTime.UtcNow - this.drivesReadAt > DrivesLifetime)
-                {
-                    this.drives = DriveInfo.GetDrives();
-                    this.drivesReadAt = DateTime.UtcNow;
-                }
-
-                return this.drives;
             }
         }
     }

@@ -1,5 +1,4 @@
 using System;
-using System.Linq;
 using System.Runtime.Serialization;
 using Sync.Common.Utils.Attributes;
 
@@ -12,7 +11,7 @@ namespace Sync.Common.Utils.Extensions
         /// </summary>
         public static string GetStringValue(this Enum value)
         {
-            var attribute = GetAttribute<StringValueAttribute>(value);
+            var attribute = EnumHelper.GetAttributeForEnumMember<StringValueAttribute>(value);
             return attribute != null ? attribute.StringValue : value.ToString();
         }
 
@@ -21,14 +20,8 @@ namespace Sync.Common.Utils.Extensions
         /// </summary>
         public static string GetEnumMemberValue(this Enum value)
         {
-            var attribute = GetAttribute<EnumMemberAttribute>(value);
+            var attribute = EnumHelper.GetAttributeForEnumMember<EnumMemberAttribute>(value);
             return attribute != null && attribute.Value != null ? attribute.Value : value.ToString();
-        }
-
-        private static TAttribute GetAttribute<TAttribute>(Enum value) where TAttribute : Attribute
-        {
-            var field = value.GetType().GetField(value.ToString());
-            return field == null ? null : field.GetCustomAttributes(typeof(TAttribute), false).OfType<TAttribute>().FirstOrDefault();
         }
     }
 }

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Sync.Common.Utils.Collections;
 
 namespace Sync.Common.Utils.Extensions
 {
@@ -91,11 +92,7 @@ namespace Sync.Common.Utils.Extensions
         /// </summary>
         public static bool ContainsSameElementsAs<T>(this IEnumerable<T> source, IEnumerable<T> other)
         {
-            var comparer = EqualityComparer<T>.Default;
-            var first = source.ToList();
-            var second = other.ToList();
-            return first.Count == second.Count
-                   && first.All(x => first.Count(y => comparer.Equals(x, y)) == second.Count(y => comparer.Equals(x, y)));
+            return CollectionEqualityComparer<T>.Default.Equals(source.ToList(), other.ToList());
         }
     }
 }
