@@ -311,8 +311,11 @@ namespace Sync.Desktop.Core.Thrift.Common
 
         private static void MapEnumByName<TSource, TDestination>()
         {
-            Mapper.CreateMap<TSource, TDestination>().ConvertUsing((TSource source) => (TDestination)Enum.Parse(typeof(TDestination),
-                Enum.GetNames(typeof(TSource)).First(name => Enum.IsDefined(typeof(TDestination), name) && Equals(Enum.Parse(typeof(TSource), name), source))));
+            // The names are looked up once here, not on each mapping.
+            var pairs = Enum.GetNames(typeof(TSource)).Where(name => Enum.IsDefined(typeof(TDestination), name))
+                .Select(name => new { Source = Enum.Parse(typeof(TSource), name), Destination = (TDestination)Enum.Parse(typeof(TDestination), name) })
+                .ToArray();
+            Mapper.CreateMap<TSource, TDestination>().ConvertUsing((TSource source) => pairs.First(pair => Equals(pair.Source, source)).Destination);
         }
     }
 }

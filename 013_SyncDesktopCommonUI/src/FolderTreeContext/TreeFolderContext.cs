@@ -23,11 +23,12 @@ namespace Sync.Desktop.Common.UI.FolderTreeContext
 		{
 			Guard.NotNull(folder, "folder");
 
+			var key = GetKey(folder);
 			Item item;
-			if (!items.TryGetValue(GetKey(folder), out item))
+			if (!items.TryGetValue(key, out item))
 			{
 				item = new Item(folder.PathMapping.ServerPath, folder.ServerFileSpacePath, folder.IsSyncExplicitlyDisabled);
-				items.Add(GetKey(folder), item);
+				items.Add(key, item);
 			}
 
 			item.IsSyncExplicitlyDisabled = isSyncExplicitlyDisabled;

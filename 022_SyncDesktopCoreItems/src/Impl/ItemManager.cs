@@ -727,16 +727,18 @@ namespace Sync.Desktop.Core.Items.Impl
 
         public bool DoesItemMatch<TItem>(Guid itemID, ItemState itemState) where TItem : class, IItem
         {
-            return GetItemIfMatches<TItem>(itemID, itemState) != null;
+            return Read(() => FindItemIfMatches<TItem>(itemID, itemState) != null);
         }
 
         public ItemDto GetItemIfMatches<TItem>(Guid itemID, ItemState itemState) where TItem : class, IItem
         {
-            return Read(() =>
-            {
-                var item = map.FindItem(itemID);
-                return item is TItem && item.State == itemState ? ToDto(item) : null;
-            });
+            return Read(() => ToDto(FindItemIfMatches<TItem>(itemID, itemState)));
+        }
+
+        private IInternalItem FindItemIfMatches<TItem>(Guid itemID, ItemState itemState) where TItem : class, IItem
+        {
+            var item = map.FindItem(itemID);
+            return item is TItem && item.State == itemState ? item : null;
         }
 
         public ItemDto[] FindItems(LocalPath localPath)
@@ -746,7 +748,7 @@ namespace Sync.Desktop.Core.Items.Impl
 
         public ItemDto[] FindItems(ServerPath serverPath, ServerPath fileSpacePath)
         {
-            return Read(() => map.FindItems(serverPath).Where(i => i.ServerFileSpacePath == fileSpacePath).Select(ToDto).ToArray());
+            return Read(() => map.FindItems<IInternalItem>(serverPath, fileSpacePath).Select(ToDto).ToArray());
         }
 
         public ItemDto[] FindItems<T>(IItemQueryWithOptions<T> query) where T : class, IItem

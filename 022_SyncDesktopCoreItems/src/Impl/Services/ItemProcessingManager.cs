@@ -68,11 +68,5 @@ namespace Sync.Desktop.Core.Items.Impl.Services
                 .SelectMany(pair => pair.Value.Values)
                 .ToList();
         }
-
-        public void Clear()
-        {
-            itemsByState.Clear();
-            stateByItem.Clear();
-        }
     }
 }

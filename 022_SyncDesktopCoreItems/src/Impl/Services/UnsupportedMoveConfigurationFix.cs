@@ -1,6 +1,7 @@
 using System.Linq;
 using NLog;
 using Sync.Common.Contracts;
+using Sync.Desktop.Core.Items.Extensions;
 using Sync.Desktop.Core.Items.Impl.Entities;
 
 namespace Sync.Desktop.Core.Items.Impl.Services
@@ -17,8 +18,7 @@ namespace Sync.Desktop.Core.Items.Impl.Services
         {
             Guard.NotNull(rootItem, "rootItem");
 
-            var items = rootItem is IInternalFolder folder ? folder.GetItemWithDescendants(TraversalDirection.Down) : new[] { rootItem };
-            foreach (var fromItem in items.Where(i => i.PendingMoveTo != null).ToList())
+            foreach (var fromItem in rootItem.GetItemWithDescendants(TraversalDirection.Down).Where(i => i.PendingMoveTo != null).ToList())
             {
                 var toItem = fromItem.PendingMoveTo;
                 if (fromItem.ContainingFileSpace == toItem.ContainingFileSpace)
