@@ -90,6 +90,17 @@ JsonObject User() => new()
 	["type"] = "regular_user", ["identity"] = store.S.Identity, ["email"] = store.S.Email, ["display_name"] = store.DisplayName,
 	["organization_id"] = store.S.OrganizationId, ["status"] = "enabled"
 };
+// A one-time access code, which v3.0/token exchanges for a token that lasts expiresIn seconds.
+string NewCode(int expiresIn)
+{
+	var code = Convert.ToHexString(RandomNumberGenerator.GetBytes(16));
+	lock (store.Lock)
+	{
+		store.S.Codes[code] = expiresIn;
+		store.Save();
+	}
+	return code;
+}
 app.MapPost("/v3.0/code", async (HttpContext ctx) =>
 {
 	var body = await JsonNode.ParseAsync(ctx.Request.Body) ?? new JsonObject();
@@ -106,12 +117,7 @@ app.MapPost("/v3.0/code", async (HttpContext ctx) =>
 	{
 		throw new ApiError(401, "AuthRequired", "A valid access token is required.");
 	}
-	var code = Convert.ToHexString(RandomNumberGenerator.GetBytes(16));
-	lock (store.Lock)
-	{
-		store.S.Codes[code] = (int?)body["token_expires_in"] ?? 365 * 24 * 3600;
-		store.Save();
-	}
+	var code = NewCode((int?)body["token_expires_in"] ?? 365 * 24 * 3600);
 	return Results.Json(new { code, expires_in = 300 });
 });
 // Web sign-in page: signs in the user the stand-in serves at once, redirecting to the client's redirect_uri with a
@@ -123,13 +129,7 @@ app.MapGet("/signin", (HttpContext ctx) =>
 	{
 		throw new ApiError(400, "BadRequest", "A redirect_uri is expected.");
 	}
-	var code = Convert.ToHexString(RandomNumberGenerator.GetBytes(16));
-	lock (store.Lock)
-	{
-		store.S.Codes[code] = 365 * 24 * 3600;
-		store.Save();
-	}
-	return Results.Redirect(QueryHelpers.AddQueryString(redirectUri, new Dictionary<string, string> { ["accesscode"] = code, ["pod_id"] = "local" }));
+	return Results.Redirect(QueryHelpers.AddQueryString(redirectUri, new Dictionary<string, string> { ["accesscode"] = NewCode(365 * 24 * 3600), ["pod_id"] = "local" }));
 });
 app.MapPost("/v3.0/token", (HttpContext ctx) =>
 {
@@ -191,10 +191,7 @@ metadata.MapPatch("/clients/{id}", async (HttpContext ctx, string id) =>
 	lock (store.Lock)
 	{
 		var client = store.S.Clients.GetValueOrDefault(id) ?? throw NotFound();
-		foreach (var kv in change.Where(kv => kv.Value != null))
-		{
-			client[kv.Key] = kv.Value.DeepClone();
-		}
+		Store.Merge(client, change);
 		store.Save();
 	}
 	return Results.NoContent();
@@ -279,10 +276,7 @@ metadata.MapPatch("/users/{user}/files/{fileId}/explicit_permissions/{id}", asyn
 	lock (store.Lock)
 	{
 		var weblink = store.S.Weblinks.FirstOrDefault(w => (string)w["id"] == id && (string)w["file_id"] == fileId) ?? throw NotFound();
-		foreach (var kv in change.Where(kv => kv.Value != null))
-		{
-			weblink[kv.Key] = kv.Value.DeepClone();
-		}
+		Store.Merge(weblink, change);
 		store.Save();
 		return Results.Json(Weblink(weblink));
 	}

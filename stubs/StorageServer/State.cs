@@ -285,6 +285,15 @@ public class Store
 		return e;
 	}
 
+	/// <summary>Sets the fields that the change gives; a field given as null keeps its value.</summary>
+	public static void Merge(JsonObject target, JsonObject change)
+	{
+		foreach (var kv in change.Where(kv => kv.Value != null))
+		{
+			target[kv.Key] = kv.Value.DeepClone();
+		}
+	}
+
 	/// <summary>Whether the path lies in one of the top-level folders that the filter leaves out.</summary>
 	public static bool Filtered(string path, IEnumerable<string> folderFilter)
 	{

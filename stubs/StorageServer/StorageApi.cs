@@ -317,10 +317,7 @@ public static class StorageApi
 			lock (store.Lock)
 			{
 				var permission = Permission(ctx);
-				foreach (var kv in change.Where(kv => kv.Value != null))
-				{
-					permission[kv.Key] = kv.Value.DeepClone();
-				}
+				Store.Merge(permission, change);
 				store.Save();
 				return Results.Ok();
 			}

@@ -212,12 +212,12 @@ namespace Thrift.Protocol
 
 		#region Write
 
-		private void WriteJSONString(byte[] b)
+		private void WriteJSONString(string s)
 		{
 			context.Write();
 			trans.Write(QUOTE);
 			var sb = new StringBuilder();
-			foreach (char c in Encoding.UTF8.GetString(b, 0, b.Length))
+			foreach (char c in s)
 			{
 				switch (c)
 				{
@@ -305,7 +305,7 @@ namespace Thrift.Protocol
 		{
 			WriteJSONArrayStart();
 			WriteJSONInteger(VERSION);
-			WriteJSONString(Encoding.UTF8.GetBytes(message.Name));
+			WriteJSONString(message.Name);
 			WriteJSONInteger((long) message.Type);
 			WriteJSONInteger(message.SeqID);
 		}
@@ -329,7 +329,7 @@ namespace Thrift.Protocol
 		{
 			WriteJSONInteger(field.ID);
 			WriteJSONObjectStart();
-			WriteJSONString(Encoding.UTF8.GetBytes(GetTypeNameForTypeID(field.Type)));
+			WriteJSONString(GetTypeNameForTypeID(field.Type));
 		}
 
 		public override void WriteFieldEnd()
@@ -342,8 +342,8 @@ namespace Thrift.Protocol
 		public override void WriteMapBegin(TMap map)
 		{
 			WriteJSONArrayStart();
-			WriteJSONString(Encoding.UTF8.GetBytes(GetTypeNameForTypeID(map.KeyType)));
-			WriteJSONString(Encoding.UTF8.GetBytes(GetTypeNameForTypeID(map.ValueType)));
+			WriteJSONString(GetTypeNameForTypeID(map.KeyType));
+			WriteJSONString(GetTypeNameForTypeID(map.ValueType));
 			WriteJSONInteger(map.Count);
 			WriteJSONObjectStart();
 		}
@@ -357,7 +357,7 @@ namespace Thrift.Protocol
 		public override void WriteListBegin(TList list)
 		{
 			WriteJSONArrayStart();
-			WriteJSONString(Encoding.UTF8.GetBytes(GetTypeNameForTypeID(list.ElementType)));
+			WriteJSONString(GetTypeNameForTypeID(list.ElementType));
 			WriteJSONInteger(list.Count);
 		}
 
@@ -369,7 +369,7 @@ namespace Thrift.Protocol
 		public override void WriteSetBegin(TSet set)
 		{
 			WriteJSONArrayStart();
-			WriteJSONString(Encoding.UTF8.GetBytes(GetTypeNameForTypeID(set.ElementType)));
+			WriteJSONString(GetTypeNameForTypeID(set.ElementType));
 			WriteJSONInteger(set.Count);
 		}
 
@@ -384,7 +384,7 @@ namespace Thrift.Protocol
 		public override void WriteI32(int i32) { WriteJSONInteger(i32); }
 		public override void WriteI64(long i64) { WriteJSONInteger(i64); }
 		public override void WriteDouble(double dub) { WriteJSONDouble(dub); }
-		public override void WriteString(string str) { WriteJSONString(Encoding.UTF8.GetBytes(str)); }
+		public override void WriteString(string str) { WriteJSONString(str); }
 		public override void WriteBinary(byte[] bin) { WriteJSONBase64(bin); }
 
 		#endregion

@@ -68,7 +68,7 @@ namespace AppKit
 			base.Display();
 		}
 
-		void ReloadIfVisible()
+		protected void ReloadIfVisible()
 		{
 			if (Window != null && Window.IsVisible)
 			{
@@ -102,9 +102,9 @@ namespace AppKit
 		public NSOutlineView(IntPtr handle) : base(handle) { }
 		public NSOutlineView(NSCoder coder) : base(coder) { }
 
-		public new NSOutlineViewDataSource DataSource { get => outlineDataSource; set { outlineDataSource = value; ReloadIfShown(); } }
+		public new NSOutlineViewDataSource DataSource { get => outlineDataSource; set { outlineDataSource = value; ReloadIfVisible(); } }
 
-		public new NSOutlineViewDelegate Delegate { get => outlineDelegate; set { outlineDelegate = value; ReloadIfShown(); } }
+		public new NSOutlineViewDelegate Delegate { get => outlineDelegate; set { outlineDelegate = value; ReloadIfVisible(); } }
 
 		public override void ReloadData()
 		{
@@ -123,14 +123,6 @@ namespace AppKit
 				var item = DataSource.GetChild(this, i, null);
 				Delegate.GetRowHeight(this, item);
 				RowViews.Add(Delegate.GetView(this, Column, item));
-			}
-		}
-
-		void ReloadIfShown()
-		{
-			if (Window != null && Window.IsVisible)
-			{
-				ReloadData();
 			}
 		}
 	}
