@@ -692,11 +692,11 @@ namespace Sync.Desktop.Mac
             {
                 switch (applicationSubstate)
                 {
-                    case ApplicationSubstate.CheckingForUpdates:
+                    case ApplicationSubstate.Updating:
                         statusBarItem.Image = GetNextInProcessIcon();
                         statusBarItem.ToolTip = "Updating sync status";
                         break;
-                    case ApplicationSubstate.Syncing:
+                    case ApplicationSubstate.SyncEnabled:
                         isSyncing = applicationService.IsSyncing;
                         if (isSyncing)
                         {
@@ -709,7 +709,7 @@ namespace Sync.Desktop.Mac
                             statusBarItem.ToolTip = "All files are up to date";
                         }
                         break;
-                    case ApplicationSubstate.Paused:
+                    case ApplicationSubstate.SyncDisabled:
                         statusBarItem.Image = pausedIcon;
                         statusBarItem.ToolTip = "Paused";
                         break;
@@ -902,7 +902,7 @@ namespace Sync.Desktop.Mac
         [Export("observePauseResumeButtonClicked")]
         private void OnPauseResumeClick()
         {
-            if (applicationStateInfo.Substate == ApplicationSubstate.Paused)
+            if (applicationStateInfo.Substate == ApplicationSubstate.SyncDisabled)
             {
                 UIThreadHelper.ExecuteAsyncOnNonUIThread(
                     () => applicationService.EnableSync());

@@ -195,7 +195,7 @@ namespace Sync.Desktop.Mac
             handler = (s, a) =>
             {
                 //get out most of main loop to gather as much info as possible
-                if (a.OldState.Substate == ApplicationSubstate.MainLoop)
+                if (a.OldState.Substate == ApplicationSubstate.SyncEnabled)
                 {
                     var task = healthReportingService.SendDiagnosticReportAsync(originator, System.Threading.CancellationToken.None);
                     try

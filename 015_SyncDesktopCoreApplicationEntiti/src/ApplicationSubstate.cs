@@ -114,10 +114,6 @@ namespace Sync.Desktop.Core.Application.Entities
         ConfiguringSyncFolder,
         Running,
         WaitingAuthentication,
-        MainLoop,
-        CheckingForUpdates,
-        Paused,
-        Syncing,
         PreparingUserIndex,
         RestoringSavedConfiguration
     }
