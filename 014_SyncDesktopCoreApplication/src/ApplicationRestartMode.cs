@@ -6,6 +6,6 @@ namespace Sync.Desktop.Core.Application
         ResetClient,
         WipeData,
         EnableDiagnostic,
-        RestartFromUnhandledException,
+        RestartFromUnhandledException = EnableDiagnostic,
     }
 }

@@ -91,9 +91,6 @@ namespace Sync.Desktop.Core.Application.Impl
                     additionalRestartParameters.Add(ApplicationSettingsKeys.RecoveryAttemptKey, diagnosticRecoveryAttempt.ToString());
                     Logger.Info("Restarting application in diagnostic mode: {0} attempt", diagnosticRecoveryAttempt);
                     break;
-                case ApplicationRestartMode.RestartFromUnhandledException:
-                    Logger.Info("Restarting application after an unhandled exception");
-                    break;
                 default:
                     throw new ArgumentOutOfRangeException("applicationRestartMode", applicationRestartMode, null);
             }

@@ -5,11 +5,11 @@ namespace Sync.Desktop.Core.Common.Diagnostics
         Server = 0,
         User = 1,
         Application = 2,
-        Client = 3,
-        TrayIcon = 4,
-        ClientAppCrash = 5,
-        ClientUserRequest = 6,
-        ApplicationStart = 7,
-        IconKeyPressed = 8
+        Client = User,
+        TrayIcon = User,
+        ClientAppCrash = Application,
+        ClientUserRequest = User,
+        ApplicationStart = Application,
+        IconKeyPressed = User
     }
 }
