@@ -2,11 +2,11 @@ namespace Sync.Desktop.Core.Application
 {
     public enum ItemCommand
     {
-        View,
         BrowseFolder,
         SendLink,
         ShareInternally,
         ShowVersions,
-        ShowComments
+        ShowComments,
+        View
     }
 }

@@ -10,7 +10,6 @@ namespace Sync.Desktop.Core.Application.Entities
         WaitingForLogin,
         Registering,
         Syncing,
-        Ready,
         Setup,
         Active,
         WaitingForCredentials

@@ -9,8 +9,8 @@ namespace Sync.Desktop.Core.Application.Entities
         AuthenticationFailed,
         NetworkFailed,
         Other,
-        CredentialsRejected,
-        ServerUnavailableOrNotFound,
-        SslCertificateValidationFailedError
+        SslCertificateValidationFailedError,
+        CredentialsRejected = AuthenticationFailed,
+        ServerUnavailableOrNotFound = NetworkFailed
     }
 }

@@ -20,14 +20,14 @@ namespace Sync.Desktop.Core.Application.Entities
         CommitDeletion,
         ItemsRemap,
         ConfigurationCommit,
-        Cancelled,
-        Completed,
-        ChangeLocation,
-        DuplicateFiles,
-        FileCopy,
+        Cancelled = Cancellation,
+        Completed = Idle,
+        ChangeLocation = 17,
+        FileCopy = 19,
         InternalError,
         LogoffRequested,
         MovingFilesToCurrentSyncLocation,
-        MovingFilesToNewSyncLocation
+        MovingFilesToNewSyncLocation,
+        DuplicateFiles = FileCopy
     }
 }

@@ -40,7 +40,7 @@ namespace Sync.Desktop.Core.Common.SyncIssues
                     EnumHelper.GetAttributeForEnumMember<SyncIssueCategoryAttribute>(type) ??
                     new SyncIssueCategoryAttribute();
 
-                attributes.Add(type, issueCategoryAttribute);
+                attributes[type] = issueCategoryAttribute;
             }
 
             return attributes;

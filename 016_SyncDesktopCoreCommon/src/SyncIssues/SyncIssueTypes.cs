@@ -61,10 +61,10 @@ namespace Sync.Desktop.Core.Common.SyncIssues
         AntivirusCanNotChangeLocalFile = 19,
 
         [SyncIssueCategory(HasAffectedItem = true, Category = SyncIssueCategory.Repeated)]
-        CouldNotVerifyReadPermissionForSubfolder = 20,
+        CouldNotVerifyReadPermissionForSubfolder = NoReadPermissionsForFolder,
 
         [SyncIssueCategory(HasAffectedItem = true, Category = SyncIssueCategory.OneTime)]
-        CutPasteNameConflictUnicodeDiffs = 21,
+        CutPasteNameConflictUnicodeDiffs = FolderRenamedUnicodeEquivalentNameDuplicate,
 
         [SyncIssueCategory(HasAffectedItem = true, Category = SyncIssueCategory.Repeated)]
         ErrorDeletingPhysicalFile = 22,
@@ -82,7 +82,7 @@ namespace Sync.Desktop.Core.Common.SyncIssues
         FolderRenamedUnicodeEquivalentNameDuplicate = 26,
 
         [SyncIssueCategory(HasAffectedItem = true, Category = SyncIssueCategory.Repeated)]
-        FileSystemPermissions = 27,
+        FileSystemPermissions = ErrorDeletingPhysicalFile,
 
         [SyncIssueCategory(HasAffectedItem = true, Category = SyncIssueCategory.Repeated)]
         IFileExtensifyDoesNotVoteFile = 28,
@@ -124,25 +124,25 @@ namespace Sync.Desktop.Core.Common.SyncIssues
         LocalUnicodeEquivalentFolderNameConflict = 40,
 
         [SyncIssueCategory(HasAffectedItem = true, Category = SyncIssueCategory.Repeated)]
-        LockedFiles = 41,
+        LockedFiles = LocalErrorFileAccessDenied,
 
         [SyncIssueCategory(HasAffectedItem = false, Category = SyncIssueCategory.Repeated)]
-        MaxNumberOfItemsHasBeenExceeded = 42,
+        MaxNumberOfItemsHasBeenExceeded = LargeNumberOfItemsCreated,
 
         [SyncIssueCategory(HasAffectedItem = true, Category = SyncIssueCategory.OneTime)]
-        NameClash = 43,
+        NameClash = FolderNameConflict,
 
         [SyncIssueCategory(HasAffectedItem = true, Category = SyncIssueCategory.Repeated)]
         NoReadPermissionsForFolder = 44,
 
         [SyncIssueCategory(HasAffectedItem = true, Category = SyncIssueCategory.Repeated)]
-        NonSyncedContent = 45,
+        NonSyncedContent = LocalContentProtected,
 
         [SyncIssueCategory(HasAffectedItem = false, Category = SyncIssueCategory.Repeated)]
         OutlookFailedToConnectToExchange = 46,
 
         [SyncIssueCategory(HasAffectedItem = true, Category = SyncIssueCategory.OneTime)]
-        ShareNameConflict = 47,
+        ShareNameConflict = SharedFolderDownloadedAsCopy,
 
         [SyncIssueCategory(HasAffectedItem = true, Category = SyncIssueCategory.OneTime)]
         SharedFolderDownloadedAsCopy = 48,

@@ -10,8 +10,7 @@ namespace Sync.Desktop.Core.Common.Tasks
         Succeeded = Finished,
         Success = Finished,
         Cancelled = Canceled,
-        Pending,
-        Ready,
-        WaitingToRun
+        Pending = Created,
+        Ready = Created
     }
 }

@@ -8,9 +8,9 @@ namespace Sync.Common.Entities.Events.FileSpace
     EventsNotAvailable,
     [EnumMember(Value = "Forbidden")]
     Forbidden,
-    [EnumMember(Value = "TooManyEvents")]
-    TooManyEvents,
     [EnumMember(Value = "DoesNotExist")]
-    DoesNotExist
+    DoesNotExist,
+    [EnumMember(Value = "TooManyEvents")]
+    TooManyEvents = EventsNotAvailable
   }
 }
