@@ -25,12 +25,12 @@ namespace Sync.Desktop.Core.Application.Entities
         CouldNotMapUnsupportedFolder = 21,
         CouldNotResolveAbsolutePath = 22,
         FolderAlreadyExists = 23,
-        InvalidLocalSyncLocation = 24,
-        LocalConflict = 25,
-        LocalNotFound = 26,
+        InvalidLocalSyncLocation = LocationNotDetected,
+        LocalConflict = FolderAlreadyExists,
+        LocalNotFound = CouldNotMapNonExistingFolder,
         LocationNotDetected = 27,
         MappingAlreadyExists = 28,
-        MappingContainsInvalidCharacters = 29,
+        MappingContainsInvalidCharacters = CouldNotMapUnsupportedFolder,
         MappingExceedsMaxPathLength = 30,
         NetworkMappingLocalPath = 31,
         ParentIsLinked = 32,
@@ -38,10 +38,10 @@ namespace Sync.Desktop.Core.Application.Entities
         PathContainsAEMappedFolder = 34,
         PathHasReadWritePermissionProblems = 35,
         RedirectedNetworkFolder = 36,
-        RequestedFolderIsMappedToLocal = 37,
-        RequestedFolderIsMappedToServer = 38,
-        ServerPermissionDenied = 39,
-        SubfolderOfExistingMapping = 40,
-        SyncFolderOnNotFixedDrive = 41
+        RequestedFolderIsMappedToLocal = MappingAlreadyExists,
+        RequestedFolderIsMappedToServer = PathAlreadyMapped,
+        ServerPermissionDenied = CouldNotMapLinkedFolderWithoutPermissions,
+        SubfolderOfExistingMapping = ParentIsLinked,
+        SyncFolderOnNotFixedDrive = NetworkMappingLocalPath
     }
 }

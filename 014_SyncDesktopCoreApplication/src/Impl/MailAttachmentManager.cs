@@ -111,6 +111,12 @@ namespace Sync.Desktop.Core.Application.Impl
                 case Storage.FileTransferStatus.Completed:
                     fileTransferStatus = FileTransferStatus.Completed;
                     break;
+                case Storage.FileTransferStatus.Failed:
+                    fileTransferStatus = FileTransferStatus.Failed;
+                    break;
+                case Storage.FileTransferStatus.Canceled:
+                    fileTransferStatus = FileTransferStatus.Canceled;
+                    break;
                 default:
                     throw new ArgumentException("Invalid file transfer status.");
             }
