@@ -1,5 +1,5 @@
 // Stands in for the cloud service's message bus: a websocket on which a client subscribes to file-space events
-// and receives a file_space_event whenever a subscribed file space changes.
+// and receives a file_space_event whenever a subscribed file space changes, and the policy_event of a newer policy.
 using System.Net.WebSockets;
 using System.Text;
 using System.Text.Json.Nodes;
@@ -17,14 +17,14 @@ public class MessageBus(Store store)
 
 	private readonly List<Connection> connections = new();
 
-	/// <summary>Pushes the event to every connection subscribed to the file space (called under the store's lock).</summary>
-	public void Publish(string fileSpace, JsonObject e)
+	/// <summary>Pushes the event to every connection subscribed to a file space that holds it (called under the store's lock).</summary>
+	public void Publish(JsonObject e)
 	{
 		lock (connections)
 		{
 			foreach (var connection in connections)
 			{
-				if (connection.FileSpaces.TryGetValue(fileSpace, out var filter) && !Store.Filtered((string)e["path"], filter))
+				if (connection.FileSpaces.Any(f => Store.InFileSpace(e, f.Key) && !Store.Filtered((string)e["path"], f.Value)))
 				{
 					connection.Outgoing.Writer.TryWrite(Message(e));
 				}
@@ -32,8 +32,8 @@ public class MessageBus(Store store)
 		}
 	}
 
-	private static string Message(JsonObject e) =>
-		new JsonObject { ["id"] = Guid.NewGuid().ToString(), ["type"] = "file_space_event", ["body"] = e.DeepClone() }.ToJsonString();
+	private static string Message(JsonObject e, string type = "file_space_event") =>
+		new JsonObject { ["id"] = Guid.NewGuid().ToString(), ["type"] = type, ["body"] = e.DeepClone() }.ToJsonString();
 
 	public async Task Run(WebSocket socket)
 	{
@@ -85,12 +85,21 @@ public class MessageBus(Store store)
 
 	/// <summary>
 	/// A message `{id, type, body}`. A body that is an array subscribes to file spaces `[{path, revision, folder_filter}]`: the
-	/// events after the revision are sent at once, later ones as they happen. Organization and policy subscriptions and
-	/// client file statuses are accepted; the stand-in has no organization or policy events to send.
+	/// events after the revision are sent at once, later ones as they happen. A policy subscription `{revision}` gets the
+	/// merged policy when its revision is newer (it changes only between starts). Organization subscriptions and client
+	/// file statuses are accepted; the stand-in has no organization events to send.
 	/// </summary>
 	private void Receive(Connection connection, string text)
 	{
-		if (JsonNode.Parse(text)?["body"] is not JsonArray subscriptions)
+		var message = JsonNode.Parse(text);
+		if ((string)message?["type"] == "subscribe_to_policy_events" && (long?)message["body"]?["revision"] < store.S.PolicyRevision)
+		{
+			lock (store.Lock)
+			{
+				connection.Outgoing.Writer.TryWrite(Message(store.PolicyEvent(), "policy_event"));
+			}
+		}
+		if (message?["body"] is not JsonArray subscriptions)
 		{
 			return;
 		}
@@ -101,7 +110,7 @@ public class MessageBus(Store store)
 				var path = Store.Trim((string)subscription["path"]);
 				var revision = (long?)subscription["revision"] ?? 0;
 				var filter = (subscription["folder_filter"] as JsonArray)?.Select(f => (string)f).ToArray();
-				if (!string.Equals(path, store.FileSpace, StringComparison.OrdinalIgnoreCase))
+				if (!store.IsFileSpace(path))
 				{
 					continue;
 				}
@@ -109,7 +118,7 @@ public class MessageBus(Store store)
 				{
 					connection.FileSpaces[path] = filter;
 				}
-				foreach (var e in store.S.Events.Where(e => (long)e["revision"] > revision && !Store.Filtered((string)e["path"], filter)))
+				foreach (var e in store.S.Events.Where(e => (long)e["revision"] > revision && Store.InFileSpace(e, path) && !Store.Filtered((string)e["path"], filter)))
 				{
 					connection.Outgoing.Writer.TryWrite(Message(e));
 				}

@@ -1,9 +1,10 @@
 // Stands in for the cloud service that the desktop client calls: locator, web and pod sign-in, metadata, storage, KMS,
 // contact, diagnostic upload, update manifests and installer, and the message bus, all served by this one program
-// for the one user it was started with.
+// for the one user it was started with; a second user (the sharer) can share one of its folders with that user.
 //
 //   dotnet run --project stubs/StorageServer -- --urls http://127.0.0.1:PORT
 //       [--user a@b.c] [--password x] [--organization Org] [--data FOLDER] [--update-version 1.2.3.4] [--installer FILE]
+//       [--policy FILE] [--share FOLDER] [--share-level read|write|full_control] [--sharer b@b.c]
 using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
 using System.Security.Cryptography.Xml;
@@ -20,6 +21,18 @@ var config = builder.Configuration;
 var dataFolder = config["data"] ?? Path.Combine(Path.GetTempPath(), "StorageServer-" + Guid.NewGuid().ToString("N"));
 var store = new Store(dataFolder, config["user"] ?? "user@example.com", config["password"] ?? "password", config["organization"] ?? "Organization");
 store.Bus = new MessageBus(store);
+// The merged policy and the share follow the options: a change since the last start (with --data) gives a new policy
+// revision, or a share event.
+lock (store.Lock)
+{
+	var policy = config["policy"] != null ? File.ReadAllText(config["policy"]) : null;
+	if (policy != store.S.Policy)
+	{
+		store.S.Policy = policy;
+		store.S.PolicyRevision++;
+	}
+	store.Share(config["sharer"] ?? "sharer@example.com", config["share"], config["share-level"] ?? "write");
+}
 var updateVersion = config["update-version"] ?? "0.0.0.0";
 var installer = config["installer"] != null ? File.ReadAllBytes(config["installer"]) : Array.Empty<byte>();
 var installerName = config["installer"] != null ? Path.GetFileName(config["installer"]) : "Sync-Installer.pkg";
@@ -155,12 +168,16 @@ app.MapGet("/user", () =>
 	return Results.Json(user);
 });
 
-// Contact: the organization's contacts (the one user), a page at a time, with the organization revision in X-Revision.
+// Contact: the organization's contacts (the user, and the sharer while it shares a folder), a page at a time, with the organization revision in X-Revision.
 app.MapGet("/contact", (HttpContext ctx) =>
 {
 	var pageNumber = int.TryParse(ctx.Request.Query["page_number"], out var n) && n > 0 ? n : 1;
 	var pageSize = int.TryParse(ctx.Request.Query["page_size"], out var z) && z > 0 ? z : 100;
-	JsonNode[] contacts = [User()];
+	var sharer = User();
+	sharer["identity"] = store.SharerIdentity;
+	sharer["email"] = store.S.SharerEmail;
+	sharer["display_name"] = store.SharerDisplayName;
+	JsonNode[] contacts = store.S.Permissions.Count > 0 ? [User(), sharer] : [User()];
 	ctx.Response.Headers["X-Revision"] = store.S.OrganizationRevision.ToString();
 	return Results.Json(new JsonObject
 	{
@@ -199,7 +216,7 @@ metadata.MapPatch("/clients/{id}", async (HttpContext ctx, string id) =>
 metadata.MapGet("/clients/{id}/merged_policy", (HttpContext ctx, string id) =>
 {
 	ctx.Response.Headers["X-Revision"] = store.S.PolicyRevision.ToString();
-	return Results.Json(new { rules = Array.Empty<object>() });
+	return Results.Text(store.Policy, "application/json");
 });
 metadata.MapPut("/clients/{id}/effective_policy", async (HttpContext ctx, string id) =>
 {

@@ -1,5 +1,6 @@
 // Stands in for the cloud service: the state it keeps (user, organization revision, tokens, folders, files' encrypted bytes, versions,
-// revisions, events, locks, links, permissions, tasks, keys), in memory and in a data folder.
+// revisions, events, locks, links, permissions, tasks, keys, the merged policy, a second user who shares a folder with the user),
+// in memory and in a data folder.
 using System.Security.Cryptography;
 using System.Text;
 using System.Text.Json;
@@ -68,9 +69,14 @@ public class State
 	public List<JsonObject> Tasks { get; set; } = new();
 	public List<JsonObject> Weblinks { get; set; } = new();
 	public List<JsonObject> Permissions { get; set; } = new();
+	public string Policy { get; set; }
+	public string SharerEmail { get; set; }
 }
 
-/// <summary>The stand-in's store: one user and the file space "/{identity}" with its revision and events.</summary>
+/// <summary>
+/// The stand-in's store: one user and the file space "/{identity}" with its revision and events, and a second user
+/// (the sharer) whose shared folders are file spaces of the user too. Revisions are counted across the server.
+/// </summary>
 public class Store
 {
 	public readonly object Lock = new();
@@ -95,19 +101,43 @@ public class Store
 		S = new State
 		{
 			Email = email, Password = password, Organization = organization,
-			Identity = new Guid(MD5.HashData(Encoding.UTF8.GetBytes(email.ToLowerInvariant()))).ToString("D"),
+			Identity = IdentityOf(email),
 			KeyId = Guid.NewGuid().ToString("N"),
 			KeyMaterial = Convert.ToHexString(RandomNumberGenerator.GetBytes(32)).ToLowerInvariant()
 		};
 		lock (Lock)
 		{
-			CreateFolder(FileSpace);
-			CreateFolder(FileSpace + "/filesync");
+			// The top-level folders that the client's folder list and its default policy name.
+			string[] topLevelFolders = ["filesync", "desktop", "documents", "downloads", "music", "pictures", "videos",
+				"favourites", "my files", "shared libraries", "shared recycle bin", "recycle bin", "notifications"];
+			foreach (var name in topLevelFolders)
+			{
+				CreateFolder(FileSpace + "/" + name);
+			}
 		}
 	}
 
 	public string FileSpace => "/" + S.Identity;
 	public string DisplayName => S.Email.Split('@')[0];
+	public string SharerIdentity => IdentityOf(S.SharerEmail);
+	public string SharerDisplayName => S.SharerEmail.Split('@')[0];
+	public string Policy => S.Policy ?? "{\"rules\":[]}";
+
+	/// <summary>The policy event that brings a client at an older policy revision the merged policy.</summary>
+	public JsonObject PolicyEvent() => new()
+	{
+		["date"] = DateTime.UtcNow, ["revision"] = S.PolicyRevision, ["action"] = "updated", ["policy"] = JsonNode.Parse(Policy)
+	};
+
+	public static string IdentityOf(string email) => new Guid(MD5.HashData(Encoding.UTF8.GetBytes(email.ToLowerInvariant()))).ToString("D");
+
+	/// <summary>Whether the path is one of the user's file spaces: its own, or a folder shared with it.</summary>
+	public bool IsFileSpace(string path) => string.Equals(path, FileSpace, StringComparison.OrdinalIgnoreCase)
+		|| S.Permissions.Any(p => string.Equals((string)p["path"], path, StringComparison.OrdinalIgnoreCase));
+
+	/// <summary>Whether the event belongs to the file space: its path is the file space or lies in it.</summary>
+	public static bool InFileSpace(JsonObject e, string fileSpace) => string.Equals((string)e["path"], fileSpace, StringComparison.OrdinalIgnoreCase)
+		|| ((string)e["path"]).StartsWith(fileSpace + "/", StringComparison.OrdinalIgnoreCase);
 
 	public string BlobPath(string blob) => Path.Combine(DataFolder, "blobs", blob);
 
@@ -152,8 +182,61 @@ public class Store
 		item.Revision = S.Revision;
 		S.Events.Add(e);
 		Save();
-		Bus?.Publish(FileSpace, e);
+		Bus?.Publish(e);
 		return S.Revision;
+	}
+
+	/// <summary>
+	/// Adds a share event to the user's file space for the permission on the sharer's folder: created, updated or deleted.
+	/// </summary>
+	public long AddShareEvent(JsonObject permission, string action)
+	{
+		var path = (string)permission["path"];
+		return AddEvent(new Item { Path = FileSpace }, "share", action, new JsonObject
+		{
+			["target_path"] = path, ["level"] = permission["level"]?.DeepClone(), ["grantee_identity"] = S.Identity,
+			["is_grantee_notified"] = permission["is_grantee_notified"]?.DeepClone(), ["user_identity"] = SharerIdentity,
+			["user_display_name"] = SharerDisplayName, ["owner_identity"] = SharerIdentity, ["owner_display_name"] = SharerDisplayName
+		});
+	}
+
+	/// <summary>
+	/// Shares the sharer's folder (a path in its file space, created if missing) with the user at the level; a share that
+	/// the options no longer name is taken back.
+	/// </summary>
+	public void Share(string sharerEmail, string folder, string level)
+	{
+		var path = folder == null ? null : "/" + IdentityOf(sharerEmail) + "/" + folder.Trim('/');
+		foreach (var permission in S.Permissions.Where(p => !string.Equals((string)p["path"], path, StringComparison.OrdinalIgnoreCase)).ToList())
+		{
+			S.Permissions.Remove(permission);
+			AddShareEvent(permission, "deleted");
+		}
+		S.SharerEmail = sharerEmail;
+		if (path == null)
+		{
+			Save();
+			return;
+		}
+		CreateFolder(path);
+		var existing = S.Permissions.FirstOrDefault(p => string.Equals((string)p["path"], path, StringComparison.OrdinalIgnoreCase));
+		if (existing == null || (string)existing["level"] != level)
+		{
+			existing ??= new JsonObject
+			{
+				["path"] = path, ["type"] = "folder", ["grantee_identity"] = S.Identity, ["grantee_display_name"] = DisplayName,
+				["owner_display_name"] = SharerDisplayName, ["is_linked"] = false, ["is_grantee_notified"] = false,
+				["creation_date"] = DateTime.UtcNow, ["is_direct"] = true
+			};
+			var action = S.Permissions.Contains(existing) ? "updated" : "created";
+			existing["level"] = level;
+			if (action == "created")
+			{
+				S.Permissions.Add(existing);
+			}
+			AddShareEvent(existing, action);
+		}
+		Save();
 	}
 
 	/// <summary>Creates the folder and any missing parent folders; an existing folder is left as it is.</summary>

@@ -1,5 +1,6 @@
 // Stands in for the cloud service's storage calls: encrypted file upload (in parts, resumable) and download, folders,
-// events, delete, move, free names, links, permissions, locks, unlock requests, versions and client status.
+// events, delete, move, free names, links, permissions (the shares of the sharer's folders), locks, unlock requests,
+// versions and client status.
 // Item calls name the item as `{part}/{identity}/...`; every answer carries X-Revision.
 using System.Globalization;
 using System.Text.Json.Nodes;
@@ -184,7 +185,7 @@ public static class StorageApi
 		});
 
 		// Listing: the folder itself and its children (all descendants with recursive), leaving out the top-level
-		// folders named in folder_filter.
+		// folders named in folder_filter; the user's file space lists the folders shared with the user too (include_shares).
 		app.MapGet("/folder/{**p}", (HttpContext ctx) =>
 		{
 			lock (store.Lock)
@@ -202,6 +203,14 @@ public static class StorageApi
 					.OrderBy(i => i.Path, StringComparer.Ordinal)
 					.Prepend(folder)
 					.Select(i => (JsonNode)store.Entry(i));
+				if (string.Equals(path, store.FileSpace, StringComparison.OrdinalIgnoreCase) && query["include_shares"] == "true")
+				{
+					entries = entries.Concat(store.S.Permissions.Select(p => (JsonNode)new JsonObject
+					{
+						["path"] = p["path"]?.DeepClone(), ["type"] = "share", ["deleted"] = false, ["target_path"] = p["path"]?.DeepClone(),
+						["level"] = p["level"]?.DeepClone(), ["is_grantee_notified"] = p["is_grantee_notified"]?.DeepClone()
+					}));
+				}
 				return Results.Json(new JsonArray(entries.ToArray()));
 			}
 		});
@@ -216,14 +225,14 @@ public static class StorageApi
 				{
 					var path = (string)requested["path"];
 					var revision = (long?)requested["revision"] ?? 0;
-					if (!string.Equals(Store.Trim(path), store.FileSpace, StringComparison.OrdinalIgnoreCase) || revision > store.S.Revision)
+					if (!store.IsFileSpace(Store.Trim(path)) || revision > store.S.Revision)
 					{
 						var error = revision > store.S.Revision ? "EventsNotAvailable" : "Forbidden";
 						fileSpaces.Add(new JsonObject { ["path"] = path, ["revision"] = revision, ["error"] = error });
 						continue;
 					}
 					var filter = (requested["folder_filter"] as JsonArray)?.Select(n => (string)n).ToArray();
-					var events = store.S.Events.Where(e => (long)e["revision"] > revision && !Store.Filtered((string)e["path"], filter))
+					var events = store.S.Events.Where(e => (long)e["revision"] > revision && Store.InFileSpace(e, Store.Trim(path)) && !Store.Filtered((string)e["path"], filter))
 						.Select(e => e.DeepClone()).ToArray();
 					fileSpaces.Add(new JsonObject { ["path"] = path, ["revision"] = store.S.Revision, ["events"] = new JsonArray(events) });
 				}
@@ -231,7 +240,11 @@ public static class StorageApi
 				{
 					["filespaces"] = fileSpaces,
 					["organization"] = new JsonObject { ["revision"] = (long?)request["organization"]?["revision"] ?? 0, ["events"] = new JsonArray() },
-					["policies"] = new JsonObject { ["revision"] = store.S.PolicyRevision, ["events"] = new JsonArray() }
+					["policies"] = new JsonObject
+					{
+						["revision"] = store.S.PolicyRevision,
+						["events"] = (long?)request["policies"]?["revision"] < store.S.PolicyRevision ? new JsonArray(store.PolicyEvent()) : new JsonArray()
+					}
 				});
 			}
 		});
@@ -278,13 +291,19 @@ public static class StorageApi
 				{
 					throw new ApiError(409, "PathAlreadyExists", "An item exists at " + path);
 				}
+				var target = (string)body["target_path"];
+				if (target == null || store.Find(target) == null)
+				{
+					throw new ApiError(404, "NotFound", "The link target does not exist.");
+				}
 				store.CreateFolder(Store.Parent(path));
 				var item = new Item
 				{
 					Path = path, Type = "link", Id = Guid.NewGuid().ToString("D"), Modified = DateTime.UtcNow,
-					TargetPath = (string)body["target_path"], IsSyncedByDefault = (bool?)body["is_synced_by_default"]
+					TargetPath = target, IsSyncedByDefault = (bool?)body["is_synced_by_default"]
 				};
 				store.S.Items[path] = item;
+				SetLinked(target, path);
 				return Done(ctx, store.AddEvent(item, "link", "created"));
 			}
 		});
@@ -294,9 +313,20 @@ public static class StorageApi
 			lock (store.Lock)
 			{
 				var item = store.Find(ItemPath(ctx, "link")) is { Type: "link" } link ? link : throw new ApiError(404, "NotFound", "No such link.");
+				SetLinked(item.TargetPath, null);
 				return Done(ctx, store.Delete(item));
 			}
 		});
+
+		// The permission that shares the link's target with the user records whether, and where, it is linked.
+		void SetLinked(string target, string linkPath)
+		{
+			foreach (var permission in store.S.Permissions.Where(p => string.Equals((string)p["path"], target, StringComparison.OrdinalIgnoreCase)))
+			{
+				permission["is_linked"] = linkPath != null;
+				permission["link_path"] = linkPath;
+			}
+		}
 
 		app.MapGet("/permission2", () =>
 		{
@@ -318,8 +348,7 @@ public static class StorageApi
 			{
 				var permission = Permission(ctx);
 				Store.Merge(permission, change);
-				store.Save();
-				return Results.Ok();
+				return Done(ctx, store.AddShareEvent(permission, "updated"));
 			}
 		});
 
@@ -327,9 +356,9 @@ public static class StorageApi
 		{
 			lock (store.Lock)
 			{
-				store.S.Permissions.Remove(Permission(ctx));
-				store.Save();
-				return Results.Ok();
+				var permission = Permission(ctx);
+				store.S.Permissions.Remove(permission);
+				return Done(ctx, store.AddShareEvent(permission, "deleted"));
 			}
 		});
 
