@@ -16,12 +16,13 @@ namespace ObjCRuntime
 		public override string ToString() => Name;
 	}
 
-	// There is no Objective-C runtime here: nothing loads a macOS framework, so every lookup finds nothing.
+	// There is no Objective-C runtime here: nothing loads a macOS framework, so every pointer lookup finds nothing; a
+	// string constant is a string object of its name.
 	public static class Dlfcn
 	{
 		public static IntPtr dlopen(string path, int mode) => IntPtr.Zero;
 		public static int dlclose(IntPtr handle) => 0;
 		public static IntPtr GetIntPtr(IntPtr handle, string symbol) => IntPtr.Zero;
-		public static NSString GetStringConstant(IntPtr handle, string symbol) => null;
+		public static NSString GetStringConstant(IntPtr handle, string symbol) => new NSString(symbol);
 	}
 }

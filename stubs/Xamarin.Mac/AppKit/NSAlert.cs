@@ -1,4 +1,5 @@
-// Stands in for Xamarin.Mac's AppKit.NSAlert: no one is there to click, so RunModal answers the first (default) button.
+// Stands in for Xamarin.Mac's AppKit.NSAlert: RunModal prints the alert and answers the button that the user chose
+// beforehand with the command "answer N" (see UserInput.cs), else the first (default) button.
 using System;
 using System.Collections.Generic;
 using Foundation;
@@ -33,6 +34,14 @@ namespace AppKit
 			return button;
 		}
 
-		public nint RunModal() => (nint)(long)NSAlertButtonReturn.First;
+		internal static int NextAnswer { get; set; } = 1;
+
+		public nint RunModal()
+		{
+			var answer = NextAnswer;
+			NextAnswer = 1;
+			Console.WriteLine("alert: {0} [{1}] answered {2}", MessageText, string.Join(" | ", buttons.ConvertAll(b => b.Title)), answer <= buttons.Count ? buttons[answer - 1].Title : answer.ToString());
+			return (nint)((long)NSAlertButtonReturn.First + answer - 1);
+		}
 	}
 }

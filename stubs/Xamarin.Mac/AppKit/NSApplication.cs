@@ -1,7 +1,7 @@
 // Stands in for Xamarin.Mac's AppKit.NSApplication and its delegate: Main creates the class registered as
 // "AppDelegate", calls DidFinishLaunching, runs the main loop (what is invoked on the main thread) until Terminate,
 // then calls WillTerminate and ends the process (the host's terminate never returns). RunModalForWindow runs the
-// loop until StopModal.
+// loop until StopModal. The user's input comes from standard input (UserInput.cs).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -72,6 +72,7 @@ namespace AppKit
 			var appDelegate = (NSApplicationDelegate)Activator.CreateInstance(delegateType);
 			SharedApplication.Delegate = appDelegate;
 			appDelegate.DidFinishLaunching(new NSNotification("NSApplicationDidFinishLaunchingNotification", SharedApplication));
+			UserInput.Start();
 			RunMainLoop(() => terminated);
 			appDelegate.WillTerminate(new NSNotification("NSApplicationWillTerminateNotification", SharedApplication));
 			Environment.Exit(0);
@@ -114,11 +115,34 @@ namespace AppKit
 
 		public virtual void SendEvent(NSEvent theEvent) { }
 
-		// Sends the action to the target, or else to the key window's controller and the delegate.
+		// Sends the action to the target, or else along the responder chain.
 		public bool SendAction(Selector theAction, NSObject theTarget, NSObject sender)
 		{
-			var targets = theTarget != null ? new[] { theTarget } : NSWindow.Open.Where(w => w.IsKeyWindow).SelectMany(w => new NSObject[] { w, w.WindowController }).Concat(new NSObject[] { Delegate });
-			return targets.Any(t => t != null && t.PerformSelector(theAction, sender));
+			var targets = theTarget != null ? new List<NSObject> { theTarget } : Responders();
+			return targets.Any(t => t.PerformSelector(theAction, sender));
+		}
+
+		// The responder chain: the key window's responders, then those of the window it is a sheet of, then the delegate.
+		internal static List<NSObject> Responders()
+		{
+			var chain = new List<NSObject>();
+			for (var window = NSWindow.Open.FirstOrDefault(w => w.IsKeyWindow); window != null; window = NSWindow.Open.FirstOrDefault(w => w.AttachedSheet == window))
+			{
+				chain.AddRange(WindowResponders(window));
+			}
+			chain.Add(SharedApplication.Delegate);
+			return chain.Where(r => r != null).Distinct().ToList();
+		}
+
+		// A window, its controller, the owners of the views loaded into it (its tables' rows too), its delegate.
+		internal static IEnumerable<NSObject> WindowResponders(NSWindow window)
+		{
+			return new NSObject[] { window, window.WindowController }.Concat(ViewOwners(window.ContentView)).Concat(new NSObject[] { window.Delegate }).Where(r => r != null).Distinct();
+		}
+
+		static IEnumerable<NSObject> ViewOwners(NSView view)
+		{
+			return new[] { view.NibOwner }.Concat(view.Subviews.SelectMany(ViewOwners));
 		}
 	}
 

@@ -31,7 +31,9 @@ namespace AppKit
 
 		public void RemoveAllItems() => items.Clear();
 
-		public void CancelTracking() { }
+		internal bool TrackingCancelled { get; set; }
+
+		public void CancelTracking() => TrackingCancelled = true;
 
 		public void CancelTrackingWithoutAnimation() { }
 	}

@@ -1,7 +1,9 @@
 // Stands in for Xamarin.Mac's AppKit table and outline views: shown in a window (or reloaded there), a table asks
-// its data source for the rows and its delegate for each row's view, as the host's view-based tables do.
+// its data source for the rows and its delegate for each row's view, as the host's view-based tables do; the row
+// views stand in the table.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using Foundation;
 
 namespace AppKit
@@ -49,7 +51,7 @@ namespace AppKit
 
 		public virtual void ReloadData()
 		{
-			RowViews.Clear();
+			ClearRows();
 			if (DataSource == null || Delegate == null)
 			{
 				return;
@@ -58,7 +60,25 @@ namespace AppKit
 			for (nint row = 0; row < count; row++)
 			{
 				Delegate.GetRowHeight(this, row);
-				RowViews.Add(Delegate.GetViewForItem(this, Column, row));
+				AddRow(Delegate.GetViewForItem(this, Column, row));
+			}
+		}
+
+		protected void ClearRows()
+		{
+			foreach (var view in RowViews.Where(v => v?.Superview == this))
+			{
+				view.RemoveFromSuperview();
+			}
+			RowViews.Clear();
+		}
+
+		protected void AddRow(NSView view)
+		{
+			RowViews.Add(view);
+			if (view != null)
+			{
+				AddSubview(view);
 			}
 		}
 
@@ -92,7 +112,7 @@ namespace AppKit
 		public virtual bool SelectionShouldChange(NSOutlineView outlineView) => true;
 	}
 
-	// An outline view shows its top-level items, collapsed.
+	// An outline view shows its items expanded, as if the user had opened each.
 	public class NSOutlineView : NSTableView
 	{
 		NSOutlineViewDataSource outlineDataSource;
@@ -108,21 +128,25 @@ namespace AppKit
 
 		public override void ReloadData()
 		{
-			RowViews.Clear();
+			ClearRows();
 			if (DataSource != null && Delegate != null)
 			{
-				AddRows();
+				AddRows(null);
 			}
 		}
 
-		void AddRows()
+		void AddRows(NSObject parent)
 		{
-			var count = DataSource.GetChildrenCount(this, null);
+			var count = DataSource.GetChildrenCount(this, parent);
 			for (nint i = 0; i < count; i++)
 			{
-				var item = DataSource.GetChild(this, i, null);
+				var item = DataSource.GetChild(this, i, parent);
 				Delegate.GetRowHeight(this, item);
-				RowViews.Add(Delegate.GetView(this, Column, item));
+				AddRow(Delegate.GetView(this, Column, item));
+				if (DataSource.ItemExpandable(this, item))
+				{
+					AddRows(item);
+				}
 			}
 		}
 	}

@@ -56,6 +56,7 @@ namespace AppKit
 		public NSView[] Subviews => subviews.ToArray();
 		public NSWindow Window => OwnerWindow ?? Superview?.Window;
 		internal NSWindow OwnerWindow { get; set; }
+		internal NSObject NibOwner { get; set; }
 
 		public void AddSubview(NSView aView)
 		{

@@ -2,6 +2,7 @@
 // NSWindowController and NSViewController, which load their nib (see Nib.cs) when first asked for Window / View.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using CoreGraphics;
 using Foundation;
 
@@ -71,17 +72,16 @@ namespace AppKit
 
 		public void SetContentSize(CGSize size) => Frame = new CGRect(Frame.Location, size);
 
-		// Shown, the window lays out its views: tables ask their data source and delegate for their rows.
+		// Shown, the window lays out its views: tables ask their data source and delegate for their rows. Open lists
+		// the windows back to front.
 		public void MakeKeyAndOrderFront(NSObject sender)
 		{
 			foreach (var window in Open)
 			{
 				window.IsKeyWindow = false;
 			}
-			if (!Open.Contains(this))
-			{
-				Open.Add(this);
-			}
+			Open.Remove(this);
+			Open.Add(this);
 			IsVisible = true;
 			IsKeyWindow = true;
 			ContentView.Display();
@@ -90,7 +90,21 @@ namespace AppKit
 		public void OrderOut(NSObject sender)
 		{
 			IsVisible = false;
-			IsKeyWindow = false;
+			ResignKey();
+		}
+
+		// Hidden or closed, the key window hands the keyboard to the frontmost window still shown.
+		void ResignKey()
+		{
+			if (IsKeyWindow)
+			{
+				IsKeyWindow = false;
+				var front = Open.LastOrDefault(w => w.IsVisible && w != this);
+				if (front != null)
+				{
+					front.IsKeyWindow = true;
+				}
+			}
 		}
 
 		public void Close()
@@ -99,11 +113,12 @@ namespace AppKit
 			Delegate?.WillClose(notification);
 			WillClose?.Invoke(this, EventArgs.Empty);
 			IsVisible = false;
-			IsKeyWindow = false;
+			ResignKey();
 			Open.Remove(this);
 		}
 
 		// The close button: the delegate may refuse.
+		[Export("performClose:")]
 		public void PerformClose(NSObject sender)
 		{
 			if (Delegate == null || Delegate.WindowShouldClose(this))

@@ -1,7 +1,7 @@
 // Stands in for the interface files (.xib/.nib) that the host loads: the class registered under a nib's name is
 // created through its (NSCoder) or (IntPtr) constructor, every [Outlet] property of it and of its owner is filled
 // with a new instance of the property's type (views, and tab items' views, placed in the top view or the window's
-// content view), then both get AwakeFromNib.
+// content view), then both get AwakeFromNib. A top view records its owner (the responder chain reaches it so).
 using System;
 using System.Linq;
 using System.Reflection;
@@ -38,6 +38,10 @@ namespace AppKit
 				.FirstOrDefault(t => typeof(T).IsAssignableFrom(t) && RegisteredName(t) == nibName) ?? typeof(T);
 			var top = (T)Create(type);
 			setTop(top);
+			if (top is NSView view)
+			{
+				view.NibOwner = owner;
+			}
 			FillOutlets(top, top);
 			FillOutlets(owner, top);
 			top.AwakeFromNib();

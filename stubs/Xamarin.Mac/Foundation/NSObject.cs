@@ -87,7 +87,8 @@ namespace Foundation
 
 		public void BeginInvokeOnMainThread(Action action) => MainQueue.Add(action);
 
-		// Sends the selector to the method [Export]ed (or [Action]) under that name.
+		// Sends the selector to the method [Export]ed (or [Action]) under that name; a sender of another type than the
+		// method takes is passed as null.
 		public bool PerformSelector(Selector selector, NSObject obj)
 		{
 			foreach (var m in GetType().GetMethods(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic))
@@ -98,7 +99,8 @@ namespace Foundation
 					{
 						try
 						{
-							m.Invoke(this, m.GetParameters().Length == 0 ? new object[0] : new object[] { obj });
+							var parameters = m.GetParameters();
+							m.Invoke(this, parameters.Length == 0 ? new object[0] : new object[] { parameters[0].ParameterType.IsInstanceOfType(obj) ? obj : null });
 						}
 						catch (System.Reflection.TargetInvocationException e)
 						{
