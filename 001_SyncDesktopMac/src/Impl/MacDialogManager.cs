@@ -51,6 +51,7 @@ namespace Sync.Desktop.Mac.Impl
                 case DialogType.Warning:
                     return NSAlertStyle.Warning;
                 case DialogType.Error:
+                case DialogType.Critical:
                     return NSAlertStyle.Critical;
                 case DialogType.Information:
                     return NSAlertStyle.Informational;

@@ -9,7 +9,7 @@ namespace Sync.Desktop.Common.UI.Dialogs
 		Question,
 		Confirmation,
 		Ok,
-		ErrorDialog,
-		WarningDialog
+		ErrorDialog = Error,
+		WarningDialog = Warning
 	}
 }
