@@ -8,8 +8,11 @@ using Sync.Common.Entities.Identities;
 using Sync.Common.Entities.Permissions;
 using Sync.Common.Utils.Extensions;
 using Sync.Desktop.Core.Common.IO;
+using Sync.Desktop.Core.Common.Repository.Impl;
 using Sync.Desktop.Core.Common.Services.Impl;
+using Sync.Desktop.Core.Common.Tasks;
 using Sync.Desktop.Core.Common.Threading;
+using Sync.Desktop.Core.Common.Time;
 using Sync.Desktop.Core.Configuration;
 using Sync.Desktop.Core.Items.Activities;
 using Sync.Desktop.Core.Items.Dto;
@@ -33,6 +36,8 @@ namespace Sync.Desktop.Core.Items.Impl
     public class ItemManager : Service, IItemManager
     {
         private static readonly Logger Logger = LogManager.GetCurrentClassLogger();
+        private static readonly int DefaultItemRepositoryTransactionQueueMinBatchSize = 1;
+        private static readonly TimeSpan DefaultItemRepositoryTransactionQueueTaskPeriod = TimeSpan.FromSeconds(1);
 
         private readonly ItemMap map;
         private readonly ItemStateProvider itemStateProvider;
@@ -46,10 +51,13 @@ namespace Sync.Desktop.Core.Items.Impl
         private readonly ItemActivityManager activityManager;
         private readonly IItemRepository itemRepository;
         private readonly IMappingSettingsManager mappingSettingsManager;
+        private readonly ISelectiveSyncSettingsManager selectiveSyncSettingsManager;
         private readonly ShareInvitationManager shareInvitationManager;
         private readonly IFileSystemEntryFilter fileSystemEntryFilter;
         private readonly ISyncScheduleProvider syncScheduleProvider;
         private readonly IItemManagerConfigurationProvider configurationProvider;
+        private readonly ITaskScheduler taskScheduler;
+        private readonly ITimeService timeService;
 
         public ItemManager(
             IItemRepository itemRepository,
@@ -60,17 +68,24 @@ namespace Sync.Desktop.Core.Items.Impl
             IMappingValidator mappingValidator,
             ISelectiveSyncSettingsManager selectiveSyncSettingsManager,
             IMappingSettingsManager mappingSettingsManager,
-            IFileNameGenerator fileNameGenerator)
+            IFileNameGenerator fileNameGenerator,
+            ITaskScheduler taskScheduler,
+            ITimeService timeService)
         {
             Guard.NotNull(itemRepository, "itemRepository");
             Guard.NotNull(configurationProvider, "configurationProvider");
             Guard.NotNull(mappingSettingsManager, "mappingSettingsManager");
+            Guard.NotNull(taskScheduler, "taskScheduler");
+            Guard.NotNull(timeService, "timeService");
 
             this.itemRepository = itemRepository;
             this.mappingSettingsManager = mappingSettingsManager;
+            this.selectiveSyncSettingsManager = selectiveSyncSettingsManager;
             this.fileSystemEntryFilter = fileSystemEntryFilter;
             this.syncScheduleProvider = syncScheduleProvider;
             this.configurationProvider = configurationProvider;
+            this.taskScheduler = taskScheduler;
+            this.timeService = timeService;
 
             map = new ItemMap();
             itemStateProvider = new ItemStateProvider();
@@ -158,7 +173,15 @@ namespace Sync.Desktop.Core.Items.Impl
                     syncFolder.SetVersionMetadata(ItemVersionType.Server, FolderMetadata.Default);
                     foreach (var mapping in configurationProvider.Configuration.DefaultMappings)
                     {
-                        updater.AddMapping(mapping.LocalPath, mapping.ServerPath, mapping.FileSpacePath);
+                        var loadedMapping = map.FindMappingByServerPath(mapping.ServerPath);
+                        if (loadedMapping != null)
+                        {
+                            updater.UpdateItemsWithNewMapping(loadedMapping);
+                        }
+                        else
+                        {
+                            updater.AddMapping(mapping.LocalPath, mapping.ServerPath, mapping.FileSpacePath);
+                        }
                     }
 
                     itemStateMachineManager.RecalculateItemState(fileSpaceFolder);
@@ -166,6 +189,21 @@ namespace Sync.Desktop.Core.Items.Impl
 
                 Commit();
             }
+
+            taskScheduler.AddTask(CreateProcessRepositoryTransactionQueueTask(), DefaultTaskGroupID, TimeSpan.Zero, DefaultItemRepositoryTransactionQueueTaskPeriod, null);
+        }
+
+        /// <summary>Stops the queue's task and writes what is still pending to the items database.</summary>
+        protected override void DoStop()
+        {
+            taskScheduler.StopTasksByGroup(DefaultTaskGroupID);
+            CreateProcessRepositoryTransactionQueueTask().Run();
+            base.DoStop();
+        }
+
+        private ProcessRepositoryTransactionQueueTask CreateProcessRepositoryTransactionQueueTask()
+        {
+            return new ProcessRepositoryTransactionQueueTask(updater.RepositoryTransactionQueue, timeService, DefaultItemRepositoryTransactionQueueMinBatchSize, TimeSpan.Zero);
         }
 
         #endregion
@@ -589,14 +627,8 @@ namespace Sync.Desktop.Core.Items.Impl
 
         private void ChangeItemSync(IInternalItem item, SelectiveSyncState syncState)
         {
-            if (syncState == SelectiveSyncState.Enabled)
-            {
-                updater.EnableItemSync(item);
-            }
-            else
-            {
-                updater.DisableItemSync(item);
-            }
+            selectiveSyncSettingsManager.AddOrUpdate(new SelectiveSyncSetting(item.ServerPath, item.ServerFileSpacePath, syncState));
+            updater.EnsureSelectiveSyncSettingsApplied(item);
 
             item.MarkItemAndDescendantsAndAncestorsForRecalculation();
         }

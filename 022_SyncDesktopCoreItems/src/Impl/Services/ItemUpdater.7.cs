@@ -231,7 +231,7 @@ namespace Sync.Desktop.Core.Items.Impl.Services
 			shareInvitationManager.MarkInvitationForUpdate(shareInvitationDto);
 		}
 
-		private void EnsureSelectiveSyncSettingsApplied(IInternalItem item)
+		public void EnsureSelectiveSyncSettingsApplied(IInternalItem item)
 		{
 			var state = SelectiveSyncState.Enabled;
 
