@@ -29,10 +29,10 @@ namespace Sync.Desktop.Core.Items
         Default = UpdateRevision,
         Required = UpdateRevision,
         IncreaseLocalRevisions = UpdateRevision,
-        SkipHistoryEntryCreation = UpdateRevision,
         Optional = PreserveRevision,
         None = PreserveRevision,
         DoNotSetRevision = PreserveRevision,
-        PersistLocalRevision = PreserveRevision
+        PersistLocalRevision = PreserveRevision,
+        SkipHistoryEntryCreation = PreserveRevision
     }
 }
