@@ -60,9 +60,14 @@ namespace Sync.Tests.SyncJobs
 		private readonly List<IService> started = new List<IService>();
 		private readonly string root;
 
-		public SyncCore(StorageServerFixture server)
+		public SyncCore(StorageServerFixture server) : this(server, Path.Combine(Path.GetTempPath(), "sync-core-" + Guid.NewGuid().ToString("N")))
 		{
-			root = Path.Combine(Path.GetTempPath(), "sync-core-" + Guid.NewGuid().ToString("N"));
+		}
+
+		/// <summary>The core on the folders of an earlier core that was stopped (Stop), as a restart of the client.</summary>
+		public SyncCore(StorageServerFixture server, string root)
+		{
+			this.root = root;
 			DataFolder = Path.Combine(root, "data");
 			SyncFolder = Path.Combine(root, "Sync");
 			Directory.CreateDirectory(DataFolder);
@@ -192,6 +197,19 @@ namespace Sync.Tests.SyncJobs
 
 		public void Dispose()
 		{
+			Stop();
+			try
+			{
+				Directory.Delete(root, true);
+			}
+			catch (IOException)
+			{
+			}
+		}
+
+		/// <summary>Stops the services as the application stops them, keeping the folders.</summary>
+		public void Stop()
+		{
 			foreach (IService service in Enumerable.Reverse(started))
 			{
 				try
@@ -205,14 +223,8 @@ namespace Sync.Tests.SyncJobs
 				{
 				}
 			}
+			started.Clear();
 			Container.Dispose();
-			try
-			{
-				Directory.Delete(root, true);
-			}
-			catch (IOException)
-			{
-			}
 		}
 
 		private void Start<T>()

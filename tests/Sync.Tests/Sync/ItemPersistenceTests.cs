@@ -1,0 +1,102 @@
+using System;
+using System.IO;
+using System.Linq;
+using Sync.Common.Entities.FileSystem;
+using Sync.Desktop.Core.Items;
+using Sync.Desktop.Core.Items.Dto;
+using Sync.Desktop.Core.Items.StateMachine;
+using Sync.Server.WebServices.StorageService.Client.StorageService;
+using Sync.Tests.ServiceClients;
+using Xunit;
+using Path = System.IO.Path;
+
+namespace Sync.Tests.SyncJobs
+{
+	/// <summary>
+	/// What a synced client keeps across a restart: its items in Items.db and its selective sync choices.
+	/// </summary>
+	public class ItemPersistenceTests : IClassFixture<StorageServerFixture>
+	{
+		private readonly StorageServerFixture server;
+		private readonly string root = Path.Combine(Path.GetTempPath(), "sync-core-" + Guid.NewGuid().ToString("N"));
+
+		public ItemPersistenceTests(StorageServerFixture server)
+		{
+			this.server = server;
+		}
+
+		[Fact]
+		public void ARestartedClientLoadsItsItemsAndUploadsOnlyTheFileChangedWhileStopped()
+		{
+			string kept = NewName(".txt");
+			string changed = NewName(".txt");
+			var first = new SyncCore(server, root);
+			File.WriteAllText(Path.Combine(first.SyncFolder, kept), "kept");
+			File.WriteAllText(Path.Combine(first.SyncFolder, changed), "first");
+			Assert.True(SyncCore.Eventually(() => IsSynced(first, kept) && IsSynced(first, changed)), first.Describe(Path.Combine(first.SyncFolder, kept)));
+			Guid keptID = first.Item(Path.Combine(first.SyncFolder, kept)).ID;
+			first.Stop();
+
+			File.WriteAllText(Path.Combine(first.SyncFolder, changed), "changed while stopped");
+
+			using (var second = new SyncCore(server, root))
+			{
+				Assert.Equal(keptID, second.Item(Path.Combine(second.SyncFolder, kept)).ID);
+				Assert.True(SyncCore.Eventually(() => ServerFile(second, changed).VersionNumber == 2 && IsSynced(second, changed)), second.Describe(Path.Combine(second.SyncFolder, changed)));
+				Assert.Equal(1, ServerFile(second, kept).VersionNumber);
+			}
+		}
+
+		[Fact]
+		public void AFolderWhoseSyncIsTurnedOffLeavesTheDiskStaysOffAfterARestartAndComesBackWhenTurnedOn()
+		{
+			string name = NewName(string.Empty);
+			var first = new SyncCore(server, root);
+			string folder = Path.Combine(first.SyncFolder, name);
+			Directory.CreateDirectory(folder);
+			File.WriteAllText(Path.Combine(folder, "inside.txt"), "inside");
+			Assert.True(SyncCore.Eventually(() => IsSynced(first, name + "/inside.txt")), first.Describe(Path.Combine(folder, "inside.txt")));
+
+			ChangeSync(first, name, SelectiveSyncState.Disabled);
+			Assert.True(SyncCore.Eventually(() => !Directory.Exists(folder)), first.Describe(folder));
+			first.Stop();
+
+			using (var second = new SyncCore(server, root))
+			{
+				string marker = NewName(".txt");
+				File.WriteAllText(Path.Combine(second.SyncFolder, marker), "after the restart");
+				Assert.True(SyncCore.Eventually(() => IsSynced(second, marker)), second.Describe(Path.Combine(second.SyncFolder, marker)));
+				Assert.False(Directory.Exists(folder));
+
+				ChangeSync(second, name, SelectiveSyncState.Enabled);
+				Assert.True(SyncCore.Eventually(() => File.ReadAllText(Path.Combine(folder, "inside.txt")) == "inside"), second.Describe(folder));
+			}
+		}
+
+		private static void ChangeSync(SyncCore core, string name, SelectiveSyncState state)
+		{
+			core.Resolve<IItemManager>().ChangeSelectiveSyncSettings(ServerPath.CreateSyncFolderPath(core.UserID).Append(name),
+				ServerPath.CreateFileSpacePath(core.UserID), state);
+		}
+
+		private static bool IsSynced(SyncCore core, string name)
+		{
+			ItemDto item = core.Item(Path.Combine(core.SyncFolder, name));
+			return item != null && item.State == ItemState.Synced && ServerFile(core, name) != null;
+		}
+
+		private static ServerFileInfo ServerFile(SyncCore core, string name)
+		{
+			ServerPath path = ServerPath.CreateSyncFolderPath(core.UserID).Append(name.Split('/'));
+			using (var listing = core.Resolve<IStorageServiceClient>().BeginGetFolderEntries(path.Parent))
+			{
+				return listing.Result.Data.SelectMany(b => b).OfType<ServerFileInfo>().SingleOrDefault(e => e.ServerPath == path);
+			}
+		}
+
+		private static string NewName(string extension)
+		{
+			return "item-" + Guid.NewGuid().ToString("N").Substring(0, 12) + extension;
+		}
+	}
+}
