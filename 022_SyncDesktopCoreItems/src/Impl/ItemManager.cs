@@ -176,6 +176,7 @@ namespace Sync.Desktop.Core.Items.Impl
                         var loadedMapping = map.FindMappingByServerPath(mapping.ServerPath);
                         if (loadedMapping != null)
                         {
+                            loadedMapping.MarkAsInitial();
                             updater.UpdateItemsWithNewMapping(loadedMapping);
                         }
                         else
