@@ -25,24 +25,26 @@ namespace Sync.Tests.SyncJobs
 			this.server = server;
 		}
 
+		/// <summary>Files are written while no core runs, so that the start's own indexing finds them.</summary>
 		[Fact]
 		public void ARestartedClientLoadsItsItemsAndUploadsOnlyTheFileChangedWhileStopped()
 		{
 			string kept = NewName(".txt");
 			string changed = NewName(".txt");
+			Directory.CreateDirectory(SyncFolder);
+			File.WriteAllText(Path.Combine(SyncFolder, kept), "kept");
+			File.WriteAllText(Path.Combine(SyncFolder, changed), "first");
 			var first = new SyncCore(server, root);
-			File.WriteAllText(Path.Combine(first.SyncFolder, kept), "kept");
-			File.WriteAllText(Path.Combine(first.SyncFolder, changed), "first");
-			Assert.True(SyncCore.Eventually(() => IsSynced(first, kept) && IsSynced(first, changed)), first.Describe(Path.Combine(first.SyncFolder, kept)));
-			Guid keptID = first.Item(Path.Combine(first.SyncFolder, kept)).ID;
+			Assert.True(SyncCore.Eventually(() => IsSynced(first, kept) && IsSynced(first, changed)), first.Describe(Path.Combine(SyncFolder, kept)));
+			Guid keptID = first.Item(Path.Combine(SyncFolder, kept)).ID;
 			first.Stop();
 
-			File.WriteAllText(Path.Combine(first.SyncFolder, changed), "changed while stopped");
+			File.WriteAllText(Path.Combine(SyncFolder, changed), "changed while stopped");
 
 			using (var second = new SyncCore(server, root))
 			{
-				Assert.Equal(keptID, second.Item(Path.Combine(second.SyncFolder, kept)).ID);
-				Assert.True(SyncCore.Eventually(() => ServerFile(second, changed).VersionNumber == 2 && IsSynced(second, changed)), second.Describe(Path.Combine(second.SyncFolder, changed)));
+				Assert.Equal(keptID, second.Item(Path.Combine(SyncFolder, kept)).ID);
+				Assert.True(SyncCore.Eventually(() => ServerFile(second, changed).VersionNumber == 2 && IsSynced(second, changed)), second.Describe(Path.Combine(SyncFolder, changed)));
 				Assert.Equal(1, ServerFile(second, kept).VersionNumber);
 			}
 		}
@@ -51,26 +53,31 @@ namespace Sync.Tests.SyncJobs
 		public void AFolderWhoseSyncIsTurnedOffLeavesTheDiskStaysOffAfterARestartAndComesBackWhenTurnedOn()
 		{
 			string name = NewName(string.Empty);
-			var first = new SyncCore(server, root);
-			string folder = Path.Combine(first.SyncFolder, name);
+			string folder = Path.Combine(SyncFolder, name);
 			Directory.CreateDirectory(folder);
 			File.WriteAllText(Path.Combine(folder, "inside.txt"), "inside");
+			var first = new SyncCore(server, root);
 			Assert.True(SyncCore.Eventually(() => IsSynced(first, name + "/inside.txt")), first.Describe(Path.Combine(folder, "inside.txt")));
 
 			ChangeSync(first, name, SelectiveSyncState.Disabled);
 			Assert.True(SyncCore.Eventually(() => !Directory.Exists(folder)), first.Describe(folder));
 			first.Stop();
 
+			string marker = NewName(".txt");
+			File.WriteAllText(Path.Combine(SyncFolder, marker), "while stopped");
 			using (var second = new SyncCore(server, root))
 			{
-				string marker = NewName(".txt");
-				File.WriteAllText(Path.Combine(second.SyncFolder, marker), "after the restart");
-				Assert.True(SyncCore.Eventually(() => IsSynced(second, marker)), second.Describe(Path.Combine(second.SyncFolder, marker)));
+				Assert.True(SyncCore.Eventually(() => IsSynced(second, marker)), second.Describe(Path.Combine(SyncFolder, marker)));
 				Assert.False(Directory.Exists(folder));
 
 				ChangeSync(second, name, SelectiveSyncState.Enabled);
 				Assert.True(SyncCore.Eventually(() => File.ReadAllText(Path.Combine(folder, "inside.txt")) == "inside"), second.Describe(folder));
 			}
+		}
+
+		private string SyncFolder
+		{
+			get { return Path.Combine(root, "Sync"); }
 		}
 
 		private static void ChangeSync(SyncCore core, string name, SelectiveSyncState state)
