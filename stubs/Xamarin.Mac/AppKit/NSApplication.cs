@@ -166,8 +166,8 @@ namespace AppKit
 
 	public class NSEvent : NSObject
 	{
-		// No keyboard here: no modifier key is ever held down.
-		public static NSEventModifierMask CurrentModifierFlags => 0;
+		// The modifier keys that the user holds down (the command "hold", see UserInput.cs).
+		public static NSEventModifierMask CurrentModifierFlags { get; internal set; }
 		public NSEventType Type { get; set; }
 		public NSEventModifierMask ModifierFlags { get; set; }
 		public string Characters { get; set; }

@@ -7,7 +7,9 @@
 //   set [N.]OUTLET VALUE   types VALUE into a text field (its owner hears controlTextDidChange:), sets a button's or
 //                          check box's state (1/0, On/Off) or a path control's path
 //   answer N               the next alert answers its Nth button
-//   show                   prints the open windows, their responders' outlets and table rows, and the status-bar menu
+//   hold [KEY...]          holds down the modifier keys (Shift, Control, Alternate, Command) until the next hold
+//   show                   prints the open windows, their responders' outlets and table rows, the status-bar menu
+//                          and the notifications delivered
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -58,11 +60,14 @@ namespace AppKit
 				case "answer":
 					NSAlert.NextAnswer = int.TryParse(argument, out var answer) && answer > 0 ? answer : 1;
 					break;
+				case "hold":
+					Hold(argument);
+					break;
 				case "show":
 					Show();
 					break;
 				default:
-					Console.WriteLine("unknown command: {0} (menu, send, set, answer, show)", line);
+					Console.WriteLine("unknown command: {0} (menu, send, set, answer, hold, show)", line);
 					break;
 			}
 		}
@@ -173,6 +178,22 @@ namespace AppKit
 			lastControl = (NSObject)outlet;
 		}
 
+		static void Hold(string keys)
+		{
+			NSEvent.CurrentModifierFlags = 0;
+			foreach (var key in keys.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries))
+			{
+				if (Enum.TryParse<NSEventModifierMask>(key + "KeyMask", true, out var mask))
+				{
+					NSEvent.CurrentModifierFlags |= mask;
+				}
+				else
+				{
+					Console.WriteLine("hold: no key {0}", key);
+				}
+			}
+		}
+
 		static IEnumerable<PropertyInfo> Outlets(NSObject target)
 		{
 			for (var type = target.GetType(); type != typeof(NSObject); type = type.BaseType)
@@ -207,6 +228,10 @@ namespace AppKit
 			{
 				Console.WriteLine("status-bar item \"{0}\"{1}", statusItem.ToolTip, statusItem.Enabled ? string.Empty : " disabled");
 				PrintMenu(statusItem.Menu, "  ");
+			}
+			foreach (var notification in NSUserNotificationCenter.DefaultUserNotificationCenter.DeliveredNotifications)
+			{
+				Console.WriteLine("notification \"{0}\": {1}", notification.Title, notification.InformativeText);
 			}
 		}
 
