@@ -15,6 +15,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Runtime.InteropServices;
 using System.Threading;
 using Foundation;
 using ObjCRuntime;
@@ -23,21 +24,35 @@ namespace AppKit
 {
 	static class UserInput
 	{
+		const int SigTtin = 21;
+		static readonly IntPtr SigIgn = new IntPtr(1);
 		static NSObject lastOwner;
 		static NSObject lastControl;
 
+		[DllImport("libc")]
+		static extern IntPtr signal(int signum, IntPtr handler);
+
+		// Started in the background from a terminal, the program gets no input: the read fails (SIGTTIN ignored)
+		// instead of the terminal stopping the program.
 		internal static void Start()
 		{
+			signal(SigTtin, SigIgn);
 			new Thread(() =>
 			{
-				var input = new StreamReader(Console.OpenStandardInput());
-				for (var line = input.ReadLine(); line != null; line = input.ReadLine())
+				try
 				{
-					var command = line.Trim();
-					if (command.Length > 0)
+					var input = new StreamReader(Console.OpenStandardInput());
+					for (var line = input.ReadLine(); line != null; line = input.ReadLine())
 					{
-						NSObject.Post(() => Run(command));
+						var command = line.Trim();
+						if (command.Length > 0)
+						{
+							NSObject.Post(() => Run(command));
+						}
 					}
+				}
+				catch (IOException)
+				{
 				}
 			}) { IsBackground = true, Name = "User input" }.Start();
 		}
