@@ -16,8 +16,17 @@ namespace Sync.Desktop.Mac
 
             if (newState.State == ApplicationState.Stopping)
             {
+                pauseResumeMenuItem.Enabled = false;
+                showSettingsWindowItem.Enabled = false;
                 OnApplicationStopping();
                 return;
+            }
+
+            if (newState.State == ApplicationState.Running)
+            {
+                pauseResumeMenuItem.Enabled = true;
+                pauseResumeMenuItem.Title = newState.Substate == ApplicationSubstate.SyncDisabled ? "Resume syncing" : "Pause syncing";
+                showSettingsWindowItem.Enabled = settingsViewController == null;
             }
 
             switch (newState.Substate)
@@ -27,10 +36,6 @@ namespace Sync.Desktop.Mac
                     break;
                 case ApplicationSubstate.CannotVerifyStoredCredentials:
                     OnCannotVerifyStoredCredentials();
-                    break;
-                case ApplicationSubstate.LoggedIn:
-                case ApplicationSubstate.Logged:
-                    OnLoggedIn();
                     break;
                 case ApplicationSubstate.WaitingForClientCategory:
                 case ApplicationSubstate.ConfiguringSyncFolder:
@@ -47,10 +52,12 @@ namespace Sync.Desktop.Mac
                     break;
             }
 
-            // The services (the policy manager among them) run once the update step has started them.
+            // The services (the policy manager among them) run once the update step has started them; the first-run
+            // actions (opening the sync folder) need the running state too.
             if (newState.Substate == ApplicationSubstate.StartingExtendedApi)
             {
                 OnApplicationStarted();
+                OnLoggedIn();
                 EnsureFolderSyncPolicyNotificationsFollowed();
             }
         }
