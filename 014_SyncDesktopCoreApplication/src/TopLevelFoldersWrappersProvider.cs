@@ -52,7 +52,7 @@ namespace Sync.Desktop.Core.Application
                     TopLevelFoldersName.PC,
                     toplevelFolder.PathMapping.LocalPath.Name,
                     this.itemManager.GetTopLevelFolder(TopLevelFoldersName.PC),
-                    true); // the sync folder is always synced: no policy turns it off
+                    ruleSet.IsFolderSynced(TopLevelFoldersName.PC.GetStringValue()));
             }
             return new TopLevelFolderWrapper(
                 folder,

@@ -3,13 +3,15 @@ using System.Collections.Generic;
 using System.Linq;
 
 using Sync.Common.Contracts;
+using Sync.Common.Entities.FileSystem;
+using Sync.Common.Utils.Extensions;
 using Sync.Common.Utils.Collections;
 
 namespace Sync.Common.Entities.Policies.Rules
 {
     /// <summary>
     /// Folder policy rules keyed by relative path (case-insensitive; a later rule for a path replaces an earlier one).
-    /// A folder that no rule names is not synced.
+    /// A folder that no rule names is not synced; the sync folder itself is always synced.
     /// </summary>
     public sealed class FolderPolicyRuleSet : IRuleSet<FolderPolicyRule>, IEquatable<FolderPolicyRuleSet>
     {
@@ -52,7 +54,8 @@ namespace Sync.Common.Entities.Policies.Rules
             Guard.NotNullOrEmpty(relativePath, nameof(relativePath));
 
             bool isSynced;
-            return isSyncedByPath.TryGetValue(relativePath, out isSynced) && isSynced;
+            return relativePath == TopLevelFoldersName.FileSync.GetStringValue()
+                || (isSyncedByPath.TryGetValue(relativePath, out isSynced) && isSynced);
         }
 
         public void SetFolderIsSynced(string relativePath, bool isSynced)
