@@ -85,13 +85,13 @@ namespace Sync.Desktop.Core.Common.Repository.Impl
         /// Performs quick database integrity check.
         /// </summary>
         /// <param name="dbName">The target database name without path and extension.</param>
-        /// <returns>True if db is integer; otherwise false.</returns>
+        /// <returns>True if the integrity check fails; otherwise false.</returns>
         public bool QuickIntegrityCheck(string dbName)
         {
             // We can safely ignore integrity check in case database folder is absent.
             if (!Directory.Exists(dataFolderPath))
             {
-                return true;
+                return false;
             }
 
             DbConnectionFactory connectionFactory = new DbConnectionFactory();
