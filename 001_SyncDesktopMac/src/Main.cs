@@ -135,8 +135,9 @@ namespace Sync.Desktop.Mac
                 var shutdownManager = container.Resolve<IApplicationShutdownManager>();
 
                 updateNotifier = container.Resolve<IApplicationUpdateNotifier>();
+                // the request is handled on the main loop, once launching has ended and the tray listens for it
                 updateNotifier.NotifyUserAboutPendingUpdateAndShutDown +=
-                    delegate { shutdownManager.Shutdown(); };
+                    delegate { UIThreadHelper.ExecuteAsyncOnUIThread(() => shutdownManager.Shutdown()); };
                 updateNotifier.StartUpdateMonitoring();
 
                 HttpEncoder.Current = HttpEncoder.Default;
