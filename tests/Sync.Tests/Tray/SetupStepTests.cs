@@ -92,7 +92,7 @@ namespace Sync.Tests.Tray
 		}
 
 		/// <summary>The tray's settings, read from command-line style arguments instead of the process's own.</summary>
-		private sealed class Settings : MacTrayApplicationSettingManager
+		internal sealed class Settings : MacTrayApplicationSettingManager
 		{
 			private readonly string[] arguments;
 

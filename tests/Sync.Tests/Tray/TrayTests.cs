@@ -24,6 +24,7 @@ namespace Sync.Tests.Tray
 	/// The tray application's jobs through its own controllers on the Xamarin.Mac stand-in; the start runs the program
 	/// itself against the storage-server stand-in.
 	/// </summary>
+	[Collection("Tray main loop")]
 	public class TrayTests : IClassFixture<StorageServerFixture>
 	{
 		// the program beside the tests, with the files its build puts beside it
@@ -117,13 +118,15 @@ namespace Sync.Tests.Tray
 			Assert.Equal("keep local data", unlinker.Choice);
 		}
 
-		// The tray's UI thread: the stand-in's main thread, which UIThreadHelper takes once for the whole process.
-		private static T OnUiThread<T>(Func<T> action)
+		// The tray's UI thread: the stand-in's main thread, which UIThreadHelper takes once for the whole process. It runs the
+		// stand-in's main loop, so what the tray queues for the main thread runs there too.
+		internal static T OnUiThread<T>(Func<T> action)
 		{
 			UiThread.Value.Wait();
 			var result = default(T);
 			Exception error = null;
-			UiActions.Add(() =>
+			var done = new ManualResetEventSlim();
+			new global::Foundation.NSObject().BeginInvokeOnMainThread(() =>
 			{
 				try
 				{
@@ -133,9 +136,8 @@ namespace Sync.Tests.Tray
 				{
 					error = e;
 				}
+				done.Set();
 			});
-			var done = new ManualResetEventSlim();
-			UiActions.Add(done.Set);
 			done.Wait(TimeSpan.FromSeconds(30));
 			if (error != null)
 			{
@@ -144,7 +146,6 @@ namespace Sync.Tests.Tray
 			return result;
 		}
 
-		private static readonly System.Collections.Concurrent.BlockingCollection<Action> UiActions = new System.Collections.Concurrent.BlockingCollection<Action>();
 		private static readonly Lazy<ManualResetEventSlim> UiThread = new Lazy<ManualResetEventSlim>(() =>
 		{
 			var started = new ManualResetEventSlim();
@@ -153,9 +154,16 @@ namespace Sync.Tests.Tray
 				NSApplication.Init();
 				UIThreadHelper.InitializeWithCurrentThreadAndContext();
 				started.Set();
-				foreach (var action in UiActions.GetConsumingEnumerable())
+				while (true)
 				{
-					action();
+					try
+					{
+						NSApplication.SharedApplication.RunModalForWindow(new NSWindow());
+					}
+					catch (Exception e)
+					{
+						Console.Error.WriteLine(e);
+					}
 				}
 			}) { IsBackground = true };
 			thread.Start();
