@@ -198,6 +198,15 @@ namespace Sync.Tests.Tray
 			}
 		}
 
+		/// <summary>
+		/// The tests that share the tray's main loop run one at a time, and apart from the other tests: the update marker that
+		/// the hand-off test writes closes every tray on the machine, those that other tests start too.
+		/// </summary>
+		[CollectionDefinition("Tray main loop", DisableParallelization = true)]
+		public sealed class TrayMainLoop
+		{
+		}
+
 		/// <summary>The tray's log lines (its own namespace), as the tray writes them.</summary>
 		private sealed class LineTarget : TargetWithLayout
 		{
