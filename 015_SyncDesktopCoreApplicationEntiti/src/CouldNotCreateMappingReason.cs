@@ -36,7 +36,7 @@ namespace Sync.Desktop.Core.Application.Entities
         ParentIsLinked = 32,
         PathAlreadyMapped = 33,
         PathContainsAEMappedFolder = 34,
-        PathHasReadWritePermissionProblems = 35,
+        PathHasReadWritePermissionProblems = LocationNotDetected,
         RedirectedNetworkFolder = 36,
         RequestedFolderIsMappedToLocal = MappingAlreadyExists,
         RequestedFolderIsMappedToServer = PathAlreadyMapped,

@@ -39,6 +39,13 @@ namespace Sync.Desktop.Core.Items.Impl
         private static readonly int DefaultItemRepositoryTransactionQueueMinBatchSize = 1;
         private static readonly TimeSpan DefaultItemRepositoryTransactionQueueTaskPeriod = TimeSpan.FromSeconds(1);
 
+        /// <summary>The top-level folders of the user's file space that the client offers to sync.</summary>
+        private static readonly TopLevelFoldersName[] SyncableTopLevelFolders =
+        {
+            TopLevelFoldersName.SyncFolderName, TopLevelFoldersName.Desktop, TopLevelFoldersName.Documents, TopLevelFoldersName.Downloads,
+            TopLevelFoldersName.Music, TopLevelFoldersName.Pictures, TopLevelFoldersName.Videos
+        };
+
         private readonly ItemMap map;
         private readonly ItemStateProvider itemStateProvider;
         private readonly ItemProcessingManager itemProcessingManager;
@@ -169,8 +176,10 @@ namespace Sync.Desktop.Core.Items.Impl
                     Logger.Info("No items stored yet: creating the current user's file space folder.");
                     var fileSpaceFolder = itemFactory.CreateCurrentUserFileSpaceFolder(Guid.NewGuid());
                     fileSpaceFolder.SetVersionMetadata(ItemVersionType.Server, FolderMetadata.Default);
-                    var syncFolder = itemFactory.CreateTopLevelFolder(Guid.NewGuid(), TopLevelFoldersName.SyncFolderName);
-                    syncFolder.SetVersionMetadata(ItemVersionType.Server, FolderMetadata.Default);
+                    foreach (var topLevelFolderName in SyncableTopLevelFolders)
+                    {
+                        itemFactory.CreateTopLevelFolder(Guid.NewGuid(), topLevelFolderName).SetVersionMetadata(ItemVersionType.Server, FolderMetadata.Default);
+                    }
                     foreach (var mapping in configurationProvider.Configuration.DefaultMappings)
                     {
                         var loadedMapping = map.FindMappingByServerPath(mapping.ServerPath);

@@ -91,10 +91,11 @@ namespace Sync.Tests.Tray
 				var bandwidth = Member<BandWidthTabViewController>(settings, "bandWidthTabViewController");
 				Member<NSButton>(bandwidth, "limitUploadRadio").State = NSCellStateValue.On;
 				Member<NSTextField>(bandwidth, "uploadRateValue").StringValue = "1";
-				settings.PerformSelector(new Selector("updateItemsButtonClicked:"), null);
-				return settings.PerformSelector(new Selector("cancelButtonClicked:"), null);
+				return settings.PerformSelector(new Selector("updateItemsButtonClicked:"), null);
 			});
 			Assert.True(WaitFor(() => TrayTests.OnUiThread(() => !(NSApplication.SharedApplication.ModalWindow?.WindowController is SettingsViewController)) && settingsItem.Enabled));
+			// the wizard's folders step and the Folders tab saved every top-level folder's rule
+			Assert.DoesNotContain("Failed to apply new folder policy", tray.LogLines());
 
 			// 1 KB/s: the upload lasts long enough to be seen
 			var content = new byte[200000];
@@ -242,6 +243,10 @@ namespace Sync.Tests.Tray
 				string home = Path.Combine(Root, "home");
 				string uri = server.BaseUri.ToString().TrimEnd('/');
 				SyncFolderPath = Path.Combine(home, "Sync");
+				foreach (var folder in new[] { "Desktop", "Documents", "Downloads", "Music", "Pictures", "Videos" })
+				{
+					Directory.CreateDirectory(Path.Combine(home, folder)); // the folders a home on the host has
+				}
 				container = new MacTrayApplicationUnityContainerFactory().GetContainer()
 					.RegisterInstance<IApplicationSettingsManager>(new SetupStepTests.Settings(
 						"/LocatorServiceBaseUri:" + uri, "/ApplicationFolderPath:" + Path.Combine(Root, "app"), "/SyncFolderPath:" + SyncFolderPath,
