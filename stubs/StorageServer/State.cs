@@ -377,11 +377,14 @@ public class Store
 		}
 	}
 
-	/// <summary>Whether the path lies in one of the top-level folders that the filter leaves out.</summary>
+	/// <summary>
+	/// Whether the path lies in one of the top-level folders that the filter leaves out; the top-level folder itself stays,
+	/// as the client resolves every top-level folder it names.
+	/// </summary>
 	public static bool Filtered(string path, IEnumerable<string> folderFilter)
 	{
 		var segments = path.Split('/');
-		return folderFilter != null && segments.Length > 2 && folderFilter.Contains(segments[2], StringComparer.OrdinalIgnoreCase);
+		return folderFilter != null && segments.Length > 3 && folderFilter.Contains(segments[2], StringComparer.OrdinalIgnoreCase);
 	}
 
 	/// <summary>Trashes the item that a trash_file task names; returns the finished task.</summary>

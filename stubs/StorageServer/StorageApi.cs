@@ -184,7 +184,7 @@ public static class StorageApi
 			}
 		});
 
-		// Listing: the folder itself and its children (all descendants with recursive), leaving out the top-level
+		// Listing: the folder itself and its children (all descendants with recursive), leaving out what lies in the top-level
 		// folders named in folder_filter; the user's file space lists the folders shared with the user too (include_shares).
 		app.MapGet("/folder/{**p}", (HttpContext ctx) =>
 		{

@@ -52,7 +52,7 @@ namespace Sync.Tests.ServiceClients
 		private static string BuildServer()
 		{
 			string project = Path.Combine(RepositoryRoot(), "stubs", "StorageServer");
-			string outputFolder = Path.Combine(Path.GetTempPath(), "Sync.Tests.StorageServer");
+			string outputFolder = Path.Combine(project, "bin", "Sync.Tests");
 			using (var build = StartDotnet(string.Format("build \"{0}\" -o \"{1}\"", project, outputFolder)))
 			{
 				build.WaitForExit();

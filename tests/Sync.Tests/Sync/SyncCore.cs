@@ -129,6 +129,7 @@ namespace Sync.Tests.SyncJobs
 			Start<IWatcherEventAggregator>();
 			Start<IWatcherManager>();
 			Start<ILocalIndexer>();
+			Container.Resolve<INotificationManager>(); // as in the tray, it hears of the share invitations that the first index finds
 			Container.Resolve<IServerIndexer>().Initialize(true, false, TimeSpan.FromSeconds(1));
 			Start<IServerIndexer>();
 			Start<ISpoolFileInfoRepository>();

@@ -1,0 +1,85 @@
+using System;
+using System.IO;
+using System.Linq;
+using Sync.Common.Entities.Permissions;
+using Sync.Common.Entities.Policies;
+using Sync.Desktop.Core.Items;
+using Sync.Desktop.Core.Notification;
+using Sync.Desktop.Core.Notification.Dto;
+using Sync.Desktop.Core.Notification.Impl;
+using Sync.Desktop.Core.Policies;
+using Sync.Server.WebServices.StorageService.Client.StorageService;
+using Sync.Tests.ServiceClients;
+using Sync.Tests.SyncJobs;
+using Xunit;
+
+namespace Sync.Tests.StorageClient
+{
+	/// <summary>
+	/// The jobs that an admin policy and a folder shared by another user make possible: the policy reaches the
+	/// PolicyManager and needs a review; a share invitation reaches the NotificationManager and is accepted or ignored.
+	/// </summary>
+	public class SharedFolderAndPolicyTests
+	{
+		[Fact]
+		public void AnAdminFolderPolicyReachesThePolicyManagerAndNeedsAReview()
+		{
+			string policyFile = Path.GetTempFileName();
+			File.WriteAllText(policyFile, "{\"rules\":[{\"type\":\"folder\",\"relative_path\":\"desktop\",\"is_synced\":true}]}");
+			using (var server = new StorageServerFixture("--policy \"" + policyFile + "\""))
+			using (var core = new SyncCore(server))
+			{
+				var policies = core.Resolve<IPolicyManager>();
+				Assert.True(SyncCore.Eventually(() => policies.HasAdminPolicy, 30));
+				Assert.True(policies.GetPolicy(PolicyType.Admin).GetFolderRuleSetCopy().IsFolderSynced("desktop"));
+				Assert.True(policies.NeedPolicyReview);
+			}
+			File.Delete(policyFile);
+		}
+
+		[Fact]
+		public void AnAcceptedShareInvitationIsLinked()
+		{
+			using (var server = new StorageServerFixture("--share documents/Project"))
+			using (var core = new SyncCore(server))
+			{
+				var notifications = core.Resolve<INotificationManager>();
+				ShareInvitationNotificationDto invitation = Invitation(notifications);
+				Assert.Equal(PermissionLevel.Modify, invitation.PermissionLevel);
+
+				notifications.ProcessSharingInvitationAction(invitation.Id, ShareInvitationProcessAction.Accept);
+
+				Permission share = core.Resolve<IStorageServiceClient>().GetPermissions().Data.Single();
+				Assert.True(share.IsLinked);
+				Assert.Equal(invitation.ServerPath, share.Path);
+			}
+		}
+
+		[Fact]
+		public void AnIgnoredShareInvitationIsGone()
+		{
+			using (var server = new StorageServerFixture("--share documents/Project --share-level read"))
+			using (var core = new SyncCore(server))
+			{
+				var notifications = core.Resolve<INotificationManager>();
+				ShareInvitationNotificationDto invitation = Invitation(notifications);
+				bool notified = false;
+				core.Resolve<IItemManager>().ShareInvitationChanged += (sender, e) => notified |= e.ShareInvitation.IsGranteeNotified;
+
+				notifications.ProcessSharingInvitationAction(invitation.Id, ShareInvitationProcessAction.Ignore);
+
+				Assert.True(SyncCore.Eventually(() => notified, 30));
+				Assert.Empty(notifications.GetNotificationEvents().OfType<ShareInvitationNotificationDto>());
+				Assert.False(core.Resolve<IStorageServiceClient>().GetPermissions().Data.Single().IsLinked);
+			}
+		}
+
+		private static ShareInvitationNotificationDto Invitation(INotificationManager notifications)
+		{
+			ShareInvitationNotificationDto invitation = null;
+			Assert.True(SyncCore.Eventually(() => (invitation = notifications.GetNotificationEvents().OfType<ShareInvitationNotificationDto>().FirstOrDefault()) != null, 30));
+			Assert.Equal("Project", invitation.ServerPath.Name);
+			return invitation;
+		}
+	}
+}
