@@ -168,7 +168,8 @@ app.MapGet("/user", () =>
 	return Results.Json(user);
 });
 
-// Contact: the organization's contacts (the user, and the sharer while it shares a folder), a page at a time, with the organization revision in X-Revision.
+// Contact: the organization's contacts (the user, and the sharer while it shares a folder), a page at a time, with the
+// organization revision in X-Revision.
 app.MapGet("/contact", (HttpContext ctx) =>
 {
 	var pageNumber = int.TryParse(ctx.Request.Query["page_number"], out var n) && n > 0 ? n : 1;

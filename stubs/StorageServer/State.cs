@@ -220,21 +220,21 @@ public class Store
 		}
 		CreateFolder(path);
 		var existing = S.Permissions.FirstOrDefault(p => string.Equals((string)p["path"], path, StringComparison.OrdinalIgnoreCase));
-		if (existing == null || (string)existing["level"] != level)
+		if (existing == null)
 		{
-			existing ??= new JsonObject
+			existing = new JsonObject
 			{
 				["path"] = path, ["type"] = "folder", ["grantee_identity"] = S.Identity, ["grantee_display_name"] = DisplayName,
 				["owner_display_name"] = SharerDisplayName, ["is_linked"] = false, ["is_grantee_notified"] = false,
-				["creation_date"] = DateTime.UtcNow, ["is_direct"] = true
+				["creation_date"] = DateTime.UtcNow, ["is_direct"] = true, ["level"] = level
 			};
-			var action = S.Permissions.Contains(existing) ? "updated" : "created";
+			S.Permissions.Add(existing);
+			AddShareEvent(existing, "created");
+		}
+		else if ((string)existing["level"] != level)
+		{
 			existing["level"] = level;
-			if (action == "created")
-			{
-				S.Permissions.Add(existing);
-			}
-			AddShareEvent(existing, action);
+			AddShareEvent(existing, "updated");
 		}
 		Save();
 	}
