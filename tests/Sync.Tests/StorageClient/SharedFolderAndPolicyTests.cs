@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using Sync.Common.Entities.Permissions;
 using Sync.Common.Entities.Policies;
+using Sync.Desktop.Core.Application;
 using Sync.Desktop.Core.Items;
 using Sync.Desktop.Core.Notification;
 using Sync.Desktop.Core.Notification.Dto;
@@ -33,6 +34,14 @@ namespace Sync.Tests.StorageClient
 				Assert.True(SyncCore.Eventually(() => policies.HasAdminPolicy, 30));
 				Assert.True(policies.GetPolicy(PolicyType.Admin).GetFolderRuleSetCopy().IsFolderSynced("desktop"));
 				Assert.True(policies.NeedPolicyReview);
+
+				// approved, the policy maps the desktop folder
+				string desktop = Path.Combine(core.DataFolder, "Desktop");
+				Directory.CreateDirectory(desktop);
+				core.Resolve<IApplicationSettingsManager>().GetSettings().DesktopFolderPath = desktop;
+				policies.SaveAndApplyFolderPolicy(policies.GetPolicy(PolicyType.Admin).GetFolderRuleSetCopy(), true);
+				Assert.Contains(core.Resolve<IMappingManager>().GetMappings(), m => m.ServerPath.Name == "desktop" && (string)m.LocalPath == desktop);
+				Assert.False(policies.NeedPolicyReview);
 			}
 			File.Delete(policyFile);
 		}
