@@ -340,14 +340,15 @@ public class Store
 		return AddEvent(item, item.Type, "moved", new JsonObject { ["old_path"] = oldPath });
 	}
 
-	/// <summary>The entry of a folder listing, as the storage service writes it.</summary>
+	/// <summary>The entry of a folder listing, as the storage service writes it, with the shares of the item.</summary>
 	public JsonObject Entry(Item item)
 	{
 		var e = new JsonObject
 		{
 			["path"] = item.Path, ["type"] = item.Type, ["deleted"] = item.Deleted, ["modification_date"] = item.Modified,
 			["upload_date"] = item.Current?.Uploaded ?? item.Modified, ["is_synced_by_default"] = item.IsSyncedByDefault ?? true,
-			["permissions"] = new JsonArray()
+			["permissions"] = new JsonArray(S.Permissions.Where(p => string.Equals((string)p["path"], item.Path, StringComparison.OrdinalIgnoreCase))
+				.Select(p => (JsonNode)p.DeepClone()).ToArray())
 		};
 		if (item.Type == "file")
 		{

@@ -1,6 +1,10 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Security.Cryptography;
+using System.Text;
+using System.Threading;
+using Sync.Common.Entities.FileSystem;
 using Sync.Common.Entities.Permissions;
 using Sync.Common.Entities.Policies;
 using Sync.Desktop.Core.Application;
@@ -13,12 +17,14 @@ using Sync.Server.WebServices.StorageService.Client.StorageService;
 using Sync.Tests.ServiceClients;
 using Sync.Tests.SyncJobs;
 using Xunit;
+using Path = System.IO.Path;
 
 namespace Sync.Tests.StorageClient
 {
 	/// <summary>
 	/// The jobs that an admin policy and a folder shared by another user make possible: the policy reaches the
-	/// PolicyManager and needs a review; a share invitation reaches the NotificationManager and is accepted or ignored.
+	/// PolicyManager, needs a review and, approved, maps its folder; a share invitation reaches the NotificationManager
+	/// and is accepted or ignored; the linked shared folder syncs.
 	/// </summary>
 	public class SharedFolderAndPolicyTests
 	{
@@ -80,6 +86,36 @@ namespace Sync.Tests.StorageClient
 				Assert.True(SyncCore.Eventually(() => notified, 30));
 				Assert.Empty(notifications.GetNotificationEvents().OfType<ShareInvitationNotificationDto>());
 				Assert.False(core.Resolve<IStorageServiceClient>().GetPermissions().Data.Single().IsLinked);
+			}
+		}
+
+		[Fact]
+		public void ALinkedSharedFolderSyncsBothWays()
+		{
+			using (var server = new StorageServerFixture("--share documents/Project"))
+			using (var core = new SyncCore(server))
+			{
+				var storage = core.Resolve<IStorageServiceClient>();
+				ServerPath shared = storage.GetPermissions().Data.Single().Path;
+				byte[] bytes = Encoding.UTF8.GetBytes("from the sharer");
+				var info = new ServerFileInfo(shared.Append("a.txt"), false, DateTime.UtcNow, bytes.Length, FileHash.CreateFromString(Sha256(bytes)), 0);
+				Assert.True(storage.UploadFile(info, new MemoryStream(bytes), null, null, CancellationToken.None).Data.IsCompleted);
+
+				// linked in the sync folder, as another client of the user would link it
+				storage.CreateLink(ServerPath.CreateSyncFolderPath(core.UserID).Append("Project"), shared);
+
+				string downloaded = Path.Combine(core.SyncFolder, "Project", "a.txt");
+				Assert.True(SyncCore.Eventually(() => File.ReadAllText(downloaded) == "from the sharer", 40), core.Describe(downloaded));
+				File.WriteAllText(Path.Combine(core.SyncFolder, "Project", "b.txt"), "from the user");
+				Assert.True(SyncCore.Eventually(() => storage.BeginGetFolderEntries(shared).Result.Data.SelectMany(b => b).Any(e => e.ServerPath.Name == "b.txt"), 40));
+			}
+		}
+
+		private static string Sha256(byte[] bytes)
+		{
+			using (var sha = SHA256.Create())
+			{
+				return BitConverter.ToString(sha.ComputeHash(bytes)).Replace("-", string.Empty).ToLowerInvariant();
 			}
 		}
 
