@@ -220,21 +220,21 @@ public class Store
 		}
 		CreateFolder(path);
 		var existing = S.Permissions.FirstOrDefault(p => string.Equals((string)p["path"], path, StringComparison.OrdinalIgnoreCase));
-		if (existing == null || (string)existing["level"] != level)
+		if (existing == null)
 		{
-			existing ??= new JsonObject
+			existing = new JsonObject
 			{
 				["path"] = path, ["type"] = "folder", ["grantee_identity"] = S.Identity, ["grantee_display_name"] = DisplayName,
 				["owner_display_name"] = SharerDisplayName, ["is_linked"] = false, ["is_grantee_notified"] = false,
-				["creation_date"] = DateTime.UtcNow, ["is_direct"] = true
+				["creation_date"] = DateTime.UtcNow, ["is_direct"] = true, ["level"] = level
 			};
-			var action = S.Permissions.Contains(existing) ? "updated" : "created";
+			S.Permissions.Add(existing);
+			AddShareEvent(existing, "created");
+		}
+		else if ((string)existing["level"] != level)
+		{
 			existing["level"] = level;
-			if (action == "created")
-			{
-				S.Permissions.Add(existing);
-			}
-			AddShareEvent(existing, action);
+			AddShareEvent(existing, "updated");
 		}
 		Save();
 	}
@@ -340,14 +340,15 @@ public class Store
 		return AddEvent(item, item.Type, "moved", new JsonObject { ["old_path"] = oldPath });
 	}
 
-	/// <summary>The entry of a folder listing, as the storage service writes it.</summary>
+	/// <summary>The entry of a folder listing, as the storage service writes it, with the shares of the item.</summary>
 	public JsonObject Entry(Item item)
 	{
 		var e = new JsonObject
 		{
 			["path"] = item.Path, ["type"] = item.Type, ["deleted"] = item.Deleted, ["modification_date"] = item.Modified,
 			["upload_date"] = item.Current?.Uploaded ?? item.Modified, ["is_synced_by_default"] = item.IsSyncedByDefault ?? true,
-			["permissions"] = new JsonArray()
+			["permissions"] = new JsonArray(S.Permissions.Where(p => string.Equals((string)p["path"], item.Path, StringComparison.OrdinalIgnoreCase))
+				.Select(p => (JsonNode)p.DeepClone()).ToArray())
 		};
 		if (item.Type == "file")
 		{
@@ -377,11 +378,14 @@ public class Store
 		}
 	}
 
-	/// <summary>Whether the path lies in one of the top-level folders that the filter leaves out.</summary>
+	/// <summary>
+	/// Whether the path lies in one of the top-level folders that the filter leaves out; the top-level folder itself stays,
+	/// as the client resolves every top-level folder it names.
+	/// </summary>
 	public static bool Filtered(string path, IEnumerable<string> folderFilter)
 	{
 		var segments = path.Split('/');
-		return folderFilter != null && segments.Length > 2 && folderFilter.Contains(segments[2], StringComparer.OrdinalIgnoreCase);
+		return folderFilter != null && segments.Length > 3 && folderFilter.Contains(segments[2], StringComparer.OrdinalIgnoreCase);
 	}
 
 	/// <summary>Trashes the item that a trash_file task names; returns the finished task.</summary>
