@@ -4178,7 +4178,7 @@ namespace Sync.Desktop.Core.Thrift.Common.Gen
           if (ServerPath != null && __isset.serverPath) {
             field.Name = "serverPath";
             field.Type = TType.String;
-            field.ID = 2;
+            field.ID = 6;
             oprot.WriteFieldBegin(field);
             oprot.WriteString(ServerPath);
             oprot.WriteFieldEnd();
