@@ -295,65 +295,29 @@ namespace Sync.Desktop.Core.Thrift.Common.Gen
       public void shutdown()
       {
         send_shutdown();
-        recv_shutdown();
       }
 
       public void send_shutdown()
       {
-        oprot_.WriteMessageBegin(new TMessage("shutdown", TMessageType.Call, seqid_));
+        oprot_.WriteMessageBegin(new TMessage("shutdown", TMessageType.Oneway, seqid_));
         shutdown_args args = new shutdown_args();
         args.Write(oprot_);
         oprot_.WriteMessageEnd();
         oprot_.Transport.Flush();
       }
 
-      public void recv_shutdown()
-      {
-        TMessage msg = iprot_.ReadMessageBegin();
-        if (msg.Type == TMessageType.Exception) {
-          TApplicationException x = TApplicationException.Read(iprot_);
-          iprot_.ReadMessageEnd();
-          throw x;
-        }
-        shutdown_result result = new shutdown_result();
-        result.Read(iprot_);
-        iprot_.ReadMessageEnd();
-        if (result.__isset.operationFailed) {
-          throw result.OperationFailed;
-        }
-        return;
-      }
-
       public void restart()
       {
         send_restart();
-        recv_restart();
       }
 
       public void send_restart()
       {
-        oprot_.WriteMessageBegin(new TMessage("restart", TMessageType.Call, seqid_));
+        oprot_.WriteMessageBegin(new TMessage("restart", TMessageType.Oneway, seqid_));
         restart_args args = new restart_args();
         args.Write(oprot_);
         oprot_.WriteMessageEnd();
         oprot_.Transport.Flush();
-      }
-
-      public void recv_restart()
-      {
-        TMessage msg = iprot_.ReadMessageBegin();
-        if (msg.Type == TMessageType.Exception) {
-          TApplicationException x = TApplicationException.Read(iprot_);
-          iprot_.ReadMessageEnd();
-          throw x;
-        }
-        restart_result result = new restart_result();
-        result.Read(iprot_);
-        iprot_.ReadMessageEnd();
-        if (result.__isset.operationFailed) {
-          throw result.OperationFailed;
-        }
-        return;
       }
 
       public void unlinkShutdownAndKeepLocalData()
@@ -2227,116 +2191,6 @@ namespace Sync.Desktop.Core.Thrift.Common.Gen
     #if !SILVERLIGHT
     [Serializable]
     #endif
-    public partial class shutdown_result : TBase
-    {
-      private OperationFailedException _operationFailed;
-
-      public OperationFailedException OperationFailed
-      {
-        get
-        {
-          return _operationFailed;
-        }
-        set
-        {
-          __isset.operationFailed = true;
-          this._operationFailed = value;
-        }
-      }
-
-
-      public Isset __isset;
-      #if !SILVERLIGHT
-      [Serializable]
-      #endif
-      public struct Isset {
-        public bool operationFailed;
-      }
-
-      public shutdown_result() {
-      }
-
-      public void Read (TProtocol iprot)
-      {
-        iprot.IncrementRecursionDepth();
-        try
-        {
-          TField field;
-          iprot.ReadStructBegin();
-          while (true)
-          {
-            field = iprot.ReadFieldBegin();
-            if (field.Type == TType.Stop) { 
-              break;
-            }
-            switch (field.ID)
-            {
-              case 1:
-                if (field.Type == TType.Struct) {
-                  OperationFailed = new OperationFailedException();
-                  OperationFailed.Read(iprot);
-                } else { 
-                  TProtocolUtil.Skip(iprot, field.Type);
-                }
-                break;
-              default: 
-                TProtocolUtil.Skip(iprot, field.Type);
-                break;
-            }
-            iprot.ReadFieldEnd();
-          }
-          iprot.ReadStructEnd();
-        }
-        finally
-        {
-          iprot.DecrementRecursionDepth();
-        }
-      }
-
-      public void Write(TProtocol oprot) {
-        oprot.IncrementRecursionDepth();
-        try
-        {
-          TStruct struc = new TStruct("shutdown_result");
-          oprot.WriteStructBegin(struc);
-          TField field = new TField();
-          if (this.__isset.operationFailed) {
-            if (OperationFailed != null) {
-              field.Name = "operationFailed";
-              field.Type = TType.Struct;
-              field.ID = 1;
-              oprot.WriteFieldBegin(field);
-              OperationFailed.Write(oprot);
-              oprot.WriteFieldEnd();
-            }
-          }
-          oprot.WriteFieldStop();
-          oprot.WriteStructEnd();
-        }
-        finally
-        {
-          oprot.DecrementRecursionDepth();
-        }
-      }
-
-      public override string ToString() {
-        StringBuilder __sb = new StringBuilder("shutdown_result(");
-        bool __first = true;
-        if (OperationFailed != null && __isset.operationFailed) {
-          if(!__first) { __sb.Append(", "); }
-          __first = false;
-          __sb.Append("OperationFailed: ");
-          __sb.Append(OperationFailed== null ? "<null>" : OperationFailed.ToString());
-        }
-        __sb.Append(")");
-        return __sb.ToString();
-      }
-
-    }
-
-    #if !SILVERLIGHT
-    [Serializable]
-    #endif
     public partial class restart_args : TBase
     {
 
@@ -2399,116 +2253,6 @@ namespace Sync.Desktop.Core.Thrift.Common.Gen
       public override string ToString() {
         StringBuilder __sb = new StringBuilder("restart_args(");
         bool __first = true;
-        __sb.Append(")");
-        return __sb.ToString();
-      }
-
-    }
-
-    #if !SILVERLIGHT
-    [Serializable]
-    #endif
-    public partial class restart_result : TBase
-    {
-      private OperationFailedException _operationFailed;
-
-      public OperationFailedException OperationFailed
-      {
-        get
-        {
-          return _operationFailed;
-        }
-        set
-        {
-          __isset.operationFailed = true;
-          this._operationFailed = value;
-        }
-      }
-
-
-      public Isset __isset;
-      #if !SILVERLIGHT
-      [Serializable]
-      #endif
-      public struct Isset {
-        public bool operationFailed;
-      }
-
-      public restart_result() {
-      }
-
-      public void Read (TProtocol iprot)
-      {
-        iprot.IncrementRecursionDepth();
-        try
-        {
-          TField field;
-          iprot.ReadStructBegin();
-          while (true)
-          {
-            field = iprot.ReadFieldBegin();
-            if (field.Type == TType.Stop) { 
-              break;
-            }
-            switch (field.ID)
-            {
-              case 1:
-                if (field.Type == TType.Struct) {
-                  OperationFailed = new OperationFailedException();
-                  OperationFailed.Read(iprot);
-                } else { 
-                  TProtocolUtil.Skip(iprot, field.Type);
-                }
-                break;
-              default: 
-                TProtocolUtil.Skip(iprot, field.Type);
-                break;
-            }
-            iprot.ReadFieldEnd();
-          }
-          iprot.ReadStructEnd();
-        }
-        finally
-        {
-          iprot.DecrementRecursionDepth();
-        }
-      }
-
-      public void Write(TProtocol oprot) {
-        oprot.IncrementRecursionDepth();
-        try
-        {
-          TStruct struc = new TStruct("restart_result");
-          oprot.WriteStructBegin(struc);
-          TField field = new TField();
-          if (this.__isset.operationFailed) {
-            if (OperationFailed != null) {
-              field.Name = "operationFailed";
-              field.Type = TType.Struct;
-              field.ID = 1;
-              oprot.WriteFieldBegin(field);
-              OperationFailed.Write(oprot);
-              oprot.WriteFieldEnd();
-            }
-          }
-          oprot.WriteFieldStop();
-          oprot.WriteStructEnd();
-        }
-        finally
-        {
-          oprot.DecrementRecursionDepth();
-        }
-      }
-
-      public override string ToString() {
-        StringBuilder __sb = new StringBuilder("restart_result(");
-        bool __first = true;
-        if (OperationFailed != null && __isset.operationFailed) {
-          if(!__first) { __sb.Append(", "); }
-          __first = false;
-          __sb.Append("OperationFailed: ");
-          __sb.Append(OperationFailed== null ? "<null>" : OperationFailed.ToString());
-        }
         __sb.Append(")");
         return __sb.ToString();
       }
