@@ -128,7 +128,7 @@ namespace Sync.Desktop.Core.Thrift.Server.Impl
         /// <returns>a string, that represents the item page URL.</returns>
         public string getShellItemPageUrl(string localPath, ItemPageAction action)
         {
-            return this.Invoke(() => this.GetProcessor<IShellManager>().GetShellItemPageUrl(LocalPath.Create(localPath), Mapper.Map<ItemPageAction, DTOs.Shell.ItemPageAction>(action)).AbsoluteUri ?? string.Empty);
+            return this.Invoke(() => this.GetProcessor<IShellManager>().GetShellItemPageUrl(LocalPath.Create(localPath), Mapper.Map<ItemPageAction, DTOs.Shell.ItemPageAction>(action))?.AbsoluteUri ?? string.Empty);
         }
 
         /// <summary>
