@@ -15,7 +15,6 @@ namespace Sync.Common.Entities.FileSystem
 		[StringValue("photos")] Photos,
 		[StringValue("links")] Links,
 		[StringValue("shares")] Shares,
-		[StringValue("shared")] Shared,
 		[StringValue("keys")] Keys,
 		[StringValue("trash")] Trash,
 		[StringValue("bin")] Bin,
@@ -58,6 +57,7 @@ namespace Sync.Common.Entities.FileSystem
 		[StringValue("filesync")] SYNC = FileSync,
 		[StringValue("filesync")] ServerSync = FileSync,
 		[StringValue("filesync")] Main = FileSync,
-		[StringValue("filesync")] PC = FileSync
+		[StringValue("filesync")] PC = FileSync,
+		[StringValue("filesync")] Shared = FileSync
 	}
 }

@@ -73,7 +73,6 @@ namespace Sync.Desktop.Core.Thrift.Common.Gen
     Photos = 9,
     Links = 10,
     Shares = 11,
-    Shared = 12,
     Keys = 13,
     Trash = 14,
     Bin = 15,
