@@ -26,6 +26,6 @@ namespace Sync.Desktop.Core.Thrift.Common.Gen
     Canceled = 4,
     WaitingForAvailableTransfer = 5,
     Preparing = 6,
-    Completed = 7,
+    Completed = 2,
   }
 }
