@@ -3,8 +3,10 @@ using System.IO;
 using System.Linq;
 using System.Net.Sockets;
 using System.Security.Cryptography;
+using System.Text;
 using System.Threading;
 using Microsoft.Practices.Unity;
+using Sync.Common.Entities;
 using Sync.Common.Entities.FileSystem;
 using Sync.Common.ServiceClients.Common;
 using Sync.Common.ServiceClients.PodAuth;
@@ -44,7 +46,7 @@ namespace Sync.Tests.Thrift
 	/// registered and started as the tray application registers and starts it (the tray's own processors providers), and
 	/// clients of the generated code multiplexed under the service names.
 	/// </summary>
-	public class RpcWireTests : IClassFixture<StorageServerFixture>, IDisposable
+	public class RpcWireTests : IClassFixture<RpcWireTests.SharingServer>, IDisposable
 	{
 		private readonly SyncCore core;
 		private readonly IRpcServer<TcpThriftServerConfiguration> server;
@@ -52,8 +54,9 @@ namespace Sync.Tests.Thrift
 		private readonly TProtocol protocol;
 		private readonly ManualResetEventSlim closeRequested = new ManualResetEventSlim();
 
-		public RpcWireTests(StorageServerFixture storage)
+		public RpcWireTests(SharingServer sharing)
 		{
+			StorageServerFixture storage = sharing.Server;
 			core = new SyncCore(storage);
 			// the settings the tray is started with: the TCP server on, the web sign-in addresses, the default customization
 			ApplicationSettings settings = core.Resolve<IApplicationSettingsManager>().GetSettings();
@@ -156,11 +159,49 @@ namespace Sync.Tests.Thrift
 			Assert.Contains("command=ShowVersions", sync.getShellItemPageUrl(file, ItemPageAction.ShowVersions));
 		}
 
+		[Fact]
+		public void FolderSharedWithTheUserIsLinkedIntoTheSyncFolderWithItsFiles()
+		{
+			var sync = new SyncService.Client(new TMultiplexedProtocol(protocol, "Sync"));
+			var storage = core.Resolve<IStorageServiceClient>();
+			ServerPath shared = storage.GetPermissions().Data.Single().Path;
+			byte[] plan = Encoding.UTF8.GetBytes("plan");
+			var info = new ServerFileInfo(shared.Append("plan.txt"), false, DateTime.UtcNow, plan.Length, FileHash.CreateFromString(Sha256(plan)), 0);
+			Assert.True(storage.UploadFile(info, new MemoryStream(plan), null, null, CancellationToken.None).Data.IsCompleted);
+
+			sync.linkSharedFolder(shared.ToString());
+
+			// the link's event is taken in and the shared folder's files come down: the client stays online
+			string file = Path.Combine(core.SyncFolder, shared.Name, "plan.txt");
+			Assert.True(SyncCore.Eventually(() => File.ReadAllText(file) == "plan"), core.Describe(file));
+		}
+
 		private static string Sha256(string file)
+		{
+			return Sha256(File.ReadAllBytes(file));
+		}
+
+		private static string Sha256(byte[] content)
 		{
 			using (var sha = SHA256.Create())
 			{
-				return string.Concat(sha.ComputeHash(File.ReadAllBytes(file)).Select(b => b.ToString("x2")));
+				return string.Concat(sha.ComputeHash(content).Select(b => b.ToString("x2")));
+			}
+		}
+
+		/// <summary>The storage-server stand-in with a folder that a second user shares with the served user.</summary>
+		public sealed class SharingServer : IDisposable
+		{
+			public SharingServer()
+			{
+				Server = new StorageServerFixture("--share documents/Project");
+			}
+
+			public StorageServerFixture Server { get; private set; }
+
+			public void Dispose()
+			{
+				Server.Dispose();
 			}
 		}
 	}
