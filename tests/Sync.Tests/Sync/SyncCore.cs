@@ -60,9 +60,14 @@ namespace Sync.Tests.SyncJobs
 		private readonly List<IService> started = new List<IService>();
 		private readonly string root;
 
-		public SyncCore(StorageServerFixture server)
+		public SyncCore(StorageServerFixture server) : this(server, Path.Combine(Path.GetTempPath(), "sync-core-" + Guid.NewGuid().ToString("N")))
 		{
-			root = Path.Combine(Path.GetTempPath(), "sync-core-" + Guid.NewGuid().ToString("N"));
+		}
+
+		/// <summary>The core on the folders of an earlier core that was stopped (Stop), as a restart of the client.</summary>
+		public SyncCore(StorageServerFixture server, string root)
+		{
+			this.root = root;
 			DataFolder = Path.Combine(root, "data");
 			SyncFolder = Path.Combine(root, "Sync");
 			Directory.CreateDirectory(DataFolder);
@@ -129,6 +134,7 @@ namespace Sync.Tests.SyncJobs
 			Start<IWatcherEventAggregator>();
 			Start<IWatcherManager>();
 			Start<ILocalIndexer>();
+			Container.Resolve<INotificationManager>(); // as in the tray, it hears of the share invitations that the first index finds
 			Container.Resolve<IServerIndexer>().Initialize(true, false, TimeSpan.FromSeconds(1));
 			Start<IServerIndexer>();
 			Start<ISpoolFileInfoRepository>();
@@ -192,6 +198,19 @@ namespace Sync.Tests.SyncJobs
 
 		public void Dispose()
 		{
+			Stop();
+			try
+			{
+				Directory.Delete(root, true);
+			}
+			catch (IOException)
+			{
+			}
+		}
+
+		/// <summary>Stops the services as the application stops them, keeping the folders.</summary>
+		public void Stop()
+		{
 			foreach (IService service in Enumerable.Reverse(started))
 			{
 				try
@@ -205,14 +224,8 @@ namespace Sync.Tests.SyncJobs
 				{
 				}
 			}
+			started.Clear();
 			Container.Dispose();
-			try
-			{
-				Directory.Delete(root, true);
-			}
-			catch (IOException)
-			{
-			}
 		}
 
 		private void Start<T>()

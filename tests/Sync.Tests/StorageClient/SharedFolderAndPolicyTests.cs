@@ -1,0 +1,130 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Security.Cryptography;
+using System.Text;
+using System.Threading;
+using Sync.Common.Entities.FileSystem;
+using Sync.Common.Entities.Permissions;
+using Sync.Common.Entities.Policies;
+using Sync.Desktop.Core.Application;
+using Sync.Desktop.Core.Items;
+using Sync.Desktop.Core.Notification;
+using Sync.Desktop.Core.Notification.Dto;
+using Sync.Desktop.Core.Notification.Impl;
+using Sync.Desktop.Core.Policies;
+using Sync.Server.WebServices.StorageService.Client.StorageService;
+using Sync.Tests.ServiceClients;
+using Sync.Tests.SyncJobs;
+using Xunit;
+using Path = System.IO.Path;
+
+namespace Sync.Tests.StorageClient
+{
+	/// <summary>
+	/// The jobs that an admin policy and a folder shared by another user make possible: the policy reaches the
+	/// PolicyManager, needs a review and, approved, maps its folder; a share invitation reaches the NotificationManager
+	/// and is accepted or ignored; the linked shared folder syncs.
+	/// </summary>
+	public class SharedFolderAndPolicyTests
+	{
+		[Fact]
+		public void AnAdminFolderPolicyReachesThePolicyManagerAndNeedsAReview()
+		{
+			string policyFile = Path.GetTempFileName();
+			File.WriteAllText(policyFile, "{\"rules\":[{\"type\":\"folder\",\"relative_path\":\"desktop\",\"is_synced\":true}]}");
+			using (var server = new StorageServerFixture("--policy \"" + policyFile + "\""))
+			using (var core = new SyncCore(server))
+			{
+				var policies = core.Resolve<IPolicyManager>();
+				Assert.True(SyncCore.Eventually(() => policies.HasAdminPolicy, 30));
+				Assert.True(policies.GetPolicy(PolicyType.Admin).GetFolderRuleSetCopy().IsFolderSynced("desktop"));
+				Assert.True(policies.NeedPolicyReview);
+
+				// approved, the policy maps the desktop folder
+				string desktop = Path.Combine(core.DataFolder, "Desktop");
+				Directory.CreateDirectory(desktop);
+				core.Resolve<IApplicationSettingsManager>().GetSettings().DesktopFolderPath = desktop;
+				policies.SaveAndApplyFolderPolicy(policies.GetPolicy(PolicyType.Admin).GetFolderRuleSetCopy(), true);
+				Assert.Contains(core.Resolve<IMappingManager>().GetMappings(), m => m.ServerPath.Name == "desktop" && (string)m.LocalPath == desktop);
+				Assert.False(policies.NeedPolicyReview);
+			}
+			File.Delete(policyFile);
+		}
+
+		[Fact]
+		public void AnAcceptedShareInvitationIsLinked()
+		{
+			using (var server = new StorageServerFixture("--share documents/Project"))
+			using (var core = new SyncCore(server))
+			{
+				var notifications = core.Resolve<INotificationManager>();
+				ShareInvitationNotificationDto invitation = Invitation(notifications);
+				Assert.Equal(PermissionLevel.Modify, invitation.PermissionLevel);
+
+				notifications.ProcessSharingInvitationAction(invitation.Id, ShareInvitationProcessAction.Accept);
+
+				Permission share = core.Resolve<IStorageServiceClient>().GetPermissions().Data.Single();
+				Assert.True(share.IsLinked);
+				Assert.Equal(invitation.ServerPath, share.Path);
+			}
+		}
+
+		[Fact]
+		public void AnIgnoredShareInvitationIsGone()
+		{
+			using (var server = new StorageServerFixture("--share documents/Project --share-level read"))
+			using (var core = new SyncCore(server))
+			{
+				var notifications = core.Resolve<INotificationManager>();
+				ShareInvitationNotificationDto invitation = Invitation(notifications);
+				bool notified = false;
+				core.Resolve<IItemManager>().ShareInvitationChanged += (sender, e) => notified |= e.ShareInvitation.IsGranteeNotified;
+
+				notifications.ProcessSharingInvitationAction(invitation.Id, ShareInvitationProcessAction.Ignore);
+
+				Assert.True(SyncCore.Eventually(() => notified, 30));
+				Assert.Empty(notifications.GetNotificationEvents().OfType<ShareInvitationNotificationDto>());
+				Assert.False(core.Resolve<IStorageServiceClient>().GetPermissions().Data.Single().IsLinked);
+			}
+		}
+
+		[Fact]
+		public void ALinkedSharedFolderSyncsBothWays()
+		{
+			using (var server = new StorageServerFixture("--share documents/Project"))
+			using (var core = new SyncCore(server))
+			{
+				var storage = core.Resolve<IStorageServiceClient>();
+				ServerPath shared = storage.GetPermissions().Data.Single().Path;
+				byte[] bytes = Encoding.UTF8.GetBytes("from the sharer");
+				var info = new ServerFileInfo(shared.Append("a.txt"), false, DateTime.UtcNow, bytes.Length, FileHash.CreateFromString(Sha256(bytes)), 0);
+				Assert.True(storage.UploadFile(info, new MemoryStream(bytes), null, null, CancellationToken.None).Data.IsCompleted);
+
+				// linked in the sync folder, as another client of the user would link it
+				storage.CreateLink(ServerPath.CreateSyncFolderPath(core.UserID).Append("Project"), shared);
+
+				string downloaded = Path.Combine(core.SyncFolder, "Project", "a.txt");
+				Assert.True(SyncCore.Eventually(() => File.ReadAllText(downloaded) == "from the sharer", 40), core.Describe(downloaded));
+				File.WriteAllText(Path.Combine(core.SyncFolder, "Project", "b.txt"), "from the user");
+				Assert.True(SyncCore.Eventually(() => storage.BeginGetFolderEntries(shared).Result.Data.SelectMany(b => b).Any(e => e.ServerPath.Name == "b.txt"), 40));
+			}
+		}
+
+		private static string Sha256(byte[] bytes)
+		{
+			using (var sha = SHA256.Create())
+			{
+				return BitConverter.ToString(sha.ComputeHash(bytes)).Replace("-", string.Empty).ToLowerInvariant();
+			}
+		}
+
+		private static ShareInvitationNotificationDto Invitation(INotificationManager notifications)
+		{
+			ShareInvitationNotificationDto invitation = null;
+			Assert.True(SyncCore.Eventually(() => (invitation = notifications.GetNotificationEvents().OfType<ShareInvitationNotificationDto>().FirstOrDefault()) != null, 30));
+			Assert.Equal("Project", invitation.ServerPath.Name);
+			return invitation;
+		}
+	}
+}
