@@ -146,17 +146,11 @@ namespace Sync.Desktop.Core.Indexer.Local.Impl
                 }
             }
 
-            var foldersToIgnore = this.configurationManager.SyncFolderPath == null
-                ? new string[0]
-                : new[]
-                {
-                    Path.Combine(this.configurationManager.SyncFolderPath, SpecialFileNames.UserDataInMappedFolder)
-                };
             var mappedFoldersToWatch = mappedFolders.Except(removedMappings);
 
             this.watcherManager.SetWatchers(
                 mappedFolders.Except(removedMappings).Select(m => m.ToString()).ToArray(),
-                foldersToIgnore);
+                GetFoldersToIgnore(mappedFoldersToWatch));
 
             lock (this.lockObject)
             {
@@ -306,6 +300,7 @@ namespace Sync.Desktop.Core.Indexer.Local.Impl
         {
             try
             {
+                List<LocalPath> watchedFolders;
                 lock (this.lockObject)
                 {
                     if (this.indexedMappings.ContainsKey(localPath))
@@ -314,14 +309,23 @@ namespace Sync.Desktop.Core.Indexer.Local.Impl
                     }
 
                     this.indexedMappings.Add(localPath, false);
+                    watchedFolders = this.indexedMappings.Keys.ToList();
                 }
                 this.EnqueueMappingIndexRequest(localPath);
-                this.watcherManager.AddWatchers(new[] { localPath.ToString() });
+                this.watcherManager.SetWatchers(watchedFolders.Select(m => m.ToString()).ToArray(), GetFoldersToIgnore(watchedFolders));
             }
             catch (Exception exception)
             {
                 Logger.Error(exception, "Couldn't add mapped folder indexer");
             }
+        }
+
+        /// <summary>
+        /// The application data folder that MappingApplicationDataManager keeps in each mapped folder is not indexed.
+        /// </summary>
+        private static string[] GetFoldersToIgnore(IEnumerable<LocalPath> mappedFolders)
+        {
+            return mappedFolders.Select(m => Path.Combine(m.ToString(), SpecialFileNames.UserDataInMappedFolder)).ToArray();
         }
 
         private void ScheduleTasks()
