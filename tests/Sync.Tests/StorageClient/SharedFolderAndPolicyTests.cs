@@ -8,6 +8,7 @@ using Sync.Common.Entities.FileSystem;
 using Sync.Common.Entities.Permissions;
 using Sync.Common.Entities.Policies;
 using Sync.Desktop.Core.Application;
+using Sync.Desktop.Core.Indexer.Local;
 using Sync.Desktop.Core.Items;
 using Sync.Desktop.Core.Notification;
 using Sync.Desktop.Core.Notification.Dto;
@@ -29,7 +30,7 @@ namespace Sync.Tests.StorageClient
 	public class SharedFolderAndPolicyTests
 	{
 		[Fact]
-		public void AnAdminFolderPolicyReachesThePolicyManagerAndNeedsAReview()
+		public void AnAdminFolderPolicyReachesThePolicyManagerNeedsAReviewAndMapsItsFolder()
 		{
 			string policyFile = Path.GetTempFileName();
 			File.WriteAllText(policyFile, "{\"rules\":[{\"type\":\"folder\",\"relative_path\":\"desktop\",\"is_synced\":true}]}");
@@ -43,11 +44,18 @@ namespace Sync.Tests.StorageClient
 
 				// approved, the policy maps the desktop folder
 				string desktop = Path.Combine(core.DataFolder, "Desktop");
-				Directory.CreateDirectory(desktop);
+				Directory.CreateDirectory(Path.Combine(desktop, ".Sync")); // the app data folder, as a client that mapped it before leaves it
 				core.Resolve<IApplicationSettingsManager>().GetSettings().DesktopFolderPath = desktop;
 				policies.SaveAndApplyFolderPolicy(policies.GetPolicy(PolicyType.Admin).GetFolderRuleSetCopy(), true);
 				Assert.Contains(core.Resolve<IMappingManager>().GetMappings(), m => m.ServerPath.Name == "desktop" && (string)m.LocalPath == desktop);
 				Assert.False(policies.NeedPolicyReview);
+
+				// prepared (its spool folder made in the app data folder) and indexed, it leaves nothing to sync (IsSyncing)
+				var items = core.Resolve<IItemManager>();
+				var indexer = core.Resolve<ILocalIndexer>();
+				Assert.True(SyncCore.Eventually(() => items.GetPreparedMappings().Any(m => (string)m.LocalPath == desktop)
+					&& Directory.Exists(Path.Combine(desktop, ".Sync", "Spool Files")) && indexer.AllMappedFoldersAreIndexed, 30));
+				Assert.True(SyncCore.Eventually(() => !(items.IsSyncNeeded || indexer.IsIndexingInProgress), 30));
 			}
 			File.Delete(policyFile);
 		}
