@@ -117,54 +117,30 @@ namespace Sync.Tests.Tray
 				"<register type=\"" + typeof(IUpdaterDeployer).AssemblyQualifiedName + "\" mapTo=\"" + typeof(RecordingUpdaterDeployer).AssemblyQualifiedName + "\" />" +
 				"</container></unity></configuration>");
 			string marker = "/Library/Application Support/Sync/Updates/AppUpdating.lock";
-			var output = new StringBuilder();
 			var startInfo = new ProcessStartInfo("mono", string.Format(
 				"\"{0}\" /UnityConfigFilePath:\"{1}\" /LocatorServiceBaseUri:http://127.0.0.1:1 /ApplicationFolderPath:\"{2}/app\" /SyncFolderPath:\"{2}/Sync\" " +
 				"/ClientUpdateInfosStoragePath:\"{2}/clients\" /UnifiedLoginPageUri:http://127.0.0.1:1/signin /UnifiedLoginRedirectUri:http://127.0.0.1:1/signin/done/ " +
 				"/UnifiedLoginClientId:sync-desktop /EnableSingleInstanceMode:false /TcpServerPort:18521",
 				Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Sync.Desktop.Mac.exe"), unityConfig, folder))
 			{ UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true };
-			bool exited;
+			bool exited = false;
+			string log;
 			try
 			{
 				// machine-wide: every tray that sees the marker closes, so it stands only until this one has seen it
 				Directory.CreateDirectory(Path.GetDirectoryName(marker));
 				File.WriteAllLines(marker, new[] { "2", DateTime.UtcNow.AddMinutes(5).ToString(CultureInfo.InvariantCulture), "/bin/true", string.Empty });
-				using (var process = new Process { StartInfo = startInfo })
+				log = TrayTests.RunUntil(startInfo, "Update started", Timeout, process =>
 				{
-					var seen = new ManualResetEventSlim();
-					DataReceivedEventHandler onLine = (s, e) =>
-					{
-						lock (output)
-						{
-							output.AppendLine(e.Data);
-						}
-						if (e.Data != null && e.Data.Contains("Update started"))
-						{
-							seen.Set();
-						}
-					};
-					process.OutputDataReceived += onLine;
-					process.ErrorDataReceived += onLine;
-					process.Start();
-					process.BeginOutputReadLine();
-					process.BeginErrorReadLine();
-					seen.Wait(Timeout);
 					File.Delete(marker);
-					exited = process.WaitForExit(30000);
-					if (!exited)
-					{
-						process.Kill();
-					}
-					process.WaitForExit();
-				}
+					return exited = process.WaitForExit(30000);
+				});
 			}
 			finally
 			{
 				File.Delete(marker);
 			}
 
-			string log = output.ToString();
 			Assert.True(exited, log);
 			Assert.Contains("RestartAfterUpdateCommand handed to the updater", log);
 			Assert.Contains("Closing all open windows before shutdown...", log);

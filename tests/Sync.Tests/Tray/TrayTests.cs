@@ -177,10 +177,19 @@ namespace Sync.Tests.Tray
 				"\"{0}\" /LocatorServiceBaseUri:{1} /ApplicationFolderPath:\"{2}/app\" /SyncFolderPath:\"{2}/Sync\" /ClientUpdateInfosStoragePath:\"{2}/clients\" " +
 				"/UnifiedLoginPageUri:{1}/signin /UnifiedLoginRedirectUri:{1}/signin/done/ /UnifiedLoginClientId:sync-desktop /EnableSingleInstanceMode:false",
 				TrayProgram, p, folder);
-			var output = new StringBuilder();
-			var seen = new ManualResetEventSlim();
 			var startInfo = new ProcessStartInfo("mono", arguments) { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true };
 			startInfo.EnvironmentVariables["SYNC_HOST_LOG"] = Path.Combine(folder, "host.log");
+			return RunUntil(startInfo, expectedLine, timeout, process => false);
+		}
+
+		/// <summary>
+		/// Runs a program until it writes <paramref name="expectedLine"/> (or the timeout passes), then hands it to
+		/// <paramref name="afterSeen"/>; a program still running unless that answers true is killed. Returns its output.
+		/// </summary>
+		internal static string RunUntil(ProcessStartInfo startInfo, string expectedLine, TimeSpan timeout, Func<Process, bool> afterSeen)
+		{
+			var output = new StringBuilder();
+			var seen = new ManualResetEventSlim();
 			using (var process = new Process { StartInfo = startInfo })
 			{
 				DataReceivedEventHandler onLine = (s, e) =>
@@ -200,7 +209,7 @@ namespace Sync.Tests.Tray
 				process.BeginOutputReadLine();
 				process.BeginErrorReadLine();
 				seen.Wait(timeout);
-				if (!process.HasExited)
+				if (!afterSeen(process) && !process.HasExited)
 				{
 					process.Kill();
 				}
