@@ -35,6 +35,7 @@ using Sync.Desktop.Core.Thrift.Server.Impl.Configuration;
 using Sync.Server.WebServices.StorageService.Client.MessageBus;
 using Sync.Server.WebServices.Websocket;
 using Sync.Tests.ServiceClients;
+using Sync.Tests.SyncJobs;
 using Xunit;
 using Path = System.IO.Path;
 
@@ -279,7 +280,7 @@ namespace Sync.Tests.Application
 					.RegisterType<ITestingServiceHandler, TestingServiceHandler>()
 					.RegisterTypeAsSingleton<IWatcherManager, MacWatcherManager>()
 					.RegisterTypeAsSingleton<IFileSystemEntryFilter, EntryFilter>()
-					.RegisterTypeAsSingleton<IHealthReportingService, NoHealthReporting>()
+					.RegisterTypeAsSingleton<IHealthReportingService, SyncCore.NoHealthReporting>()
 					.RegisterTypeAsSingleton<ISyncFolderManager, SyncFolderManager>()
 					.RegisterTypeAsSingleton<IClientDetailsProvider, DefaultClientDetailsProvider>()
 					.RegisterTypeAsSingleton<IDiagnosticService, MonoDiagnosticService>()
@@ -363,14 +364,6 @@ namespace Sync.Tests.Application
 			public void PrepareSyncFolder(string path, bool shouldCopyUserGuide) { Directory.CreateDirectory(path); }
 			public void RegisterLinkInFileManager(string syncFolderPath) { }
 			public void UnregisterLinkInFileManager(string syncFolderPath) { }
-		}
-
-		/// <summary>The tray's health reporting shows dialogs.</summary>
-		private sealed class NoHealthReporting : IHealthReportingService
-		{
-			public void TryProcessUnhandledException(Exception e) { }
-			public Task SendDiagnosticReportAsync(DiagnosticReportRequestOriginator originator, CancellationToken cancellationToken) { throw new NotSupportedException(); }
-			public Task CreateDiagnosticReportAsync(DiagnosticReportRequestOriginator originator, CancellationToken cancellationToken) { throw new NotSupportedException(); }
 		}
 
 		/// <summary>The tray's cookie removal clears the web view's cookie store, which has no cookies here.</summary>

@@ -270,8 +270,8 @@ namespace Sync.Tests.SyncJobs
 			}
 		}
 
-		/// <summary>The tray's health reporting shows dialogs; the sync jobs never call it.</summary>
-		private sealed class NoHealthReporting : IHealthReportingService
+		/// <summary>The tray's health reporting shows dialogs; the sync jobs and the start never call it.</summary>
+		internal sealed class NoHealthReporting : IHealthReportingService
 		{
 			public void TryProcessUnhandledException(Exception e)
 			{
