@@ -32,8 +32,10 @@ namespace Sync.Desktop.Mac {
 				case LoginError.SslCertificateValidationFailedError:
 					return LoginViewError.DisallowedCertificateError;
 				case LoginError.CredentialsRejected:
+				case LoginError.AuthenticationFailed:
 					return LoginViewError.CredentialsRejected;
 				case LoginError.ServerUnavailableOrNotFound:
+				case LoginError.NetworkFailed:
 					return LoginViewError.NotConnectedToInternetError;
 				default:
 					return LoginViewError.UnexpectedError;

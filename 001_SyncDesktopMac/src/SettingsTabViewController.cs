@@ -134,7 +134,7 @@ namespace Sync.Desktop.Mac
             while (true)
             {
                 var remapValidationResult = this.remapService.ValidatePath(path);
-                if (remapValidationResult == MappedFolderLocalValidationResult.Ok)
+                if (remapValidationResult == MappedFolderLocalValidationResult.ValidationSucceeded)
                 {
                     this.NeedRemap = true;
                     this.changeLocationWarningBox.Hidden = false;

@@ -78,7 +78,7 @@ namespace Sync.Desktop.Mac
 
             var validationResult = initialSyncFolderPathValidator.ValidateInitialSyncFolderPath(newSyncFolder);
 
-            if(validationResult == MappedFolderLocalValidationResult.Valid)
+            if(validationResult == MappedFolderLocalValidationResult.ValidationSucceeded)
             {
                 ValidationErrorMessage.Hidden = true;
                 syncFolderPath = newSyncFolder;

@@ -59,27 +59,38 @@ namespace Sync.Desktop.Common.UI
 			{
 
 				case MappedFolderLocalValidationResult.DestinationOnNonFixedDrive:
+				case MappedFolderLocalValidationResult.NetworkDriveIsNotSupported:
 					return NotFixedDriveMessage;
 				case MappedFolderLocalValidationResult.TargetDirectoryExists:
+				case MappedFolderLocalValidationResult.TargetFolderIsNotEmpty:
 					return string.Format(FolderIsNotEmptyPattern, CommonResources.SyncFolderName);
 				case MappedFolderLocalValidationResult.LocalPathIsSubfolder:
+				case MappedFolderLocalValidationResult.LocalFolderIsAlreadyBeingSynchronized:
 					return string.Format(DestinationIsSubfolderMessagePattern, CommonResources.SyncFolderName);
 				case MappedFolderLocalValidationResult.LocalPathDoesNotExist:
+				case MappedFolderLocalValidationResult.AccessDenied:
 					return string.Format(DestinationUnavailableMessagePattern, GetDisplaySyncLocation(syncLocationPath));
 				case MappedFolderLocalValidationResult.NotEnoughSpaceOnDestination:
+				case MappedFolderLocalValidationResult.NotEnoughSpaceOnTargetDrive:
+				case MappedFolderLocalValidationResult.InsufficientSpace:
 					return string.Format(NotEnoughSpaceMessagePattern, driveInfo.Path);
 				case MappedFolderLocalValidationResult.DestinationPathTooLong:
+				case MappedFolderLocalValidationResult.MaximumFilePathLimitWouldBeExceeded:
 					return DestinationPathIsTooLong;
 				case MappedFolderLocalValidationResult.NetworkSharesOrSubstDrivesIsNotSupported:
+				case MappedFolderLocalValidationResult.MappedFolderIsProhibited:
 					return SubfolderOrAncestorOfProhibitedFolderMessage;
 				case MappedFolderLocalValidationResult.LocalPathIsAlreadyMapped:
+				case MappedFolderLocalValidationResult.MappedFolderIsAlreadyBeingSynchronized:
 				case MappedFolderLocalValidationResult.ServerPathIsAlreadyMapped:
 					return ConflictMappingDetected;
 				case MappedFolderLocalValidationResult.LocalPathUnsupported:
+				case MappedFolderLocalValidationResult.LocalPathIsNotSupported:
 					{
 						return string.Format(UnsupportedLocalPathFormat, CommonResources.SyncFolderName);
 					}
 				case MappedFolderLocalValidationResult.LocalPathIsReparsePoint:
+				case MappedFolderLocalValidationResult.ReparsePointIsNotSupported:
 					{
 						return string.Format(LocalPathIsReparsePointFormat, CommonResources.SyncFolderName);
 					}
@@ -141,16 +152,26 @@ namespace Sync.Desktop.Common.UI
 			switch (syncFolderValidationResult)
 			{
 				case MappedFolderLocalValidationResult.NotEnoughSpaceOnDestination:
+				case MappedFolderLocalValidationResult.NotEnoughSpaceOnTargetDrive:
+				case MappedFolderLocalValidationResult.InsufficientSpace:
 					return ButtonTypes.Cancel | ButtonTypes.TryAgain;
 				case MappedFolderLocalValidationResult.DestinationOnNonFixedDrive:
+				case MappedFolderLocalValidationResult.NetworkDriveIsNotSupported:
 				case MappedFolderLocalValidationResult.TargetDirectoryExists:
+				case MappedFolderLocalValidationResult.TargetFolderIsNotEmpty:
 				case MappedFolderLocalValidationResult.LocalPathDoesNotExist:
+				case MappedFolderLocalValidationResult.AccessDenied:
 				case MappedFolderLocalValidationResult.LocalPathIsSubfolder:
+				case MappedFolderLocalValidationResult.LocalFolderIsAlreadyBeingSynchronized:
 				case MappedFolderLocalValidationResult.DestinationPathTooLong:
+				case MappedFolderLocalValidationResult.MaximumFilePathLimitWouldBeExceeded:
 				case MappedFolderLocalValidationResult.NetworkSharesOrSubstDrivesIsNotSupported:
+				case MappedFolderLocalValidationResult.MappedFolderIsProhibited:
 				case MappedFolderLocalValidationResult.LocalPathIsAlreadyMapped:
+				case MappedFolderLocalValidationResult.MappedFolderIsAlreadyBeingSynchronized:
 				case MappedFolderLocalValidationResult.ServerPathIsAlreadyMapped:
 				case MappedFolderLocalValidationResult.LocalPathUnsupported:
+				case MappedFolderLocalValidationResult.LocalPathIsNotSupported:
 					return ButtonTypes.Close;
 				default:
 					return ButtonTypes.Ok;
@@ -162,16 +183,26 @@ namespace Sync.Desktop.Common.UI
 			switch (syncFolderValidationResult)
 			{
 				case MappedFolderLocalValidationResult.NotEnoughSpaceOnDestination:
+				case MappedFolderLocalValidationResult.NotEnoughSpaceOnTargetDrive:
+				case MappedFolderLocalValidationResult.InsufficientSpace:
 					return ButtonTypes.TryAgain;
 				case MappedFolderLocalValidationResult.DestinationOnNonFixedDrive:
+				case MappedFolderLocalValidationResult.NetworkDriveIsNotSupported:
 				case MappedFolderLocalValidationResult.TargetDirectoryExists:
+				case MappedFolderLocalValidationResult.TargetFolderIsNotEmpty:
 				case MappedFolderLocalValidationResult.LocalPathDoesNotExist:
+				case MappedFolderLocalValidationResult.AccessDenied:
 				case MappedFolderLocalValidationResult.LocalPathIsSubfolder:
+				case MappedFolderLocalValidationResult.LocalFolderIsAlreadyBeingSynchronized:
 				case MappedFolderLocalValidationResult.DestinationPathTooLong:
+				case MappedFolderLocalValidationResult.MaximumFilePathLimitWouldBeExceeded:
 				case MappedFolderLocalValidationResult.NetworkSharesOrSubstDrivesIsNotSupported:
+				case MappedFolderLocalValidationResult.MappedFolderIsProhibited:
 				case MappedFolderLocalValidationResult.LocalPathIsAlreadyMapped:
+				case MappedFolderLocalValidationResult.MappedFolderIsAlreadyBeingSynchronized:
 				case MappedFolderLocalValidationResult.ServerPathIsAlreadyMapped:
 				case MappedFolderLocalValidationResult.LocalPathUnsupported:
+				case MappedFolderLocalValidationResult.LocalPathIsNotSupported:
 					return ButtonTypes.None;
 				default:
 					return ButtonTypes.None;
@@ -183,16 +214,26 @@ namespace Sync.Desktop.Common.UI
 			switch (syncFolderValidationResult)
 			{
 				case MappedFolderLocalValidationResult.NotEnoughSpaceOnDestination:
+				case MappedFolderLocalValidationResult.NotEnoughSpaceOnTargetDrive:
+				case MappedFolderLocalValidationResult.InsufficientSpace:
 					return ButtonTypes.Cancel | ButtonTypes.TryAgain;
 				case MappedFolderLocalValidationResult.DestinationOnNonFixedDrive:
+				case MappedFolderLocalValidationResult.NetworkDriveIsNotSupported:
 				case MappedFolderLocalValidationResult.TargetDirectoryExists:
+				case MappedFolderLocalValidationResult.TargetFolderIsNotEmpty:
 				case MappedFolderLocalValidationResult.LocalPathDoesNotExist:
+				case MappedFolderLocalValidationResult.AccessDenied:
 				case MappedFolderLocalValidationResult.LocalPathIsSubfolder:
+				case MappedFolderLocalValidationResult.LocalFolderIsAlreadyBeingSynchronized:
 				case MappedFolderLocalValidationResult.DestinationPathTooLong:
+				case MappedFolderLocalValidationResult.MaximumFilePathLimitWouldBeExceeded:
 				case MappedFolderLocalValidationResult.NetworkSharesOrSubstDrivesIsNotSupported:
+				case MappedFolderLocalValidationResult.MappedFolderIsProhibited:
 				case MappedFolderLocalValidationResult.LocalPathIsAlreadyMapped:
+				case MappedFolderLocalValidationResult.MappedFolderIsAlreadyBeingSynchronized:
 				case MappedFolderLocalValidationResult.ServerPathIsAlreadyMapped:
 				case MappedFolderLocalValidationResult.LocalPathUnsupported:
+				case MappedFolderLocalValidationResult.LocalPathIsNotSupported:
 					return ButtonTypes.Close;
 				default:
 					return ButtonTypes.Ok;

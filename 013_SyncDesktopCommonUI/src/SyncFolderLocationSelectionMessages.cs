@@ -29,16 +29,22 @@ namespace Sync.Desktop.Common.UI
 			switch (mappedFolderLocalValidationResult)
 			{
 				case MappedFolderLocalValidationResult.DestinationOnNonFixedDrive:
+				case MappedFolderLocalValidationResult.NetworkDriveIsNotSupported:
 					return NotFixedDriveMessage;
 				case MappedFolderLocalValidationResult.LocalPathIsSubfolder:
+				case MappedFolderLocalValidationResult.LocalFolderIsAlreadyBeingSynchronized:
 				case MappedFolderLocalValidationResult.NetworkSharesOrSubstDrivesIsNotSupported:
+				case MappedFolderLocalValidationResult.MappedFolderIsProhibited:
 					return string.Format(DestinationIsSubFolderMessageFormat, Sync.Desktop.Resources.CommonResources.SyncFolderName);
 				case MappedFolderLocalValidationResult.LocalPathIsAlreadyMapped:
+				case MappedFolderLocalValidationResult.MappedFolderIsAlreadyBeingSynchronized:
 				case MappedFolderLocalValidationResult.ServerPathIsAlreadyMapped:
 					return LocalOrServerPathAlreadyMappedMessage;
 				case MappedFolderLocalValidationResult.LocalPathUnsupported:
+				case MappedFolderLocalValidationResult.LocalPathIsNotSupported:
 					return string.Format(LocalPathUnsupportedMessageFormat, Sync.Desktop.Resources.CommonResources.SyncFolderName);
 				case MappedFolderLocalValidationResult.LocalPathIsReparsePoint:
+				case MappedFolderLocalValidationResult.ReparsePointIsNotSupported:
 					return LocalPathIsReparsePointMessage;
 				default:
 					return string.Format(DestinationUnavailableMessage);

@@ -10,7 +10,7 @@ namespace Sync.Desktop.Core.Application.Entities
         NetworkFailed,
         Other,
         SslCertificateValidationFailedError,
-        CredentialsRejected = AuthenticationFailed,
-        ServerUnavailableOrNotFound = NetworkFailed
+        CredentialsRejected = 8,
+        ServerUnavailableOrNotFound = 9
     }
 }

@@ -64,7 +64,7 @@ namespace Sync.Desktop.Core.Application.Impl
                 return MappedFolderLocalValidationResult.AccessDenied;
             }
 
-            return MappedFolderLocalValidationResult.None;
+            return MappedFolderLocalValidationResult.ValidationSucceeded;
         }
 
         protected abstract IList<ILocalPathValidationRule> GetValidationRules();

@@ -7,6 +7,6 @@ namespace Sync.Desktop.Core.Application.Entities.Shell
         ShareExternally,
         ShowVersions,
         ShowComments,
-        Open = BrowseFolder
+        Open = 5
     }
 }

@@ -40,7 +40,7 @@ namespace Sync.Desktop.Core.Common.SyncIssues
                     EnumHelper.GetAttributeForEnumMember<SyncIssueCategoryAttribute>(type) ??
                     new SyncIssueCategoryAttribute();
 
-                attributes[type] = issueCategoryAttribute;
+                attributes.Add(type, issueCategoryAttribute);
             }
 
             return attributes;

@@ -61,10 +61,10 @@ namespace Sync.Desktop.Core.Common.SyncIssues
         AntivirusCanNotChangeLocalFile = 19,
 
         [SyncIssueCategory(HasAffectedItem = true, Category = SyncIssueCategory.Repeated)]
-        CouldNotVerifyReadPermissionForSubfolder = NoReadPermissionsForFolder,
+        CouldNotVerifyReadPermissionForSubfolder = 20,
 
         [SyncIssueCategory(HasAffectedItem = true, Category = SyncIssueCategory.OneTime)]
-        CutPasteNameConflictUnicodeDiffs = FolderRenamedUnicodeEquivalentNameDuplicate,
+        CutPasteNameConflictUnicodeDiffs = 21,
 
         [SyncIssueCategory(HasAffectedItem = true, Category = SyncIssueCategory.Repeated)]
         ErrorDeletingPhysicalFile = 22,
@@ -82,7 +82,7 @@ namespace Sync.Desktop.Core.Common.SyncIssues
         FolderRenamedUnicodeEquivalentNameDuplicate = 26,
 
         [SyncIssueCategory(HasAffectedItem = true, Category = SyncIssueCategory.Repeated)]
-        FileSystemPermissions = ErrorDeletingPhysicalFile,
+        FileSystemPermissions = 27,
 
         [SyncIssueCategory(HasAffectedItem = true, Category = SyncIssueCategory.Repeated)]
         IFileExtensifyDoesNotVoteFile = 28,
@@ -124,25 +124,25 @@ namespace Sync.Desktop.Core.Common.SyncIssues
         LocalUnicodeEquivalentFolderNameConflict = 40,
 
         [SyncIssueCategory(HasAffectedItem = true, Category = SyncIssueCategory.Repeated)]
-        LockedFiles = LocalErrorFileAccessDenied,
+        LockedFiles = 41,
 
         [SyncIssueCategory(HasAffectedItem = false, Category = SyncIssueCategory.Repeated)]
-        MaxNumberOfItemsHasBeenExceeded = LargeNumberOfItemsCreated,
+        MaxNumberOfItemsHasBeenExceeded = 42,
 
         [SyncIssueCategory(HasAffectedItem = true, Category = SyncIssueCategory.OneTime)]
-        NameClash = FolderNameConflict,
+        NameClash = 43,
 
         [SyncIssueCategory(HasAffectedItem = true, Category = SyncIssueCategory.Repeated)]
         NoReadPermissionsForFolder = 44,
 
         [SyncIssueCategory(HasAffectedItem = true, Category = SyncIssueCategory.Repeated)]
-        NonSyncedContent = LocalContentProtected,
+        NonSyncedContent = 45,
 
         [SyncIssueCategory(HasAffectedItem = false, Category = SyncIssueCategory.Repeated)]
         OutlookFailedToConnectToExchange = 46,
 
         [SyncIssueCategory(HasAffectedItem = true, Category = SyncIssueCategory.OneTime)]
-        ShareNameConflict = SharedFolderDownloadedAsCopy,
+        ShareNameConflict = 47,
 
         [SyncIssueCategory(HasAffectedItem = true, Category = SyncIssueCategory.OneTime)]
         SharedFolderDownloadedAsCopy = 48,

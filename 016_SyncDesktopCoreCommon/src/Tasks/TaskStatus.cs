@@ -11,6 +11,7 @@ namespace Sync.Desktop.Core.Common.Tasks
         Success = Finished,
         Cancelled = Canceled,
         Pending = Created,
-        Ready = Created
+        Ready = Created,
+        WaitingToRun = 5
     }
 }

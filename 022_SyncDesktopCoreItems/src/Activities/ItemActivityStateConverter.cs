@@ -12,6 +12,7 @@ namespace Sync.Desktop.Core.Items.Activities
                 case TaskStatus.Succeeded:
                     return ItemActivityState.Completed;
                 case TaskStatus.Created:
+                case TaskStatus.WaitingToRun:
                 case TaskStatus.Cancelled:
                     return ItemActivityState.Cancelled;
                 case TaskStatus.Failed:

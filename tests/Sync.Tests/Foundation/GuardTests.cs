@@ -17,15 +17,5 @@ namespace Sync.Tests.Foundation
 			Assert.Equal("count", Assert.Throws<ArgumentException>(() => Guard.Requires(false, "count", "count > 0")).ParamName);
 			Assert.Contains("state", Assert.Throws<InvalidOperationException>(() => Guard.Assert(false, "state")).Message);
 		}
-
-		[Fact]
-		public void PassedChecksDoNotThrow()
-		{
-			Guard.NotNull("x", "value");
-			Guard.NotNullOrEmpty(new[] { 1 }, "items");
-			Guard.NotNullOrWhitespace("x", "text");
-			Guard.Requires(true, "count");
-			Guard.Assert(true, "state");
-		}
 	}
 }

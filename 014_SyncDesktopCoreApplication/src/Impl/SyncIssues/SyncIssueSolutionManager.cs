@@ -27,33 +27,41 @@ namespace Sync.Desktop.Core.Application.Impl.SyncIssues
             switch (problem.IssueType)
             {
                 case SyncIssueTypes.NameClash:
+                case SyncIssueTypes.FolderNameConflict:
                     return "You have two or more folders with the same name in your file space. New folder(s) were renamed to \"" + name + "(2)\"";
 
                 case SyncIssueTypes.CutPasteNameConflictUnicodeDiffs:
+                case SyncIssueTypes.FolderRenamedUnicodeEquivalentNameDuplicate:
                     return "You have two or more folders with the same name (but different Unicode representation) in your file space. New folder(s) were renamed to \"" + name + " (Unicode conflict)\"";
 
                 case SyncIssueTypes.InvalidShareMarkerDetected:
                     return "Invalid share marker detected. ‘.shared’ file was likely deleted.";
 
                 case SyncIssueTypes.ShareNameConflict:
+                case SyncIssueTypes.SharedFolderDownloadedAsCopy:
                     return string.Format("You accepted a share with the same name as an existing folder in your file space. The  new folder was renamed to \"{0}(2)\"", name);
 
                 case SyncIssueTypes.LockedFiles:
+                case SyncIssueTypes.LocalErrorFileAccessDenied:
                     return CommonResources.ApplicationDisplayName + " cannot download the latest version of this file, because the file is open/locked by some application";
 
                 case SyncIssueTypes.NonSyncedContent:
+                case SyncIssueTypes.LocalContentProtected:
                     return "Folder could not be deleted locally as some of its content is not synced to the cloud and could be lost permanently.  The content is likely not synced due to File Type Exclusion policy. If this is a shared folder, the un-synced content could be on your device or any of the collaborators’ devices";
 
                 case SyncIssueTypes.FileSystemPermissions:
+                case SyncIssueTypes.ErrorDeletingPhysicalFile:
                     return "Could not delete local item because of file system permissions. File may also be locked by some process.";
 
                 case SyncIssueTypes.SpoolFilesAccess:
                     return string.Format("Could not get access to spool file located in  \"{0}.{1}\\Spool Files\" folder", itemManager.GetMappings().First<MappingDto>(x =>
                         x.LocalPath != null && ((Path)problem.AffectedItem.LocalPath).IsDescendant(x.LocalPath)).LocalPath, CommonResources.ApplicationDisplayName);
                 case SyncIssueTypes.CouldNotVerifyReadPermissionForSubfolder:
+                case SyncIssueTypes.NoReadPermissionsForFolder:
                     return "Could not sync folder because of lack of Full permissions.";
 
                 case SyncIssueTypes.MaxNumberOfItemsHasBeenExceeded:
+                case SyncIssueTypes.LargeNumberOfItemsCreated:
                     return string.Format("You have too many items in your file space (# of items: {0}).", itemManager.ItemsCount) +
                         " You are likely experiencing high memory usage on the device.";
 
@@ -76,31 +84,39 @@ namespace Sync.Desktop.Core.Application.Impl.SyncIssues
             {
 
                 case SyncIssueTypes.NameClash:
+                case SyncIssueTypes.FolderNameConflict:
                 case SyncIssueTypes.CutPasteNameConflictUnicodeDiffs:
+                case SyncIssueTypes.FolderRenamedUnicodeEquivalentNameDuplicate:
                     return "If the folders are private, you can rename the new folder(s) on the desktop.";
 
                 case SyncIssueTypes.InvalidShareMarkerDetected:
                     return "To resolve the issue, you can delete this folder on your computer, and ask the folder owner to re-share it with you";
 
                 case SyncIssueTypes.ShareNameConflict:
+                case SyncIssueTypes.SharedFolderDownloadedAsCopy:
                     return "You can rename the new folder(s) on the desktop";
 
                 case SyncIssueTypes.LockedFiles:
+                case SyncIssueTypes.LocalErrorFileAccessDenied:
                     return "Close the application which is interacting with the file, and the new version should download successfully!";
 
                 case SyncIssueTypes.NonSyncedContent:
+                case SyncIssueTypes.LocalContentProtected:
                     return "Folder cannot be removed locally if it has any unsynced or ignored content. Check folder for unsynced or ignored content and remove it manually.";
 
                 case SyncIssueTypes.FileSystemPermissions:
+                case SyncIssueTypes.ErrorDeletingPhysicalFile:
                     return "Close apps that are likely interacting with the file and check if the user has permissions to delete it";
 
                 case SyncIssueTypes.SpoolFilesAccess:
                     return string.Format("Verify that user has ‘write’ permissions to \".{0}\" folder", CommonResources.ApplicationDisplayName);
 
                 case SyncIssueTypes.CouldNotVerifyReadPermissionForSubfolder:
+                case SyncIssueTypes.NoReadPermissionsForFolder:
                     return "Remove mapping to folders if it’s a system folder. Otherwise, make sure the SYSTEM user has Full permissions to the folder and all of its subfolders";
 
                 case SyncIssueTypes.MaxNumberOfItemsHasBeenExceeded:
+                case SyncIssueTypes.LargeNumberOfItemsCreated:
                     return "Please refer to this KB for desktop client limits. To resolve this, the file count in your file space should be reduced to a number within the range specified in the KB article";
 
                 case SyncIssueTypes.PolicyAcceptanceFailed:

@@ -36,6 +36,7 @@ namespace Sync.Desktop.Core.Indexer.Local.Impl
     {
         private static readonly Logger Logger = LogManager.GetCurrentClassLogger();
 
+        private readonly IConfigurationManager configurationManager;
         private readonly IFileSystem fileSystem;
         private readonly IBlockingInternalLocalIndexingQueue indexingQueue;
         private readonly IItemManager itemManager;
@@ -56,6 +57,7 @@ namespace Sync.Desktop.Core.Indexer.Local.Impl
         public LocalIndexer(
             ITaskScheduler taskScheduler,
             IFileSystem fileSystem,
+            IConfigurationManager configurationManager,
             IItemManager itemManager,
             IWatcherManager watcherManager,
             ITimeService timeService,
@@ -66,6 +68,7 @@ namespace Sync.Desktop.Core.Indexer.Local.Impl
         {
             Guard.NotNull(taskScheduler, "taskScheduler");
             Guard.NotNull(fileSystem, "fileSystem");
+            Guard.NotNull(configurationManager, "configurationManager");
             Guard.NotNull(itemManager, "itemManager");
             Guard.NotNull(watcherManager, "watcherManager");
             Guard.NotNull(timeService, "timeService");
@@ -76,6 +79,7 @@ namespace Sync.Desktop.Core.Indexer.Local.Impl
 
             this.taskScheduler = taskScheduler;
             this.fileSystem = fileSystem;
+            this.configurationManager = configurationManager;
             this.itemManager = itemManager;
             this.watcherManager = watcherManager;
             this.nameFilter = nameFilter;

@@ -93,7 +93,7 @@ namespace Sync.Desktop.Core.Items.Impl.Services
             }
 
             MappedFolderLocalValidationResult folderLocalValidationBaseResult = this.mappedFolderPathValidator.ValidateMappingPath(localPath, mappings.Select(m => m.LocalPath));
-            if (folderLocalValidationBaseResult != MappedFolderLocalValidationResult.Success)
+            if (folderLocalValidationBaseResult != MappedFolderLocalValidationResult.ValidationSucceeded)
             {
                 return new MappingValidationResult(GetLocalPathValidationError(localPath, folderLocalValidationBaseResult));
             }
