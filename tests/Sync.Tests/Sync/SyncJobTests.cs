@@ -6,6 +6,9 @@ using System.Text;
 using System.Threading;
 using System.Diagnostics;
 using Sync.Common.Entities;
+using Sync.Common.Entities.Policies.Rules;
+using Sync.Desktop.Core.Application;
+using Sync.Desktop.Core.Policies;
 using Sync.Desktop.Core.Storage;
 using Sync.Desktop.Core.Engine;
 using Sync.Desktop.Core.Common.Services;
@@ -67,6 +70,29 @@ namespace Sync.Tests.SyncJobs
 			{
 				string file = Path.Combine(second.SyncFolder, path);
 				Assert.True(SyncCore.Eventually(() => File.ReadAllText(file) == "two folders deep"), second.Describe(file));
+			}
+		}
+
+		[Fact]
+		public void WhatDocumentsHoldsOnTheServerReachesAClientThatMapsItAfterItsFirstIndex()
+		{
+			string path = NewName(string.Empty) + "/" + NewName(".txt");
+			ServerPath file = ServerPath.CreateTopLevelFolderPath(core.UserID, TopLevelFoldersName.Documents).Append(path.Split('/'));
+			storage.CreateFolder(file.Parent);
+			UploadToServer(file, "in documents");
+
+			// another client of the account maps Documents on its Folders tab
+			using (var second = new SyncCore(server))
+			{
+				string documents = Path.Combine(second.DataFolder, "Documents");
+				Directory.CreateDirectory(documents);
+				second.Resolve<IApplicationSettingsManager>().GetSettings().DocumentsFolderPath = documents;
+				var policies = second.Resolve<IPolicyManager>();
+				Assert.True(SyncCore.Eventually(() => policies.HasAdminPolicy, 30));
+				policies.SaveAndApplyFolderPolicy(new FolderPolicyRuleSet(new FolderPolicyRule("documents", true)), false);
+
+				string local = Path.Combine(documents, path);
+				Assert.True(SyncCore.Eventually(() => File.ReadAllText(local) == "in documents"), second.Describe(local));
 			}
 		}
 
@@ -199,8 +225,13 @@ namespace Sync.Tests.SyncJobs
 
 		private void UploadToServer(string name, string content)
 		{
+			UploadToServer(ServerFile(name), content);
+		}
+
+		private void UploadToServer(ServerPath path, string content)
+		{
 			byte[] bytes = Encoding.UTF8.GetBytes(content);
-			var info = new ServerFileInfo(ServerFile(name), false, DateTime.UtcNow, bytes.Length, FileHash.CreateFromString(Sha256(content)), 0);
+			var info = new ServerFileInfo(path, false, DateTime.UtcNow, bytes.Length, FileHash.CreateFromString(Sha256(content)), 0);
 			Assert.True(storage.UploadFile(info, new MemoryStream(bytes), null, null, CancellationToken.None).Data.IsCompleted);
 		}
 

@@ -98,9 +98,7 @@ namespace Sync.Desktop.Core.Indexer.Server.Impl.SubTasks
                 serverPath,
                 new[] 
                 {
-                    TopLevelFoldersName.Documents.GetStringValue(),
                     TopLevelFoldersName.Photos.GetStringValue(),
-                    TopLevelFoldersName.Music.GetStringValue(),
                     TopLevelFoldersName.Links.GetStringValue(),
                     TopLevelFoldersName.Shares.GetStringValue(),
                     TopLevelFoldersName.Keys.GetStringValue(),
