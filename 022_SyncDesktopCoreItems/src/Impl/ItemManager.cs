@@ -180,18 +180,14 @@ namespace Sync.Desktop.Core.Items.Impl
                     {
                         itemFactory.CreateTopLevelFolder(Guid.NewGuid(), topLevelFolderName).SetVersionMetadata(ItemVersionType.Server, FolderMetadata.Default);
                     }
-                    foreach (var mapping in configurationProvider.Configuration.DefaultMappings)
+                    foreach (var loadedMapping in map.GetMappings())
                     {
-                        var loadedMapping = map.FindMappingByServerPath(mapping.ServerPath);
-                        if (loadedMapping != null)
-                        {
-                            loadedMapping.MarkAsInitial();
-                            updater.UpdateItemsWithNewMapping(loadedMapping);
-                        }
-                        else
-                        {
-                            updater.AddMapping(mapping.LocalPath, mapping.ServerPath, mapping.FileSpacePath);
-                        }
+                        loadedMapping.MarkAsInitial();
+                        updater.UpdateItemsWithNewMapping(loadedMapping);
+                    }
+                    foreach (var mapping in configurationProvider.Configuration.DefaultMappings.Where(m => map.FindMappingByServerPath(m.ServerPath) == null))
+                    {
+                        updater.AddMapping(mapping.LocalPath, mapping.ServerPath, mapping.FileSpacePath);
                     }
 
                     itemStateMachineManager.RecalculateItemState(fileSpaceFolder);

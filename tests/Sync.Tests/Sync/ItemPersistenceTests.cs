@@ -2,6 +2,10 @@ using System;
 using System.IO;
 using System.Linq;
 using Sync.Common.Entities.FileSystem;
+using Sync.Common.Entities.Policies.Rules;
+using Sync.Desktop.Core.Application;
+using Sync.Desktop.Core.Application.SelfDiagnostic;
+using Sync.Desktop.Core.Policies;
 using Sync.Desktop.Core.Items;
 using Sync.Desktop.Core.Items.Dto;
 using Sync.Desktop.Core.Items.StateMachine;
@@ -72,6 +76,37 @@ namespace Sync.Tests.SyncJobs
 
 				ChangeSync(second, name, SelectiveSyncState.Enabled);
 				Assert.True(SyncCore.Eventually(() => File.ReadAllText(Path.Combine(folder, "inside.txt")) == "inside"), second.Describe(folder));
+			}
+		}
+
+		[Fact]
+		public void AfterADamagedItemsDatabaseIsDroppedAMappedDocumentsFolderSyncsAgain()
+		{
+			string documents = Path.Combine(root, "Documents");
+			Directory.CreateDirectory(documents);
+			File.WriteAllText(Path.Combine(documents, "before.txt"), "before");
+			var first = new SyncCore(server, root);
+			first.Resolve<IApplicationSettingsManager>().GetSettings().DocumentsFolderPath = documents;
+			var policies = first.Resolve<IPolicyManager>();
+			Assert.True(SyncCore.Eventually(() => policies.HasAdminPolicy, 30));
+			policies.SaveAndApplyFolderPolicy(new FolderPolicyRuleSet(new FolderPolicyRule("documents", true)), false);
+			Assert.True(SyncCore.Eventually(() => first.Item(Path.Combine(documents, "before.txt")).State == ItemState.Synced), first.Describe(Path.Combine(documents, "before.txt")));
+			string itemsFolder = first.Configuration.AppDataUserDataFolderPath;
+			first.Stop();
+
+			// the self-diagnostic of the next start finds Items.db damaged and drops it
+			using (var stream = new FileStream(Path.Combine(itemsFolder, "Items.db"), FileMode.Open, FileAccess.ReadWrite))
+			{
+				stream.Position = 4096;
+				stream.Write(Enumerable.Repeat((byte)0xA5, 4096).ToArray(), 0, 4096);
+			}
+			Assert.True(new DbCorruptedDiagnosticHandler(itemsFolder, "Items").Run(true).IsIssueResolved);
+			File.WriteAllText(Path.Combine(documents, "after.txt"), "after");
+
+			using (var second = new SyncCore(server, root))
+			{
+				Assert.True(SyncCore.Eventually(() => second.Item(Path.Combine(documents, "after.txt")).State == ItemState.Synced
+					&& second.Item(Path.Combine(documents, "before.txt")).State == ItemState.Synced), second.Describe(Path.Combine(documents, "after.txt")));
 			}
 		}
 
