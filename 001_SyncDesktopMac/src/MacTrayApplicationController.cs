@@ -505,6 +505,7 @@ namespace Sync.Desktop.Mac
                     {
                         OpenSyncFolder();
                         initialSetupViewContainerWindowController = null;
+                        UIThreadHelper.ExecuteAsyncOnUIThread(OnSetupTourClosed);
                     });
             };
 
@@ -542,6 +543,16 @@ namespace Sync.Desktop.Mac
             {
                 initialSetupViewContainerWindowController.SkipSetupStepsRequested -= OnSkipSetupStepsRequested;
                 initialSetupViewContainerWindowController = null;
+                UIThreadHelper.ExecuteAsyncOnUIThread(OnSetupTourClosed);
+            }
+        }
+
+        private void OnSetupTourClosed()
+        {
+            // the review asked for while the setup tour was shown waited for it to close
+            if (isPolicyNotificationSubsribed && policyManager.NeedPolicyReview)
+            {
+                ProcessFolderSyncPolicyUpdate();
             }
         }
 

@@ -10,10 +10,12 @@ using Sync.Common.Entities.Policies;
 using Sync.Desktop.Core.Application;
 using Sync.Desktop.Core.Indexer.Local;
 using Sync.Desktop.Core.Items;
+using Sync.Desktop.Core.Items.Dto;
 using Sync.Desktop.Core.Notification;
 using Sync.Desktop.Core.Notification.Dto;
 using Sync.Desktop.Core.Notification.Impl;
 using Sync.Desktop.Core.Policies;
+using Sync.Desktop.Core.Storage;
 using Sync.Server.WebServices.StorageService.Client.StorageService;
 using Sync.Tests.ServiceClients;
 using Sync.Tests.SyncJobs;
@@ -117,6 +119,33 @@ namespace Sync.Tests.StorageClient
 				File.WriteAllText(Path.Combine(core.SyncFolder, "Project", "b.txt"), "from the user");
 				Assert.True(SyncCore.Eventually(() => storage.BeginGetFolderEntries(shared).Result.Data.SelectMany(b => b).Any(e => e.ServerPath.Name == "b.txt"), 40));
 			}
+		}
+
+		[Fact]
+		public void ALeftLinkedShareIsRemovedLocally()
+		{
+			using (var server = new StorageServerFixture("--share documents/Project"))
+			using (var core = new SyncCore(server))
+			{
+				string project = Path.Combine(core.SyncFolder, "Project");
+				var folder = LinkAndSync(core, project);
+
+				core.Resolve<ISharingManager>().LeaveInternalShare(folder.PathMapping.ServerPath, folder.LinkPath);
+
+				Assert.True(SyncCore.Eventually(() => !Directory.Exists(project) && core.Item(project) == null, 40), core.Describe(project));
+			}
+		}
+
+		/// <summary>Links the share in the sync folder, as another client of the user would, and waits for a file of the user to be uploaded.</summary>
+		private static FolderDto LinkAndSync(SyncCore core, string project)
+		{
+			var storage = core.Resolve<IStorageServiceClient>();
+			ServerPath shared = storage.GetPermissions().Data.Single().Path;
+			storage.CreateLink(ServerPath.CreateSyncFolderPath(core.UserID).Append("Project"), shared);
+			Assert.True(SyncCore.Eventually(() => Directory.Exists(project), 40));
+			File.WriteAllText(Path.Combine(project, "b.txt"), "from the user");
+			Assert.True(SyncCore.Eventually(() => storage.BeginGetFolderEntries(shared).Result.Data.SelectMany(b => b).Any(e => e.ServerPath.Name == "b.txt"), 40));
+			return (FolderDto)core.Item(project);
 		}
 
 		private static string Sha256(byte[] bytes)

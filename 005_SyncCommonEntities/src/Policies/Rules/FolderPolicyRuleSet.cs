@@ -66,11 +66,12 @@ namespace Sync.Common.Entities.Policies.Rules
         }
 
         /// <summary>
-        /// Returns the rule set without the rules that turn syncing off, which say the same as no rule.
+        /// Returns the rule set without the rules that turn syncing off, which say the same as no rule, and without the sync
+        /// folder's rule, which is always synced.
         /// </summary>
         public FolderPolicyRuleSet GetNormalizedRuleSet()
         {
-            return new FolderPolicyRuleSet(GetPolicyRules().Where(rule => rule.IsSynced));
+            return new FolderPolicyRuleSet(GetPolicyRules().Where(rule => rule.IsSynced && !rule.RelativePath.Equals(TopLevelFoldersName.FileSync.GetStringValue(), StringComparison.OrdinalIgnoreCase)));
         }
 
         /// <summary>

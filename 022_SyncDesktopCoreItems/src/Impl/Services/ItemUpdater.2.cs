@@ -104,6 +104,7 @@ namespace Sync.Desktop.Core.Items.Impl.Services
         public void CompleteActivity(IInternalItem item, ItemActivityCompletionInfo completeActivity)
         {
             itemStateMachineManager.CompleteActivity(item, completeActivity);
+            item.CompleteRecalculation();
         }
 
         public void RemoveServerItemTag(ServerItemKey itemKey, long revision, string tagName)

@@ -380,6 +380,7 @@ namespace Sync.Desktop.Core.Items.Impl.Services
         {
             item.ShouldRecalculateState = false;
             itemStateMachineManager.RecalculateItemState(item);
+            item.CompleteRecalculation();
             TryRemoveItems();
         }
 

@@ -53,10 +53,10 @@ namespace Sync.Desktop.Core.Engine.Impl.Tasks.Local
         {
             IItemQueryWithOptions<IItem> query =
                 ItemQueries.Create<IItem>()
-                           .Where(item => item.State == ItemState.Remote)
+                           .Where(item => item.State == ItemState.ShouldUnmap)
                            .WithOptions()
                            .FileSpacePath(ItemToProcess.PathMapping.ServerPath)
-                           .Traverse(TraversalDirection.Both)
+                           .Traverse(TraversalDirection.Up)
                            .Build();
 
             ItemDto[] itemsToDelete = ItemManager.FindItems(query);
