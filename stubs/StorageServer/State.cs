@@ -201,6 +201,25 @@ public class Store
 	}
 
 	/// <summary>
+	/// Adds a permission event to the shared folder's file space for the user's permission on it: updated or deleted.
+	/// </summary>
+	public long AddPermissionEvent(JsonObject permission, string action) => AddEvent(new Item { Path = (string)permission["path"] }, "permission", action, new JsonObject
+	{
+		["target_type"] = "folder", ["grantee_identity"] = S.Identity, ["grantee_display_name"] = DisplayName, ["level"] = permission["level"]?.DeepClone(),
+		["is_linked"] = permission["is_linked"]?.DeepClone(), ["link_path"] = permission["link_path"]?.DeepClone(),
+		["owner_display_name"] = SharerDisplayName, ["user_identity"] = SharerIdentity, ["user_display_name"] = SharerDisplayName
+	});
+
+	/// <summary>Refuses a write into a folder shared with the user at a level that allows none.</summary>
+	public void CheckWritable(string path)
+	{
+		if (S.Permissions.Any(p => (string)p["level"] == "read" && (path + "/").StartsWith((string)p["path"] + "/", StringComparison.OrdinalIgnoreCase)))
+		{
+			throw new ApiError(403, "Forbidden", "The share allows no changes at " + path);
+		}
+	}
+
+	/// <summary>
 	/// Shares the sharer's folder (a path in its file space, created if missing) with the user at the level; a share that
 	/// the options no longer name is taken back.
 	/// </summary>
@@ -210,6 +229,11 @@ public class Store
 		foreach (var permission in S.Permissions.Where(p => !string.Equals((string)p["path"], path, StringComparison.OrdinalIgnoreCase)).ToList())
 		{
 			S.Permissions.Remove(permission);
+			AddPermissionEvent(permission, "deleted");
+			foreach (var link in S.Items.Values.Where(i => i.Type == "link" && !i.Deleted && string.Equals(i.TargetPath, (string)permission["path"], StringComparison.OrdinalIgnoreCase)).ToList())
+			{
+				Delete(link);
+			}
 			AddShareEvent(permission, "deleted");
 		}
 		S.SharerEmail = sharerEmail;
@@ -234,6 +258,7 @@ public class Store
 		else if ((string)existing["level"] != level)
 		{
 			existing["level"] = level;
+			AddPermissionEvent(existing, "updated");
 			AddShareEvent(existing, "updated");
 		}
 		Save();

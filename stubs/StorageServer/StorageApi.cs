@@ -43,6 +43,7 @@ public static class StorageApi
 			var received = new FileInfo(store.BlobPath(blob)).Length;
 			lock (store.Lock)
 			{
+				store.CheckWritable(path);
 				(long revision, int version) result;
 				if (first == 0)
 				{
@@ -159,6 +160,7 @@ public static class StorageApi
 			lock (store.Lock)
 			{
 				var item = File(ItemPath(ctx, "file"));
+				store.CheckWritable(item.Path);
 				var ifMatch = ctx.Request.Headers.IfMatch.ToString();
 				if (ifMatch != "" && !string.Equals(ifMatch, item.Current.Sha256, StringComparison.OrdinalIgnoreCase))
 				{
@@ -172,6 +174,7 @@ public static class StorageApi
 		{
 			lock (store.Lock)
 			{
+				store.CheckWritable(ItemPath(ctx, "folder"));
 				return Done(ctx, store.CreateFolder(ItemPath(ctx, "folder")));
 			}
 		});
@@ -256,6 +259,8 @@ public static class StorageApi
 			{
 				var path = ItemPath(ctx, "objects");
 				var item = store.Find(path) ?? throw new ApiError(404, "NotFound", "No item at " + path);
+				store.CheckWritable(path);
+				store.CheckWritable((string)body?["path"] ?? path);
 				if (long.TryParse(ctx.Request.Headers["X-If-Revision"].ToString(), out var expected) && item.Revision > expected)
 				{
 					throw new ApiError(412, "PreconditionFailed", "The item has changed on the server.");

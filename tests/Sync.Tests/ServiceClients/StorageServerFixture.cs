@@ -20,7 +20,8 @@ namespace Sync.Tests.ServiceClients
 
 		private static readonly Lazy<string> ServerDll = new Lazy<string>(BuildServer, LazyThreadSafetyMode.ExecutionAndPublication);
 
-		private readonly Process process;
+		private readonly int port;
+		private Process process;
 
 		public StorageServerFixture() : this(string.Empty)
 		{
@@ -29,15 +30,26 @@ namespace Sync.Tests.ServiceClients
 		/// <param name="moreOptions">more options of the stand-in, e.g. "--update-version 2.0.0.0 --installer FILE"</param>
 		internal StorageServerFixture(string moreOptions)
 		{
-			int port = GetFreePort();
+			port = GetFreePort();
 			BaseUri = new Uri("http://127.0.0.1:" + port + "/");
-
-			process = StartDotnet(string.Format("\"{0}\" --urls http://127.0.0.1:{1} --user {2} --password {3} {4}", ServerDll.Value, port, UserEmail, UserPassword, moreOptions));
-			WaitUntilListening(port);
+			Start(moreOptions);
 		}
 
 		/// <summary>The address the client's LocatorServiceBaseUri setting points at.</summary>
 		public Uri BaseUri { get; private set; }
+
+		/// <summary>Stops the stand-in and starts it again on its port with other options (with the same --data it keeps its state).</summary>
+		internal void Restart(string moreOptions)
+		{
+			Dispose();
+			Start(moreOptions);
+		}
+
+		private void Start(string moreOptions)
+		{
+			process = StartDotnet(string.Format("\"{0}\" --urls http://127.0.0.1:{1} --user {2} --password {3} {4}", ServerDll.Value, port, UserEmail, UserPassword, moreOptions));
+			WaitUntilListening(port);
+		}
 
 		public void Dispose()
 		{

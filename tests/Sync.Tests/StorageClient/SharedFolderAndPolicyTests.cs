@@ -11,6 +11,7 @@ using Sync.Desktop.Core.Application;
 using Sync.Desktop.Core.Indexer.Local;
 using Sync.Desktop.Core.Items;
 using Sync.Desktop.Core.Items.Dto;
+using Sync.Desktop.Core.Items.StateMachine;
 using Sync.Desktop.Core.Notification;
 using Sync.Desktop.Core.Notification.Dto;
 using Sync.Desktop.Core.Notification.Impl;
@@ -58,6 +59,33 @@ namespace Sync.Tests.StorageClient
 				Assert.True(SyncCore.Eventually(() => items.GetPreparedMappings().Any(m => (string)m.LocalPath == desktop)
 					&& Directory.Exists(Path.Combine(desktop, ".Sync", "Spool Files")) && indexer.AllMappedFoldersAreIndexed, 30));
 				Assert.True(SyncCore.Eventually(() => !(items.IsSyncNeeded || indexer.IsIndexingInProgress), 30));
+			}
+			File.Delete(policyFile);
+		}
+
+		[Fact]
+		public void AnEnforcedFolderPolicyLeftAsItIsIsSavedWithTheSyncFolderRowAndAChangedOneRefused()
+		{
+			string policyFile = Path.GetTempFileName();
+			File.WriteAllText(policyFile, "{\"rules\":[{\"type\":\"folder\",\"relative_path\":\"desktop\",\"is_synced\":true},{\"type\":\"folder\",\"relative_path\":\"music\",\"is_synced\":false},"
+				+ "{\"type\":\"enforce\",\"target_rule_type\":\"folder\",\"is_enforced\":true}]}");
+			using (var server = new StorageServerFixture("--policy \"" + policyFile + "\""))
+			using (var core = new SyncCore(server))
+			{
+				var policies = core.Resolve<IPolicyManager>();
+				Assert.True(SyncCore.Eventually(() => policies.HasAdminPolicy, 30));
+				string desktop = Path.Combine(core.DataFolder, "Desktop");
+				Directory.CreateDirectory(Path.Combine(desktop, ".Sync"));
+				core.Resolve<IApplicationSettingsManager>().GetSettings().DesktopFolderPath = desktop;
+
+				// the rows of the setup wizard and the approval window hold the sync folder
+				var rows = policies.GetPolicy(PolicyType.Admin).GetFolderRuleSetCopy();
+				rows.SetFolderIsSynced("filesync", true);
+				policies.SaveAndApplyFolderPolicy(rows, true);
+				Assert.Contains(core.Resolve<IMappingManager>().GetMappings(), m => m.ServerPath.Name == "desktop" && (string)m.LocalPath == desktop);
+
+				rows.SetFolderIsSynced("music", true);
+				Assert.Throws<InvalidOperationException>(() => policies.SaveAndApplyFolderPolicy(rows, true));
 			}
 			File.Delete(policyFile);
 		}
@@ -134,6 +162,31 @@ namespace Sync.Tests.StorageClient
 
 				Assert.True(SyncCore.Eventually(() => !Directory.Exists(project) && core.Item(project) == null, 40), core.Describe(project));
 			}
+		}
+
+		[Fact]
+		public void AShareLoweredToReadTakesNoUploadsAndTakenBackIsRemovedLocally()
+		{
+			string data = Path.Combine(Path.GetTempPath(), "sync-server-" + Guid.NewGuid().ToString("N"));
+			using (var server = new StorageServerFixture("--data \"" + data + "\" --share documents/Project"))
+			using (var core = new SyncCore(server))
+			{
+				string project = Path.Combine(core.SyncFolder, "Project");
+				LinkAndSync(core, project);
+
+				server.Restart("--data \"" + data + "\" --share documents/Project --share-level read");
+				Assert.True(SyncCore.Eventually(() => core.Item(project).PermissionLevel == PermissionLevel.Read, 40), core.Describe(project));
+				string refused = Path.Combine(project, "c.txt");
+				File.WriteAllText(refused, "not for the sharer");
+				Assert.True(SyncCore.Eventually(() => core.Item(refused).State == ItemState.DoesNotNeedSync, 40), core.Describe(refused));
+				var storage = core.Resolve<IStorageServiceClient>();
+				Assert.DoesNotContain(storage.BeginGetFolderEntries(core.Item(project).PathMapping.ServerPath).Result.Data.SelectMany(b => b), e => e.ServerPath.Name == "c.txt");
+
+				File.Delete(refused); // a file never synced stays on disk when the folder is unmapped
+				server.Restart("--data \"" + data + "\"");
+				Assert.True(SyncCore.Eventually(() => !Directory.Exists(project) && core.Item(project) == null, 40), core.Describe(project));
+			}
+			Directory.Delete(data, true);
 		}
 
 		/// <summary>Links the share in the sync folder, as another client of the user would, and waits for a file of the user to be uploaded.</summary>
