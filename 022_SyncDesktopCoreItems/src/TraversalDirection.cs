@@ -6,7 +6,6 @@ namespace Sync.Desktop.Core.Items
         Down,
 
         // Other name the callers use
-        Descending = Down,
-        Both = Down
+        Descending = Down
     }
 }

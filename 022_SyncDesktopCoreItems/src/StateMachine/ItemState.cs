@@ -192,7 +192,6 @@ namespace Sync.Desktop.Core.Items.StateMachine
         DeletionOnServerStarted = ShouldDeleteFromServer,
         DeletionScanned = DeletionFromServerNeeded,
         DeletionOnServerInterrupted = ServerFileDeletionNeeded,
-        Remote = WaitingForUnmap,
         Root = Synced,
         PreviewDownloadedAndSynced = Synced,
         VersionConflict = ResolveVersionConflictNeeded,
