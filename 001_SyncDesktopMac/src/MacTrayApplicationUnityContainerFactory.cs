@@ -96,7 +96,6 @@ namespace Sync.Desktop.Mac
                 .RegisterType<IManagementServiceHandler, ManagementServiceHandler>()
                 .RegisterType<ITestingServiceHandler, TestingServiceHandler>()
                 .RegisterTypeAsSingleton<IApplicationLoginService, ApplicationLoginService>()
-                .RegisterTypeAsSingleton<IDesktopPluginManager, MacDesktopPluginManager>()
                 .RegisterTypeAsSingleton<ClientFileInfoManager>()
                 .RegisterType<IClientFileInfoManager, ClientFileInfoManager>()
                 .RegisterType<IFileVersionsProvider, ClientFileInfoManager>()

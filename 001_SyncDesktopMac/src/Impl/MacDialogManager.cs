@@ -83,6 +83,18 @@ namespace Sync.Desktop.Mac.Impl
             {
                 titles.Add(ButtonTypes.Retry.GetStringValue());
             }
+            if ((buttons & ButtonTypes.Abort) != 0)
+            {
+                titles.Add(ButtonTypes.Abort.GetStringValue());
+            }
+            if ((buttons & ButtonTypes.Close) != 0)
+            {
+                titles.Add(ButtonTypes.Close.GetStringValue());
+            }
+            if ((buttons & ButtonTypes.TryAgain) != 0)
+            {
+                titles.Add(ButtonTypes.TryAgain.GetStringValue());
+            }
             if (titles.Count > 3)
             {
                 throw new ArgumentException("More then tree buttons are not supported");

@@ -28,7 +28,6 @@ namespace Sync.Desktop.Mac.Impl
                                                                IUnifiedLoginSettingsProvider unifiedLoginSettingsProvider,
                                                                IPolicyManager policyManager,
                                                                Func<IApplicationLoginService> applicationLoginServiceFactory,
-                                                               IDesktopPluginManager desktopPluginManager,
                                                                Func<ISyncEngineApplicationService> syncEnginApplicationServiceFactory)
 
             : base(syncEnginApplicationServiceFactory)
@@ -45,7 +44,6 @@ namespace Sync.Desktop.Mac.Impl
             Guard.NotNull(unifiedLoginSettingsProvider, "unifiedLoginSettingsProvider");
             Guard.NotNull(policyManager, "policyManager");
             Guard.NotNull(applicationLoginServiceFactory, "applicationLoginServiceFactory");
-            Guard.NotNull(desktopPluginManager, "desktopPluginManager");
 
             this.RegisterProcessor<IApplicationShutdownManager>(applicationShutdownManager);
             this.RegisterProcessor<IUnlinkerWithLocalDataRemoval>(unlinker);
@@ -59,7 +57,6 @@ namespace Sync.Desktop.Mac.Impl
             this.RegisterProcessor<IUnifiedLoginSettingsProvider>(unifiedLoginSettingsProvider);
             this.RegisterProcessor<IPolicyManager>(policyManager);
             this.RegisterProcessorFactory(typeof(IApplicationLoginService), applicationLoginServiceFactory);
-            this.RegisterProcessor<IDesktopPluginManager>(desktopPluginManager);
         }
     }
 }

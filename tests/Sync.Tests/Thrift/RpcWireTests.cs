@@ -73,7 +73,6 @@ namespace Sync.Tests.Thrift
 				.RegisterTypeAsSingleton<ISyncFolderManager, MacSyncFolderManager>()
 				.RegisterTypeAsSingleton<IDialogManager, MacDialogManager>()
 				.RegisterTypeAsSingleton<IApplicationLoginService, ApplicationLoginService>()
-				.RegisterTypeAsSingleton<IDesktopPluginManager, MacDesktopPluginManager>()
 				.RegisterTypeAsSingleton<ClientFileInfoManager>()
 				.RegisterType<IClientFileInfoManager, ClientFileInfoManager>()
 				.RegisterType<IFileVersionsProvider, ClientFileInfoManager>()
