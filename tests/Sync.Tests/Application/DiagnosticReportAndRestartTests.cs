@@ -68,11 +68,10 @@ namespace Sync.Tests.Application
 				Assert.Contains("Restart application in diagnostic mode. Attempt 3 from 3.", tray.Log);
 				tray.WaitForExit();
 				Assert.Contains("/EnableDiagnostic:true /RecoveryAttempt:3", File.ReadAllText(Path.Combine(folder, "host.log")));
-			}
 
-			using (var tray = new Tray(this, "/EnableDiagnostic:true /RecoveryAttempt:3"))
-			{
-				tray.WaitFor("Service 'TcpThriftServer' started.");
+				// the restarter starts the tray again, on the same output
+				tray.WaitFor("Service 'TcpThriftServer' started.", 2);
+				Assert.Contains("Diagnostic mode enabled.", tray.Log);
 				tray.Call("Testing", p => { new TestingService.Client(p).emulateUnhandledException(); return 0; });
 
 				tray.WaitFor("Cannot restart application in diagnostic mode. Maximum allowed attempts (3) reached.");
@@ -119,12 +118,12 @@ namespace Sync.Tests.Application
 				get { lock (output) { return output.ToString(); } }
 			}
 
-			public void WaitFor(string line)
+			public void WaitFor(string line, int times = 1)
 			{
 				var deadline = DateTime.UtcNow.AddSeconds(60);
 				lock (output)
 				{
-					while (!output.ToString().Contains(line))
+					while (output.ToString().Split(new[] { line }, StringSplitOptions.None).Length <= times)
 					{
 						Assert.True(DateTime.UtcNow < deadline, "no '" + line + "' in:\n" + output);
 						Monitor.Wait(output, 500);
@@ -149,6 +148,12 @@ namespace Sync.Tests.Application
 
 			public void Dispose()
 			{
+				int restarted;
+				// a tray that the restarter started again names itself in the server info file
+				if (new ThriftServerInfoFile(Path.Combine(appFolder, "RpcServerInfo")).TryReadPID(out restarted) && restarted != process.Id)
+				{
+					Process.GetProcessById(restarted).Kill();
+				}
 				if (!process.HasExited)
 				{
 					process.Kill();

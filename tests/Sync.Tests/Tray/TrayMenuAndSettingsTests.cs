@@ -105,6 +105,35 @@ namespace Sync.Tests.Tray
 		}
 
 		[Fact]
+		public void SettingsTab_SyncFolderMovedIntoItself_ShowsTheRefusalAndKeepsTheFolder()
+		{
+			tray.Click(tray.MenuItem("Settings"));
+			var settings = tray.WaitForModal<SettingsViewController>();
+			var location = Member<SettingsTabViewController>(settings, "settingsTabController");
+			var shown = new StringWriter();
+			var console = Console.Out;
+			Console.SetOut(shown);
+			try
+			{
+				TrayTests.OnUiThread(() =>
+				{
+					var pathControl = Member<NSPathControl>(location, "syncFolderPathControl");
+					pathControl.ClickedPathItem = new NSPathComponentCell { Url = new NSUrl(tray.SyncFolderPath, true) };
+					return location.PerformSelector(new Selector("selectedPathChanged:"), pathControl);
+				});
+			}
+			finally
+			{
+				Console.SetOut(console);
+			}
+
+			Assert.Contains("[Close] answered Close", shown.ToString());
+			Assert.False(location.NeedRemap);
+			TrayTests.OnUiThread(() => settings.PerformSelector(new Selector("cancelButtonClicked:"), null));
+			Assert.True(WaitFor(() => TrayTests.OnUiThread(() => !(NSApplication.SharedApplication.ModalWindow?.WindowController is SettingsViewController))));
+		}
+
+		[Fact]
 		public void Start_UpdateMarkerStands_HandsOffAndCloses()
 		{
 			string folder = Path.Combine(tray.Root, "handoff");
