@@ -175,6 +175,29 @@ namespace Sync.Tests.Thrift
 			Assert.True(SyncCore.Eventually(() => File.ReadAllText(file) == "plan"), core.Describe(file));
 		}
 
+		[Fact]
+		public void RefusedMappingsAndASyncIssueReachTheCallerUnderTheNamesTheCodeSet()
+		{
+			var sync = new SyncService.Client(new TMultiplexedProtocol(protocol, "Sync"));
+			var management = new ManagementService.Client(new TMultiplexedProtocol(protocol, "Management"));
+
+			// a folder of the sync folder's server path, mapped to a new local folder: it exists in a mapping already
+			string local = Path.Combine(core.DataFolder, "Elsewhere");
+			Directory.CreateDirectory(local);
+			var conflict = Assert.Throws<CouldNotCreateMappingException>(() => sync.createMapping(new MappingInfo { LocalPath = local, RelativeEffectiveServerFolderPath = "filesync/Elsewhere" }));
+			Assert.Equal(CouldNotCreateMappingReason.FolderAlreadyExists, conflict.Reason);
+			// a local folder that can't be read or written
+			var unreadable = Assert.Throws<CouldNotCreateMappingException>(() => sync.createMapping(new MappingInfo { LocalPath = "/nonexistent/Elsewhere", RelativeEffectiveServerFolderPath = "documents" }));
+			Assert.Equal(CouldNotCreateMappingReason.PathHasReadWritePermissionProblems, unreadable.Reason);
+
+			// a folder renamed for a name conflict, as the engine reports it
+			string renamed = Path.Combine(core.SyncFolder, "Plans(2)");
+			core.Resolve<Sync.Desktop.Core.Common.SyncIssues.ISyncIssuesTrackingService>().ReportSyncIssue(Sync.Desktop.Core.Common.SyncIssues.SyncIssueTypes.FolderNameConflict,
+				new Sync.Desktop.Core.Common.SyncIssues.AffectedItemInfo(LocalPath.Create(renamed)));
+			Assert.Equal(SyncIssueTypes.FolderNameConflict, Assert.Single(management.getSyncIssueList()).IssueType);
+			Assert.Contains("two or more folders with the same name", File.ReadAllText(management.saveCurrentIssuesReportToFile()));
+		}
+
 		private static string Sha256(string file)
 		{
 			return Sha256(File.ReadAllBytes(file));
