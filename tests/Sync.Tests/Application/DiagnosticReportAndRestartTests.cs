@@ -140,7 +140,7 @@ namespace Sync.Tests.Application
 			{
 				int port;
 				Assert.True(new ThriftServerInfoFile(Path.Combine(appFolder, "RpcServerInfo")).TryReadPort(out port));
-				using (var socket = new TcpClient("127.0.0.1", port))
+				using (var socket = new TcpClient("127.0.0.1", port) { ReceiveTimeout = 30000 })
 				{
 					return call(new TMultiplexedProtocol(new TBinaryProtocol(new TStreamTransport(socket.GetStream(), socket.GetStream())), service));
 				}

@@ -101,7 +101,7 @@ namespace Sync.Tests.SyncJobs
 		{
 			string name = NewName(".txt");
 			string file = LocalFile(name, "to delete");
-			Assert.True(SyncCore.Eventually(() => ServerNames().Contains(name)), core.Describe(file));
+			Assert.True(SyncCore.Eventually(() => ServerNames().Contains(name) && core.Item(file).IsSynced), core.Describe(file));
 
 			File.Delete(file);
 
@@ -126,7 +126,7 @@ namespace Sync.Tests.SyncJobs
 		{
 			string name = NewName(".txt");
 			string file = LocalFile(name, "to rename");
-			Assert.True(SyncCore.Eventually(() => ServerNames().Contains(name)), core.Describe(file));
+			Assert.True(SyncCore.Eventually(() => ServerNames().Contains(name) && core.Item(file).IsSynced), core.Describe(file));
 
 			string newName = NewName(".txt");
 			File.Move(file, Path.Combine(core.SyncFolder, newName));

@@ -70,6 +70,7 @@ namespace Sync.Tests.Thrift
             int port;
             Assert.True(new ThriftServerInfoFile(Path.Combine(folder, "RpcServerInfo")).TryReadPort(out port));
             socket.Connect("127.0.0.1", port);
+            socket.ReceiveTimeout = 30000;
             protocol = new TBinaryProtocol(new TStreamTransport(socket.GetStream(), socket.GetStream()));
         }
 

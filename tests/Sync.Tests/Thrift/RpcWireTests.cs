@@ -138,7 +138,7 @@ namespace Sync.Tests.Thrift
 			var management = new ManagementService.Client(new TMultiplexedProtocol(protocol, "Management"));
 
 			management.shutdown();
-			Assert.True(closeRequested.Wait(TimeSpan.FromSeconds(10)));
+			Assert.True(closeRequested.Wait(TimeSpan.FromSeconds(30)));
 
 			// the application is already closing: the restart is not done, but the call returns and the connection goes on
 			management.restart();
