@@ -7,6 +7,10 @@ using System.Net.Sockets;
 using System.Runtime.CompilerServices;
 using System.Threading;
 
+// The test classes run one after another: each starts stand-ins on ports picked free beforehand, trays and sync cores
+// with timed waits, and the machine-wide updater marker is written by one of them.
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
 namespace Sync.Tests.ServiceClients
 {
 	/// <summary>
