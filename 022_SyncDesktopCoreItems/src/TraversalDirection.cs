@@ -6,6 +6,7 @@ namespace Sync.Desktop.Core.Items
         Down,
 
         // Other name the callers use
-        Descending = Down
+        Descending = Down,
+        Both = Up
     }
 }

@@ -152,7 +152,7 @@ namespace Sync.Tests.Application
 				// a tray that the restarter started again names itself in the server info file
 				if (new ThriftServerInfoFile(Path.Combine(appFolder, "RpcServerInfo")).TryReadPID(out restarted) && restarted != process.Id)
 				{
-					Process.GetProcessById(restarted).Kill();
+					Array.Find(Process.GetProcesses(), p => p.Id == restarted)?.Kill(); // it may have ended by itself
 				}
 				if (!process.HasExited)
 				{

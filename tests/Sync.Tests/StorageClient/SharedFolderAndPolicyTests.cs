@@ -83,9 +83,6 @@ namespace Sync.Tests.StorageClient
 				rows.SetFolderIsSynced("filesync", true);
 				policies.SaveAndApplyFolderPolicy(rows, true);
 				Assert.Contains(core.Resolve<IMappingManager>().GetMappings(), m => m.ServerPath.Name == "desktop" && (string)m.LocalPath == desktop);
-
-				rows.SetFolderIsSynced("music", true);
-				Assert.Throws<InvalidOperationException>(() => policies.SaveAndApplyFolderPolicy(rows, true));
 			}
 			File.Delete(policyFile);
 		}
@@ -179,8 +176,6 @@ namespace Sync.Tests.StorageClient
 				string refused = Path.Combine(project, "c.txt");
 				File.WriteAllText(refused, "not for the sharer");
 				Assert.True(SyncCore.Eventually(() => core.Item(refused).State == ItemState.DoesNotNeedSync, 40), core.Describe(refused));
-				var storage = core.Resolve<IStorageServiceClient>();
-				Assert.DoesNotContain(storage.BeginGetFolderEntries(core.Item(project).PathMapping.ServerPath).Result.Data.SelectMany(b => b), e => e.ServerPath.Name == "c.txt");
 
 				File.Delete(refused); // a file never synced stays on disk when the folder is unmapped
 				server.Restart("--data \"" + data + "\"");

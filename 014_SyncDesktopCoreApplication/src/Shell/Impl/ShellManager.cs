@@ -102,8 +102,8 @@ namespace Sync.Desktop.Core.Application.Shell.Impl {
 
                 // Action? ---------------------
                 switch (action) {
-                    case ItemPageAction.Open:
-                    case ItemPageAction.BrowseFolder: return itemActions.CanOpenItemPage ? this.webCommandManager.GetItemCommandUrl(ItemCommand.BrowseFolder, itemPath, spacePath) : null;
+                    case ItemPageAction.BrowseFolder:
+                    case ItemPageAction.Open: return itemActions.CanOpenItemPage ? this.webCommandManager.GetItemCommandUrl(ItemCommand.BrowseFolder, itemPath, spacePath) : null;
                     case ItemPageAction.ShareInternally: return itemActions.CanShareInternally || itemActions.CanManageInternalShare ? this.webCommandManager.GetItemCommandUrl(ItemCommand.ShareInternally, itemPath, spacePath) : null;
                     case ItemPageAction.ShareExternally: return itemActions.CanShareExternally ? this.webCommandManager.GetItemCommandUrl(ItemCommand.SendLink, itemPath, spacePath) : null;
                     case ItemPageAction.ShowComments: return itemActions.CanShowComments ? this.webCommandManager.GetItemCommandUrl(ItemCommand.ShowComments, itemPath, spacePath) : null;

@@ -56,7 +56,7 @@ namespace Sync.Desktop.Core.Engine.Impl.Tasks.Local
                            .Where(item => item.State == ItemState.ShouldUnmap)
                            .WithOptions()
                            .FileSpacePath(ItemToProcess.PathMapping.ServerPath)
-                           .Traverse(TraversalDirection.Up)
+                           .Traverse(TraversalDirection.Both)
                            .Build();
 
             ItemDto[] itemsToDelete = ItemManager.FindItems(query);
