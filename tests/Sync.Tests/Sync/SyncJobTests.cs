@@ -11,6 +11,9 @@ using Sync.Desktop.Core.Application;
 using Sync.Desktop.Core.Policies;
 using Sync.Desktop.Core.Storage;
 using Sync.Desktop.Core.Engine;
+using Sync.Desktop.Core.Engine.Impl.Spooling;
+using Sync.Desktop.Core.Indexer.Server;
+using Sync.Desktop.Common.UI;
 using Sync.Desktop.Core.Common.Services;
 using Sync.Desktop.Core.Items.StateMachine;
 using Sync.Desktop.Core.Items;
@@ -201,6 +204,40 @@ namespace Sync.Tests.SyncJobs
 			Assert.Equal(content, File.ReadAllText(Path.Combine(core.DataFolder, name)));
 		}
 
+		[Fact]
+		public void PausingALimitedUploadFourTimesWhileItsBodyIsSentPausesAtOnceAndTheFileEndsUploaded()
+		{
+			core.Configuration.SetSpeedLimits(new SpeedLimits(SpeedLimitsConvertor.ConvertToBps(150), 0)); // the Bandwidth tab's upload limit
+			var content = new byte[2000000];
+			new Random(31).NextBytes(content);
+			string name = NewName(".bin");
+			string file = Path.Combine(core.SyncFolder, name);
+			File.WriteAllBytes(file, content);
+
+			// "Pause syncing" and "Resume syncing": the services that SyncEngineApplicationService suspends and resumes
+			IService[] services = { (IService)core.Resolve<ISyncEngine>(), (IService)core.Resolve<ISpoolManager>(), (IService)core.Resolve<IServerIndexer>() };
+			for (int pause = 1; pause <= 4; pause++)
+			{
+				Assert.True(SyncCore.Eventually(() =>
+				{
+					long remaining = core.Resolve<ISyncEngine>().GetSyncProgress().Upload.RemainingBytes;
+					return remaining > 0 && remaining < content.Length;
+				}, 20), "upload " + pause + " sent nothing");
+				var paused = System.Threading.Tasks.Task.Run(() => { foreach (IService service in services) service.Suspend(); });
+				Assert.True(paused.Wait(TimeSpan.FromSeconds(10)), "pause " + pause + " did not end within 10 s");
+				foreach (IService service in services.Reverse())
+				{
+					service.Resume();
+				}
+			}
+
+			Assert.True(SyncCore.Eventually(() => core.Item(file).IsSynced, 40), core.Describe(file));
+			string downloaded = Path.Combine(core.DataFolder, name);
+			core.Resolve<IFileTransferManager>().DownloadFile(new FileDownloadParameters(ServerFile(name), LocalPath.Create(downloaded), content.Length,
+				FileHash.CreateFromString(Sha256(content)), true, 0, null), CancellationToken.None, null);
+			Assert.Equal(Sha256(content), Sha256(File.ReadAllBytes(downloaded)));
+		}
+
 		public void Dispose()
 		{
 			core.Dispose();
@@ -245,9 +282,14 @@ namespace Sync.Tests.SyncJobs
 
 		private static string Sha256(string content)
 		{
+			return Sha256(Encoding.UTF8.GetBytes(content));
+		}
+
+		private static string Sha256(byte[] content)
+		{
 			using (var sha = SHA256.Create())
 			{
-				return string.Concat(sha.ComputeHash(Encoding.UTF8.GetBytes(content)).Select(b => b.ToString("x2")));
+				return string.Concat(sha.ComputeHash(content).Select(b => b.ToString("x2")));
 			}
 		}
 	}

@@ -123,5 +123,10 @@ namespace Sync.Server.WebServices.StorageService.Client.Common.Impl
         {
             return request.GetRequestStream();
         }
+
+        public void Abort()
+        {
+            request.Abort();
+        }
     }
 }

@@ -73,9 +73,18 @@ namespace Sync.Server.WebServices.StorageService.Client.Common.Impl
             {
                 if (requestBodyWriter.CanWriteBody)
                 {
-                    using (Stream requestStream = httpRequest.GetRequestStream())
+                    try
                     {
-                        requestBodyWriter.WriteRequestBody(requestStream);
+                        using (Stream requestStream = httpRequest.GetRequestStream())
+                        {
+                            requestBodyWriter.WriteRequestBody(requestStream);
+                        }
+                    }
+                    catch
+                    {
+                        // A body left half written keeps its connection taken until the request is aborted.
+                        httpRequest.Abort();
+                        throw;
                     }
                 }
 
