@@ -12,13 +12,15 @@ namespace Sync.Desktop.Common.UI.UnifiedLogin
 		InternetExplorer11OrHigherRequired,
 		FileServerSyncDisabled,
 		AuthorizationError,
-		CredentialsRejected,
 		DisallowedCertificateError,
 		GenericError,
 		LoginError,
-		NotConnectedToInternetError,
 		PartialAuthorizationFailed,
 		PresenceConnectionError,
-		UnexpectedError
+
+		// Other name the callers use
+		CredentialsRejected = InvalidCredentials,
+		NotConnectedToInternetError = NetworkConnectionFailed,
+		UnexpectedError = Unknown
 	}
 }

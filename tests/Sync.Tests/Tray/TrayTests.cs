@@ -16,6 +16,7 @@ using Sync.Desktop.Core.Application.Entities;
 using Sync.Desktop.Core.Configuration;
 using Sync.Desktop.Mac;
 using Sync.Tests.ServiceClients;
+using Sync.Tests.SyncJobs;
 using Xunit;
 
 namespace Sync.Tests.Tray
@@ -105,6 +106,22 @@ namespace Sync.Tests.Tray
 
 			Assert.Equal("Redirect URI is invalid", Assert.IsType<InvalidOperationException>(error.InnerException).Message);
 			Assert.Null(loginService.Credentials);
+		}
+
+		[Fact]
+		public void LoginWindow_PageConnectionRefused_ShowsTheConnectionError()
+		{
+			// the login page's address is a port where nothing listens
+			var controller = OnUiThread(() =>
+			{
+				var c = new UnifiedLoginWindowController(new LoginSettings(new Uri("http://127.0.0.1:1/signin/done/")), new NoUser(), new RecordingLoginService(), new NoShutdown());
+				Assert.NotNull(c.Window);
+				return c;
+			});
+
+			Assert.True(SyncCore.Eventually(() => OnUiThread(() => !Outlet<NSButton>(controller, "retryLoginButton").Hidden), 30));
+			Assert.Equal("No connection detected", OnUiThread(() => Outlet<NSTextField>(controller, "loginErrorMessage").StringValue));
+			Assert.Equal("Please check your internet connection and try again", OnUiThread(() => Outlet<NSTextField>(controller, "loginErrorHelp").StringValue));
 		}
 
 		[Fact]
