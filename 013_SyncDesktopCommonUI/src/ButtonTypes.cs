@@ -16,8 +16,8 @@ namespace Sync.Desktop.Common.UI
 		Retry = 16,
 		Abort = 32,
 		Close = 64,
-		TryAgain = 128,
 		OK = Ok,
-		Okay = Ok
+		Okay = Ok,
+		TryAgain = Retry
 	}
 }

@@ -83,17 +83,9 @@ namespace Sync.Desktop.Mac.Impl
             {
                 titles.Add(ButtonTypes.Retry.GetStringValue());
             }
-            if ((buttons & ButtonTypes.Abort) != 0)
-            {
-                titles.Add(ButtonTypes.Abort.GetStringValue());
-            }
             if ((buttons & ButtonTypes.Close) != 0)
             {
                 titles.Add(ButtonTypes.Close.GetStringValue());
-            }
-            if ((buttons & ButtonTypes.TryAgain) != 0)
-            {
-                titles.Add(ButtonTypes.TryAgain.GetStringValue());
             }
             if (titles.Count > 3)
             {

@@ -59,7 +59,10 @@ namespace Foundation
 			{
 				return false;
 			}
-			var mount = new DriveInfo(path).RootDirectory.FullName;
+			// The mount that holds the path: the longest mount point that the path is or lies under.
+			var drive = DriveInfo.GetDrives().Where(d => path == d.Name || path.StartsWith(d.Name.TrimEnd('/') + "/"))
+				.OrderByDescending(d => d.Name.Length).First();
+			var mount = drive.Name;
 			switch ((string)key)
 			{
 				case "NSURLVolumeURLKey": value = new NSUrl(mount, true); break;
@@ -67,7 +70,7 @@ namespace Foundation
 				case "NSURLVolumeIsLocalKey": value = NSNumber.FromBoolean(true); break;
 				case "NSURLVolumeCreationDateKey": value = (NSDate)Directory.GetCreationTimeUtc(mount); break;
 				case "NSURLContentModificationDateKey": value = (NSDate)(Directory.Exists(path) ? Directory.GetLastWriteTimeUtc(path) : File.GetLastWriteTimeUtc(path)); break;
-				case "NSURLVolumeAvailableCapacityKey": value = new NSNumber(new DriveInfo(mount).AvailableFreeSpace); break;
+				case "NSURLVolumeAvailableCapacityKey": value = new NSNumber(drive.AvailableFreeSpace); break;
 				default: return false;
 			}
 			return true;
