@@ -1,6 +1,6 @@
 /*
  * Unlinks the account through the base Unlinker, then deletes the local data left behind. The
- * synced top-level folders and every known file item are captured before the unlink and used
+ * synced top-level folders and every known file item with a local path are captured before the unlink and used
  * afterwards. Known files are deleted one by one. Each synced top-level folder is then emptied of
  * subfolders, ignored files and empty folders, depth first. Finally the sync folder and its file
  * manager link are removed, and single delete failures are logged and skipped.
@@ -183,7 +183,7 @@ namespace Sync.Desktop.Core.Application.Impl
 		{
 			IItemQueryWithOptions<IFile> itemsToRemoveQuery =
 				ItemQueries.Create<IFile>().Where(x => true).BuildWithDefaultOptions();
-			return ItemManager.FindItems(itemsToRemoveQuery);
+			return ItemManager.FindItems(itemsToRemoveQuery).Where(x => x.PathMapping.LocalPath != null).ToArray();
 		}
 	}
 }

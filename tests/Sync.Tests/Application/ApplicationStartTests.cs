@@ -34,7 +34,9 @@ using Sync.Desktop.Core.Thrift.Server.Impl;
 using Sync.Desktop.Core.Thrift.Server.Impl.Configuration;
 using Sync.Server.WebServices.StorageService.Client.MessageBus;
 using Sync.Server.WebServices.Websocket;
+using Sync.Server.WebServices.StorageService.Client.StorageService;
 using Sync.Tests.ServiceClients;
+using Sync.Tests.StorageClient;
 using Sync.Tests.SyncJobs;
 using Xunit;
 using Path = System.IO.Path;
@@ -139,6 +141,28 @@ namespace Sync.Tests.Application
 
 			Assert.False(Directory.Exists(SyncFolder));
 			Assert.False(Directory.Exists(DataFolder));
+		}
+
+		[Fact]
+		public void UnlinkRemovingLocalDataRemovesTheMappedFilesWhenTheUserHasFilesInAFolderNotMappedHere()
+		{
+			string file = Path.Combine(SyncFolder, "notes.txt");
+			Directory.CreateDirectory(SyncFolder);
+			File.WriteAllText(file, "mine");
+			ServerPath elsewhere;
+			using (var other = new SyncCore(server)) // another device of the user puts a file in Documents
+			{
+				elsewhere = ServerPath.CreateTopLevelFolderPath(other.UserID, TopLevelFoldersName.Documents).Append("report-" + Guid.NewGuid().ToString("N") + ".txt");
+				byte[] content = Encoding.UTF8.GetBytes("elsewhere");
+				Assert.True(other.Resolve<IStorageServiceClient>().UploadFile(StorageClientTests.FileInfo(elsewhere, content), new MemoryStream(content), null, null, CancellationToken.None).Data.IsCompleted);
+			}
+			var container = StartSyncing();
+			var items = container.Resolve<IItemManager>();
+			Assert.True(Eventually(() => items.FindItemMappedLocally(LocalPath.Create(file)) != null && items.FindItems(elsewhere, ServerPath.CreateFileSpacePath(userID)).Length > 0), "no items");
+
+			container.Resolve<IUnlinkerWithLocalDataRemoval>().UnlinkAndRemoveLocalData();
+
+			Assert.False(File.Exists(file));
 		}
 
 		public void Dispose()

@@ -189,7 +189,7 @@ namespace Sync.Tests.StorageClient
 			return folder;
 		}
 
-		private static ServerFileInfo FileInfo(ServerPath path, byte[] content)
+		internal static ServerFileInfo FileInfo(ServerPath path, byte[] content)
 		{
 			return new ServerFileInfo(path, false, DateTime.UtcNow, content.Length, FileHash.CreateFromString(Sha256(content)), 0);
 		}
@@ -201,7 +201,7 @@ namespace Sync.Tests.StorageClient
 			return content;
 		}
 
-		private static string Sha256(byte[] content)
+		internal static string Sha256(byte[] content)
 		{
 			using (var sha = SHA256.Create())
 			{
