@@ -59,10 +59,10 @@ namespace Foundation
 			{
 				return false;
 			}
-			// The mount that holds the path: the longest mount point that the path is or lies under.
-			var drive = DriveInfo.GetDrives().Where(d => path == d.Name || path.StartsWith(d.Name.TrimEnd('/') + "/"))
-				.OrderByDescending(d => d.Name.Length).First();
-			var mount = drive.Name;
+			// The mount that holds the path: the longest mount point that the path is or lies under (from /proc/mounts:
+			// Mono's DriveInfo lists only the mounts of a device file, and a DriveInfo of any path is "/").
+			var mount = File.ReadAllLines("/proc/mounts").Select(line => line.Split(' ')[1])
+				.Where(m => path == m || path.StartsWith(m.TrimEnd('/') + "/")).OrderByDescending(m => m.Length).First();
 			switch ((string)key)
 			{
 				case "NSURLVolumeURLKey": value = new NSUrl(mount, true); break;
@@ -70,7 +70,7 @@ namespace Foundation
 				case "NSURLVolumeIsLocalKey": value = NSNumber.FromBoolean(true); break;
 				case "NSURLVolumeCreationDateKey": value = (NSDate)Directory.GetCreationTimeUtc(mount); break;
 				case "NSURLContentModificationDateKey": value = (NSDate)(Directory.Exists(path) ? Directory.GetLastWriteTimeUtc(path) : File.GetLastWriteTimeUtc(path)); break;
-				case "NSURLVolumeAvailableCapacityKey": value = new NSNumber(drive.AvailableFreeSpace); break;
+				case "NSURLVolumeAvailableCapacityKey": value = new NSNumber(new Mono.Unix.UnixDriveInfo(mount).AvailableFreeSpace); break;
 				default: return false;
 			}
 			return true;
