@@ -59,7 +59,10 @@ namespace Foundation
 			{
 				return false;
 			}
-			var mount = new DriveInfo(path).RootDirectory.FullName;
+			// The mount that holds the path: the longest mount point that the path is or lies under (from /proc/mounts:
+			// Mono's DriveInfo lists only the mounts of a device file, and a DriveInfo of any path is "/").
+			var mount = File.ReadAllLines("/proc/mounts").Select(line => line.Split(' ')[1])
+				.Where(m => path == m || path.StartsWith(m.TrimEnd('/') + "/")).OrderByDescending(m => m.Length).First();
 			switch ((string)key)
 			{
 				case "NSURLVolumeURLKey": value = new NSUrl(mount, true); break;
@@ -67,7 +70,7 @@ namespace Foundation
 				case "NSURLVolumeIsLocalKey": value = NSNumber.FromBoolean(true); break;
 				case "NSURLVolumeCreationDateKey": value = (NSDate)Directory.GetCreationTimeUtc(mount); break;
 				case "NSURLContentModificationDateKey": value = (NSDate)(Directory.Exists(path) ? Directory.GetLastWriteTimeUtc(path) : File.GetLastWriteTimeUtc(path)); break;
-				case "NSURLVolumeAvailableCapacityKey": value = new NSNumber(new DriveInfo(mount).AvailableFreeSpace); break;
+				case "NSURLVolumeAvailableCapacityKey": value = new NSNumber(new Mono.Unix.UnixDriveInfo(mount).AvailableFreeSpace); break;
 				default: return false;
 			}
 			return true;
