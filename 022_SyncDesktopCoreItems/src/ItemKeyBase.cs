@@ -30,6 +30,16 @@ namespace Sync.Desktop.Core.Items
             return null;
         }
 
+        public static bool operator ==(ItemKeyBase<TPath> left, ItemKeyBase<TPath> right)
+        {
+            return Equals(left, right);
+        }
+
+        public static bool operator !=(ItemKeyBase<TPath> left, ItemKeyBase<TPath> right)
+        {
+            return !Equals(left, right);
+        }
+
         public bool Equals(ItemKeyBase<TPath> other)
         {
             if (ReferenceEquals(null, other))

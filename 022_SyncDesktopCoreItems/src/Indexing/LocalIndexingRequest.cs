@@ -50,6 +50,16 @@ namespace Sync.Desktop.Core.Items.Indexing
             }
         }
 
+        public static bool operator ==(LocalIndexingRequest left, LocalIndexingRequest right)
+        {
+            return Equals(left, right);
+        }
+
+        public static bool operator !=(LocalIndexingRequest left, LocalIndexingRequest right)
+        {
+            return !Equals(left, right);
+        }
+
         public bool Equals(LocalIndexingRequest other)
         {
             return !ReferenceEquals(null, other) && other.GetType() == GetType() && ItemKey.Equals(other.ItemKey) && IndexingDepth == other.IndexingDepth;
