@@ -80,6 +80,31 @@ namespace Sync.Tests.SyncJobs
 		}
 
 		[Fact]
+		public void AFolderWhoseSyncIsTurnedOffAndAtOnceOnAgainKeepsItsFilesLocallyAndOnTheServerAfterARestart()
+		{
+			string name = NewName(string.Empty);
+			Directory.CreateDirectory(Path.Combine(SyncFolder, name));
+			File.WriteAllText(Path.Combine(SyncFolder, name, "delta.txt"), "delta");
+			File.WriteAllText(Path.Combine(SyncFolder, name, "eps.txt"), "eps");
+			var first = new SyncCore(server, root);
+			Assert.True(SyncCore.Eventually(() => IsSynced(first, name + "/delta.txt") && IsSynced(first, name + "/eps.txt")), first.Describe(Path.Combine(SyncFolder, name, "eps.txt")));
+
+			ChangeSync(first, name, SelectiveSyncState.Disabled);
+			ChangeSync(first, name, SelectiveSyncState.Enabled);
+			Assert.True(SyncCore.Eventually(() => IsSynced(first, name + "/delta.txt") && IsSynced(first, name + "/eps.txt")
+				&& File.Exists(Path.Combine(SyncFolder, name, "delta.txt")) && File.Exists(Path.Combine(SyncFolder, name, "eps.txt"))), first.Describe(Path.Combine(SyncFolder, name, "eps.txt")));
+			first.Stop();
+
+			using (var second = new SyncCore(server, root))
+			{
+				string marker = NewName(".txt");
+				File.WriteAllText(Path.Combine(SyncFolder, marker), "after the start's indexing");
+				Assert.True(SyncCore.Eventually(() => IsSynced(second, marker)), second.Describe(Path.Combine(SyncFolder, marker)));
+				Assert.True(IsSynced(second, name + "/delta.txt") && IsSynced(second, name + "/eps.txt"), second.Describe(Path.Combine(SyncFolder, name, "eps.txt")));
+			}
+		}
+
+		[Fact]
 		public void AfterADamagedItemsDatabaseIsDroppedAMappedDocumentsFolderSyncsAgain()
 		{
 			string documents = Path.Combine(root, "Documents");
