@@ -182,8 +182,8 @@ namespace Sync.Desktop.Core.Application.Impl
 		private ItemDto[] GetItemsToRemove()
 		{
 			IItemQueryWithOptions<IFile> itemsToRemoveQuery =
-				ItemQueries.Create<IFile>().Where(x => true).BuildWithDefaultOptions();
-			return ItemManager.FindItems(itemsToRemoveQuery).Where(x => x.PathMapping.LocalPath != null).ToArray();
+				ItemQueries.Create<IFile>().Where(x => x.PathMapping.LocalPath != null).BuildWithDefaultOptions();
+			return ItemManager.FindItems(itemsToRemoveQuery);
 		}
 	}
 }
