@@ -15,7 +15,13 @@ using Microsoft.AspNetCore.WebUtilities;
 using StorageServer;
 
 var builder = WebApplication.CreateBuilder(args);
-builder.WebHost.ConfigureKestrel(k => k.Limits.MaxRequestBodySize = null);
+// No minimum body data rate: a resumed upload sends nothing while the client encrypts again the bytes the server holds
+// (at its upload limit), before it sends the rest.
+builder.WebHost.ConfigureKestrel(k =>
+{
+	k.Limits.MaxRequestBodySize = null;
+	k.Limits.MinRequestBodyDataRate = null;
+});
 builder.Logging.SetMinimumLevel(LogLevel.Warning);
 var config = builder.Configuration;
 var dataFolder = config["data"] ?? Path.Combine(Path.GetTempPath(), "StorageServer-" + Guid.NewGuid().ToString("N"));

@@ -15,6 +15,27 @@ public static class StorageApi
 
 		Item File(string path) => store.Find(path) is { Type: "file" } item ? item : throw new ApiError(404, "NotFound", "No file at " + path);
 
+		// Appends a following part, held in the blob, to the spool of the upload it follows (caller holds store.Lock).
+		Spool AppendPart(string path, string sha256, long first, string blob)
+		{
+			var spool = store.S.Spools.GetValueOrDefault(path);
+			if (spool == null || !string.Equals(spool.Sha256, sha256, StringComparison.OrdinalIgnoreCase))
+			{
+				throw new ApiError(412, "PreconditionFailed", "No upload of this content is in progress.");
+			}
+			if (new FileInfo(store.BlobPath(spool.Blob)).Length != first)
+			{
+				throw new ApiError(416, "InvalidRange", "The part does not follow the bytes held.");
+			}
+			using (var target = new FileStream(store.BlobPath(spool.Blob), FileMode.Append))
+			using (var part = System.IO.File.OpenRead(store.BlobPath(blob)))
+			{
+				part.CopyTo(target);
+			}
+			System.IO.File.Delete(store.BlobPath(blob));
+			return spool;
+		}
+
 		IResult Done(HttpContext ctx, long revision)
 		{
 			ctx.Response.Headers["X-Revision"] = revision.ToString();
@@ -27,11 +48,6 @@ public static class StorageApi
 		{
 			var path = ItemPath(ctx, "file");
 			var headers = ctx.Request.Headers;
-			var blob = Guid.NewGuid().ToString("N");
-			await using (var file = System.IO.File.Create(store.BlobPath(blob)))
-			{
-				await ctx.Request.Body.CopyToAsync(file);
-			}
 			var range = headers.ContentRange.ToString();
 			long first = 0, total = -1;
 			if (range.StartsWith("bytes "))
@@ -39,6 +55,36 @@ public static class StorageApi
 				var parts = range[6..].Split('-', '/');
 				first = long.Parse(parts[0]);
 				total = long.Parse(parts[2]);
+			}
+			var blob = Guid.NewGuid().ToString("N");
+			try
+			{
+				await using var file = System.IO.File.Create(store.BlobPath(blob));
+				await ctx.Request.Body.CopyToAsync(file);
+			}
+			catch (Exception) when (first > 0)
+			{
+				// The body of a following part ended early (the client aborted it): its bytes are kept in the spool, so that a
+				// resumed upload sends only the rest.
+				lock (store.Lock)
+				{
+					try
+					{
+						store.CheckWritable(path);
+						AppendPart(path, headers["X-If-Upload-SHA256"].ToString(), first, blob);
+						store.Save();
+					}
+					catch (ApiError)
+					{
+						System.IO.File.Delete(store.BlobPath(blob));
+					}
+				}
+				throw;
+			}
+			catch (Exception)
+			{
+				System.IO.File.Delete(store.BlobPath(blob));
+				throw;
 			}
 			var received = new FileInfo(store.BlobPath(blob)).Length;
 			lock (store.Lock)
@@ -73,6 +119,10 @@ public static class StorageApi
 					}
 					else
 					{
+						if (store.S.Spools.GetValueOrDefault(path) is { } replaced)
+						{
+							System.IO.File.Delete(store.BlobPath(replaced.Blob));
+						}
 						store.S.Spools[path] = new Spool
 						{
 							Sha256 = sha256, ClientId = headers["X-Client-ID"].FirstOrDefault() ?? Guid.Empty.ToString(), KeyId = keyId, Size = size, Total = total, Modified = modified, Blob = blob
@@ -83,21 +133,7 @@ public static class StorageApi
 				}
 				else
 				{
-					var spool = store.S.Spools.GetValueOrDefault(path);
-					if (spool == null || !string.Equals(spool.Sha256, headers["X-If-Upload-SHA256"].ToString(), StringComparison.OrdinalIgnoreCase))
-					{
-						throw new ApiError(412, "PreconditionFailed", "No upload of this content is in progress.");
-					}
-					if (new FileInfo(store.BlobPath(spool.Blob)).Length != first)
-					{
-						throw new ApiError(416, "InvalidRange", "The part does not follow the bytes held.");
-					}
-					using (var target = new FileStream(store.BlobPath(spool.Blob), FileMode.Append))
-					using (var part = System.IO.File.OpenRead(store.BlobPath(blob)))
-					{
-						part.CopyTo(target);
-					}
-					System.IO.File.Delete(store.BlobPath(blob));
+					var spool = AppendPart(path, headers["X-If-Upload-SHA256"].ToString(), first, blob);
 					if (first + received < spool.Total)
 					{
 						store.Save();

@@ -238,6 +238,41 @@ namespace Sync.Tests.SyncJobs
 			Assert.Equal(Sha256(content), Sha256(File.ReadAllBytes(downloaded)));
 		}
 
+		[Fact]
+		public void AnUploadPausedAfterItsTransferStateWasSavedResumesPastTheBytesTheServerHolds()
+		{
+			core.Configuration.SetSpeedLimits(new SpeedLimits(SpeedLimitsConvertor.ConvertToBps(150), 0));
+			var content = new byte[4000000];
+			new Random(34).NextBytes(content);
+			string name = NewName(".bin");
+			string file = Path.Combine(core.SyncFolder, name);
+			File.WriteAllBytes(file, content);
+
+			// the transfer state is saved 15 s into the upload
+			Assert.True(SyncCore.Eventually(() => core.Item(file) != null
+				&& core.Resolve<ISpoolManager>().FindSpoolFileInfo(core.Item(file).ID)?.EncryptedFileTransferState != null, 40), core.Describe(file));
+			IService[] services = { (IService)core.Resolve<ISyncEngine>(), (IService)core.Resolve<ISpoolManager>(), (IService)core.Resolve<IServerIndexer>() };
+			foreach (IService service in services)
+			{
+				service.Suspend();
+			}
+			long held = 0;
+			Assert.True(SyncCore.Eventually(() => (held = storage.GetFileUploadInfo(ServerFile(name)).Data.UploadedFileSize) > 8, 10), "held " + held);
+			var watch = Stopwatch.StartNew();
+			foreach (IService service in services.Reverse())
+			{
+				service.Resume();
+			}
+
+			// the client encrypts the held bytes again and sends the rest, at 150 kB/s: a failed resume waits 30 s and sends all
+			Assert.True(SyncCore.Eventually(() => core.Item(file).IsSynced, 60), core.Describe(file));
+			Assert.True(watch.Elapsed < TimeSpan.FromSeconds(content.Length / 150000 + 15), "held " + held + ", the resumed upload took " + watch.Elapsed);
+			string downloaded = Path.Combine(core.DataFolder, name);
+			core.Resolve<IFileTransferManager>().DownloadFile(new FileDownloadParameters(ServerFile(name), LocalPath.Create(downloaded), content.Length,
+				FileHash.CreateFromString(Sha256(content)), true, 0, null), CancellationToken.None, null);
+			Assert.Equal(Sha256(content), Sha256(File.ReadAllBytes(downloaded)));
+		}
+
 		public void Dispose()
 		{
 			core.Dispose();
