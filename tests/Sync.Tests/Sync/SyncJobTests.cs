@@ -242,15 +242,15 @@ namespace Sync.Tests.SyncJobs
 		public void AnUploadPausedAfterItsTransferStateWasSavedResumesPastTheBytesTheServerHolds()
 		{
 			core.Configuration.SetSpeedLimits(new SpeedLimits(SpeedLimitsConvertor.ConvertToBps(150), 0));
-			var content = new byte[4000000];
+			var content = new byte[6000000];
 			new Random(34).NextBytes(content);
 			string name = NewName(".bin");
 			string file = Path.Combine(core.SyncFolder, name);
 			File.WriteAllBytes(file, content);
 
-			// the transfer state is saved 15 s into the upload
+			// the transfer state is saved 15 s into the upload, and 30 s at the earliest after the start
 			Assert.True(SyncCore.Eventually(() => core.Item(file) != null
-				&& core.Resolve<ISpoolManager>().FindSpoolFileInfo(core.Item(file).ID)?.EncryptedFileTransferState != null, 40), core.Describe(file));
+				&& core.Resolve<ISpoolManager>().FindSpoolFileInfo(core.Item(file).ID)?.EncryptedFileTransferState != null, 45), core.Describe(file));
 			IService[] services = { (IService)core.Resolve<ISyncEngine>(), (IService)core.Resolve<ISpoolManager>(), (IService)core.Resolve<IServerIndexer>() };
 			foreach (IService service in services)
 			{
@@ -258,15 +258,16 @@ namespace Sync.Tests.SyncJobs
 			}
 			long held = 0;
 			Assert.True(SyncCore.Eventually(() => (held = storage.GetFileUploadInfo(ServerFile(name)).Data.UploadedFileSize) > 8, 10), "held " + held);
+			core.Configuration.SetSpeedLimits(new SpeedLimits(0, 0));
 			var watch = Stopwatch.StartNew();
 			foreach (IService service in services.Reverse())
 			{
 				service.Resume();
 			}
 
-			// the client encrypts the held bytes again and sends the rest, at 150 kB/s: a failed resume waits 30 s and sends all
+			// without a limit the rest goes at once: a failed resume waits 30 s and sends all
 			Assert.True(SyncCore.Eventually(() => core.Item(file).IsSynced, 60), core.Describe(file));
-			Assert.True(watch.Elapsed < TimeSpan.FromSeconds(content.Length / 150000 + 15), "held " + held + ", the resumed upload took " + watch.Elapsed);
+			Assert.True(watch.Elapsed < TimeSpan.FromSeconds(20), "held " + held + ", the resumed upload took " + watch.Elapsed);
 			string downloaded = Path.Combine(core.DataFolder, name);
 			core.Resolve<IFileTransferManager>().DownloadFile(new FileDownloadParameters(ServerFile(name), LocalPath.Create(downloaded), content.Length,
 				FileHash.CreateFromString(Sha256(content)), true, 0, null), CancellationToken.None, null);
