@@ -214,8 +214,7 @@ namespace Sync.Tests.SyncJobs
 			string file = Path.Combine(core.SyncFolder, name);
 			File.WriteAllBytes(file, content);
 
-			// "Pause syncing" and "Resume syncing": the services that SyncEngineApplicationService suspends and resumes
-			IService[] services = { (IService)core.Resolve<ISyncEngine>(), (IService)core.Resolve<ISpoolManager>(), (IService)core.Resolve<IServerIndexer>() };
+			IService[] services = PauseSyncingServices();
 			for (int pause = 1; pause <= 4; pause++)
 			{
 				Assert.True(SyncCore.Eventually(() =>
@@ -232,10 +231,7 @@ namespace Sync.Tests.SyncJobs
 			}
 
 			Assert.True(SyncCore.Eventually(() => core.Item(file).IsSynced, 40), core.Describe(file));
-			string downloaded = Path.Combine(core.DataFolder, name);
-			core.Resolve<IFileTransferManager>().DownloadFile(new FileDownloadParameters(ServerFile(name), LocalPath.Create(downloaded), content.Length,
-				FileHash.CreateFromString(Sha256(content)), true, 0, null), CancellationToken.None, null);
-			Assert.Equal(Sha256(content), Sha256(File.ReadAllBytes(downloaded)));
+			AssertTheServerFileHolds(name, content);
 		}
 
 		[Fact]
@@ -251,7 +247,7 @@ namespace Sync.Tests.SyncJobs
 			// the transfer state is saved 15 s into the upload, and 30 s at the earliest after the start
 			Assert.True(SyncCore.Eventually(() => core.Item(file) != null
 				&& core.Resolve<ISpoolManager>().FindSpoolFileInfo(core.Item(file).ID)?.EncryptedFileTransferState != null, 45), core.Describe(file));
-			IService[] services = { (IService)core.Resolve<ISyncEngine>(), (IService)core.Resolve<ISpoolManager>(), (IService)core.Resolve<IServerIndexer>() };
+			IService[] services = PauseSyncingServices();
 			foreach (IService service in services)
 			{
 				service.Suspend();
@@ -268,15 +264,26 @@ namespace Sync.Tests.SyncJobs
 			// without a limit the rest goes at once: a failed resume waits 30 s and sends all
 			Assert.True(SyncCore.Eventually(() => core.Item(file).IsSynced, 60), core.Describe(file));
 			Assert.True(watch.Elapsed < TimeSpan.FromSeconds(20), "held " + held + ", the resumed upload took " + watch.Elapsed);
-			string downloaded = Path.Combine(core.DataFolder, name);
-			core.Resolve<IFileTransferManager>().DownloadFile(new FileDownloadParameters(ServerFile(name), LocalPath.Create(downloaded), content.Length,
-				FileHash.CreateFromString(Sha256(content)), true, 0, null), CancellationToken.None, null);
-			Assert.Equal(Sha256(content), Sha256(File.ReadAllBytes(downloaded)));
+			AssertTheServerFileHolds(name, content);
 		}
 
 		public void Dispose()
 		{
 			core.Dispose();
+		}
+
+		/// <summary>"Pause syncing" and "Resume syncing": the services that SyncEngineApplicationService suspends and resumes.</summary>
+		private IService[] PauseSyncingServices()
+		{
+			return new[] { (IService)core.Resolve<ISyncEngine>(), (IService)core.Resolve<ISpoolManager>(), (IService)core.Resolve<IServerIndexer>() };
+		}
+
+		private void AssertTheServerFileHolds(string name, byte[] content)
+		{
+			string downloaded = Path.Combine(core.DataFolder, name);
+			core.Resolve<IFileTransferManager>().DownloadFile(new FileDownloadParameters(ServerFile(name), LocalPath.Create(downloaded), content.Length,
+				FileHash.CreateFromString(Sha256(content)), true, 0, null), CancellationToken.None, null);
+			Assert.Equal(Sha256(content), Sha256(File.ReadAllBytes(downloaded)));
 		}
 
 		private static string NewName(string extension)
