@@ -43,7 +43,6 @@ namespace Sync.Desktop.Core.Items
             switch (compareMode)
             {
                 case FileMetadataCompareMode.ContentModificationRelatedOnly:
-                    return LastModifiedDate == other.LastModifiedDate && Size == other.Size && Equals(Hash, other.Hash);
                 case FileMetadataCompareMode.DataVersion:
                     return LastModifiedDate == other.LastModifiedDate && Size == other.Size;
                 default:

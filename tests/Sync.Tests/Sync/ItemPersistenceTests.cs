@@ -1,16 +1,20 @@
 using System;
 using System.IO;
 using System.Linq;
+using NLog;
+using NLog.Config;
 using Sync.Common.Entities.FileSystem;
 using Sync.Common.Entities.Policies.Rules;
 using Sync.Desktop.Core.Application;
 using Sync.Desktop.Core.Application.SelfDiagnostic;
+using Sync.Desktop.Core.Engine.Impl.Tasks.Local;
 using Sync.Desktop.Core.Policies;
 using Sync.Desktop.Core.Items;
 using Sync.Desktop.Core.Items.Dto;
 using Sync.Desktop.Core.Items.StateMachine;
 using Sync.Server.WebServices.StorageService.Client.StorageService;
 using Sync.Tests.ServiceClients;
+using Sync.Tests.Tray;
 using Xunit;
 using Path = System.IO.Path;
 
@@ -31,7 +35,7 @@ namespace Sync.Tests.SyncJobs
 
 		/// <summary>Files are written while no core runs, so that the start's own indexing finds them.</summary>
 		[Fact]
-		public void ARestartedClientLoadsItsItemsAndUploadsOnlyTheFileChangedWhileStopped()
+		public void ARestartedClientLoadsItsItemsAndHashesAndUploadsOnlyTheFileChangedWhileStopped()
 		{
 			string kept = NewName(".txt");
 			string changed = NewName(".txt");
@@ -44,12 +48,21 @@ namespace Sync.Tests.SyncJobs
 			first.Stop();
 
 			File.WriteAllText(Path.Combine(SyncFolder, changed), "changed while stopped");
+			var hashed = new TrayMenuAndSettingsTests.LineTarget();
+			var logging = LogManager.Configuration ?? new LoggingConfiguration();
+			logging.AddRule(LogLevel.Debug, LogLevel.Fatal, hashed, typeof(ComputeFileHashTask).FullName);
+			LogManager.Configuration = logging;
 
 			using (var second = new SyncCore(server, root))
 			{
 				Assert.Equal(keptID, second.Item(Path.Combine(SyncFolder, kept)).ID);
 				Assert.True(SyncCore.Eventually(() => ServerFile(second, changed).VersionNumber == 2 && IsSynced(second, changed)), second.Describe(Path.Combine(SyncFolder, changed)));
 				Assert.Equal(1, ServerFile(second, kept).VersionNumber);
+				lock (hashed.Lines)
+				{
+					Assert.Contains(hashed.Lines, line => line.Contains(changed));
+					Assert.DoesNotContain(hashed.Lines, line => line.Contains(kept));
+				}
 			}
 		}
 

@@ -212,8 +212,8 @@ namespace Sync.Tests.Tray
 		{
 		}
 
-		/// <summary>The tray's log lines (its own namespace), as the tray writes them.</summary>
-		private sealed class LineTarget : TargetWithLayout
+		/// <summary>The log lines of the loggers that a rule hands to it, as they are written.</summary>
+		internal sealed class LineTarget : TargetWithLayout
 		{
 			public readonly System.Collections.Generic.List<string> Lines = new System.Collections.Generic.List<string>();
 
