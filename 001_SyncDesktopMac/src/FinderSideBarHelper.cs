@@ -82,7 +82,6 @@ namespace Sync.Desktop.Mac
                 }
                 finally
                 {
-                    SafeRelease (kLSSharedFileListFavoriteItems.Handle);
                     SafeRelease (itemRef);
                     SafeRelease (ssList);
                     SafeDlClose (ssLibHandle);
@@ -129,7 +128,10 @@ namespace Sync.Desktop.Mac
                     for (int i = 0; i < listSnapshot.Count(); i++)
                     {
                         var itemRef = listSnapshot[i].Handle;
-                        if (string.Equals(NSString.FromHandle (LSSharedFileListItemCopyDisplayName (itemRef)), pathLastSegment, StringComparison.InvariantCultureIgnoreCase))
+                        var displayNameRef = LSSharedFileListItemCopyDisplayName (itemRef);
+                        var displayName = NSString.FromHandle (displayNameRef);
+                        SafeRelease (displayNameRef);
+                        if (string.Equals(displayName, pathLastSegment, StringComparison.InvariantCultureIgnoreCase))
                         {
                             LSSharedFileListItemRemove (ssList, itemRef);
                             break;
@@ -138,7 +140,6 @@ namespace Sync.Desktop.Mac
                 }
                 finally
                 {
-                    SafeRelease (kLSSharedFileListFavoriteItems.Handle);
                     SafeRelease (listSnapshotRef);
                     SafeRelease (ssList);
                     SafeDlClose (ssLibHandle);
