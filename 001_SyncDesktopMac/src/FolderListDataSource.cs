@@ -14,7 +14,7 @@ namespace Sync.Desktop.Mac
             new Dictionary<TreeFolderViewModel, TreeFolderViewModelContainer>();
 
         public FolderListDataSource(IntPtr ptr)
-            : base()
+            : base(ptr)
         {
         }
 

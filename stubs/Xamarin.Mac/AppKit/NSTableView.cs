@@ -99,6 +99,9 @@ namespace AppKit
 
 	public class NSOutlineViewDataSource : NSObject
 	{
+		public NSOutlineViewDataSource() { }
+		protected NSOutlineViewDataSource(IntPtr handle) : base(handle) { }
+
 		public virtual nint GetChildrenCount(NSOutlineView outlineView, NSObject item) => 0;
 		public virtual NSObject GetChild(NSOutlineView outlineView, nint childIndex, NSObject item) => null;
 		public virtual bool ItemExpandable(NSOutlineView outlineView, NSObject item) => false;
