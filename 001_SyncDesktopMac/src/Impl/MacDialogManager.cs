@@ -28,10 +28,34 @@ namespace Sync.Desktop.Mac.Impl
                     {
                         foreach (var alertButtonTitle in alertButtonTitles)
                         {
-                            alert.AddButton(alertButtonTitle);
+                            var button = alert.AddButton(alertButtonTitle);
+                            var buttonType = (ButtonTypes)Enum.Parse(typeof(ButtonTypes), alertButtonTitle);
+                            if ((enabledButtons & buttons) != 0)
+                            {
+                                button.Enabled = (enabledButtons & buttonType) != 0;
+                            }
+                            if ((defaultButtons & buttons) != 0)
+                            {
+                                if ((defaultButtons & buttonType) != 0)
+                                {
+                                    button.KeyEquivalent = "\r";
+                                }
+                                else if (button.KeyEquivalent == "\r")
+                                {
+                                    button.KeyEquivalent = string.Empty;
+                                }
+                            }
                         }
                         alert.AlertStyle = ParseDialogType(dialogType);
-                        alert.MessageText = message;
+                        if (!string.IsNullOrEmpty(title))
+                        {
+                            alert.MessageText = title;
+                            alert.InformativeText = message;
+                        }
+                        else
+                        {
+                            alert.MessageText = message;
+                        }
                         result = (NSAlertButtonReturn)(long)alert.RunModal();
                     }
                 });

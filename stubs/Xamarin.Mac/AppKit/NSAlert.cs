@@ -25,6 +25,7 @@ namespace AppKit
 		readonly List<NSButton> buttons = new List<NSButton>();
 
 		public string MessageText { get; set; } = string.Empty;
+		public string InformativeText { get; set; } = string.Empty;
 		public NSAlertStyle AlertStyle { get; set; }
 
 		public NSButton AddButton(string title)
@@ -40,7 +41,7 @@ namespace AppKit
 		{
 			var answer = NextAnswer;
 			NextAnswer = 1;
-			Console.WriteLine("alert: {0} [{1}] answered {2}", MessageText, string.Join(" | ", buttons.ConvertAll(b => b.Title)), answer <= buttons.Count ? buttons[answer - 1].Title : answer.ToString());
+			Console.WriteLine("alert: {0}{1} [{2}] answered {3}", MessageText, string.IsNullOrEmpty(InformativeText) ? string.Empty : " - " + InformativeText, string.Join(" | ", buttons.ConvertAll(b => b.Title)), answer <= buttons.Count ? buttons[answer - 1].Title : answer.ToString());
 			return (nint)((long)NSAlertButtonReturn.First + answer - 1);
 		}
 	}

@@ -136,6 +136,7 @@ namespace AppKit
 		public NSAttributedString AttributedTitle { get => AttributedStringValue; set => AttributedStringValue = value; }
 		public NSCellStateValue State { get; set; }
 		public NSImage Image { get; set; }
+		public string KeyEquivalent { get; set; } = string.Empty;
 	}
 
 	public class NSTextField : NSControl
