@@ -87,6 +87,8 @@ namespace Sync.Desktop.Mac.Impl
                         progressMessageViewController = new ProgressViewController();
                         SetCreatingReportProgressState(progressMessageViewController);
                         progressMessageViewController.ShowModalProgressWindow();
+                        if (progressMessageViewController.DialogResult == ButtonTypes.Cancel)
+                            cancellationTokenSource.Cancel();
                     });
                 }
             }
@@ -107,6 +109,7 @@ namespace Sync.Desktop.Mac.Impl
         protected override Task SendManuallyRequestedDiagnosticReportAsync(CancellationToken cancellationToken)
         {
             var cts = new CancellationTokenSource();
+            var creationFailed = false;
 
             UIThreadHelper.ExecuteOnUIThread(() =>
             {
@@ -131,7 +134,11 @@ namespace Sync.Desktop.Mac.Impl
                         catch (Exception e)
                         {
                             Logger.Error(e, "An error occured while report creating.");
-                            progressMessageViewController.CloseProgressWindow();
+                            UIThreadHelper.ExecuteOnUIThread(() =>
+                                {
+                                    creationFailed = true;
+                                    progressMessageViewController.CloseProgressWindow();
+                                });
                         }
                     });
 
@@ -142,7 +149,8 @@ namespace Sync.Desktop.Mac.Impl
                         {
                             try
                             {
-                                progressMessageViewController.ShowModalProgressWindow();
+                                if (!creationFailed)
+                                    progressMessageViewController.ShowModalProgressWindow();
                                 if (progressMessageViewController.DialogResult == ButtonTypes.Cancel)
                                     cts.Cancel();
                                 tcs.TrySetResult(null);
