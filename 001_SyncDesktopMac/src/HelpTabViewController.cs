@@ -181,12 +181,16 @@ namespace Sync.Desktop.Mac
 
         private void BrowseUri(Uri uri)
         {
-            Process.Start ("/usr/bin/open", "\"" + uri.AbsoluteUri + "\"");
+            using (Process.Start ("/usr/bin/open", "\"" + uri.AbsoluteUri + "\""))
+            {
+            }
         }
 
         private void BrowsePath(string path) 
         {
-            Process.Start ("/usr/bin/open", "\"" + path + "\"");
+            using (Process.Start ("/usr/bin/open", "\"" + path + "\""))
+            {
+            }
         }
 
         private NSAttributedString GetAttributedStringForLink(string value) {

@@ -666,17 +666,18 @@ namespace Sync.Desktop.Mac
 
         private int ExecuteCommandSilently(string executablePath, string arguments)
         {
-            var process = System.Diagnostics.Process.Start(
+            using (var process = System.Diagnostics.Process.Start(
                 new System.Diagnostics.ProcessStartInfo 
                 {
                     FileName = executablePath,
                     Arguments = arguments,
                     CreateNoWindow = true,
                     WindowStyle = System.Diagnostics.ProcessWindowStyle.Hidden
-                });
-
-            process.WaitForExit();
-            return process.ExitCode;
+                }))
+            {
+                process.WaitForExit();
+                return process.ExitCode;
+            }
         }
 
         private void PerformFirstRunActions()
@@ -859,7 +860,9 @@ namespace Sync.Desktop.Mac
         private void BrowsePath(string path)
         {
             var escapedPath = (path ?? string.Empty).Replace("\\", "\\\\").Replace("\"", "\\\"");
-            System.Diagnostics.Process.Start("/usr/bin/open", "\"" + escapedPath + "\"");
+            using (System.Diagnostics.Process.Start("/usr/bin/open", "\"" + escapedPath + "\""))
+            {
+            }
         }
 
         private void EnsureSettingsWindowClosed()

@@ -162,7 +162,8 @@ namespace Sync.Desktop.Mac {
 				}
 				try {
 					var uriArgument = redirectUri.AbsoluteUri;
-					Process.Start("/usr/bin/open", "\"" + uriArgument + "\"");
+					using (Process.Start("/usr/bin/open", "\"" + uriArgument + "\"")) {
+					}
 				}
 				catch (Exception e) {
 					Logger.Warn(e, "An error occurred while creating a new window to display {0}", redirectUri);

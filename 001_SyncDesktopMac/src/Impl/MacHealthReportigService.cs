@@ -308,7 +308,9 @@ namespace Sync.Desktop.Mac.Impl
         {
             try
             {
-                System.Diagnostics.Process.Start("/usr/bin/open", QuoteArgument(Path.GetDirectoryName(reportPath)));
+                using (System.Diagnostics.Process.Start("/usr/bin/open", QuoteArgument(Path.GetDirectoryName(reportPath))))
+                {
+                }
             }
             catch(Exception e)
             {
