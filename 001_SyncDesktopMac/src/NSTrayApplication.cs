@@ -21,7 +21,7 @@ namespace Sync.Desktop.Mac {
 
 		public override void SendEvent(NSEvent theEvent) {
 			if (theEvent.Type == NSEventType.KeyDown) {
-				var modifierFlags = theEvent.ModifierFlags & NSEventModifierMask.DeviceIndependentModifierFlagsMask;
+				var modifierFlags = theEvent.ModifierFlags & NSEventModifierMask.DeviceIndependentModifierFlagsMask & ~NSEventModifierMask.AlphaShiftKeyMask;
 
 				if (modifierFlags == NSEventModifierMask.CommandKeyMask) {
 					string selector = null;
