@@ -202,7 +202,7 @@ namespace Sync.Desktop.Mac
                     (filesTransferred, filesOverall, sizeTransferred, sizeOverall, state) =>
                     {
                         var elapsed = watch.ElapsedMilliseconds;
-                        var percentage = (int)(((double)sizeTransferred / sizeOverall) * 100f);
+                        var percentage = sizeOverall == 0 ? 100 : (int)(((double)sizeTransferred / sizeOverall) * 100f);
                         var estimatedTimeSpanInSeconds = (elapsed < 1000) ? 0 : (int)(((double)elapsed * (100 - percentage) / (percentage < 1 ? 1 : percentage)) / 1000d);
                         if (state != RemapState.DuplicateFiles)
                         {
@@ -232,7 +232,7 @@ namespace Sync.Desktop.Mac
                         var shownButton = this.dialogManager.ShowDialog(
                             ChangeLocationDisplayHelper.GetErrorMessageByRemapValidationResult(
                                 remapProblem,
-                                this.SyncLocationPath,
+                                pathToRemap,
                                 this.fileSystem.GetDriveInfo(pathToRemap)),
                             DialogType.Question,
                             title: ChangeLocationDisplayHelper.ErrorDialogTitle,
@@ -263,9 +263,16 @@ namespace Sync.Desktop.Mac
                     }
 
                     this.remapIsInProgress = false;
+                    application.EndSheet(this.changeLocationProgressWindow);
+                    this.changeLocationProgressWindow.OrderOut(this);
                     if (proceedRemap)
                     {
                         this.ScheduleRemapTask();
+                    }
+                    else
+                    {
+                        this.CanClose = true;
+                        this.RaiseEvent(this.CanWindowCloseChange, new CanWindowCloseChangeEventArgs(true));
                     }
                 },
                 TaskScheduler.FromCurrentSynchronizationContext());
