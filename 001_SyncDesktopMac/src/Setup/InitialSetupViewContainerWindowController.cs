@@ -188,6 +188,10 @@ namespace Sync.Desktop.Mac.Setup
             stepController.SetupStepView.Frame = setupStepView.Frame;
             containingBox.ReplaceSubviewWith(setupStepView, stepController.SetupStepView);
             setupStepView = stepController.SetupStepView;
+            if (currentSetupStep != SetupStep.None)
+            {
+                setupStepsTableDataSource[currentSetupStep].NextEnabledChanged -= CurrentStepOnNextEnabledChanged;
+            }
             currentSetupStep = step;
             SetProgressVisibility(false);
             nextButton.Enabled = true;
