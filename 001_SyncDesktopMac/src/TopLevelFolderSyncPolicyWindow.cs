@@ -221,6 +221,7 @@ namespace Sync.Desktop.Mac
 			topLevelFoldersTableViewDelegate = new TopLevelFoldersTableViewDelegate(policyManager, dialogManager);
 			topLevelFolders.DataSource = topLevelFoldersListDataSource;
 			topLevelFolders.Delegate = topLevelFoldersTableViewDelegate;
+			topLevelFolders.ReloadData();
 		}
 
 		private void UnSubscribePolicyEvents()
@@ -278,6 +279,7 @@ namespace Sync.Desktop.Mac
 		private readonly IPolicyManager policyManager;
 		private readonly IDialogManager dialogManager;
 		private readonly List<TopLevelFolderViewController> controllers = new List<TopLevelFolderViewController>();
+		private readonly Dictionary<nint, TopLevelFolderViewController> controllersByRow = new Dictionary<nint, TopLevelFolderViewController>();
 		private static readonly NLog.Logger Logger = NLog.LogManager.GetCurrentClassLogger();
 
 		public TopLevelFoldersTableViewDelegate(IPolicyManager policyManager, IDialogManager dialogManager) 
@@ -291,8 +293,13 @@ namespace Sync.Desktop.Mac
 
 		public override NSView GetViewForItem (NSTableView tableView, NSTableColumn tableColumn, nint row)
 		{
+			TopLevelFolderViewController controller;
+			if (controllersByRow.TryGetValue(row, out controller)) {
+				return controller.View;
+			}
 			var item = tableView.DataSource.GetObjectValue (tableView, tableColumn, row) as NSTopLevelFolderWrapper;
-			var controller = new TopLevelFolderViewController (policyManager, item.TopLevelFolderWrapper);
+			controller = new TopLevelFolderViewController (policyManager, item.TopLevelFolderWrapper);
+			controllersByRow[row] = controller;
 			controllers.Add(controller);
 			return controller.View;
 		}
