@@ -1,13 +1,10 @@
 namespace Sync.Desktop.Mac {
-	using System.Collections.Generic;
 	using System.Drawing;
 	using AppKit;
 	using Sync.Desktop.Mac.Utils;
 	using Sync.Desktop.Resources;
 
 	class TrayCommonResources {
-
-		static readonly List<Icon> CachedIconList = new List<Icon>();
 
 		public static NSImage IcAutorizationError {
 			get {
@@ -70,8 +67,9 @@ namespace Sync.Desktop.Mac {
 		}
 
 		static NSImage GetNSImage(Icon icon) {
-			CachedIconList.Add(icon);
-			return icon.ToNSImage();
+			using (icon) {
+				return icon.ToNSImage();
+			}
 		}
 	}
 }
