@@ -71,7 +71,7 @@ namespace Sync.Desktop.Mac.UnifiedLogin
 
         public void NavigateToUrl(NSUrl url)
         {
-            var loginpageLoadRequest = new NSUrlRequest(url, NSUrlRequestCachePolicy.ReloadIgnoringLocalCacheData, RequestTimeout.TotalMilliseconds);
+            var loginpageLoadRequest = new NSUrlRequest(url, NSUrlRequestCachePolicy.ReloadIgnoringLocalCacheData, RequestTimeout.TotalSeconds);
 
             UIThreadHelper.ExecuteAsyncOnUIThread(() =>
             {

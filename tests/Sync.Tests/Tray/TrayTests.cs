@@ -1,6 +1,8 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Net;
+using System.Net.Sockets;
 using System.Reflection;
 using System.Text;
 using System.Threading;
@@ -122,6 +124,30 @@ namespace Sync.Tests.Tray
 			Assert.True(SyncCore.Eventually(() => OnUiThread(() => !Outlet<NSButton>(controller, "retryLoginButton").Hidden), 30));
 			Assert.Equal("No connection detected", OnUiThread(() => Outlet<NSTextField>(controller, "loginErrorMessage").StringValue));
 			Assert.Equal("Please check your internet connection and try again", OnUiThread(() => Outlet<NSTextField>(controller, "loginErrorHelp").StringValue));
+		}
+
+		[Fact]
+		public void LoginWindow_PageNeverAnswers_ShowsTheErrorAfterTheFiveSecondTimeout()
+		{
+			// the login page's server takes the connection and never answers
+			var page = new TcpListener(IPAddress.Loopback, 0);
+			page.Start();
+			try
+			{
+				var controller = OnUiThread(() =>
+				{
+					var c = new UnifiedLoginWindowController(new LoginSettings(new Uri("http://127.0.0.1:1/signin/done/"), new Uri("http://127.0.0.1:" + ((IPEndPoint)page.LocalEndpoint).Port + "/signin")), new NoUser(), new RecordingLoginService(), new NoShutdown());
+					Assert.NotNull(c.Window);
+					return c;
+				});
+
+				Assert.True(SyncCore.Eventually(() => OnUiThread(() => !Outlet<NSButton>(controller, "retryLoginButton").Hidden), 30));
+				Assert.Equal("An error occured while login", OnUiThread(() => Outlet<NSTextField>(controller, "loginErrorMessage").StringValue));
+			}
+			finally
+			{
+				page.Stop();
+			}
 		}
 
 		[Fact]
@@ -289,15 +315,17 @@ namespace Sync.Tests.Tray
 		private sealed class LoginSettings : IUnifiedLoginSettingsProvider
 		{
 			private readonly Uri redirect;
+			private readonly Uri page;
 
-			public LoginSettings(Uri redirect)
+			public LoginSettings(Uri redirect, Uri page = null)
 			{
 				this.redirect = redirect;
+				this.page = page ?? new Uri("http://127.0.0.1:1/signin");
 			}
 
 			public Uri GetLoginPageUri(string loginHint = null)
 			{
-				return new Uri("http://127.0.0.1:1/signin");
+				return page;
 			}
 
 			public Uri GetExpectedRedirectUri()
