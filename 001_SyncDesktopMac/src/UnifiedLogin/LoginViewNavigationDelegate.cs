@@ -33,9 +33,10 @@ namespace Sync.Desktop.Mac.UnifiedLogin
         public override void DecidePolicy(WKWebView webView, WKNavigationResponse navigationResponse, Action<WKNavigationResponsePolicy> decisionHandler)
         {
             var navigationResponsePolicy = WKNavigationResponsePolicy.Allow;
-            if (navigationResponse.Response != null)
+            var httpResponse = navigationResponse.Response as NSHttpUrlResponse;
+            if (httpResponse != null)
             {
-                var statusCode = (HttpStatusCode)Convert.ToInt32(((NSHttpUrlResponse) navigationResponse.Response).StatusCode);
+                var statusCode = (HttpStatusCode)Convert.ToInt32(httpResponse.StatusCode);
                 if (!statusCode.IsSuccessful())
                 {
                     unifiedLoginWindowController.ProcessResponseErrorCode(statusCode);
