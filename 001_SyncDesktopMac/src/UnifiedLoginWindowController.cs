@@ -180,7 +180,11 @@ namespace Sync.Desktop.Mac {
 
 					if (String.IsNullOrEmpty(response.AccessCode) || String.IsNullOrEmpty(response.PodId)) {
 						Logger.Error($"Cannot find expected accesscode and pod_id parameters in Redirect URI: '{redirectUri}'.");
-						throw new InvalidOperationException("Redirect URI is invalid");
+						SetProgressVisibility(false);
+						SetWebViewVisibility(false);
+						SetLoginErrorViewSettings(LoginViewError.LoginError);
+						SetRetryVisibility(true);
+						return true;
 					}
 
 					accessCodeReceived = true;

@@ -99,14 +99,17 @@ namespace Sync.Tests.Tray
 			var loginService = new RecordingLoginService();
 			var redirect = new Uri("http://127.0.0.1:1/signin/done/");
 
-			var error = Assert.Throws<AggregateException>(() => OnUiThread(() =>
+			// the web view's navigation is cancelled and the sign-in error is shown, with a retry
+			string shown = OnUiThread(() =>
 			{
 				var controller = new UnifiedLoginWindowController(new LoginSettings(redirect), new NoUser(), loginService, new NoShutdown());
 				Assert.NotNull(controller.Window);
-				return controller.ProcessRedirectUri(new Uri(redirect, "?pod_id=local"));
-			}));
+				Assert.True(controller.ProcessRedirectUri(new Uri(redirect, "?pod_id=local")));
+				Assert.False(Outlet<NSButton>(controller, "retryLoginButton").Hidden);
+				return Outlet<NSTextField>(controller, "loginErrorMessage").StringValue;
+			});
 
-			Assert.Equal("Redirect URI is invalid", Assert.IsType<InvalidOperationException>(error.InnerException).Message);
+			Assert.Equal("Unknown error", shown); // the message of LoginViewError.LoginError
 			Assert.Null(loginService.Credentials);
 		}
 
