@@ -29,7 +29,8 @@ namespace Sync.Desktop.Mac.Updater.Impl
             if (Directory.Exists(path))
             {
 				var escapedPath = path.Replace("\\", "\\\\").Replace("\"", "\\\"");
-				var process = new Process();
+				using (var process = new Process())
+				{
 				process.StartInfo.FileName = "chmod";
 				process.StartInfo.Arguments = string.Format("a+w \"{0}\"", escapedPath);
 				process.Start();
@@ -44,6 +45,7 @@ namespace Sync.Desktop.Mac.Updater.Impl
 				{
 					Logger.Fatal("Failed to set permissions to client update data storage folder {0}. Shell process exited with code {1}", path, process.ExitCode);
 					throw new InvalidOperationException(String.Format("Failed to set directory permissions for {0}", path));
+				}
 				}
             }
         }
