@@ -28,5 +28,25 @@ namespace Sync.Common.Entities.Events.FileSpace
         public string GranteeName { get; private set; }
         public string OwnerName { get; private set; }
         public ContactType GranteeType { get; private set; }
+
+        public override bool Equals(object obj)
+        {
+            var other = obj as PermissionExpiredEvent;
+            return other != null && base.Equals(obj) && type == other.type && Equals(Identity, other.Identity)
+                && IsLinked == other.IsLinked && GranteeName == other.GranteeName && OwnerName == other.OwnerName
+                && GranteeType == other.GranteeType;
+        }
+
+        public override int GetHashCode()
+        {
+            unchecked
+            {
+                int hash = base.GetHashCode();
+                hash = hash * 31 + type.GetHashCode();
+                hash = hash * 31 + (Identity != null ? Identity.GetHashCode() : 0);
+                hash = hash * 31 + GranteeType.GetHashCode();
+                return hash;
+            }
+        }
     }
 }

@@ -15,5 +15,19 @@ namespace Sync.Common.Entities.Events.FileSpace
         public override FileSystemEntryType Type { get { return FileSystemEntryType.Folder; } }
 
         public string Name { get; private set; }
+
+        public override bool Equals(object obj)
+        {
+            var other = obj as TagCreatedEvent;
+            return other != null && base.Equals(obj) && Name == other.Name;
+        }
+
+        public override int GetHashCode()
+        {
+            unchecked
+            {
+                return base.GetHashCode() * 31 + (Name != null ? Name.GetHashCode() : 0);
+            }
+        }
     }
 }
