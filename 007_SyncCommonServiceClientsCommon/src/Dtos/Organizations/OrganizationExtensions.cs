@@ -35,6 +35,13 @@ namespace Sync.Common.ServiceClients.Common.Dtos.Organizations
                 dto.IsPurgeOnlyAllowedForAdmin = retentionPolicy.IsPurgeOnlyAllowedForAdmin;
             }
 
+            var admin = organization.Admin;
+            if (admin != null)
+            {
+                dto.AdminIdentity = admin.Identity;
+                dto.AdminDiskUsageBytes = admin.DiskUsageBytes;
+            }
+
             return dto;
         }
 
