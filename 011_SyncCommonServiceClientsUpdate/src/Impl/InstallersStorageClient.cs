@@ -32,6 +32,7 @@ namespace Sync.Common.ServiceClients.Update.Impl
             var operation = Task.Factory.StartNew<Stream>(() =>
             {
                 Stream result = new MemoryStream();
+                using (httpClient)
                 using (var response = httpClient.SendAsync(request).Await())
                 {
                     var downloadStream = response.Content.ReadAsStreamAsync().Await();
