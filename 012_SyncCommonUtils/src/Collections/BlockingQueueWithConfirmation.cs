@@ -3,7 +3,7 @@
  * been added but not yet processed and lets a caller block until the queue has drained. Add raises
  * the pending count and resets a manual-reset event. TakeAndProcess takes an item and runs the
  * supplied action, then, even when the action throws, lowers the pending count and sets the event
- * once no items remain in the collection. WaitUntilEmpty waits on that event, and syncRoot guards
+ * once no items remain pending. WaitUntilEmpty waits on that event, and syncRoot guards
  * the pending count and the event's transitions.
  */
 namespace Sync.Common.Utils.Collections
@@ -156,9 +156,8 @@ namespace Sync.Common.Utils.Collections
                 }
 
                 --this.pendingProcessingElementCount;
-                // The event is set when no items are waiting in the collection, as judged by
-                // IsEmpty.
-                if (this.IsEmpty)
+                // The event is set when no added item is still waiting or being processed.
+                if (this.pendingProcessingElementCount == 0)
                 {
                     this.emptyWaitHandle.Set();
                 }
