@@ -112,7 +112,7 @@ namespace Sync.Common.Utils.Settings
                 sb.Append("\"");
                 foreach (var c in result)
                 {
-                    if ((c == '"') || (c == '\\'))
+                    if (c == '"')
                         sb.Append("\\");
 
                     sb.Append(c);

@@ -58,5 +58,15 @@ namespace Sync.Tests.Foundation
 			Assert.Equal("true", settings["EnableAutoUpdate"]);
 			Assert.Equal(5, settings.Count);
 		}
+
+		[Fact]
+		public void RestartArgumentsAreReadBackUnchanged()
+		{
+			var arguments = new Dictionary<string, string> { { "SyncFolderPath", @"/Users/me/Sync\Backup 2" } };
+
+			var parsed = CommandLineHelper.ParseParameters(CommandLineHelper.SplitParameters(CommandLineHelper.BuildArgumentsString(arguments)));
+
+			Assert.Equal(@"/Users/me/Sync\Backup 2", parsed["SyncFolderPath"]);
+		}
 	}
 }
