@@ -8,10 +8,12 @@ namespace Sync.Common.Utils.SystemInfo
         public string GetDeviceID()
         {
             var registryView = Environment.Is64BitOperatingSystem ? RegistryView.Registry64 : RegistryView.Registry32;
-            var microsoftKey = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, registryView);
-            var cryptographyKey = microsoftKey.OpenSubKey(@"SOFTWARE\Microsoft\Cryptography");
-            // ReSharper disable once PossibleNullReferenceException
-            return (string)cryptographyKey.GetValue("MachineGuid");
+            using (var microsoftKey = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, registryView))
+            using (var cryptographyKey = microsoftKey.OpenSubKey(@"SOFTWARE\Microsoft\Cryptography"))
+            {
+                // ReSharper disable once PossibleNullReferenceException
+                return (string)cryptographyKey.GetValue("MachineGuid");
+            }
         }
     }
 }
