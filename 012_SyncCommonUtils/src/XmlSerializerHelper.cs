@@ -26,7 +26,7 @@ namespace Sync.Common.Utils
                 throw new FileNotFoundException(string.Format("{0} not found", filePath));
 
             var serializer = new XmlSerializer(typeof(T));
-            using (var stream = File.Open(filePath, FileMode.Open))
+            using (var stream = File.Open(filePath, FileMode.Open, FileAccess.Read, FileShare.Read))
             {
                 return (T)serializer.Deserialize(stream);
             }
