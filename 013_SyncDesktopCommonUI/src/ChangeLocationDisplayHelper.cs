@@ -16,6 +16,7 @@ namespace Sync.Desktop.Common.UI
 			@"{{0}} sync folder location has been changed successfully.{0}{{0}} will now be automatically restarted{0}to complete the process",
 			Environment.NewLine);
 		public static readonly string ErrorDialogTitle = "Cannot Perform Change Location";
+		private static readonly string ChangeLocationFailedMessagePattern = "{0} sync folder location has not been changed.";
 		public static readonly string CommonMoveMessagePattern = "Moving files to '{0}'";
 		public static readonly string NotEnoughSpaceMessagePattern = string.Format(
 			@"There is not enough space in the folder of destination.{0}Please increase space on drive {{0}} and try again.", Environment.NewLine);
@@ -117,9 +118,10 @@ namespace Sync.Desktop.Common.UI
 		{
 			switch (remapState)
 			{
-				case RemapState.Completed:
 				case RemapState.InternalError:
 				case RemapState.Cancelled:
+					return string.Format(ChangeLocationFailedMessagePattern, CommonResources.ApplicationDisplayName);
+				case RemapState.Completed:
 				case RemapState.LogoffRequested:
 					return string.Format(ChangeLocationCompletedMessagePattern, CommonResources.ApplicationDisplayName);
 				case RemapState.MovingFilesToCurrentSyncLocation:
