@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.Linq;
 using System.Reflection;
 
 using NLog;
@@ -60,7 +61,8 @@ namespace Sync.Desktop.Core.Application
 
 			var exeLocation = Assembly.GetEntryAssembly().Location;
 			var arguments = CommandLineHelper.BuildArgumentsString(args);
-			Logger.Info("Start application: '{0} {1}'.", exeLocation, arguments);
+			Logger.Info("Start application: '{0} {1}'.", exeLocation, CommandLineHelper.BuildArgumentsString(args.ToDictionary(x => x.Key,
+				x => string.Equals(x.Key, ApplicationSettingsKeys.PasswordKey, StringComparison.OrdinalIgnoreCase) ? "********" : x.Value)));
 			Process.Start(exeLocation, arguments);
 		}
 

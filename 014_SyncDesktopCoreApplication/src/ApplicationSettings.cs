@@ -402,7 +402,7 @@ namespace Sync.Desktop.Core.Application
                     { ApplicationSettingsKeys.DiagnosticServiceBaseUriKey, DiagnosticServiceBaseUri },
                     { ApplicationSettingsKeys.LocatorServiceBaseUriKey, LocatorServiceBaseUri },
                     { ApplicationSettingsKeys.UserNameKey, UserName },
-                    { ApplicationSettingsKeys.PasswordKey, Password },
+                    { ApplicationSettingsKeys.PasswordKey, String.IsNullOrEmpty(Password) ? Password : "********" },
                     { ApplicationSettingsKeys.EnableFirstRunActionsKey, EnableFirstRunActions },
                     { ApplicationSettingsKeys.EnableSingleInstanceModeKey, EnableSingleInstanceMode },
                     { ApplicationSettingsKeys.OpenSyncFolderOnStartKey, OpenSyncFolderOnStart },
