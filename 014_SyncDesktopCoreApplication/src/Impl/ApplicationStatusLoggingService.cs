@@ -78,6 +78,7 @@ namespace Sync.Desktop.Core.Application.Impl
 
             var processMemory = currentProcess.WorkingSet64;
             var processPeakMemory = currentProcess.PeakWorkingSet64;
+            currentProcess.Dispose();
             logMap["ProcessMemoryMB"] = ConvertBytesToMb(processMemory);
             logMap["ProcessPeakMemoryMB"] = ConvertBytesToMb(processPeakMemory);
             logMap["GCMemoryMB"] = ConvertBytesToMb(GC.GetTotalMemory(false));
