@@ -170,7 +170,17 @@ namespace Sync.Desktop.Core.Application.Impl
 			// Reached only when creation succeeded; the report is moved from where the service
 			// left it, and the status is set last so a reader who sees the final status also sees
 			// this path.
-			var reportPath = MoveReportFileToApplicationDataFolder(reportFile);
+			string reportPath;
+			try
+			{
+				reportPath = MoveReportFileToApplicationDataFolder(reportFile);
+			}
+			catch (Exception ex)
+			{
+				Logger.Error(ex, "Failed to place diagnostic report file to app data");
+				UpdateReportStatus(id, DiagnosticReportStatus.NotUploadedBecausOfError);
+				return;
+			}
 			UpdateReportCreationResult(id, new DiagnosticReportCreationResult { LocalPath = reportPath });
 
 			UpdateReportStatus(id, DiagnosticReportStatus.Uploaded);
@@ -212,7 +222,17 @@ namespace Sync.Desktop.Core.Application.Impl
 
 			// On upload failure the file is kept in the reports folder, and its new path replaces
 			// the temporary one.
-			var reportPath = MoveReportFileToApplicationDataFolder(reportFile);
+			string reportPath;
+			try
+			{
+				reportPath = MoveReportFileToApplicationDataFolder(reportFile);
+			}
+			catch (Exception ex)
+			{
+				Logger.Error(ex, "Failed to place diagnostic report file to app data");
+				UpdateReportStatus(id, DiagnosticReportStatus.NotUploadedBecausOfError);
+				return;
+			}
 			UpdateReportCreationResult(id, new DiagnosticReportCreationResult { LocalPath = reportPath });
 			UpdateReportStatus(id, DiagnosticReportStatus.NotUploadedBecausOfError);
 		}
