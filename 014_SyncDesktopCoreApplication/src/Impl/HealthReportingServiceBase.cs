@@ -125,7 +125,11 @@ namespace Sync.Desktop.Core.Application.Impl
                 {
                     DiagnosticReportFileInfo reportFile = diagnosticService.CreateReportFile(DiagnosticReportMarkers.GetByOriginator(originator), cancellationToken);
                     logger.Info("{0}-requested Diagnostic report file created. Preparing to upload '{1}'", originator, reportFile);
-                    TryUploadReport(reportFile, CancellationToken.None);
+                    if (!TryUploadReport(reportFile, CancellationToken.None))
+                    {
+                        logger.Warn("Failed to upload {0}-requested diagnostic report '{1}'", originator, reportFile);
+                        return;
+                    }
                     logger.Info("Report uploaded '{0}'", reportFile);
                     if (fileSystem.FileExists(reportFile.FullPath))
                     {
