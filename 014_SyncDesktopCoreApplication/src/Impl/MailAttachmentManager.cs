@@ -74,7 +74,7 @@ namespace Sync.Desktop.Core.Application.Impl
                 && transfer.Parameters.LocalPath == localFilePath
                 && transfer.Parameters.ServerPath == serverFilePath
                 && transfer.Parameters.Hash == hash);
-            if (fileTransferInfo != null && !fileTransferInfo.Status.IsOneOf(Storage.FileTransferStatus.Completed, Storage.FileTransferStatus.InProgress))
+            if (fileTransferInfo != null && fileTransferInfo.Status != Storage.FileTransferStatus.Completed)
             {
                 return ConvertFileTransferInfo(fileTransferInfo);
             }
