@@ -69,6 +69,11 @@ namespace Sync.Desktop.Core.Application.Impl
             messageBusClient.Disconnected -= MessageBusClientOnDisconnected;
             networkConnectionStateNotifier.NetworkConnectionEstablished -= NetworkConnectionEstablished;
             taskScheduler.StopTasksByGroup(this.DefaultTaskGroupID);
+            lock (this.syncRoot)
+            {
+                connectorTaskScheduledItem = null;
+            }
+
             if (messageBusClient.State == MessageBusClientState.Connected)
             {
                 try
@@ -178,8 +183,18 @@ namespace Sync.Desktop.Core.Application.Impl
             if (!messageBusClient.CanRecreateWebSocket)
             {
                 Logger.Error("Messagebus client cannot recreate websocket anymore. Removing the connection task");
-                taskScheduler.StopTask(connectorTaskScheduledItem);
-                connectorTaskScheduledItem = null;
+                IScheduleItem scheduledItem;
+                lock (syncRoot)
+                {
+                    scheduledItem = connectorTaskScheduledItem;
+                    connectorTaskScheduledItem = null;
+                }
+
+                if (scheduledItem != null)
+                {
+                    taskScheduler.StopTask(scheduledItem);
+                }
+
                 return;
             }
 
