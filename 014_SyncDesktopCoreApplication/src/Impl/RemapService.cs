@@ -106,6 +106,9 @@ namespace Sync.Desktop.Core.Application.Impl {
             var transferredSize = 0L;
 		    try
 			{
+				this.CopyProcessEvent = null;
+				this.ProblemProcessEvent = null;
+
 				if (progressAction != null)
 				{
 					this.CopyProcessEvent += (sender, args) =>
