@@ -53,7 +53,7 @@ namespace Sync.Desktop.Core.Application.Impl.SyncIssues.Containers
         public void TryRemoveIssueForItemAndDescendants(AffectedItemInfo itemInfo)
         {
             var toDelete = GetKey(itemInfo);
-            if (toDelete != null && issues.ContainsKey(toDelete))
+            if (toDelete != null)
                 issues.Keys.Where(key => IsDescendantOrEqual(toDelete, key)).ToArray().ForEach(k => issues.Remove(k));
         }
 
