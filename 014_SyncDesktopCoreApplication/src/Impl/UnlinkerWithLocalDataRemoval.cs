@@ -94,17 +94,24 @@ namespace Sync.Desktop.Core.Application.Impl
 			{
 				Logger.Info("Clearing {0} folder", topFolder.TopLevelFolderName);
 
-				FileSystem.GetSubFolders(topFolder.Folder.PathMapping.LocalPath)
-					.ForEach(folder => ClearAndRemoveFolder(folder.Path));
+				try
+				{
+					FileSystem.GetSubFolders(topFolder.Folder.PathMapping.LocalPath)
+						.ForEach(folder => ClearAndRemoveFolder(folder.Path));
 
-				// At the top level only ignored files are deleted and desktop.ini is kept; other
-				// files here go only if they were in the known item list.
-				FileSystem.GetFolderEntires(topFolder.Folder.PathMapping.LocalPath)
-					.OfType<Common.IO.FileInfo>().Where(f =>
-						fileSystemEntryFilter.ShouldIgnoreFile(LocalPath.Create(f.Path)) &&
-						!string.Equals(LocalPath.Create(f.Path).Last(), "desktop.ini",
-							StringComparison.InvariantCultureIgnoreCase))
-					.ForEach(y => TryRemoveFile(y.Path));
+					// At the top level only ignored files are deleted and desktop.ini is kept; other
+					// files here go only if they were in the known item list.
+					FileSystem.GetFolderEntires(topFolder.Folder.PathMapping.LocalPath)
+						.OfType<Common.IO.FileInfo>().Where(f =>
+							fileSystemEntryFilter.ShouldIgnoreFile(LocalPath.Create(f.Path)) &&
+							!string.Equals(LocalPath.Create(f.Path).Last(), "desktop.ini",
+								StringComparison.InvariantCultureIgnoreCase))
+						.ForEach(y => TryRemoveFile(y.Path));
+				}
+				catch (Exception ex)
+				{
+					Logger.Warn(ex, "Could not clear folder during unlink");
+				}
 			}
 
 			Logger.Info("Removing SyncFolder");
@@ -154,7 +161,14 @@ namespace Sync.Desktop.Core.Application.Impl
 			if (FileSystem.IsFolderEmpty(folderPath))
 			{
 				Logger.Info("Removing empty folder {0}", folderPath);
-				FileSystem.DeleteFolder(folderPath, DeleteFolderOption.RemoveIfEmpty);
+				try
+				{
+					FileSystem.DeleteFolder(folderPath, DeleteFolderOption.RemoveIfEmpty);
+				}
+				catch (Exception ex)
+				{
+					Logger.Warn(ex, "Could not remove folder during unlink");
+				}
 			}
 		}
 
