@@ -46,8 +46,9 @@ namespace Sync.Desktop.Core.Application.Impl
             {
                 clientStatus = this.clientServiceClient.GetClientStatus();
             }
-            catch
+            catch (Exception ex)
             {
+                Logger.Warn("Client status check failed: " + ex);
                 return;
             }
 
