@@ -135,7 +135,7 @@ namespace Sync.Desktop.Core.Application.Shell.Impl
 
             using (Stream desktopIniFileStream = this.fileSystem.OpenFile(desktopIniFilePath, FileMode.Create, FileAccess.Write))
             {
-                using (StreamWriter desktopIniFileWriter = new StreamWriter(desktopIniFileStream, Encoding.UTF8))
+                using (StreamWriter desktopIniFileWriter = new StreamWriter(desktopIniFileStream, new UTF8Encoding(false)))
                 {
                     foreach (var line in desktopIniLines)
                     {
