@@ -42,6 +42,11 @@ namespace Sync.Desktop.Core.Common.Diagnostics
                 return;
             }
 
+            if (WriteToDebug)
+            {
+                Debug.WriteLine(message);
+            }
+
             if (WriteToTrace)
             {
                 Trace.WriteLine(message);
