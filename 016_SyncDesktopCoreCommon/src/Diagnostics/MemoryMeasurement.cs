@@ -31,7 +31,7 @@ namespace Sync.Desktop.Core.Common.Diagnostics
         {
             get
             {
-                if (ManagedMemoryUsedForAction == 0)
+                if (ProcessedItems == 0 || ManagedMemoryUsedForAction == 0)
                 {
                     return -1;
                 }
