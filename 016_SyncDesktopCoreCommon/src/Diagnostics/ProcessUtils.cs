@@ -22,14 +22,20 @@ namespace Sync.Desktop.Core.Common.Diagnostics
                 {
                     var info = GetParentProcess(process.Handle);
                     var id = info.Id;
+                    info.Dispose();
 
                     if (id == parent.Id)
                     {
                         childProcesses.Add(process);
                     }
+                    else
+                    {
+                        process.Dispose();
+                    }
                 }
                 catch (Exception ex)
                 {
+                    process.Dispose();
                     Logger.Warn(ex, "Failed to get child process info");
                 }
             }
