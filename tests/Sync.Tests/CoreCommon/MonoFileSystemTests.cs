@@ -46,6 +46,21 @@ namespace Sync.Tests.CoreCommon
             Assert.Equal(Path.Combine(root, "sub"), fileSystem.GetParentFolderPath(file));
         }
 
+        [Fact]
+        public void CopyFolderWithProgressCreatesTheDestinationFolder()
+        {
+            var source = Path.Combine(root, "source");
+            Directory.CreateDirectory(source);
+            File.WriteAllText(Path.Combine(source, "a.txt"), "a");
+            var destination = Path.Combine(root, "destination");
+            var copiedFiles = 0;
+
+            fileSystem.CopyFolder(source, destination, true, (bytes, files) => copiedFiles += files);
+
+            Assert.Equal(1, copiedFiles);
+            Assert.Equal("a", File.ReadAllText(Path.Combine(destination, "a.txt")));
+        }
+
         public void Dispose()
         {
             Directory.Delete(root, true);

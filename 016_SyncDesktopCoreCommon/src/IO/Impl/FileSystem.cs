@@ -181,7 +181,7 @@ namespace Sync.Desktop.Core.Common.IO.Impl
             // The source's contents go directly under the destination. Copying "C:\a" to "D:\b"
             // puts "C:\a\x\y.txt" at "D:\b\x\y.txt".
             var sourceDirectory = new DirectoryInfo(sourcePath);
-            var destinationDirectory = new DirectoryInfo(destinationPath);
+            var destinationDirectory = Directory.CreateDirectory(destinationPath);
 
             // At each level, subfolders are copied before files, and each file reports through
             // copyAction as soon as it finishes.
@@ -238,7 +238,16 @@ namespace Sync.Desktop.Core.Common.IO.Impl
             var hadErrors = false;
 
             // attempt to delete files individually
-            var folderEntries = this.GetFolderEntires(path, "*", SearchOption.AllDirectories).ToList();
+            System.Collections.Generic.List<FileSystemEntryInfo> folderEntries;
+            try
+            {
+                folderEntries = this.GetFolderEntires(path, "*", SearchOption.AllDirectories).ToList();
+            }
+            catch (Exception exception)
+            {
+                Logger.DebugException(exception, "Failed to list contents of '{0}'", path);
+                return false;
+            }
 
             // delete folder entries, starting with longest path.
             folderEntries.Sort(
@@ -453,7 +462,7 @@ namespace Sync.Desktop.Core.Common.IO.Impl
                             var dInfo = this.GetExtendedFolderInfo(folderInfo.Path);
                             overallSize += dInfo.Size;
                             numberOfFiles += dInfo.NumberOfFiles;
-                            numberOfSubfolders += dInfo.NumberOfSubFolders;
+                            numberOfSubfolders += dInfo.NumberOfSubFolders + 1;
                         }
                         catch (Exception exception)
                         {
