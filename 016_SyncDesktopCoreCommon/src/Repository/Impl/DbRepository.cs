@@ -197,10 +197,12 @@ namespace Sync.Desktop.Core.Common.Repository.Impl
 		{
 			using ( var command = context.GetCommand( "PRAGMA integrity_check;" ) )
 			{
-				var r = command.ExecuteReader();
-				if ( r.Read() )
-					return r[ 0 ].ToString() == "ok";
-				return true;
+				using ( var r = command.ExecuteReader() )
+				{
+					if ( r.Read() )
+						return r[ 0 ].ToString() == "ok";
+					return true;
+				}
 			}
 		}
 
