@@ -71,19 +71,23 @@ namespace Sync.Desktop.Core.Common.Repository.Impl
 						Logger.LogOnceEvery( TimeSpan.FromSeconds( 15 ), LogLevel.Debug, "Executing {0} commands to {1} repository. Total executed commands: {2:N0}; transactions: {3:N0}; batches: {4:N0}",
 							queue.CommandCount, queue.RepositoryName, totalCommandExecuted, totalTransactionsExecuted, totalBatchesExecuted );
 
-						totalCommandExecuted += queue.CommandCount;
-						totalTransactionsExecuted += queue.TransactionCount;
-						totalBatchesExecuted += 1;
+						var commandCount = queue.CommandCount;
+						var transactionCount = queue.TransactionCount;
 
 						using ( var batch = queue.BeginTransactionProcessing() )
 						{
 							batch.Execute();
 							batch.CompleteTransaction();
 						}
+
+						totalCommandExecuted += commandCount;
+						totalTransactionsExecuted += transactionCount;
+						totalBatchesExecuted += 1;
 					}
 					catch ( Exception ex )
 					{
 						Logger.Error( ex, "Exception thrown while processing request batch" );
+						return;
 					}
 				}
 			} while ( !QueueIsEmpty );
