@@ -291,6 +291,7 @@ namespace Sync.Desktop.Core.Common.Tasks.Impl {
             } catch (Exception e) {
                 Logger.ErrorException (e, "Error while running task '{0}'.", item.Task.DisplayName);
             } finally {
+                var completed = false;
                 lock (scheduleLock) {
                     if (item.Period.HasValue && !item.IsCanceled) {
                         UpdateScheduletedItemPeriod (item);
@@ -298,12 +299,13 @@ namespace Sync.Desktop.Core.Common.Tasks.Impl {
                         item.Status = ScheduleItemStatus.Scheduled;
                     } else {
                         MarkCompletedAndRemoveFromSchedule (item);
+                        completed = true;
                     }
                 }
 
                 scheduleChanged.Set ();
 
-                if (item.Status == ScheduleItemStatus.Completed) {
+                if (completed) {
                     Logger.Trace ("Firing ItemCompleted for group {0}", item.GroupID);
                     OnItemCompleted (item);
                 }
