@@ -6,7 +6,7 @@ namespace Sync.Desktop.Core.Common.Threading
 {
     public class AtomicDateTime
     {
-        private long ticks;
+        private long binaryValue;
 
         public AtomicDateTime()
         {
@@ -19,8 +19,8 @@ namespace Sync.Desktop.Core.Common.Threading
 
         public DateTime Value
         {
-            get => new DateTime(Interlocked.Read(ref ticks));
-            set => Interlocked.Exchange(ref ticks, value.Ticks);
+            get => DateTime.FromBinary(Interlocked.Read(ref binaryValue));
+            set => Interlocked.Exchange(ref binaryValue, value.ToBinary());
         }
     }
 }
