@@ -19,6 +19,8 @@ namespace Sync.Desktop.Core.Common.Time.Impl
         public TimeSpan GetCurrentTime()
         {
             string mssg = null;
+            bool logTime = false;
+            long elapsedNow;
 
             lock (syncRoot)
             {
@@ -33,20 +35,26 @@ namespace Sync.Desktop.Core.Common.Time.Impl
 
                 milisecondsEllapsed += timeElapsed;
                 previousTickCount = currentTickCount;
+                elapsedNow = milisecondsEllapsed;
+
+                if (mssg == null && elapsedNow - lastTimeLogMiliseconds > 15*60*1000)
+                {
+                    logTime = true;
+                    lastTimeLogMiliseconds = elapsedNow;
+                }
             }
 
             if (mssg != null)
             {
                 Logger.Info(mssg);
             }
-            else if (milisecondsEllapsed - lastTimeLogMiliseconds > 15*60*1000)
+            else if (logTime)
             {
                 Logger.Info("Application time: {0} , System time: {1} ",
-                    TimeSpan.FromMilliseconds(milisecondsEllapsed), DateTime.Now);
-                lastTimeLogMiliseconds = milisecondsEllapsed;
+                    TimeSpan.FromMilliseconds(elapsedNow), DateTime.Now);
             }
 
-            return TimeSpan.FromMilliseconds(milisecondsEllapsed);
+            return TimeSpan.FromMilliseconds(elapsedNow);
         }
 
         #endregion
