@@ -149,7 +149,10 @@ namespace Sync.Desktop.Core.Configuration.Impl
             EnsureInitialized();
 
             localConfigurationRepository.SaveSyncFolder(path);
-            configuration = configuration.CopyWithNewClientConfiguration(configuration.Client.CopyWithSyncFolderPath(path));
+            lock (Lock)
+            {
+                configuration = configuration.CopyWithNewClientConfiguration(configuration.Client.CopyWithSyncFolderPath(path));
+            }
         }
 
         /// <summary>
@@ -161,7 +164,10 @@ namespace Sync.Desktop.Core.Configuration.Impl
         {
             EnsureInitialized();
 
-            configuration = configuration.CopyWithNewClientConfiguration(configuration.Client.CopyWithNotificationsEnabled(areNotificationsEnabled));
+            lock (Lock)
+            {
+                configuration = configuration.CopyWithNewClientConfiguration(configuration.Client.CopyWithNotificationsEnabled(areNotificationsEnabled));
+            }
             SaveLocalConfiguration();
         }
          
@@ -174,7 +180,10 @@ namespace Sync.Desktop.Core.Configuration.Impl
         {
             EnsureInitialized();
 
-            configuration = configuration.CopyWithNewClientConfiguration(configuration.Client.CopyWithProductTipsEnabled(areProductTipsEnabled));
+            lock (Lock)
+            {
+                configuration = configuration.CopyWithNewClientConfiguration(configuration.Client.CopyWithProductTipsEnabled(areProductTipsEnabled));
+            }
             SaveLocalConfiguration();
         }
 
@@ -188,7 +197,10 @@ namespace Sync.Desktop.Core.Configuration.Impl
             Guard.NotNull(speedLimits, "speedLimits");
             EnsureInitialized();
 
-            configuration = configuration.CopyWithNewClientConfiguration(configuration.Client.CopyWithNewSpeedLimits(speedLimits));
+            lock (Lock)
+            {
+                configuration = configuration.CopyWithNewClientConfiguration(configuration.Client.CopyWithNewSpeedLimits(speedLimits));
+            }
             this.SaveLocalConfiguration();
         }
 
@@ -296,6 +308,11 @@ namespace Sync.Desktop.Core.Configuration.Impl
             {
                 lock (Lock)
                 {
+                    if (isInitialized)
+                    {
+                        return;
+                    }
+
                     DefaultConfiguration configuration = defaultConfigurationProvider.GetConfiguration();
                     this.configuration = this.configuration.CopyWithNewClientConfiguration(ClientConfiguration.CreateDefaultConfiguration(
                         configuration.DataFolderPath, 
