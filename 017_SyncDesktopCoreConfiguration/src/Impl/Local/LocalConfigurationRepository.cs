@@ -124,7 +124,7 @@ namespace Sync.Desktop.Core.Configuration.Impl.Local {
                     using (DbInsertOrReplaceCommand command = context.GetInsertOrReplaceCommand("Configuration", false)) {
 
                         var encryptedToken = encryptor.Encrypt(token.Token, userConfiguration.UserName);
-                        var tokenObtainedAt = token.ObtainedAt?.DateTime;
+                        var tokenObtainedAt = token.ObtainedAt?.UtcTicks;
                         var tokenExpiresIn = (int?)token.ExpiresIn?.TotalSeconds;
 
                         command
