@@ -35,7 +35,6 @@ namespace Sync.Desktop.Core.Diagnostics.Impl
 				// Write current state in common case
 				var commonState = string.Format("Application state  {0} ({1} UTC) {2}",
 					DateTime.Now, DateTime.UtcNow, Environment.NewLine);
-				File.WriteAllText(path, commonState);
 
 				using (var fileStream = File.Create(path))
 				using (var zipStream = new ZipOutputStream(fileStream))
@@ -46,6 +45,10 @@ namespace Sync.Desktop.Core.Diagnostics.Impl
 
 					using (TextWriter writer = new StreamWriter(zipStream))
 					{
+						zipStream.PutNextEntry(fileName);
+						writer.Write(commonState);
+						writer.Flush();
+
 						if (stateProviders == null)
 						{
 							writer.WriteLine("No state providers registered");

@@ -27,6 +27,48 @@ namespace Sync.Tests.CoreCommon
             }
         }
 
+        private class StateProvider : IDiagnosticStateProvider
+        {
+            public void CreateStateReport(TextWriter textWriter)
+            {
+                textWriter.Write("queue empty");
+            }
+        }
+
+        [Fact]
+        public void AppStateHoldsTheCommonStateBesideEachProvidersState()
+        {
+            var report = new DiagnosticReportBuilder()
+                .IncludeAppState(new IDiagnosticStateProvider[] { new StateProvider() })
+                .Build("test", CancellationToken.None);
+
+            try
+            {
+                var appState = new MemoryStream();
+                using (var zip = ZipFile.Read(report.FullPath))
+                {
+                    zip["AppState.txt.zip"].Extract(appState);
+                }
+                appState.Position = 0;
+                using (var zip = ZipFile.Read(appState))
+                {
+                    Assert.Contains("AppState.txt", zip.EntryFileNames);
+                    using (var reader = new StreamReader(zip["AppState.txt"].OpenReader()))
+                    {
+                        Assert.StartsWith("Application state", reader.ReadToEnd());
+                    }
+                    using (var reader = new StreamReader(zip["AppState-" + typeof(StateProvider).FullName + ".txt"].OpenReader()))
+                    {
+                        Assert.Contains("queue empty", reader.ReadToEnd());
+                    }
+                }
+            }
+            finally
+            {
+                File.Delete(report.FullPath);
+            }
+        }
+
         [Fact]
         public void ZipHoldsWhatEveryProviderWrote()
         {
