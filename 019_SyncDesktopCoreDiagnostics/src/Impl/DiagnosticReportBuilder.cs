@@ -42,6 +42,8 @@ namespace Sync.Desktop.Core.Diagnostics.Impl
 			logger.Info("Creating diagnostic report '{0}'. Application version: {1}", tempAchieveFilePath,
 				typeof (DiagnosticReportBuilder).Assembly.GetName().Version);
 
+			try
+			{
 			// Collect diag info
 			foreach (IDiagnosticProvider provider in diagnosticProviders)
 			{
@@ -62,7 +64,9 @@ namespace Sync.Desktop.Core.Diagnostics.Impl
 				compressor.AddDirectory(tempReportRoot);
 				compressor.Save(tempAchieveFilePath);
 			}
-
+			}
+			finally
+			{
 			try
 			{
 				Directory.Delete(tempReportRoot, true);
@@ -70,6 +74,7 @@ namespace Sync.Desktop.Core.Diagnostics.Impl
 			catch (Exception ex)
 			{
 				logger.Error(ex, "Cannot delete temp diagnostics folder.");
+			}
 			}
 
 			logger.Info("Diagnostic report created: '{0}'.", tempAchieveFilePath);
