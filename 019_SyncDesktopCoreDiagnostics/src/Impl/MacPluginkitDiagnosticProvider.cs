@@ -33,16 +33,18 @@ namespace Sync.Desktop.Core.Diagnostics.Impl
 			processInfo.EnvironmentVariables["REPORT_FILE"] = Path.Combine(reportFolder, fileName);
 
 			Logger.Debug("Starting pluginkit info collection process");
-			Process systemInfoProcess = Process.Start(processInfo);
-			if (!systemInfoProcess.WaitForExit(20000))
+			using (Process systemInfoProcess = Process.Start(processInfo))
 			{
-				Logger.Error("Failed to collect pluginkit info in time.");
-				systemInfoProcess.Kill();
-			}
-			else
-			{
-				Logger.Debug("Pluginkit info collection process completed. Result:{0}, HasExited: {1}",
-					systemInfoProcess.ExitCode, systemInfoProcess.HasExited);
+				if (!systemInfoProcess.WaitForExit(20000))
+				{
+					Logger.Error("Failed to collect pluginkit info in time.");
+					systemInfoProcess.Kill();
+				}
+				else
+				{
+					Logger.Debug("Pluginkit info collection process completed. Result:{0}, HasExited: {1}",
+						systemInfoProcess.ExitCode, systemInfoProcess.HasExited);
+				}
 			}
 		}
 	}
