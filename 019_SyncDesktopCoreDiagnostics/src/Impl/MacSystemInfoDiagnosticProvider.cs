@@ -38,7 +38,7 @@ namespace Sync.Desktop.Core.Diagnostics.Impl
 			processInfo.EnvironmentVariables["REPORT_FILE"] = Path.Combine(reportFolder, fileName);
 
 			Logger.Debug("Starting system info collection process");
-			Process systemInfoProcess = Process.Start(processInfo);
+			using (Process systemInfoProcess = Process.Start(processInfo))
 			if (!systemInfoProcess.WaitForExit(60000))
 			{
 				Logger.Error("Failed to collect system info in time.");
