@@ -62,7 +62,7 @@ namespace Sync.Desktop.Core.Diagnostics.Impl
 					}
 					textWriter.Flush();
 
-					File.WriteAllText(path, resultStringBuilder.ToString(), Encoding.ASCII);
+					File.WriteAllText(path, resultStringBuilder.ToString(), Encoding.UTF8);
 				}
 			}
 			catch (Exception ex)
@@ -78,6 +78,12 @@ namespace Sync.Desktop.Core.Diagnostics.Impl
 			if (registryKey.GetValue(null) != null)
 			{
 				textWriter.WriteLine("(value)={0}", registryKey.GetValue(null));
+			}
+
+			foreach (string name in registryKey.GetValueNames())
+			{
+				if (!string.IsNullOrEmpty(name))
+					textWriter.WriteLine("{0}={1}", name, registryKey.GetValue(name));
 			}
 
 			foreach (string valueName in registryKey.GetSubKeyNames())
