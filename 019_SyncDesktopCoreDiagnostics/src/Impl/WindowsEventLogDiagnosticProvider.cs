@@ -30,7 +30,8 @@ namespace Sync.Desktop.Core.Diagnostics.Impl
 			try
 			{
 				Logger.Debug("Opening log {0}", logName);
-				var log = new EventLog(logName);
+				using (var log = new EventLog(logName))
+				{
 
 				// Create serializable clone of entry
 				var data = log.Entries
@@ -56,6 +57,7 @@ namespace Sync.Desktop.Core.Diagnostics.Impl
 				using (var writer = new StreamWriter(fileName))
 				{
 					TextSerializer.SerializeTo(writer, data);
+				}
 				}
 			}
 			catch (Exception ex)
