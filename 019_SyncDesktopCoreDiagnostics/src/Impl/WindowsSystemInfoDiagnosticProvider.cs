@@ -37,8 +37,9 @@ namespace Sync.Desktop.Core.Diagnostics.Impl
 					{
 						try
 						{
-							var searcher = new System.Management.ManagementObjectSearcher("Select * from " + wmiClass);
-							foreach (System.Management.ManagementBaseObject ob in searcher.Get())
+							using (var searcher = new System.Management.ManagementObjectSearcher("Select * from " + wmiClass))
+							using (var results = searcher.Get())
+							foreach (System.Management.ManagementBaseObject ob in results)
 							{
 								textWriter.WriteLine(wmiClass);
 								textWriter.Indent++;
