@@ -74,7 +74,7 @@ namespace Sync.Desktop.Core.Engine.Impl.Rules.Server
             }
             else
             {
-                base.CompleteItemActivity(context, itemId, ItemActivityState.Completed, task);
+                base.CompleteItemActivity(context, itemId, activityState, task);
             }
         }
     }
