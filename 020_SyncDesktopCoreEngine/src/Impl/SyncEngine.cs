@@ -82,6 +82,8 @@ namespace Sync.Desktop.Core.Engine.Impl
             {
                 this.Stop();
             }
+
+            this.processRulesAutoResetEvent.Dispose();
         }
 
         protected override void DoStart()
