@@ -90,8 +90,9 @@ namespace Sync.Desktop.Core.Engine.Impl
 
                 // If interruption is requested keep the spool file in the end.
                 using (CancellationTokenRegistration tokenRegistration = interruptionToken.Register(() => shouldDeleteSpoolFile = false))
+                using (CancellationTokenSource linkedTokenSource = CancellationTokenSource.CreateLinkedTokenSource(interruptionToken, cancellationToken))
                 {
-                    CancellationToken cancelAnyCancellationToken = CancellationTokenSource.CreateLinkedTokenSource(interruptionToken, cancellationToken).Token;
+                    CancellationToken cancelAnyCancellationToken = linkedTokenSource.Token;
 
                     long transferedBytesInPreviousDownload = 0;
 
