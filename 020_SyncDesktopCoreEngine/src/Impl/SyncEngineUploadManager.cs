@@ -65,8 +65,9 @@ namespace Sync.Desktop.Core.Engine.Impl
             try
             {
                 using (CancellationTokenRegistration tokenRegistration = interruptionToken.Register(() => shouldDeleteSpoolFile = false))
+                using (CancellationTokenSource linkedTokenSource = CancellationTokenSource.CreateLinkedTokenSource(interruptionToken, cancellationToken))
                 {
-                    CancellationToken cancelAnyCancellationToken = CancellationTokenSource.CreateLinkedTokenSource(interruptionToken, cancellationToken).Token;
+                    CancellationToken cancelAnyCancellationToken = linkedTokenSource.Token;
 
                     CopyFileToSpool(fileDto, spoolTransfer.SpoolFilePath);
 
