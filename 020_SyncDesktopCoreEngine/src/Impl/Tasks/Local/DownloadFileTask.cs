@@ -85,8 +85,8 @@ namespace Sync.Desktop.Core.Engine.Impl.Tasks.Local
             FileMetadata downloadedFileMetadata;
             try
             {
-                CancellationTokenSource cancellationTokenSource = new CancellationTokenSource();
-                var interruptionTokenSource = new CancellationTokenSource();
+                using (CancellationTokenSource cancellationTokenSource = new CancellationTokenSource())
+                using (var interruptionTokenSource = new CancellationTokenSource())
                 using (CancellationToken.Register(() =>
                 {
                     if (AreConditionsSatisfied())

@@ -82,17 +82,14 @@ namespace Sync.Desktop.Core.Engine.Impl.Tasks.Server
 
         protected override void ProcessItem()
         {
-            CancellationTokenSource interruptionTokenSource;
-            CancellationTokenSource cancellationTokenSource;
             FileDto file = this.ItemToProcess;
 
             this.ExpectedHashOnSuccessfulCompletion = file.LocalVersion.Metadata.Hash;
 
             try
             {
-                cancellationTokenSource = new CancellationTokenSource();
-                interruptionTokenSource = new CancellationTokenSource();
-
+                using (CancellationTokenSource cancellationTokenSource = new CancellationTokenSource())
+                using (CancellationTokenSource interruptionTokenSource = new CancellationTokenSource())
                 using (this.CancellationToken.Register(() =>
                 {
                     if (this.AreConditionsSatisfied())
