@@ -212,6 +212,10 @@ namespace Sync.Desktop.Core.Engine.Impl.Tasks.Server
 
                 return new DeletionServerResult(false, itemToDelete, null);
             }
+            catch (OperationCanceledException)
+            {
+                throw;
+            }
             catch (Exception ex)
             {
                 this.Logger.ErrorException(ex, "Error occurred when deleting item '{0}'", itemToDelete.PathMapping.ServerPath);
