@@ -161,7 +161,7 @@ namespace Sync.Desktop.Core.Indexer.Local.Impl
 
             this.ScheduleTasks();
 
-            foreach (var mappedFolder in mappedFolders)
+            foreach (var mappedFolder in mappedFoldersToWatch)
             {
                 this.EnqueueMappingIndexRequest(LocalPath.Create(mappedFolder));
             }
