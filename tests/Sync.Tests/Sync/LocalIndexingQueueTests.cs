@@ -26,5 +26,18 @@ namespace Sync.Tests.SyncJobs
 
 			Assert.True(heard);
 		}
+
+		[Fact]
+		public void AMappingScanThatTakesInAQueuedFileRequestStillCountsAsAQueuedFullScan()
+		{
+			var queue = new LocalIndexingRequestQueueSource(new ApplicationTimeService());
+			LocalPath mapping = LocalPath.Create(Path.Combine(Path.GetTempPath(), "ProjB"));
+			queue.Enqueue(new LocalIndexingRequest(new LocalItemKey(LocalPath.Create(Path.Combine(Path.GetTempPath(), "ProjB", "delta.txt")), FileSystemEntryType.File))); // the file watcher's
+
+			// as LocalIndexer.EnqueueMappingIndexRequest asks for the mapped folder's full scan
+			queue.Enqueue(new LocalIndexingRequest(new LocalItemKey(mapping, FileSystemEntryType.Folder), IndexingDepth.Complete, (k, successful) => { }));
+
+			Assert.True(queue.HasFullScanQueued(new[] { mapping }));
+		}
 	}
 }

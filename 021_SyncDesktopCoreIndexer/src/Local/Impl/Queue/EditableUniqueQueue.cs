@@ -145,6 +145,9 @@ namespace Sync.Desktop.Core.Indexer.Local.Impl.Queue
                 
                 hashSet.Remove(queueItem.Value);
             }
+
+            if (itemWasReplaced)
+                hashSet.Add(itemToStore);
         }
         
         IEnumerator IEnumerable.GetEnumerator()
