@@ -164,10 +164,13 @@ namespace Sync.Desktop.Core.Indexer.Local.Impl.Queue
 
         public void CreateStateReport(System.IO.TextWriter textWriter)
         {
-            textWriter.WriteLine("Requests:");
-            TextSerializer.SerializeTo(textWriter, requests);
-            textWriter.WriteLine("Scheduled requests:");
-            TextSerializer.SerializeTo(textWriter, scheduledRequests);
+            lock (syncRoot)
+            {
+                textWriter.WriteLine("Requests:");
+                TextSerializer.SerializeTo(textWriter, requests);
+                textWriter.WriteLine("Scheduled requests:");
+                TextSerializer.SerializeTo(textWriter, scheduledRequests);
+            }
         }
 
         private static bool AreRequestsRelated(LocalIndexingRequest request1, LocalIndexingRequest request2)
