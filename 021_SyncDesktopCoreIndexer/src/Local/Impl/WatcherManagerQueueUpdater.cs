@@ -25,6 +25,7 @@ namespace Sync.Desktop.Core.Indexer.Local.Impl
         private static readonly Logger Logger = LogManager.GetCurrentClassLogger();
 
         private readonly IItemManager itemManager;
+        private readonly IWatcherManager watcherManager;
         private readonly IDisposable missedEventSubscription;
         private readonly IInternalLocalIndexingQueue queue;
         private readonly IFileSystemEntryFilter fileSystemEntryFilter;
@@ -41,6 +42,7 @@ namespace Sync.Desktop.Core.Indexer.Local.Impl
             Guard.NotNull(fileSystemEntryFilter, "fileSystemEntryFilter");
 
             this.itemManager = itemManager;
+            this.watcherManager = watcherManager;
             this.queue = queue;
             this.fileSystemEntryFilter = fileSystemEntryFilter;
 
@@ -59,6 +61,7 @@ namespace Sync.Desktop.Core.Indexer.Local.Impl
 
         public void Dispose()
         {
+            this.watcherManager.WatcherEvent -= this.OnWatcherEvent;
             this.missedEventSubscription.Dispose();
         }
 
