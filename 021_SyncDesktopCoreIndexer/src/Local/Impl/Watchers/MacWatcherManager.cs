@@ -144,6 +144,10 @@ namespace Sync.Desktop.Core.Indexer.Local.Impl.Watchers {
             }
 
             private void Add(string path) {
+                if (map.ContainsKey(path)) {
+                    return;
+                }
+
                 try {
                     Logger.Debug("Adding file system watcher for '{0}'. TargetType = {1}. Include SubFolders = {2}.",
                         path, targetType, includeSubfolders);
@@ -225,6 +229,10 @@ namespace Sync.Desktop.Core.Indexer.Local.Impl.Watchers {
             private void OnRenamed(object source, RenamedEventArgs e) {
                 var path = fileSystem.NormalizePath(e.FullPath);
                 var oldPath = fileSystem.NormalizePath(e.OldFullPath);
+
+                if (IsIgnoredPath(path) && IsIgnoredPath(oldPath)) {
+                    return;
+                }
 
                 Logger.Debug("File system rename event: Path = '{0}', OldPath = {1}, ChangeType = {2}. WatcherTargetType = {3}.",
                     path, oldPath, e.ChangeType, targetType);

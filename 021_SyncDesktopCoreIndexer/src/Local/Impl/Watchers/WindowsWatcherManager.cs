@@ -157,6 +157,10 @@ namespace Sync.Desktop.Core.Indexer.Local.Impl.Watchers {
             }
 
             private void Add(string path) {
+                if (map.ContainsKey(path)) {
+                    return;
+                }
+
                 try {
                     Logger.Debug("Adding file system watcher for '{0}'. TargetType = {1}. Include SubFolders = {2}.",
                         path, targetType, includeSubfolders);
