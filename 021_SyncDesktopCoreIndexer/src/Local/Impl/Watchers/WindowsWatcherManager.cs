@@ -245,6 +245,10 @@ namespace Sync.Desktop.Core.Indexer.Local.Impl.Watchers {
                 try {
                     var oldPath = fileSystem.NormalizePath(e.OldFullPath);
 
+                    if (IsIgnoredPath(path) && IsIgnoredPath(oldPath)) {
+                        return;
+                    }
+
                     Logger.Debug(
                         "File system rename event: Path = '{0}', OldPath = {1}, ChangeType = {2}. WatcherTargetType = {3}.",
                         path, oldPath, e.ChangeType, targetType);
