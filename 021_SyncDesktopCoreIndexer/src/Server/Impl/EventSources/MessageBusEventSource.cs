@@ -344,6 +344,9 @@ namespace Sync.Desktop.Core.Indexer.Server.Impl.EventSources
                     catch (Exception exc)
                     {
                         Logger.Error(exc, "Error occurred while trying to subscribe to events");
+                        trackedFileSpaces.Clear();
+                        subscribedToOrganizationEvents = false;
+                        subscribedToPolicyEvents = false;
                     }
                 }
             }
