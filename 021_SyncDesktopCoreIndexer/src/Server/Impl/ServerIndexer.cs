@@ -124,9 +124,10 @@ namespace Sync.Desktop.Core.Indexer.Server.Impl
                 {
                     cancellationToken.ThrowIfCancellationRequested();
 
-                    ret &= subTask.Run(cancellationToken);
-                    if ((subTask is IndexCurrentUserFileSpaceSubTask && !ret) ||
-                        (subTask is IndexOrganizationSubTask && !ret))
+                    bool subTaskRet = subTask.Run(cancellationToken);
+                    ret &= subTaskRet;
+                    if ((subTask is IndexCurrentUserFileSpaceSubTask && !subTaskRet) ||
+                        (subTask is IndexOrganizationSubTask && !subTaskRet))
                     {
                         // Current user indexing failed, don't have to continue.
                         break;
