@@ -139,7 +139,7 @@ namespace Sync.Desktop.Core.Indexer.Server.Impl
 					break;
 
 				case ServerEventAction.Updated:
-					this.Context.ItemManager.SetServerFileSpaceRevision(folderEvent.Path, folderEvent.Revision);
+					this.Context.ItemManager.SetServerFileSpaceRevision(fileSpacePath, folderEvent.Revision);
 					break;
 
 				case ServerEventAction.Deleted:
