@@ -57,6 +57,9 @@ namespace Sync.Desktop.Core.Indexer.Server.Impl.SubTasks
 
 				return true;
 			}
+			catch (OperationCanceledException) {
+				throw;
+			}
 			catch (Exception e) {
 				if (e.GetCategory() == ExceptionCategory.ConnectionException) {
 					Logger.Info("Failed to index linked folder: Cannot establish connection with server.");
