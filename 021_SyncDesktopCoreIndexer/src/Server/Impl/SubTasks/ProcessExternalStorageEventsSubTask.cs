@@ -152,7 +152,7 @@ namespace Sync.Desktop.Core.Indexer.Server.Impl.SubTasks
                     catch (Exception e)
                     {
                         Logger.Trace(e, "Got exception from event source");
-                        if (i == eventSources.Length - 1)
+                        if (i == eventSources.Length - 1 && response == null)
                         {
                             throw;
                         }
