@@ -736,7 +736,12 @@ namespace Sync.Desktop.Core.Items.Impl.Entities
 				this.childrenAggregationSet.Add(child);
 			}
 
+			this.UpdateDoesAnyDescendantNeedSync();
 			this.UpdateIsAnyDescendantServerFileLockedByAnotherUser();
+			this.UpdateVersionProtectedFromDeletion();
+			this.UpdateAllExistingChildrenHaveLocalVersionProtected();
+			this.UpdateLocalVersionDeletableState();
+			this.UpdateServerVersionDeletableState();
 			this.UpdateAnyDescendantIsPendingForServerDeletion();
 			this.UpdateAnyServerDescendantsHaveSyncDisabled();
 			this.UpdateAllServerDescendantsHaveSyncDisabled();
