@@ -127,6 +127,14 @@ namespace Sync.Desktop.Core.Items.Impl.Services
 
             var sourceItem = this.map.FindItem(itemDto.ID);
             var targetItem = this.map.FindItem(itemDto.PendingMoveToItemID.Value);
+            if (sourceItem == null || targetItem == null)
+            {
+                Logger.Warn(
+                    "Cannot restore pending move from item with id {0} to item with id {1}: item not found",
+                    itemDto.ID,
+                    itemDto.PendingMoveToItemID);
+                return;
+            }
 
             sourceItem.PendingMoveTo = targetItem;
             targetItem.PendingMoveFrom = sourceItem;
