@@ -121,6 +121,11 @@ namespace Sync.Desktop.Core.Items.Impl.Services
             {
                 this.itemsByNormalizedLocalPath.RemoveValuesWhere(oldLocalPath, i => { return i.ID == item.ID; });
 
+                if (item.LocalVersion.Metadata?.AlternateName != null)
+                {
+                    this.itemsByLocalPathWithAlternateName.RemoveValuesWhere(oldLocalPath.Parent.Append(item.LocalVersion.Metadata.AlternateName), i => i.ID == item.ID);
+                }
+
                 if (fileSpace != null)
                 {
                     this.mappedFileSpacesByLocalPath.RemoveValuesWhere(oldLocalPath, mfs => mfs.ID == item.ID);
@@ -134,6 +139,11 @@ namespace Sync.Desktop.Core.Items.Impl.Services
                 if (fileSpace != null)
                 {
                     this.mappedFileSpacesByLocalPath.AddValue(item.LocalPath, fileSpace);
+                }
+
+                if (item.LocalVersion.Metadata?.AlternateName != null)
+                {
+                    this.itemsByLocalPathWithAlternateName.AddValue(item.LocalPath.Parent.Append(item.LocalVersion.Metadata.AlternateName), item);
                 }
             }
         }
@@ -152,7 +162,7 @@ namespace Sync.Desktop.Core.Items.Impl.Services
                 this.itemsByLocalPathWithAlternateName.RemoveValuesWhere(oldPath, c => c.ID == item.ID);
             }
 
-            if (item.LocalVersion.Metadata.AlternateName != null)
+            if (item.LocalVersion.Metadata?.AlternateName != null)
             {
                 LocalPath newPath = item.LocalPath.Parent.Append(item.LocalVersion.Metadata.AlternateName);
 
@@ -248,7 +258,7 @@ namespace Sync.Desktop.Core.Items.Impl.Services
             {
                 if (linkedFolder.EffectiveServerPath.IsDescendantOrEqual(mapping.FileSpacePath))
                 {
-                    this.mappingsByFileSpacePath.RemoveValuesWhere(linkedFolder.ServerFileSpacePath, lf => lf.EffectiveServerPath.IsDescendantOrEqual(mapping.FileSpacePath));
+                    this.mappingsByFileSpacePath.RemoveValuesWhere(linkedFolder.ServerFileSpacePath, m => m.LocalPath == mapping.LocalPath);
                 }
             }
 
