@@ -66,6 +66,7 @@ namespace Sync.Desktop.Core.Items.Impl.Services
             else if (iteration == 100)
             {
                 Logger.Error("Recalculating of states seem to be looped. Iteration num is {0}", iteration);
+                return;
             }
 
             foreach (IInternalItem item in
