@@ -396,7 +396,7 @@ namespace Sync.Desktop.Core.Items.Impl.Services
                         foreach (var subitem in subtree)
                         {
                             // have to recheck mapping status as the situation might change as we iterate through subtree
-                            if (map.FindMappedItem(subitem.GetLocalKey()) == null && !DoesItemConflictWithLocallyMappedItem(item))
+                            if (map.FindMappedItem(subitem.GetLocalKey()) == null && !DoesItemConflictWithLocallyMappedItem(subitem))
                             {
                                 subitem.MarkNotMappedLocalVersionAsNonexistent();
                             }
