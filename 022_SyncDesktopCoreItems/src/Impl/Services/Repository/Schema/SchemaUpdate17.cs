@@ -224,7 +224,8 @@ namespace Sync.Desktop.Core.Items.Impl.Services.Repository.Schema
                                                                 null)
                                                         },
                                                 FileSpaceServerRevision = dr.GetValue<long?>("FileSpaceServerRevision"),
-                                                FileSpaceID = dr.GetValue<Guid>("FileSpaceID")
+                                                FileSpaceID = dr.GetValue<Guid>("FileSpaceID"),
+                                                LinkPath = dr.GetValue<string>("LinkPath") is string linkPath ? new ServerPath(linkPath) : null
                                             };
 
                         return folderDto;
