@@ -36,11 +36,18 @@ namespace Sync.Desktop.Core.Items
                 return CompletedTask.Success();
             }
 
-            return ObserveItemChangedEventAsync(itemManager, args =>
+            var observeTask = ObserveItemChangedEventAsync(itemManager, args =>
             {
                 var revisionNew = itemManager.GetServerFileSpaceRevision(filespacePath);
                 return revisionNew >= revision;
             });
+
+            if (itemManager.GetServerFileSpaceRevision(filespacePath) >= revision)
+            {
+                return CompletedTask.Success();
+            }
+
+            return observeTask;
         }
     }
 }
