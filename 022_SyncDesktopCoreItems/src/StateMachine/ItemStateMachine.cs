@@ -149,6 +149,7 @@ namespace Sync.Desktop.Core.Items.StateMachine
             }
 
             item.State = toState;
+            UpdateItem(item, toState);
 
             var entryAction = entryActions.GetValueOrDefault(toState);
             if (entryAction != null)
