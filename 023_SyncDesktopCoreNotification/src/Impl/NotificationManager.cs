@@ -698,6 +698,8 @@ namespace Sync.Desktop.Core.Notification.Impl
                 {
                     this.ChangeNotificationState(newFolderNotification, NotificationEventState.Ready);
                 }
+
+                folderNotification = newFolderNotification;
             }
 
             if (item.State == ItemState.PreviewDownloadedAndSynced)
