@@ -113,6 +113,7 @@ namespace Sync.Desktop.Core.Policies.Impl
 
                 policies[PolicyType.Admin] = policy;
                 adminPolicyRevision = revision;
+                SavePolicies();
 
                 effectivePolicy = policies[PolicyType.Effective];
                 var adminEnforceRuleSet = GetPolicy(PolicyType.Admin).GetEnforcePolicyRuleSetCopy();
@@ -173,6 +174,7 @@ namespace Sync.Desktop.Core.Policies.Impl
         {
             Guard.NotNull(folderRuleSet, "folderRuleSet");
             Policy oldEffectivePolicy;
+            Policy currentEffectivePolicy;
             lock (syncRoot)
             {
                 EnsureRunning();
@@ -222,10 +224,11 @@ namespace Sync.Desktop.Core.Policies.Impl
                 }
 
                 SavePolicies();
+                currentEffectivePolicy = policies[PolicyType.Effective];
             }
-            if (oldEffectivePolicy != policies[PolicyType.Effective])
+            if (oldEffectivePolicy != currentEffectivePolicy)
             {
-                this.RaiseEvent(EffectivePolicyChanged, new PolicyChangedEventArgs(oldEffectivePolicy, policies[PolicyType.Effective]));
+                this.RaiseEvent(EffectivePolicyChanged, new PolicyChangedEventArgs(oldEffectivePolicy, currentEffectivePolicy));
             }
 
             if (wasAdminPolicyReviewed)

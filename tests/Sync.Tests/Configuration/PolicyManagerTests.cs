@@ -63,6 +63,18 @@ namespace Sync.Tests.Configuration
             Assert.Empty(appliers.AppliedFolderLists);
         }
 
+        [Fact]
+        public void AdminPolicyRevision_IsKeptAfterRestart_WhenTheEffectivePolicyDoesNotChange()
+        {
+            var manager = StartManager();
+            var adminPolicy = new Policy(new FolderPolicyRule("documents", true), new EnforcePolicyRule(PolicyRuleType.Folder, false));
+            manager.SetAdminPolicyAndApplyNonConfirmableRules(adminPolicy, 7);
+
+            manager.SetAdminPolicyAndApplyNonConfirmableRules(adminPolicy, 8);
+
+            Assert.Equal(8, StartManager().AdminPolicyRevision);
+        }
+
         public void Dispose()
         {
             if (Directory.Exists(folder))
