@@ -268,7 +268,7 @@ namespace Sync.Desktop.Core.Storage.Impl
                 //are both editing with the same date (can happen if there's a network partition).
                 return clientFileStateInfo.Coeditors.SelectMany(x => x.Value)
                     .Where(z => z.Value.FirstEditDate == oldestCoeditorDate)
-                    .Any(x => currentClientID.CompareTo(x.Key) < 0);
+                    .All(x => currentClientID.CompareTo(x.Key) < 0);
             }
         }
 
