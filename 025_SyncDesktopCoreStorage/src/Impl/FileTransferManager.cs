@@ -396,7 +396,7 @@ namespace Sync.Desktop.Core.Storage.Impl
 
       protected override void DoWork()
       {
-        TransferManager.UploadFile(TransferID, Parameters, CancellationToken, null);
+        TransferManager.UploadFile(TransferID, Parameters, CancellationToken, (o, e) => ProgressCallback(o, new FileTransferProgressEventArgs(TransferID, e.BytesToTransfer, e.BytesTransferedOverall)));
       }
     }
 
@@ -412,7 +412,7 @@ namespace Sync.Desktop.Core.Storage.Impl
 
       protected override void DoWork()
       {
-        TransferManager.DownloadFile(TransferID, Parameters, CancellationToken, null);
+        TransferManager.DownloadFile(TransferID, Parameters, CancellationToken, (o, e) => ProgressCallback(o, new FileTransferProgressEventArgs(TransferID, e.BytesToTransfer, e.BytesTransferedOverall)));
       }
     }
 

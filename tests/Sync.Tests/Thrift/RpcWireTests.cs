@@ -133,6 +133,22 @@ namespace Sync.Tests.Thrift
 		}
 
 		[Fact]
+		public void MailAttachmentTransferInfoCountsTheUploadedBytes()
+		{
+			var sync = new SyncService.Client(new TMultiplexedProtocol(protocol, "Sync"));
+			string file = Path.Combine(core.DataFolder, "notes.txt");
+			File.WriteAllText(file, "attached notes");
+
+			string folder = sync.createServerFolderForMailMessageAttachments("Notes");
+			var transfer = sync.beginUploadMailAttachment(file, folder + "/notes.txt", new FileInfo(file).Length, Sha256(file), DateTime.UtcNow.DateTimeToUnixTimeStamp());
+
+			Assert.True(SyncCore.Eventually(() => sync.getFileTransferInfo(transfer.ID).Status == FileTransferStatus.Done));
+			var info = core.Resolve<IFileTransferManager>().FindFileTransfer(new Guid(transfer.ID));
+			Assert.True(info.TotalBytes >= new FileInfo(file).Length);
+			Assert.Equal(info.TotalBytes, info.TransferedBytes);
+		}
+
+		[Fact]
 		public void ShutdownAndRestartReturnAndCloseTheApplication()
 		{
 			var management = new ManagementService.Client(new TMultiplexedProtocol(protocol, "Management"));
