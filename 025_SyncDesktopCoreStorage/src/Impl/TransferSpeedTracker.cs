@@ -14,6 +14,7 @@ namespace Sync.Desktop.Core.Storage.Impl
         private readonly object syncRoot = new object();
 
         private long transferedBytes;
+        private long bytesSinceLastSample;
 
         public TransferSpeedTracker(IOperationPerformanceCounter<double> transferSpeedCounter, long transferSize)
         {
@@ -29,11 +30,13 @@ namespace Sync.Desktop.Core.Storage.Impl
             //
             lock (syncRoot)
             {
+                bytesSinceLastSample += blockSize;
                 if (timer.ElapsedMilliseconds > 1)
                 {
-                    double speed = (blockSize * 1000.0) / timer.ElapsedMilliseconds;
+                    double speed = (bytesSinceLastSample * 1000.0) / timer.ElapsedMilliseconds;
                     transferSpeedTracker.SetValue(speed);
                     timer.Restart();
+                    bytesSinceLastSample = 0;
                 }
 
                 transferedBytes += blockSize;
