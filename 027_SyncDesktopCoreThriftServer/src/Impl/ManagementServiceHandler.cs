@@ -180,7 +180,7 @@ namespace Sync.Desktop.Core.Thrift.Server.Impl
                 () =>
                 {
                     var configurationManager = this.GetProcessor<IConfigurationManager>();
-                    if (configurationManager.CurrentConfiguration.User != null)
+                    if (configurationManager.CurrentConfiguration != null && configurationManager.CurrentConfiguration.User != null)
                     {
                         return new CurrentUserInfo
                         {
@@ -279,7 +279,8 @@ namespace Sync.Desktop.Core.Thrift.Server.Impl
         {
             return Invoke(() =>
                 {
-                    var creds = GetProcessor<IConfigurationManager>().CurrentConfiguration.User.Credentials;
+                    var configuration = GetProcessor<IConfigurationManager>().CurrentConfiguration;
+                    var creds = configuration != null && configuration.User != null ? configuration.User.Credentials : null;
                     if (creds is TokenCredentials)
                     {
                         return Mapper.Map<Sync.Common.Entities.AccessToken, Common.Gen.AccessToken>((creds as TokenCredentials).Token);
