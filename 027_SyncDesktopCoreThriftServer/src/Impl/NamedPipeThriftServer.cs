@@ -68,8 +68,9 @@ namespace Sync.Desktop.Core.Thrift.Server.Impl
 		private NamedPipeServerStream CreateServerStream()
 		{
 			var pipeSecurity = new PipeSecurity();
-			WindowsIdentity windowsIdentity = WindowsIdentity.GetCurrent();
-			var currentUserAccessRule = new PipeAccessRule(windowsIdentity.User, PipeAccessRights.FullControl, AccessControlType.Allow);
+			PipeAccessRule currentUserAccessRule;
+			using (WindowsIdentity windowsIdentity = WindowsIdentity.GetCurrent())
+				currentUserAccessRule = new PipeAccessRule(windowsIdentity.User, PipeAccessRights.FullControl, AccessControlType.Allow);
 			pipeSecurity.AddAccessRule(currentUserAccessRule);
 			var administratorsAccessRule = new PipeAccessRule(
 				new SecurityIdentifier(WellKnownSidType.BuiltinAdministratorsSid, null),
