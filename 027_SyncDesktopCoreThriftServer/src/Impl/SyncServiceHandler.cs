@@ -747,7 +747,7 @@ namespace Sync.Desktop.Core.Thrift.Server.Impl
         /// <returns>an item that maps to the given paths.</returns>
         private TDto GetItem<TDto>(string localPath) where TDto : ItemDto
         {
-            var item = (TDto)this.GetProcessor<IItemManager>().FindItemMappedLocally(LocalPath.Create(localPath));
+            var item = this.GetProcessor<IItemManager>().FindItemMappedLocally(LocalPath.Create(localPath)) as TDto;
 
             if (item == null)
             {
