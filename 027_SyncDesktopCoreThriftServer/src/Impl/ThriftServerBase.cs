@@ -98,6 +98,7 @@ namespace Sync.Desktop.Core.Thrift.Server.Impl {
         protected override void DoStart() {
             // NOTE: The base does some initialization and then calls the derived.
             MultiplexedProcessor = new TMultiplexedProcessor();
+            isSyncServiceHandlerRegistered = false;
             MultiplexedProcessor.RegisterProcessor(ThriftServiceType.Management.ToString(), new ManagementService.Processor(ManagementServiceHandler));
             // The testing service is optional.
             if (Configuration.EnableTestingService) {
@@ -127,6 +128,9 @@ namespace Sync.Desktop.Core.Thrift.Server.Impl {
             // NOTE: The following task mustn't be attached to the parent in order to succeed waiting. Since accepting blocks, the task should be always given enough time
             // to cancel. If it were attached, there were cases when the parent task would wait infinitely for "this" task, but it would be blocked in its result.
             // NOTE: The task must not be configured to attach to the parent in order to be able to catch all of the exceptions it throws.
+            if (CancellationTokenSource.IsCancellationRequested) {
+                CancellationTokenSource = new CancellationTokenSource();
+            }
             AcceptConnectionsTask = Task.Factory.StartOnAnotherThread(AcceptConnections, CancellationTokenSource.Token);
         }
 
