@@ -17,6 +17,10 @@ namespace Sync.Desktop.Mac.Common
         static extern void IOObjectRelease(
             int obj);
 
+        [DllImport("/System/Library/Frameworks/CoreFoundation.framework/CoreFoundation")]
+        static extern void CFRelease(
+            IntPtr obj);
+
         [DllImport("/System/Library/Frameworks/IOKit.framework/IOKit")]
         static extern IntPtr IORegistryEntryCreateCFProperty(
             int entry,
@@ -29,10 +33,11 @@ namespace Sync.Desktop.Mac.Common
             var ioRegistryRoot = IORegistryEntryFromPath(IntPtr.Zero, "IOService:/");
             if (ioRegistryRoot != default(int))
             {
-                var uuid =
-                    new CFString(
+                var property =
                         IORegistryEntryCreateCFProperty(ioRegistryRoot, new CFString("IOPlatformUUID").Handle,
-                            IntPtr.Zero, 0)).ToString();
+                            IntPtr.Zero, 0);
+                var uuid = new CFString(property).ToString();
+                CFRelease(property);
                 IOObjectRelease(ioRegistryRoot);
                 return uuid;
             }
