@@ -37,6 +37,7 @@ namespace Sync.Desktop.Mac.Updater.Impl
 
 				if (!process.WaitForExit(permissionSettingTimeout))
 				{
+					try { process.Kill(); } catch (InvalidOperationException) { }
 					Logger.Fatal("Failed to wait ");
 					throw new InvalidOperationException(String.Format("Timeout for setting directory permissions for {0}", path));
 				}

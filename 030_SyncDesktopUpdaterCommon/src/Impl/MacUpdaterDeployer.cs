@@ -38,13 +38,15 @@ namespace Sync.Desktop.Updater.Common.Impl {
             Logger.Debug("Updater directory in temp folder created: '{0}'", updaterTempFolderPath);
 
             var updaterTempDestinationPath = Path.Combine(updaterTempFolderPath, updaterFolderName);
-            var process = Process.Start("/bin/cp", String.Format("-rp \"{0}\" \"{1}\"", updaterProgramFolderPath, updaterTempDestinationPath));
+            using (var process = Process.Start("/bin/cp", String.Format("-rp \"{0}\" \"{1}\"", updaterProgramFolderPath, updaterTempDestinationPath))) {
 
             if (!process.WaitForExit(60000)) {
+                try { process.Kill(); } catch (InvalidOperationException) { }
                 throw new InvalidOperationException("Failed to copy updater to temp folder in time.");
             }
             if (process.ExitCode != 0) {
                 throw new IOException("Failed to copy updater to temp folder. Error code: " + process.ExitCode, process.ExitCode);
+            }
             }
 
             Logger.Debug("Updater copied to temp folder.");
@@ -56,13 +58,13 @@ namespace Sync.Desktop.Updater.Common.Impl {
 
             Logger.Info("Starting proces '{0}' with args '{1}'", startInfo.FileName, startInfo.Arguments);
 
-            var newProcess = Process.Start(startInfo);
+            using (var newProcess = Process.Start(startInfo)) {
+                Logger.Info("Process started with ID: {0}", newProcess.Id);
 
-            Logger.Info("Process started with ID: {0}", newProcess.Id);
-
-            if (newProcess.WaitForExit(1000))
-            {
-                Logger.Error("Process exited unexpectedly and too early. Exit code: {0}", newProcess.ExitCode);
+                if (newProcess.WaitForExit(1000))
+                {
+                    Logger.Error("Process exited unexpectedly and too early. Exit code: {0}", newProcess.ExitCode);
+                }
             }
         }
     }

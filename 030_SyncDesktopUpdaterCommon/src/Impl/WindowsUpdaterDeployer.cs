@@ -50,12 +50,12 @@ namespace Sync.Desktop.Updater.Common.Impl {
 
             Logger.Info("Starting proces '{0}' with args '{1}'", startInfo.FileName, startInfo.Arguments);
 
-            var newProcess = Process.Start(startInfo);
+            using (var newProcess = Process.Start(startInfo)) {
+                Logger.Info("Process started with ID: {0}", newProcess.Id);
 
-            Logger.Info("Process started with ID: {0}", newProcess.Id);
-
-            if (newProcess.WaitForExit(1000)) {
-                Logger.Error("Process exited unexpectedly and too early. Exit code: {0}", newProcess.ExitCode);
+                if (newProcess.WaitForExit(1000)) {
+                    Logger.Error("Process exited unexpectedly and too early. Exit code: {0}", newProcess.ExitCode);
+                }
             }
         }
     }
