@@ -57,14 +57,19 @@ namespace Sync.Desktop.Updater.Helpers.TrayApplication.Impl
 		{
 			Logger.Debug("Starting update monitoring");
 
-			cts = new CancellationTokenSource();
+			if (cts != null)
+			{
+				cts.Cancel();
+			}
+
+			var tokenSource = cts = new CancellationTokenSource();
 			notifiedAboutUpdate = false;
 
 			CheckForUpdateInProgress();
 
 			ThreadPool.QueueUserWorkItem(state =>
 				{
-					while (!cts.IsCancellationRequested)
+					while (!tokenSource.IsCancellationRequested)
 					{
 						try
 						{
