@@ -128,6 +128,8 @@ namespace Sync.Server.WebServices.Common.Dto.Converters
                     return ContactTypeDto.Group;
                 case ContactType.MailContact:
                     return ContactTypeDto.MailContact;
+                case ContactType.GroupMember:
+                    return ContactTypeDto.GroupMember;
                 default:
                     throw new ArgumentOutOfRangeException( "contactType" );
             }
