@@ -39,6 +39,12 @@ namespace Sync.Server.WebServices.Common.Dto.Converters
                 organizationDto.IsPurgeOnlyAllowedForAdmin = organization.RetentionPolicy.IsPurgeOnlyAllowedForAdmin;
             }
 
+            if ( organization.Admin != null )
+            {
+                organizationDto.AdminIdentity = organization.Admin.Identity;
+                organizationDto.AdminDiskUsageBytes = organization.Admin.DiskUsageBytes;
+            }
+
             return organizationDto;
         }
 
