@@ -64,7 +64,10 @@ namespace Sync.Server.WebServices.StorageService.Client.KmsService
         protected KmsKeyInfo GetKeyByIDFromServer(string id)
         {
             var key = kmsClient.GetKeyInfoByID(id).Data;
-            downloadedKeys.Add(id, key);
+            if (key != null)
+            {
+                downloadedKeys.Add(id, key);
+            }
             return key;
         }
 
