@@ -216,7 +216,6 @@ namespace Sync.Server.WebServices.StorageService.Client.MessageBus.Impl
                 lock (stateLock)
                 {
                     state = MessageBusClientState.Connected;
-                    connectionTime = timeService.GetCurrentTime();
                 }
 
                 throw;
