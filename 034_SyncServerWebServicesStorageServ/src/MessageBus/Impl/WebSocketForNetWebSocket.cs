@@ -62,6 +62,7 @@ namespace Sync.Server.WebServices.StorageService.Client.MessageBus.Impl
             {
                 EnsureNotDisposed();
                 webProxy = value;
+                innerWebSocket.Proxy = null;
 
                 if (webProxy != null)
                 {
