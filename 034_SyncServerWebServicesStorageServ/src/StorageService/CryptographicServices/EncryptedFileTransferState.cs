@@ -110,7 +110,7 @@ namespace Sync.Server.WebServices.StorageService.Client.StorageService.Cryptogra
         /// String version.
         /// </summary>
         /// <returns>State in string.</returns>
-        public abstract string ToString();
+        public abstract override string ToString();
 
         /// <summary>
         /// Creates clone of object. Needed for parallel download.
