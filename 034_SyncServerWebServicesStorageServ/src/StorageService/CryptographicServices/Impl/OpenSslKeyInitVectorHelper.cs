@@ -27,8 +27,10 @@ namespace Sync.Server.WebServices.StorageService.Client.StorageService.Cryptogra
 
         private static byte[] GetNextD(byte[] dataSalt, byte[] previosD)
         {
-            var md5 = MD5.Create();
-            return md5.ComputeHash(previosD == null ? dataSalt : previosD.ConcatByteArrays(dataSalt));
+            using (var md5 = MD5.Create())
+            {
+                return md5.ComputeHash(previosD == null ? dataSalt : previosD.ConcatByteArrays(dataSalt));
+            }
         }
     }
 }
