@@ -242,7 +242,7 @@ namespace Sync.Server.WebServices.StorageService.Client.StorageService.Cryptogra
                     var bytesToWrite = encryptedByteArray.Skip(outputBytesToSkip).ToArray();
                     outputBytesToSkip = 0;
 
-                    if (this.TransformState.Offset >= outputStreamOffset)
+                    if (bytesToWrite.Length > 0)
                     {
                         encryptedStream.Write(bytesToWrite, 0, bytesToWrite.Length);
                         bytesEncrypted += bytesToWrite.Length;
