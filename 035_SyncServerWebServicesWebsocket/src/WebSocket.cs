@@ -260,6 +260,7 @@ namespace Sync.Server.WebServices.Websocket
             byte[] receiveBuffer = new byte[WebsocketConstants.ReceiveBufferSize];
             var arraySegment = new ArraySegment<byte>(receiveBuffer);
             string receivedMessage = string.Empty;
+            Decoder decoder = Encoding.UTF8.GetDecoder();
             while (this.innerWebSocket.State == WebSocketState.Open && !token.IsCancellationRequested)
             {
                 try
@@ -278,7 +279,9 @@ namespace Sync.Server.WebServices.Websocket
                         // The buffer is reused for every receive, so only the first Count bytes
                         // belong to this frame.
                         int receivedBufferCount = receiveResult.Count;
-                        receivedMessage += Encoding.UTF8.GetString(receiveBuffer, 0, receivedBufferCount);
+                        char[] decodedChars = new char[Encoding.UTF8.GetMaxCharCount(receivedBufferCount)];
+                        int decodedCount = decoder.GetChars(receiveBuffer, 0, receivedBufferCount, decodedChars, 0, receiveResult.EndOfMessage);
+                        receivedMessage += new string(decodedChars, 0, decodedCount);
 
                         if (receiveResult.EndOfMessage)
                         {

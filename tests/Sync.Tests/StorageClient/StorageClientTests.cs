@@ -1,7 +1,9 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Net.Sockets;
 using System.Security.Cryptography;
 using System.Text;
 using System.Threading;
@@ -151,6 +153,55 @@ namespace Sync.Tests.StorageClient
 				storage.UploadFile(FileInfo(file, Content(10)), new MemoryStream(Content(10)), null, null, CancellationToken.None);
 
 				Assert.True(received.Task.Wait(TimeSpan.FromSeconds(30)));
+			}
+		}
+
+		[Fact]
+		public void MessageBusMessageSplitInsideACharacterArrivesWhole()
+		{
+			byte[] text = Encoding.UTF8.GetBytes("{\"path\":\"/Caf\u00e9\"}");
+			int split = Array.IndexOf(text, (byte)0xC3) + 1;
+			var received = new TaskCompletionSource<string>();
+			var listener = new TcpListener(IPAddress.Loopback, 0);
+			listener.Start();
+			try
+			{
+				// a peer that sends one text message as two frames, the second starting inside the two bytes of the e acute
+				Task peer = Task.Run(() =>
+				{
+					using (TcpClient client = listener.AcceptTcpClient())
+					using (NetworkStream stream = client.GetStream())
+					{
+						var reader = new StreamReader(stream, Encoding.ASCII);
+						string line, key = null;
+						while ((line = reader.ReadLine()) != string.Empty)
+						{
+							if (line.StartsWith("Sec-WebSocket-Key:", StringComparison.OrdinalIgnoreCase))
+							{
+								key = line.Substring(18).Trim();
+							}
+						}
+						string accept = Convert.ToBase64String(SHA1.Create().ComputeHash(Encoding.ASCII.GetBytes(key + "258EAFA5-E914-47DA-95CA-C5AB0DC85B11")));
+						byte[] reply = Encoding.ASCII.GetBytes("HTTP/1.1 101 Switching Protocols\r\nUpgrade: websocket\r\nConnection: Upgrade\r\nSec-WebSocket-Accept: " + accept + "\r\n\r\n");
+						stream.Write(reply, 0, reply.Length);
+						stream.Write(new byte[] { 0x01, (byte)split }.Concat(text.Take(split)).ToArray(), 0, 2 + split);
+						stream.Write(new byte[] { 0x80, (byte)(text.Length - split) }.Concat(text.Skip(split)).ToArray(), 0, 2 + text.Length - split);
+						received.Task.Wait(TimeSpan.FromSeconds(30));
+					}
+				});
+				using (var socket = new WebSocket(new Uri("ws://127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port + "/message_bus"), new List<KeyValuePair<string, string>>()))
+				{
+					socket.MessageReceived += (sender, args) => received.TrySetResult(args.Message);
+					socket.Open();
+
+					Assert.True(received.Task.Wait(TimeSpan.FromSeconds(30)));
+					Assert.Equal("{\"path\":\"/Caf\u00e9\"}", received.Task.Result);
+				}
+				peer.Wait(TimeSpan.FromSeconds(30));
+			}
+			finally
+			{
+				listener.Stop();
 			}
 		}
 
