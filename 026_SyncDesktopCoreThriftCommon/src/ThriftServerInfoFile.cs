@@ -30,8 +30,8 @@ namespace Sync.Desktop.Core.Thrift.Common
 
             try
             {
-                string port1 = this.LoadServerProperties().GetValueOrDefault("Port");
-                if (port1 != null && int.TryParse(port1, out port))
+                string portText = this.LoadServerProperties().GetValueOrDefault("Port");
+                if (portText != null && int.TryParse(portText, out port))
                 {
                     return true;
                 }
@@ -55,8 +55,8 @@ namespace Sync.Desktop.Core.Thrift.Common
 
             try
             {
-                string port1 = this.LoadServerProperties().GetValueOrDefault("ProcessID");
-                if (port1 != null && int.TryParse(port1, out pid))
+                string processIdText = this.LoadServerProperties().GetValueOrDefault("ProcessID");
+                if (processIdText != null && int.TryParse(processIdText, out pid))
                 {
                     return true;
                 }
