@@ -11,7 +11,7 @@ using WebSocket4Net;
 namespace Sync.Server.WebServices.StorageService.Client.MessageBus.Impl
 {
     // Implementation of IWebSocket which uses 3rd party library WebSocket4Net.
-    internal sealed class WebSocketForNetWebSocket : IWebSocket
+    internal sealed class WebSocket4NetWebSocket : IWebSocket
     {
         private static readonly Logger Logger = LogManager.GetCurrentClassLogger();
 
@@ -20,7 +20,7 @@ namespace Sync.Server.WebServices.StorageService.Client.MessageBus.Impl
         private bool disposed;
         private IWebProxy webProxy;
 
-        public WebSocketForNetWebSocket(Uri uri, List<KeyValuePair<string, string>> headers, Uri origin)
+        public WebSocket4NetWebSocket(Uri uri, List<KeyValuePair<string, string>> headers, Uri origin)
         {
             Guard.NotNull(uri, "uri");
             Guard.NotNull(headers, "headers");

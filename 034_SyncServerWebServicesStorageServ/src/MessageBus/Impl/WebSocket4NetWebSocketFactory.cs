@@ -7,14 +7,14 @@ using System.Net;
 
 namespace Sync.Server.WebServices.StorageService.Client.MessageBus.Impl
 {
-    public sealed class WebSocketForNetWebSocketFactory : IWebSocketFactory
+    public sealed class WebSocket4NetWebSocketFactory : IWebSocketFactory
     {
         private static readonly Logger Logger = LogManager.GetCurrentClassLogger();
 
         public IWebSocket CreateWebSocket(Uri baseUri, List<KeyValuePair<string, string>> headers, IWebProxy proxyOverride = null)
         {
             var proxy = proxyOverride ?? WebRequest.GetSystemWebProxy();
-            var webSocket = new WebSocketForNetWebSocket(baseUri, headers, GetOrigin(baseUri)) { Proxy = proxy };
+            var webSocket = new WebSocket4NetWebSocket(baseUri, headers, GetOrigin(baseUri)) { Proxy = proxy };
             return webSocket;
         }
 
