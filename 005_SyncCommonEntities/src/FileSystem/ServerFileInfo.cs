@@ -154,19 +154,19 @@ namespace Sync.Common.Entities.FileSystem
       // object.Equals returns true when both sides are null and false when only one is; otherwise
       // it calls the overridden Equals. Because of this the operator never throws on null
       // operands.
-      return object.Equals((object) left, (object) right);
+      return object.Equals(left, right);
     }
 
     public static bool operator !=(ServerFileInfo left, ServerFileInfo right)
     {
-      return !object.Equals((object) left, (object) right);
+      return !object.Equals(left, right);
     }
 
     public override bool Equals(object obj)
     {
-      if (ReferenceEquals((object) null, obj))
+      if (ReferenceEquals(null, obj))
         return false;
-      if (ReferenceEquals((object) this, obj))
+      if (ReferenceEquals(this, obj))
         return true;
       // The runtime types must match exactly, so an instance of a type derived from ServerFileInfo
       // never equals a plain ServerFileInfo, even when every field is the same.
@@ -202,8 +202,8 @@ namespace Sync.Common.Entities.FileSystem
       // order shown.
       return string.Format(
         "{0}, EntryType: {1}, Hash: {2}, LastModifiedDate: {3}, Size: {4}, VersionNumber: {5}, Details: {6}",
-        (object) base.ToString(), (object) this.EntryType, (object) this.Hash, (object) this.LastModifiedDate,
-        (object) this.Size, (object) this.VersionNumber, this.Details);
+        base.ToString(), this.EntryType, this.Hash, this.LastModifiedDate,
+        this.Size, this.VersionNumber, this.Details);
     }
 
     protected bool Equals(ServerFileInfo other)

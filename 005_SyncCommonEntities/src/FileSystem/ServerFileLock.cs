@@ -37,19 +37,19 @@ namespace Sync.Common.Entities.FileSystem
     {
       // Handles null through object.Equals: two nulls are equal, a single null is not, and
       // otherwise the overridden Equals decides.
-      return object.Equals((object)left, (object)right);
+      return object.Equals(left, right);
     }
 
     public static bool operator !=(ServerFileLock left, ServerFileLock right)
     {
-      return !object.Equals((object)left, (object)right);
+      return !object.Equals(left, right);
     }
 
     public override bool Equals(object obj)
     {
-      if (ReferenceEquals((object)null, obj))
+      if (ReferenceEquals(null, obj))
         return false;
-      if (ReferenceEquals((object)this, obj))
+      if (ReferenceEquals(this, obj))
         return true;
       if (obj.GetType() != this.GetType())
         return false;
@@ -75,7 +75,7 @@ namespace Sync.Common.Entities.FileSystem
     {
       // All four fields must match. The display names are compared with string.Equals, which is
       // ordinal and case-sensitive.
-      if (object.Equals((object)this.Path, (object)other.Path) && object.Equals((object)this.LockerIdentity, (object)other.LockerIdentity) && string.Equals(this.LockerDisplayName, other.LockerDisplayName))
+      if (object.Equals(this.Path, other.Path) && object.Equals(this.LockerIdentity, other.LockerIdentity) && string.Equals(this.LockerDisplayName, other.LockerDisplayName))
         return this.LockDate.Equals(other.LockDate);
       return false;
     }

@@ -89,19 +89,19 @@ namespace Sync.Common.Entities.FileSystem
 
     public static bool operator ==(ServerFileSystemEntryInfo left, ServerFileSystemEntryInfo right)
     {
-      return object.Equals((object) left, (object) right);
+      return object.Equals(left, right);
     }
 
     public static bool operator !=(ServerFileSystemEntryInfo left, ServerFileSystemEntryInfo right)
     {
-      return !object.Equals((object) left, (object) right);
+      return !object.Equals(left, right);
     }
 
     public override bool Equals(object obj)
     {
-      if (object.ReferenceEquals((object)null, obj))
+      if (object.ReferenceEquals(null, obj))
         return false;
-      if (object.ReferenceEquals((object)this, obj))
+      if (object.ReferenceEquals(this, obj))
         return true;
       if (obj.GetType() != this.GetType())
         return false;
@@ -119,7 +119,7 @@ namespace Sync.Common.Entities.FileSystem
     {
       return string.Format(
         "EntryType: {0}, IsDeleted: {1}, ServerPath: {2}, Tags: {3}",
-        (object) this.EntryType, (object) this.IsDeleted, (object) this.ServerPath, (object) this.Tags);
+        this.EntryType, this.IsDeleted, this.ServerPath, this.Tags);
     }
 
     protected bool Equals(ServerFileSystemEntryInfo other)
@@ -127,7 +127,7 @@ namespace Sync.Common.Entities.FileSystem
       // This method is not virtual; subclasses reach it through base.Equals after their own type
       // check.
       if (this.IsDeleted.Equals(other.IsDeleted))
-        return object.Equals((object) this.ServerPath, (object) other.ServerPath);
+        return object.Equals(this.ServerPath, other.ServerPath);
       return false;
     }
   }

@@ -54,19 +54,19 @@ namespace Sync.Common.Entities.FileSystem
     public static bool operator ==(ServerFileVersionInfo left, ServerFileVersionInfo right)
     {
       // Goes through object.Equals, so null operands compare without throwing.
-      return object.Equals((object) left, (object) right);
+      return object.Equals(left, right);
     }
 
     public static bool operator !=(ServerFileVersionInfo left, ServerFileVersionInfo right)
     {
-      return !object.Equals((object) left, (object) right);
+      return !object.Equals(left, right);
     }
 
     public override bool Equals(object obj)
     {
-      if (object.ReferenceEquals((object)null, obj))
+      if (object.ReferenceEquals(null, obj))
         return false;
-      if (object.ReferenceEquals((object)this, obj))
+      if (object.ReferenceEquals(this, obj))
         return true;
       if (obj.GetType() != this.GetType())
         return false;
@@ -94,7 +94,7 @@ namespace Sync.Common.Entities.FileSystem
     {
       // Every comparison must hold, and the && chain stops at the first mismatch. string.Equals
       // compares the display names ordinally.
-      if (string.Equals(this.AuthorDisplayName, other.AuthorDisplayName) && object.Equals((object)this.AuthorIdentity, (object)other.AuthorIdentity) && (object.Equals((object)Hash, (object)other.Hash) && this.LastModifiedDate.Equals(other.LastModifiedDate)))
+      if (string.Equals(this.AuthorDisplayName, other.AuthorDisplayName) && object.Equals(this.AuthorIdentity, other.AuthorIdentity) && (object.Equals(Hash, other.Hash) && this.LastModifiedDate.Equals(other.LastModifiedDate)))
         return this.UploadDate.Equals(other.UploadDate);
       return false;
     }

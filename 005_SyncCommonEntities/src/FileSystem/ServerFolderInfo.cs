@@ -53,19 +53,19 @@ namespace Sync.Common.Entities.FileSystem
 
     public static bool operator ==(ServerFolderInfo left, ServerFolderInfo right)
     {
-      return object.Equals((object) left, (object) right);
+      return object.Equals(left, right);
     }
 
     public static bool operator !=(ServerFolderInfo left, ServerFolderInfo right)
     {
-      return !object.Equals((object) left, (object) right);
+      return !object.Equals(left, right);
     }
 
     public override bool Equals(object obj)
     {
-      if (ReferenceEquals((object) null, obj))
+      if (ReferenceEquals(null, obj))
         return false;
-      if (ReferenceEquals((object) this, obj))
+      if (ReferenceEquals(this, obj))
         return true;
       // The type check runs before the cast, so the cast below cannot fail.
       if (obj.GetType() != this.GetType())

@@ -37,19 +37,19 @@ namespace Sync.Common.Entities.FileSystem
 
     public static bool operator ==(ServerLinkInfo left, ServerLinkInfo right)
     {
-      return object.Equals((object) left, (object) right);
+      return object.Equals(left, right);
     }
 
     public static bool operator !=(ServerLinkInfo left, ServerLinkInfo right)
     {
-      return !object.Equals((object) left, (object) right);
+      return !object.Equals(left, right);
     }
 
     public override bool Equals(object obj)
     {
-      if (object.ReferenceEquals((object) null, obj))
+      if (object.ReferenceEquals(null, obj))
         return false;
-      if (object.ReferenceEquals((object) this, obj))
+      if (object.ReferenceEquals(this, obj))
         return true;
       if (obj.GetType() != this.GetType())
         return false;
@@ -65,14 +65,14 @@ namespace Sync.Common.Entities.FileSystem
 
     public override string ToString()
     {
-      return string.Format("{0}, TargetPath: {1}", (object)base.ToString(), (object)this.TargetPath);
+      return string.Format("{0}, TargetPath: {1}", base.ToString(), this.TargetPath);
     }
 
     protected bool Equals(ServerLinkInfo other)
     {
       // TargetPath is compared only once the base fields match.
       if (base.Equals((ServerFileSystemEntryInfo) other))
-        return object.Equals((object) this.TargetPath, (object) other.TargetPath);
+        return object.Equals(this.TargetPath, other.TargetPath);
       return false;
     }
   }
