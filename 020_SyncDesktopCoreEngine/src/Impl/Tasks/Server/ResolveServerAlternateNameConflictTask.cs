@@ -149,10 +149,10 @@ namespace Sync.Desktop.Core.Engine.Impl.Tasks.Server
                 }
             };
 
-            EventHandler<ItemChangedEventArgs> onItemChanged = (EventHandler<ItemChangedEventArgs>)((s, e) =>
+            EventHandler<ItemChangedEventArgs> onItemChanged = (s, e) =>
             {
                 onRevisionUpdateAction();
-            });
+            };
 
             itemManager.ItemChanged += onItemChanged;
 
