@@ -42,7 +42,7 @@ namespace Sync.Server.WebServices.StorageService.Client.StorageService.Impl.File
             byte[] buffer = new byte[DefaultBufferSize];
             int bytesRead;
             long count = 0;
-            while( ( bytesRead = inputStream.Read( buffer, 0, (int)Math.Min( 8192, bytesToCopy - count ) ) ) > 0 )
+            while( ( bytesRead = inputStream.Read( buffer, 0, (int)Math.Min( DefaultBufferSize, bytesToCopy - count ) ) ) > 0 )
             {
                 outputStream.Write( buffer, 0, bytesRead );
                 count += bytesRead;
