@@ -190,10 +190,10 @@ namespace Sync.Desktop.Updater.Application.Core.Impl
       using (var stream = new FileStream (tmpFilePath, FileMode.Create, FileAccess.ReadWrite, FileShare.None))
       {
         stream.SetLength (productUpdate.Size);
-        using (var installerStream = ((IInstallersStorageClient)new InstallersStorageClient (
+        using (var installerStream = new InstallersStorageClient (
           new InstallersStorageClientConfiguration(
             InstallerDownloadTimeout, "Sync-Updater/" + applicationInfoProvider.GetApplicationVersion(), null),
-            new RequestLogger(Logger))).GetInstallerByProductUpdate(productUpdate).Await())
+            new RequestLogger(Logger)).GetInstallerByProductUpdate(productUpdate).Await())
         {
           installerStream.CopyTo(stream);
         }
