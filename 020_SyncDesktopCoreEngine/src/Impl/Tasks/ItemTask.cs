@@ -29,14 +29,14 @@ namespace Sync.Desktop.Core.Engine.Impl.Tasks
             Guard.NotNull(item, nameof(item));
             Guard.NotNull(itemManager, nameof(itemManager));
 
-            ItemID = ((ItemDto)item).ID;
+            ItemID = item.ID;
             ItemToProcess = item;
             ItemState = itemState;
             ItemManager = itemManager;
-            AddLogMessageProperty("ServerPath", ((ItemDto)item).PathMapping.ServerPath);
-            var localPath = ((ItemDto)item).PathMapping.LocalPath;
+            AddLogMessageProperty("ServerPath", item.PathMapping.ServerPath);
+            var localPath = item.PathMapping.LocalPath;
             AddLogMessageProperty("LocalPath", localPath != null ? (string)localPath : string.Empty);
-            AddLogMessageProperty("ItemID", ((ItemDto)item).ID);
+            AddLogMessageProperty("ItemID", item.ID);
         }
 
         protected override LogLevel StartFinishLogLevel
