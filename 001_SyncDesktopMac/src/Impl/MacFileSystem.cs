@@ -42,13 +42,13 @@ namespace Sync.Desktop.Mac.Impl
             Foundation.NSUrl volumeUrl = GetNSUrlAttributeValue<Foundation.NSUrl>(folderPath, Foundation.NSUrl.VolumeURLKey, null);
             var volumePath = volumeUrl?.Path;
 
-            var isRemovable = GetNSUrlAttributeValue(volumePath, Foundation.NSUrl.VolumeIsRemovableKey, Foundation.NSNumber.FromBoolean(false)).IsEqualTo(Foundation.NSNumber.FromBoolean(false));
+            var isFixed = GetNSUrlAttributeValue(volumePath, Foundation.NSUrl.VolumeIsRemovableKey, Foundation.NSNumber.FromBoolean(false)).IsEqualTo(Foundation.NSNumber.FromBoolean(false));
 
             var creationDate = GetNSUrlAttributeValue<Foundation.NSDate>(volumePath, Foundation.NSUrl.VolumeCreationDateKey, null);
             var modificationDate = GetNSUrlAttributeValue<Foundation.NSDate>(volumePath, Foundation.NSUrl.ContentModificationDateKey, null);
             var availableCapacity = GetNSUrlAttributeValue<Foundation.NSNumber>(volumePath, Foundation.NSUrl.VolumeAvailableCapacityKey, 0);
 
-            return new global::Sync.Desktop.Core.Common.IO.DriveInfo(volumePath, creationDate?.NSDateToDateTime() ?? new DateTime(), modificationDate?.NSDateToDateTime() ?? new DateTime(), isRemovable, availableCapacity.LongValue);
+            return new global::Sync.Desktop.Core.Common.IO.DriveInfo(volumePath, creationDate?.NSDateToDateTime() ?? new DateTime(), modificationDate?.NSDateToDateTime() ?? new DateTime(), isFixed, availableCapacity.LongValue);
         }
 
         public override bool IsNetworkPath(string path)
