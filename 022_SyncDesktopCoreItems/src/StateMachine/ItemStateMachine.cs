@@ -216,13 +216,13 @@ namespace Sync.Desktop.Core.Items.StateMachine
             rules[sourceState].Add(new StateMachineRule<TItem>(predicate, destinationState));
         }
 
-        private void AddUnconditionalTransitionRule(ItemState sourceState, ItemState destinationStatestate)
+        private void AddUnconditionalTransitionRule(ItemState sourceState, ItemState destinationState)
         {
             if (!rules.ContainsKey(sourceState))
             {
                 rules.Add(sourceState, new List<StateMachineRule<TItem>>());
             }
-            rules[sourceState].Add(new StateMachineRule<TItem>(destinationStatestate));
+            rules[sourceState].Add(new StateMachineRule<TItem>(destinationState));
         }
 
         private bool IsTransitionAllowed(StateTransition<ItemState> transition)

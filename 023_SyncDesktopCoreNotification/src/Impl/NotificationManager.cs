@@ -940,9 +940,9 @@ namespace Sync.Desktop.Core.Notification.Impl
                         {
                             this.RaiseEvent(this.NotificationsListChangedEvent, notificationListChanged);
                         })
-                        .Case<ShareInvitationProcessRequestFailedEventArgs>(shredInvitationFailed =>
+                        .Case<ShareInvitationProcessRequestFailedEventArgs>(shareInvitationFailed =>
                         {
-                            this.RaiseEvent(this.ShareInvitationProcessRequestFailed, shredInvitationFailed);
+                            this.RaiseEvent(this.ShareInvitationProcessRequestFailed, shareInvitationFailed);
                         });
                     }
                     catch (ObjectDisposedException)
