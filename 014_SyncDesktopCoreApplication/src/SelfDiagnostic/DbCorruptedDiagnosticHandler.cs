@@ -62,9 +62,9 @@ namespace Sync.Desktop.Core.Application.SelfDiagnostic
 
       try
       {
-        var quickIntegrityCheckIsValid = dbManagementService.QuickIntegrityCheck(DbName);
+        var quickIntegrityCheckFailed = dbManagementService.QuickIntegrityCheck(DbName);
 
-        return quickIntegrityCheckIsValid;
+        return quickIntegrityCheckFailed;
       }
       catch (DbCorruptedException)
       {
