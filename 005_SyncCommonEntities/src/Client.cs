@@ -10,6 +10,7 @@
 using System;
 using System.Collections.Generic;
 using Sync.Common.Contracts;
+using Sync.Common.Utils.Collections;
 using System.Linq;
 
 namespace Sync.Common.Entities
@@ -289,9 +290,7 @@ namespace Sync.Common.Entities
                 // Each value is folded in as hash * 397 ^ valueHash, in the same order as the
                 // protected Equals. Null strings and null nullable values add 0, and unchecked
                 // lets the multiplication wrap instead of throwing.
-                var hash = details != null
-                    ? details.Aggregate(0, (h, p) => h ^ (p.Key.GetHashCode() * 397 ^ (p.Value != null ? p.Value.GetHashCode() : 0)))
-                    : 0;
+                var hash = DictionaryEqualityComparer.GetHashCode(details);
                 hash = hash * 397 ^ ID.GetHashCode();
                 hash = hash * 397 ^ (Type != null ? Type.GetHashCode() : 0);
                 hash = hash * 397 ^ (Version != null ? Version.GetHashCode() : 0);
@@ -319,7 +318,7 @@ namespace Sync.Common.Entities
             // The static string.Equals is ordinal and treats two nulls as equal. The nullable date
             // and category also compare equal when both are null. The && chain stops at the first
             // field that differs.
-            return DetailsEqual(details, other.details) &&
+            return DictionaryEqualityComparer.Equals(details, other.details) &&
                    ID.Equals(other.ID) &&
                    string.Equals(Type, other.Type) &&
                    string.Equals(Version, other.Version) &&
@@ -344,27 +343,6 @@ namespace Sync.Common.Entities
             // comparer for TKey. A null source gives null, which is why both the constructor and
             // Details can pass the field through without their own null checks.
             return source != null ? new Dictionary<TKey, TValue>(source) : null;
-        }
-
-        private static bool DetailsEqual(Dictionary<string, string> left, Dictionary<string, string> right)
-        {
-            if (ReferenceEquals(left, right))
-            {
-                return true;
-            }
-            if (left == null || right == null || left.Count != right.Count)
-            {
-                return false;
-            }
-            foreach (var pair in left)
-            {
-                string value;
-                if (!right.TryGetValue(pair.Key, out value) || !string.Equals(pair.Value, value))
-                {
-                    return false;
-                }
-            }
-            return true;
         }
 
         #endregion
