@@ -170,20 +170,7 @@ namespace Sync.Desktop.Core.Application.Impl
 			// Reached only when creation succeeded; the report is moved from where the service
 			// left it, and the status is set last so a reader who sees the final status also sees
 			// this path.
-			string reportPath;
-			try
-			{
-				reportPath = MoveReportFileToApplicationDataFolder(reportFile);
-			}
-			catch (Exception ex)
-			{
-				Logger.Error(ex, "Failed to place diagnostic report file to app data");
-				UpdateReportStatus(id, DiagnosticReportStatus.NotUploadedBecausOfError);
-				return;
-			}
-			UpdateReportCreationResult(id, new DiagnosticReportCreationResult { LocalPath = reportPath });
-
-			UpdateReportStatus(id, DiagnosticReportStatus.Uploaded);
+			UpdateReportStatus(id, TryMoveReportFileToApplicationDataFolder(id, reportFile) ? DiagnosticReportStatus.Uploaded : DiagnosticReportStatus.NotUploadedBecausOfError);
 		}
 
 		private void CreateAndSendReport(Guid id)
@@ -222,6 +209,12 @@ namespace Sync.Desktop.Core.Application.Impl
 
 			// On upload failure the file is kept in the reports folder, and its new path replaces
 			// the temporary one.
+			TryMoveReportFileToApplicationDataFolder(id, reportFile);
+			UpdateReportStatus(id, DiagnosticReportStatus.NotUploadedBecausOfError);
+		}
+
+		private bool TryMoveReportFileToApplicationDataFolder(Guid id, DiagnosticReportFileInfo reportFile)
+		{
 			string reportPath;
 			try
 			{
@@ -230,11 +223,10 @@ namespace Sync.Desktop.Core.Application.Impl
 			catch (Exception ex)
 			{
 				Logger.Error(ex, "Failed to place diagnostic report file to app data");
-				UpdateReportStatus(id, DiagnosticReportStatus.NotUploadedBecausOfError);
-				return;
+				return false;
 			}
 			UpdateReportCreationResult(id, new DiagnosticReportCreationResult { LocalPath = reportPath });
-			UpdateReportStatus(id, DiagnosticReportStatus.NotUploadedBecausOfError);
+			return true;
 		}
 
 		private void UpdateReportStatus(Guid id, DiagnosticReportStatus status)
