@@ -278,7 +278,6 @@ namespace Sync.Desktop.Mac
 	{
 		private readonly IPolicyManager policyManager;
 		private readonly IDialogManager dialogManager;
-		private readonly List<TopLevelFolderViewController> controllers = new List<TopLevelFolderViewController>();
 		private readonly Dictionary<nint, TopLevelFolderViewController> controllersByRow = new Dictionary<nint, TopLevelFolderViewController>();
 		private static readonly NLog.Logger Logger = NLog.LogManager.GetCurrentClassLogger();
 
@@ -300,7 +299,6 @@ namespace Sync.Desktop.Mac
 			var item = tableView.DataSource.GetObjectValue (tableView, tableColumn, row) as NSTopLevelFolderWrapper;
 			controller = new TopLevelFolderViewController (policyManager, item.TopLevelFolderWrapper);
 			controllersByRow[row] = controller;
-			controllers.Add(controller);
 			return controller.View;
 		}
 
@@ -327,7 +325,7 @@ namespace Sync.Desktop.Mac
 		public void SaveChanges() {
 			UIThreadHelper.EnsureRunningOnUIThread ();
 
-			var newFolderPolicy = new FolderPolicyRuleSet(controllers.Select(c => c.GetPolicyRule()));
+			var newFolderPolicy = new FolderPolicyRuleSet(controllersByRow.Values.Select(c => c.GetPolicyRule()));
 
 			try
 			{
