@@ -251,12 +251,15 @@ namespace Sync.Desktop.Core.CoreFx.IO
                 {
                     string oldPath = movedFrom;
                     movedFrom = null;
-                    foreach (var moved in folders.Where(f => IsInFolder(f.Value, oldPath)).ToList())
+                    foreach (var moved in WatchesIn(oldPath))
                     {
                         folders[moved.Key] = fullPath + moved.Value.Substring(oldPath.Length);
                     }
 
-                    Raise(watcher.Renamed, isFolder, change, handler => handler(watcher, new RenamedEventArgs(WatcherChangeTypes.Renamed, fullPath, watcher.NameOf(fullPath), oldPath, watcher.NameOf(oldPath))));
+                    if (watcher.Watches(isFolder, change))
+                    {
+                        Raise(() => watcher.Renamed?.Invoke(watcher, new RenamedEventArgs(WatcherChangeTypes.Renamed, fullPath, watcher.NameOf(fullPath), oldPath, watcher.NameOf(oldPath))));
+                    }
                 }
                 else if ((change & (InCreate | InMovedTo)) != 0)
                 {
@@ -287,7 +290,7 @@ namespace Sync.Desktop.Core.CoreFx.IO
 
                 string oldPath = movedFrom;
                 movedFrom = null;
-                foreach (var moved in folders.Where(f => IsInFolder(f.Value, oldPath)).ToList())
+                foreach (var moved in WatchesIn(oldPath))
                 {
                     inotify_rm_watch(handle, moved.Key);
                     folders.Remove(moved.Key);
@@ -296,21 +299,17 @@ namespace Sync.Desktop.Core.CoreFx.IO
                 RaiseFileSystemEvent(watcher.Deleted, movedFromIsFolder, InDelete, WatcherChangeTypes.Deleted, oldPath);
             }
 
-            private static bool IsInFolder(string path, string folder)
+            /// <summary>The watches of a folder and of the folders under it.</summary>
+            private List<KeyValuePair<int, string>> WatchesIn(string folder)
             {
-                return path == folder || path.StartsWith(folder + "/", StringComparison.Ordinal);
+                return folders.Where(f => f.Value == folder || f.Value.StartsWith(folder + "/", StringComparison.Ordinal)).ToList();
             }
 
             private void RaiseFileSystemEvent(FileSystemEventHandler handler, bool isFolder, uint change, WatcherChangeTypes changeType, string fullPath)
             {
-                Raise(handler, isFolder, change, h => h(watcher, new FileSystemEventArgs(changeType, fullPath, watcher.NameOf(fullPath))));
-            }
-
-            private void Raise<THandler>(THandler handler, bool isFolder, uint change, Action<THandler> invoke) where THandler : class
-            {
-                if (handler != null && watcher.Watches(isFolder, change))
+                if (watcher.Watches(isFolder, change))
                 {
-                    Raise(() => invoke(handler));
+                    Raise(() => handler?.Invoke(watcher, new FileSystemEventArgs(changeType, fullPath, watcher.NameOf(fullPath))));
                 }
             }
 
