@@ -38,8 +38,13 @@ namespace Sync.Desktop.Core.Thrift.Server.Impl
         protected override Connection DoAcceptConnection()
         {
             var context = this.httpListener.GetContext();
-            context.Response.AddHeader("Access-Control-Allow-Origin", "*");
-            context.Response.AddHeader("Access-Control-Allow-Headers", "Content-Type");
+            // A browser names the page's origin; no web page may call these services.
+            while (context.Request.Headers["Origin"] != null)
+            {
+                context.Response.StatusCode = (int)HttpStatusCode.Forbidden;
+                context.Response.Close();
+                context = this.httpListener.GetContext();
+            }
             var connection = new Connection(new TStreamTransport(context.Request.InputStream, context.Response.OutputStream));
             return connection;
         }

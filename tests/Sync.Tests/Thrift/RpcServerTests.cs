@@ -108,7 +108,7 @@ namespace Sync.Tests.Thrift
         }
 
         [Fact]
-        public void HttpServerAnswersOneJsonCallPerRequest()
+        public void HttpServerAnswersOneJsonCallPerRequestAndRefusesACallFromAWebPage()
         {
             var http = new HttpThriftServer(syncHandler, managementHandler, testingHandler, Fake<IHttpThriftServiceNotificationManager>.Of(method => null), new HttpThriftServerConfigurationProvider(settings));
             ((IService) http).Start();
@@ -119,6 +119,12 @@ namespace Sync.Tests.Thrift
                 var request = new MemoryStream();
                 new ManagementService.Client(new TMultiplexedProtocol(new TJSONProtocol(new TStreamTransport(null, request)), "Management")).send_getState();
 
+                using (var page = new WebClient())
+                {
+                    page.Headers.Add("Origin", "http://example.com");
+                    var refused = Assert.Throws<WebException>(() => page.UploadData("http://localhost:" + port + "/", request.ToArray()));
+                    Assert.Equal(HttpStatusCode.Forbidden, ((HttpWebResponse) refused.Response).StatusCode);
+                }
                 using (var web = new WebClient())
                 {
                     var response = new MemoryStream(web.UploadData("http://localhost:" + port + "/", request.ToArray()));
