@@ -61,6 +61,7 @@ namespace Sync.Desktop.Common.UI
 
 				case MappedFolderLocalValidationResult.DestinationOnNonFixedDrive:
 				case MappedFolderLocalValidationResult.NetworkDriveIsNotSupported:
+				case MappedFolderLocalValidationResult.NetworkSharesOrSubstDrivesIsNotSupported:
 					return NotFixedDriveMessage;
 				case MappedFolderLocalValidationResult.TargetDirectoryExists:
 				case MappedFolderLocalValidationResult.TargetFolderIsNotEmpty:
@@ -78,7 +79,6 @@ namespace Sync.Desktop.Common.UI
 				case MappedFolderLocalValidationResult.DestinationPathTooLong:
 				case MappedFolderLocalValidationResult.MaximumFilePathLimitWouldBeExceeded:
 					return DestinationPathIsTooLong;
-				case MappedFolderLocalValidationResult.NetworkSharesOrSubstDrivesIsNotSupported:
 				case MappedFolderLocalValidationResult.MappedFolderIsProhibited:
 					return SubfolderOrAncestorOfProhibitedFolderMessage;
 				case MappedFolderLocalValidationResult.LocalPathIsAlreadyMapped:

@@ -30,10 +30,10 @@ namespace Sync.Desktop.Common.UI
 			{
 				case MappedFolderLocalValidationResult.DestinationOnNonFixedDrive:
 				case MappedFolderLocalValidationResult.NetworkDriveIsNotSupported:
+				case MappedFolderLocalValidationResult.NetworkSharesOrSubstDrivesIsNotSupported:
 					return NotFixedDriveMessage;
 				case MappedFolderLocalValidationResult.LocalPathIsSubfolder:
 				case MappedFolderLocalValidationResult.LocalFolderIsAlreadyBeingSynchronized:
-				case MappedFolderLocalValidationResult.NetworkSharesOrSubstDrivesIsNotSupported:
 				case MappedFolderLocalValidationResult.MappedFolderIsProhibited:
 					return string.Format(DestinationIsSubFolderMessageFormat, Sync.Desktop.Resources.CommonResources.SyncFolderName);
 				case MappedFolderLocalValidationResult.LocalPathIsAlreadyMapped:
