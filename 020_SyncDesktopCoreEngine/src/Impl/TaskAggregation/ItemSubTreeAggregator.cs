@@ -45,7 +45,7 @@ namespace Sync.Desktop.Core.Engine.Impl.TaskAggregation {
         /// Revisions of filespaces, to avoid deleteion of some items when their filespace was deleted in
         /// the meantime
         /// </summary>
-        private IDictionary<ServerPath, long> fileSpaceRevisions;
+        private readonly IDictionary<ServerPath, long> fileSpaceRevisions = new Dictionary<ServerPath, long>();
 
         /// <summary>
         /// Items ignored because they no longer need deletion
@@ -125,7 +125,7 @@ namespace Sync.Desktop.Core.Engine.Impl.TaskAggregation {
                 rootedItems.Add(path, result.RootedItems[path]);
             }
 
-            fileSpaceRevisions = result.FileSpaceRevisions;
+            result.FileSpaceRevisions.ForEach(revision => fileSpaceRevisions[revision.Key] = revision.Value);
             ignoredItems = result.IgnoredItems;
 
             checkedItemPath = rootedItems.Keys.FirstOrDefault();
@@ -138,7 +138,7 @@ namespace Sync.Desktop.Core.Engine.Impl.TaskAggregation {
         private RootingResult RootItemsToDelete(SortedSet<ItemDto> itemsToExecuteDeletionSorted) {
             var processingResult = new Dictionary<ServerPath, SortedSet<ItemDto>>();
             var ignoredItems = new List<ItemDto>();
-            fileSpaceRevisions = new Dictionary<ServerPath, long>();
+            var fileSpaceRevisions = new Dictionary<ServerPath, long>();
             
             using (itemManager.AcquireLock(Sync.Desktop.Core.Common.Threading.LockMode.Exclusive)) {
                 foreach (var item in itemsToExecuteDeletionSorted) {
