@@ -111,6 +111,7 @@ namespace Sync.Desktop.Core.Items.Personalization.Impl
                 this.EnsureMappingSettingsLoaded();
                 this.currentSettings[mappingSetting.LocalPath] = mappingSetting;
                 this.addedOrUpdated.Add(mappingSetting.LocalPath);
+                this.removed.RemoveAll(setting => setting.LocalPath == mappingSetting.LocalPath);
             }
         }
 

@@ -86,6 +86,7 @@ namespace Sync.Desktop.Core.Items.Personalization.Impl
                     selectiveSyncSetting.ServerPath, selectiveSyncSetting.FileSpacePath, FileSystemEntryType.Folder);
                 this.currentSettings[serverItemKey] = selectiveSyncSetting;
                 this.addedOrUpdatedKeys.Add(serverItemKey);
+                this.removed.RemoveAll(setting => setting.ServerPath == selectiveSyncSetting.ServerPath && setting.FileSpacePath == selectiveSyncSetting.FileSpacePath);
             }
         }
 
