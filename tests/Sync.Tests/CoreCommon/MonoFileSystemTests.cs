@@ -26,14 +26,20 @@ namespace Sync.Tests.CoreCommon
         }
 
         [Fact]
-        public void MoveOntoTheSamePathIgnoringCaseLeavesTheFile()
+        public void MoveOntoTheSamePathLeavesTheFileAndMoveToAnotherCaseRenamesAFileOrFolder()
         {
             var file = Path.Combine(root, "a.txt");
             File.WriteAllText(file, "x");
 
-            fileSystem.MoveFile(file, Path.Combine(root, "A.TXT"), false);
-
+            fileSystem.MoveFile(file, file, false);
             Assert.True(File.Exists(file));
+
+            fileSystem.MoveFile(file, Path.Combine(root, "A.TXT"), false);
+            Assert.Equal(new[] { "A.TXT" }, Array.ConvertAll(Directory.GetFiles(root), Path.GetFileName));
+
+            Directory.CreateDirectory(Path.Combine(root, "sub"));
+            fileSystem.MoveFolder(Path.Combine(root, "sub"), Path.Combine(root, "Sub"));
+            Assert.Equal(new[] { "Sub" }, Array.ConvertAll(Directory.GetDirectories(root), Path.GetFileName));
         }
 
         [Fact]

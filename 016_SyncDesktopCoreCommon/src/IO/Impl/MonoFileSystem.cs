@@ -1,8 +1,9 @@
 /*
  * Portable implementation of the disk layer. Deletes call System.IO directly after clearing
- * attributes, and moves go through the Visual Basic file helpers. Every access-control, lock and
- * shell-length hook does nothing beyond checking its argument. Two paths count as the same when a
- * case-insensitive ordinal string match succeeds, and the real path of any input is the input
+ * attributes, and moves go through the Visual Basic file helpers, except a rename that changes only
+ * case, which System.IO does. Every access-control, lock and
+ * shell-length hook does nothing beyond checking its argument. Two paths count as the same when an
+ * ordinal string match succeeds, and the real path of any input is the input
  * unchanged. The base class relies on both rules for its same-path guards and its subfolder tests.
  */
 namespace Sync.Desktop.Core.Common.IO.Impl
@@ -64,6 +65,13 @@ namespace Sync.Desktop.Core.Common.IO.Impl
                 return;
             }
 
+            // The helper takes a path that differs only in case for the same file and keeps both.
+            if (StringComparer.OrdinalIgnoreCase.Equals(sourcePath, destinationPath))
+            {
+                File.Move(sourcePath, destinationPath);
+                return;
+            }
+
             // Only the exact same-path case is skipped. With overwrite false, an existing
             // destination makes the helper throw.
             Microsoft.VisualBasic.FileIO.FileSystem.MoveFile(sourcePath, destinationPath, overwrite);
@@ -80,6 +88,13 @@ namespace Sync.Desktop.Core.Common.IO.Impl
                 return;
             }
 
+            // The helper refuses a path that differs only in case as the same folder.
+            if (StringComparer.OrdinalIgnoreCase.Equals(sourcePath, destinationPath))
+            {
+                Directory.Move(sourcePath, destinationPath);
+                return;
+            }
+
             Microsoft.VisualBasic.FileIO.FileSystem.MoveDirectory(sourcePath, destinationPath);
         }
 
@@ -91,6 +106,13 @@ namespace Sync.Desktop.Core.Common.IO.Impl
             if (this.AreTheSamePaths(sourcePath, destinationPath))
             {
                 // Moving folder with the same path can cause protection if we use WinAPI.
+                return;
+            }
+
+            // The helper refuses a path that differs only in case as the same folder.
+            if (StringComparer.OrdinalIgnoreCase.Equals(sourcePath, destinationPath))
+            {
+                Directory.Move(sourcePath, destinationPath);
                 return;
             }
 
@@ -129,12 +151,13 @@ namespace Sync.Desktop.Core.Common.IO.Impl
         }
 
         /// <summary>
-        /// The match ignores case, so "/Data/a.txt" equals "/data/A.TXT". "/data/x" and "/data/x/"
-        /// still differ, because a trailing separator keeps the same-path guards from matching.
+        /// The match keeps case, so "/data/a.txt" and "/data/A.txt" differ and a move between them
+        /// renames. "/data/x" and "/data/x/" also differ, because a trailing separator keeps the
+        /// same-path guards from matching.
         /// </summary>
         protected override bool AreTheSamePaths(string path1, string path2)
         {
-            return StringComparer.OrdinalIgnoreCase.Equals(path1, path2);
+            return StringComparer.Ordinal.Equals(path1, path2);
         }
 
         /// <summary>
