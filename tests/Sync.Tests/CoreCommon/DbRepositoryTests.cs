@@ -86,6 +86,22 @@ namespace Sync.Tests.CoreCommon
             Assert.False(management.QuickIntegrityCheck("Plain"));
         }
 
+        [Fact]
+        public void ATransactionQueueWhoseTransactionCouldNotBeBegunBeginsOneOnceTheDatabaseIsOpen()
+        {
+            var repository = new NotesRepository(folder);
+            var queue = new RepositoryTransactionQueue(repository, "Notes");
+            Assert.ThrowsAny<Exception>(() => queue.BeginTransactionProcessing());
+
+            repository.Start();
+            using (var batch = queue.BeginTransactionProcessing())
+            {
+                batch.Execute();
+                batch.CompleteTransaction();
+            }
+            repository.Stop();
+        }
+
         public void Dispose()
         {
             if (Directory.Exists(folder))

@@ -145,9 +145,9 @@ namespace Sync.Desktop.Core.Common.Repository.Impl
 				if( hasActiveTransactionProcessing )
 					throw new InvalidOperationException( "Transaction processing is already in progress." );
 
+				transaction = dbTransactionFactory.CreateTransaction();
 				hasActiveTransactionProcessing = true;
 				transactionInProcessCount = queue.Count;
-				transaction = dbTransactionFactory.CreateTransaction();
 				return new TransactionalCommandBatch( this, queue.ToArray() );
 			}
 		}
