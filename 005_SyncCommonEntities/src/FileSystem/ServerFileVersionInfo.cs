@@ -11,7 +11,7 @@ namespace Sync.Common.Entities.FileSystem
 {
   public class ServerFileVersionInfo
   {
-    public ServerFileVersionInfo(FileHash hash, DateTime lastModifiedDate, GuidIdentity authorIdentity, string authorDisplayName, int size, int versionNumber, DateTime uploadDate)
+    public ServerFileVersionInfo(FileHash hash, DateTime lastModifiedDate, GuidIdentity authorIdentity, string authorDisplayName, long size, int versionNumber, DateTime uploadDate)
     {
       // Hash, identity and display name must be non-null, and versionNumber must be above zero.
       // Guard.Requires rejects 0 or a negative value before any property is set.
@@ -37,7 +37,7 @@ namespace Sync.Common.Entities.FileSystem
 
     public FileHash Hash { get; private set; }
 
-    public int Size { get; private set; }
+    public long Size { get; private set; }
 
     public int VersionNumber { get; private set; }
 

@@ -15,7 +15,7 @@ namespace Sync.Server.WebServices.StorageService.Client.StorageService.Impl.Dto
         [JsonProperty(PropertyName = "author_identity")]
         public GuidIdentity AuthorIdentity { get; set; }
         [JsonProperty(PropertyName = "size")]
-        public int Size { get; set; }
+        public long Size { get; set; }
         [JsonProperty(PropertyName = "version_number")]
         public int VersionNumber { get; set; }
         [JsonProperty(PropertyName = "upload_date")]
