@@ -1,10 +1,10 @@
 /*
  * Portable implementation of the disk layer. Deletes call System.IO directly after clearing
  * attributes, and moves go through the Visual Basic file helpers, except a rename that changes only
- * case, which System.IO does. Every access-control, lock and
- * shell-length hook does nothing beyond checking its argument. Two paths count as the same when an
- * ordinal string match succeeds, and the real path of any input is the input
- * unchanged. The base class relies on both rules for its same-path guards and its subfolder tests.
+ * case, which System.IO does. Every access-control, lock and shell-length hook does nothing beyond
+ * checking its argument. Two paths count as the same when an ordinal string match succeeds, and the
+ * real path of any input is the input unchanged. The base class relies on both rules for its
+ * same-path guards and its subfolder tests.
  */
 namespace Sync.Desktop.Core.Common.IO.Impl
 {
